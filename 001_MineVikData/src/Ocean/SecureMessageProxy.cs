@@ -1,0 +1,231 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using MineVik.DataModel.SecureMessage;
+using MineVik.Data.ProxyMockData;
+using Newtonsoft.Json;
+
+namespace MineVik.Data.Ocean
+{
+    /// <summary>
+    /// Secure message calls. None of these methods catch exceptions, so network and JSON errors
+    /// reach the caller.
+    /// </summary>
+    public class SecureMessageProxy : ProxyBase
+    {
+        public SecureMessageProxy(OceanBase ocean)
+            : base(ocean)
+        {
+        }
+
+        #region GET
+        public SecureMessageRules GetSecureMessageRules()
+        {
+            SecureMessageRules list = null;
+            string lastUpdatePath = "/dapi/SecureMessageRules";
+
+            Uri path = new Uri(Ocean.BaseURL + lastUpdatePath);
+            string item = Ocean.GetResponseString(path);
+            if (!String.IsNullOrEmpty(item))
+            {
+                list = JsonConvert.DeserializeObject<SecureMessageRules>(item);
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// A null array throws in string.Join. An empty array sends an empty id list.
+        /// </summary>
+        public bool PostSecureMessageRead(string[] secureMessageIds)
+        {
+            bool flag = false;
+
+            string updatePath = "/dapi/SecureMessages/Read?secureMessageIds={secureMessageIds}";
+            updatePath = ReplaceValue(updatePath, "secureMessageIds", string.Join(",", secureMessageIds));
+            Uri path = new Uri(Ocean.BaseURL + updatePath);            
+            string item = Ocean.GetResponseString(path);
+            if (!String.IsNullOrEmpty(item))
+            {
+                flag = JsonConvert.DeserializeObject<bool>(item);
+            }
+            return flag;
+        }
+
+        /// <summary>
+        /// Optional filters are first appended with a leading '&amp;'. The block below then turns
+        /// the first '&amp;' into '?'.
+        /// </summary>
+        public List<SecureMessage> GetSecureMessages(string entityTypeCode, string entityId,
+                            DateTime? sinceDateTime, DateTime? beforeDateTime, bool? unreadOnly,
+                            int? page, int? pageSize)
+        {
+            List<SecureMessage> list = null;
+            
+            string lastUpdatePath = "/dapi/SecureMessages/{entityTypeCode}/{entityId}";
+            lastUpdatePath = ReplaceValue(lastUpdatePath, "entityTypeCode", entityTypeCode);
+            lastUpdatePath = ReplaceValue(lastUpdatePath, "entityId", entityId);
+            string basePath = lastUpdatePath;
+
+            if (sinceDateTime != null)
+            {
+                // Nullable DateTime.ToString uses the current culture's format and is not escaped
+                // here. The server must be able to parse what the device produces.
+                lastUpdatePath = lastUpdatePath + "&sinceDateTime=" + sinceDateTime.ToString();
+            }
+            if (beforeDateTime != null)
+            {
+                lastUpdatePath = lastUpdatePath + "&beforeDateTime=" + beforeDateTime.ToString();
+            }
+            if (unreadOnly != null)
+            {
+                lastUpdatePath = lastUpdatePath + "&unreadOnly=" + unreadOnly.ToString();
+            }
+            if (page != null)
+            {
+                lastUpdatePath = lastUpdatePath + "&page=" + page.ToString();
+            }
+            if (pageSize != null)
+            {
+                lastUpdatePath = lastUpdatePath + "&pageSize=" + pageSize.ToString();
+            }
+            // Only when a filter was added. For example, "/x" plus "&page=2" becomes "/x?page=2".
+            if (lastUpdatePath.Length > basePath.Length)
+            {
+                lastUpdatePath = basePath + "?" + lastUpdatePath.Substring(basePath.Length + 1);
+            }
+
+            Uri path = new Uri(Ocean.BaseURL + lastUpdatePath);
+            string item = Ocean.GetResponseString(path);
+            if (!String.IsNullOrEmpty(item))
+            {
+                list = JsonConvert.DeserializeObject<List<SecureMessage>>(item);
+            }
+            return list;
+        }
+
+        #endregion
+
+        #region POST
+
+        /// <summary>
+        /// Returns Guid.Empty when the reply is empty, which callers can use as "not created".
+        /// </summary>
+        public Guid PostSecureMessage(SecureMessagePost secureMessage)
+        {
+            Guid retval = Guid.Empty;
+
+            string lastUpdatePath = "/dapi/SecureMessages";
+
+            string jsonString = JsonConvert.SerializeObject(secureMessage);
+            Uri path = new Uri(Ocean.BaseURL + lastUpdatePath);
+            string item = Ocean.GetResponseString(path, jsonString);
+            if (!String.IsNullOrEmpty(item))
+            {
+                retval = JsonConvert.DeserializeObject<Guid>(item);
+            }
+            return retval;
+        }
+
+        /// <summary>
+        /// Returns the new attachment id as a string, or null on an empty reply.
+        /// </summary>
+        public string PostSecureMessageAttachment(string secureMessageId, SecureMessageAttachmentPost attachment)
+        {            
+            string retval = null;
+            string lastUpdatePath = "/dapi/SecureMessage/{secureMessageId}/Attachment";
+            lastUpdatePath = ReplaceValue(lastUpdatePath, "secureMessageId", secureMessageId);
+
+            string jsonString = JsonConvert.SerializeObject(attachment);
+            Uri path = new Uri(Ocean.BaseURL + lastUpdatePath);
+            string item = Ocean.GetResponseString(path, jsonString);
+            if (!String.IsNullOrEmpty(item))
+            {
+                retval = JsonConvert.DeserializeObject<string>(item);
+            }
+            return retval;
+        }
+
+        public bool PostSecureMessageAttachmentResource(string secureMessageId, string secureMessageAttachmentId, Byte[] resource)
+        {
+            bool retval = false;
+
+            string lastUpdatePath = "/dapi/SecureMessage/{secureMessageId}/Attachment/{secureMessageAttachmentId}/Resource";
+            lastUpdatePath = ReplaceValue(lastUpdatePath, "secureMessageId", secureMessageId);
+            lastUpdatePath = ReplaceValue(lastUpdatePath, "secureMessageAttachmentId", secureMessageAttachmentId);
+
+            // The byte array is serialized by Json.NET as a base64 JSON string and posted as the
+            // body.
+            string jsonString = JsonConvert.SerializeObject(resource);
+            Uri path = new Uri(Ocean.BaseURL + lastUpdatePath);
+            string item = Ocean.GetResponseString(path, jsonString);
+            if (!String.IsNullOrEmpty(item))
+            {
+                retval = JsonConvert.DeserializeObject<bool>(item);
+            }
+            return retval;
+        }
+        
+        public bool PostSecureMessageThumbAndImageAttachmentResource(string secureMessageId, string secureMessageAttachmentId, Byte[] image_blob)
+        {            
+            bool retval = false;
+            // Same as the Resource upload, but to the ImageBlob route.
+            string lastUpdatePath = "/dapi/SecureMessage/{secureMessageId}/Attachment/{secureMessageAttachmentId}/ImageBlob";
+            lastUpdatePath = ReplaceValue(lastUpdatePath, "secureMessageId", secureMessageId);
+            lastUpdatePath = ReplaceValue(lastUpdatePath, "secureMessageAttachmentId", secureMessageAttachmentId);
+
+            string jsonString = JsonConvert.SerializeObject(image_blob);
+            Uri path = new Uri(Ocean.BaseURL + lastUpdatePath);
+            string item = Ocean.GetResponseString(path, jsonString);
+            if (!String.IsNullOrEmpty(item))
+            {
+                retval = JsonConvert.DeserializeObject<bool>(item);
+            }
+            return retval;
+        }
+
+        #endregion
+
+        #region GET
+
+        /// <summary>
+        /// The reply is expected to be a base64 JSON string, which Json.NET turns back into bytes.
+        /// </summary>
+        public byte[] GetSecureMessageAttachmentResource(string secureMessageId, string secureMessageAttachmentId)
+        {            
+            byte[] retval = null;
+
+            string lastUpdatePath = "/dapi/SecureMessage/{secureMessageId}/Attachment/{secureMessageAttachmentId}/Resource";
+            lastUpdatePath = ReplaceValue(lastUpdatePath, "secureMessageId", secureMessageId);
+            lastUpdatePath = ReplaceValue(lastUpdatePath, "secureMessageAttachmentId", secureMessageAttachmentId);
+
+            Uri path = new Uri(Ocean.BaseURL + lastUpdatePath);
+            string item = Ocean.GetResponseString(path);
+            if (!String.IsNullOrEmpty(item))
+            {
+                retval = JsonConvert.DeserializeObject<byte[]>(item);
+            }
+            return retval;
+        }
+
+        /// <summary>
+        /// Returns null when the server sends an empty body.
+        /// </summary>
+        public byte[] GetSecureMessageThumbnailAttachment(string secureMessageId, string secureMessageAttachmentId)
+        {
+            byte[] retval = null;
+            
+            string lastUpdatePath = "/dapi/SecureMessage/{secureMessageId}/Attachment/{secureMessageAttachmentId}/Thumbnail";
+            lastUpdatePath = ReplaceValue(lastUpdatePath, "secureMessageId", secureMessageId);
+            lastUpdatePath = ReplaceValue(lastUpdatePath, "secureMessageAttachmentId", secureMessageAttachmentId);
+
+            Uri path = new Uri(Ocean.BaseURL + lastUpdatePath);
+            string item = Ocean.GetResponseString(path);
+            if (!String.IsNullOrEmpty(item))
+            {
+                retval = JsonConvert.DeserializeObject<byte[]>(item);
+            }
+            return retval;
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,488 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using MineVik.Data.Core.Ocean;
+using MineVik.Data.Ocean;
+using MineVik.DataModel.SecureMessage;
+using MineVik.Utility;
+using MineVik.Utility.IO;
+
+namespace MineVik.Data.SecureMessage
+{ 
+    /// <summary>
+    /// Static entry points for secure messaging; each call has a synchronous form that swallows
+    /// failures and a background form that reports through a callback.
+    /// </summary>
+    public class DataFactory
+    {
+        /// <summary>
+        /// Runs the rules fetch on a pool thread; the callback fires on that thread, not the UI
+        /// thread.
+        /// </summary>
+        public static void GetSecureMessageBusinessRulesAsync(OceanBase ocean, OceanAsyncCallback<SecureMessageRules> callback)
+        {
+            ThreadPool.QueueUserWorkItem(delegate
+            {
+                // Stays null if constructing the result throws, so callbacks must handle a null
+                // result.
+                OceanAsyncResult<SecureMessageRules> result = null;
+                try
+                {
+                    result = new OceanAsyncResult<SecureMessageRules>(GetSecureMessageRules(ocean));
+                }
+                finally
+                {
+                   // Invoked from finally so the caller is always called back, even when the work
+                   // throws.
+                   if (callback != null )
+                       callback(result);
+                }
+
+            });
+
+
+        }   
+
+         /// <summary>
+         /// Returns null when the proxy call throws, after the exception has been passed to
+         /// ExceptionHandler.
+         /// </summary>
+         public static SecureMessageRules GetSecureMessageRules(OceanBase ocean)
+        {
+            SecureMessageRules test = null;
+            try
+            {
+                SecureMessageProxy proxy = new SecureMessageProxy(ocean);
+                test = proxy.GetSecureMessageRules();
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler.HandleException(ex, true);
+            }
+
+            return test;
+        }
+
+
+           /// <summary>
+           /// Background form of PostSecureMessageRead; the callback receives false when the post
+           /// failed.
+           /// </summary>
+           public static void PostSecureMessageReadAsync(OceanBase ocean, string[] secureMessageIds, OceanAsyncCallback<bool> callback)
+        {
+            ThreadPool.QueueUserWorkItem(delegate
+            {
+                OceanAsyncResult<bool> result = null;
+                try
+                {
+                    result = new OceanAsyncResult<bool>(PostSecureMessageRead(ocean, secureMessageIds));
+                }
+                finally
+                {
+                   if (callback != null )
+                       callback(result);
+                }
+            });
+        }
+
+           /// <summary>
+           /// Returns false on any exception, so a failed call looks the same as a server refusal.
+           /// </summary>
+           public static bool PostSecureMessageRead(OceanBase ocean, string[] secureMessageIds)
+        {
+            bool test = false;
+            try
+            {
+                SecureMessageProxy proxy = new SecureMessageProxy(ocean);
+                test = proxy.PostSecureMessageRead(secureMessageIds);
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler.HandleException(ex, true);
+            }
+
+            return test;
+        }
+
+
+
+
+
+
+
+
+
+
+
+
+
+          /// <summary>
+          /// All filter and paging arguments are nullable and are passed to the proxy unchanged.
+          /// </summary>
+          public static void GetSecureMessagesAsync(OceanBase ocean, string entityTypeCode, string entityId, DateTime? sinceDateTime, DateTime? beforeDateTime, bool? unreadOnly, int? page, int? pageSize,OceanAsyncCallback<List<MineVik.DataModel.SecureMessage.SecureMessage>> callback)
+        {
+            ThreadPool.QueueUserWorkItem(delegate
+            {
+                OceanAsyncResult<List<MineVik.DataModel.SecureMessage.SecureMessage>> result = null;
+                try
+                {
+                    result = new OceanAsyncResult<List<MineVik.DataModel.SecureMessage.SecureMessage>>(GetSecureMessages(ocean, entityTypeCode, entityId, sinceDateTime, beforeDateTime, unreadOnly, page, pageSize));
+                }
+                finally
+                {
+                   if (callback != null )
+                       callback(result);
+                }
+            });
+        }
+
+          /// <summary>
+          /// Returns null, not an empty list, when the request throws; callers must check for both.
+          /// </summary>
+          public static List<MineVik.DataModel.SecureMessage.SecureMessage> GetSecureMessages(OceanBase ocean, string entityTypeCode, string entityId, DateTime? sinceDateTime, DateTime? beforeDateTime, bool? unreadOnly, int? page, int? pageSize)
+        {
+            List<MineVik.DataModel.SecureMessage.SecureMessage> test = null;
+            try
+            {
+                SecureMessageProxy proxy = new SecureMessageProxy(ocean);
+                test = proxy.GetSecureMessages(entityTypeCode, entityId, sinceDateTime, beforeDateTime, unreadOnly, page, pageSize);
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler.HandleException(ex, true);
+            }
+
+            return test;
+        }
+
+
+
+
+          /// <summary>
+          /// The callback receives Guid.Empty when the post failed.
+          /// </summary>
+          public static void PostSecureMessageAsync(OceanBase ocean, SecureMessagePost secureMessage, OceanAsyncCallback<Guid> callback)
+        {
+            ThreadPool.QueueUserWorkItem(delegate
+            {
+                OceanAsyncResult<Guid> result = null;
+                try
+                {
+                    result = new OceanAsyncResult<Guid>(PostSecureMessage(ocean, secureMessage));
+                }
+                finally
+                {
+                   if (callback != null )
+                       callback(result);
+                }
+            });
+        }
+
+          /// <summary>
+          /// Guid.Empty signals failure, since exceptions are handled and not rethrown.
+          /// </summary>
+          public static Guid PostSecureMessage(OceanBase ocean, SecureMessagePost secureMessage)
+        {
+            Guid test = Guid.Empty;
+            try
+            {
+                SecureMessageProxy proxy = new SecureMessageProxy(ocean);
+                test = proxy.PostSecureMessage(secureMessage);
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler.HandleException(ex, true);
+            }
+
+            return test;
+        }
+
+
+
+
+
+          /// <summary>
+          /// The callback receives null when the attachment metadata post failed.
+          /// </summary>
+          public static void PostSecureMessageAttachmentAsync(OceanBase ocean, string secureMessageId, SecureMessageAttachmentPost attachment, OceanAsyncCallback<string> callback)
+        {
+            ThreadPool.QueueUserWorkItem(delegate
+            {
+                OceanAsyncResult<string> result = null;
+                try
+                {
+                    result = new OceanAsyncResult<string>(PostSecureMessageAttachment(ocean, secureMessageId, attachment));
+                }
+                finally
+                {
+                   if (callback != null )
+                       callback(result);
+                }
+            });
+        }
+
+          /// <summary>
+          /// Returns null on failure; on success the returned string is what the resource upload
+          /// methods take as secureMessageAttachmentId.
+          /// </summary>
+          public static string PostSecureMessageAttachment(OceanBase ocean, string secureMessageId, SecureMessageAttachmentPost attachment)
+        {
+            string test = null;
+            try
+            {
+                SecureMessageProxy proxy = new SecureMessageProxy(ocean);
+                test = proxy.PostSecureMessageAttachment(secureMessageId, attachment);
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler.HandleException(ex, true);
+            }
+
+            return test;
+        }
+
+
+
+          /// <summary>
+          /// Both ids must parse as Guids, or Guid.Parse throws and the callback receives a null
+          /// result.
+          /// </summary>
+          public static void PostSecureMessageAttachmentResourceAsync(OceanBase ocean, string secureMessageId, string secureMessageAttachmentId, byte[] resource, OceanAsyncCallback<AttachmentUploadResult> callback)
+        {
+            ThreadPool.QueueUserWorkItem(delegate
+            {
+                OceanAsyncResult<AttachmentUploadResult> result = null;
+                try
+                {
+                    // Upload failures come back as false rather than as an exception.
+                    var success = PostSecureMessageAttachmentResource(ocean, secureMessageId, secureMessageAttachmentId, resource);
+                    result = new OceanAsyncResult<AttachmentUploadResult>(
+                        new AttachmentUploadResult() { MessageId = Guid.Parse(secureMessageId), AttachmentId = Guid.Parse(secureMessageAttachmentId), Result = success });
+                } 
+                finally
+                {
+                   if (callback != null )
+                       callback(result);
+                }
+            });        
+
+        }
+
+          /// <summary>
+          /// Returns false on any exception.
+          /// </summary>
+          public static bool PostSecureMessageAttachmentResource(OceanBase ocean, string secureMessageId, string secureMessageAttachmentId, byte[] resource)
+        {
+            bool test = false;
+            try
+            {
+                SecureMessageProxy proxy = new SecureMessageProxy(ocean);
+                test = proxy.PostSecureMessageAttachmentResource(secureMessageId, secureMessageAttachmentId, resource);
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler.HandleException(ex, true);
+            }
+
+            return test;
+        }
+
+
+
+          /// <summary>
+          /// Sends the thumbnail and the full image as one length-prefixed blob, then caches the
+          /// thumbnail locally only if the upload succeeded.
+          /// </summary>
+          public static void PostSecureMessageThumbAndImageAttachmentResourceAsync(OceanBase ocean, OceanFileCache cache, string file_ext, string secureMessageId, string secureMessageAttachmentId, byte[] thumbnail_data, byte[] image_data, OceanAsyncCallback<AttachmentUploadResult> callback)
+        {
+            ThreadPool.QueueUserWorkItem(delegate
+            {
+                OceanAsyncResult<AttachmentUploadResult> result = null;
+                try
+                {
+                    // Blob layout: 2-byte thumbnail length, thumbnail bytes, 4-byte image length,
+                    // image bytes, in the platform's byte order. E.g. a 1000-byte thumb and a
+                    // 50000-byte image make 2+1000+4+50000 = 51006 bytes.
+                    byte[] thumb_and_image_data = null;
+                    //we need to concat the two arrays together
+                    byte[] thumb_length = BitConverter.GetBytes((UInt16)thumbnail_data.Length);
+                    // A null thumbnail_data or image_data throws here before any upload; the cast
+                    // to UInt16 wraps a thumbnail over 65535 bytes to a wrong prefix.
+                    byte[] image_length = BitConverter.GetBytes((UInt32)image_data.Length);
+                    thumb_and_image_data = thumb_length.Concat(thumbnail_data).Concat(image_length).Concat(image_data).ToArray();
+                    
+                    var success = PostSecureMessageThumbAndImageAttachmentResource(ocean, secureMessageId, secureMessageAttachmentId, thumb_and_image_data);
+
+                    //if upload was successful - then cache the thumbnail
+                    if (success)
+                    {
+                        // The cache key is the attachment Guid in its normalized form plus
+                        // file_ext, the same key the thumbnail download uses, so later reads are
+                        // served from cache.
+                        string cache_filename = Guid.Parse(secureMessageAttachmentId).ToString() + file_ext;
+                        var path = Path.Combine(cache.GetSecureMessagesCacheDir, cache_filename);
+                        // An existing cache file is never overwritten, and an empty thumbnail is
+                        // never cached.
+                        if (!File.Exists(path) && thumbnail_data != null && thumbnail_data.Length > 0)
+                        {
+                            MineVik.Utility.Debug.WriteLine("Writing Thumbnail to cache: {0}", cache_filename);
+                            File.WriteAllBytes(path, thumbnail_data);
+                        }
+                    }
+
+                    // Reports the upload outcome even when caching was skipped; an exception from
+                    // a file write leaves the result null.
+                    result = new OceanAsyncResult<AttachmentUploadResult>(
+                        new AttachmentUploadResult() { MessageId = Guid.Parse(secureMessageId), AttachmentId = Guid.Parse(secureMessageAttachmentId), Result = success });
+                } 
+                finally
+                {
+                   if (callback != null )
+                       callback(result);
+                }
+            });
+
+        }
+
+          /// <summary>
+          /// image_blob must already be in the length-prefixed thumbnail-and-image layout.
+          /// </summary>
+          public static bool PostSecureMessageThumbAndImageAttachmentResource(OceanBase ocean, string secureMessageId, string secureMessageAttachmentId, byte[] image_blob)
+        {
+            bool test = false;
+            try
+            {
+                SecureMessageProxy proxy = new SecureMessageProxy(ocean);
+                test = proxy.PostSecureMessageThumbAndImageAttachmentResource(secureMessageId, secureMessageAttachmentId, image_blob);
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler.HandleException(ex, true);
+            }
+
+            return test;
+        }
+
+
+
+
+          /// <summary>
+          /// Data is null in the callback's result when the download failed.
+          /// </summary>
+          public static void GetSecureMessageAttachmentResourceAsync(OceanBase ocean, string secureMessageId, string secureMessageAttachmentId, OceanAsyncCallback<AttachmentData> callback)
+        {
+            ThreadPool.QueueUserWorkItem(delegate
+            {
+                OceanAsyncResult<AttachmentData> result = null;
+                try
+                {
+                    var data = GetSecureMessageAttachmentResource(ocean, secureMessageId, secureMessageAttachmentId);
+                    result = new OceanAsyncResult<AttachmentData>(
+                        new AttachmentData() { MessageId = Guid.Parse(secureMessageId), AttachmentId = Guid.Parse(secureMessageAttachmentId), Data = data });
+                }
+                finally
+                {
+                   if (callback != null )
+                       callback(result);
+                }
+            });
+        }
+
+          /// <summary>
+          /// Returns null on any exception.
+          /// </summary>
+          public static byte[] GetSecureMessageAttachmentResource(OceanBase ocean, string secureMessageId, string secureMessageAttachmentId)
+        {
+            byte[] test = null;
+            try
+            {
+                SecureMessageProxy proxy = new SecureMessageProxy(ocean);
+                test = proxy.GetSecureMessageAttachmentResource(secureMessageId, secureMessageAttachmentId);
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler.HandleException(ex, true);
+            }
+
+            return test;
+        }
+
+
+
+          /// <summary>
+          /// Reads the thumbnail from the local cache first and only downloads it when there is no
+          /// cached copy or the cached file is empty.
+          /// </summary>
+          public static void GetSecureMessageThumbnailAttachmentAsync(OceanBase ocean, OceanFileCache cache, string file_ext, string secureMessageId, string secureMessageAttachmentId, OceanAsyncCallback<AttachmentData> callback)
+        {
+            ThreadPool.QueueUserWorkItem(delegate
+            {
+                OceanAsyncResult<AttachmentData> result = null;
+                try
+                {
+                     //returned data
+                    byte[] data = null;
+                         
+                //see if the file exists      
+                    string cache_filename = Guid.Parse(secureMessageAttachmentId).ToString() + file_ext;
+                    // Same naming as the upload path, so thumbnails cached on upload are found
+                    // here.
+                    var path = Path.Combine(cache.GetSecureMessagesCacheDir, cache_filename);
+                    // A cache read failure throws out of the work item, leaving the callback with
+                    // a null result.
+                    if (File.Exists(path))
+                    {
+                        MineVik.Utility.Debug.WriteLine("Reading Thumbnail from cache: {0}", cache_filename);
+                        data = File.ReadAllBytes(path);
+                    }
+
+                    //we didn't find the file in the cache so download it
+                    if (data == null || data.Length == 0)
+                    {
+                        // A failed download gives null data, which is passed through in the result
+                        // rather than reported as an error.
+                        data = GetSecureMessageThumbnailAttachment(ocean, secureMessageId, secureMessageAttachmentId);
+
+                        // Only non-empty data is cached, so a failed or empty download is retried
+                        // on the next request.
+                        if (string.IsNullOrEmpty(cache_filename) == false && data != null && data.Length > 0)
+                        {
+                            //write this thumbnail file to our cache
+                            MineVik.Utility.Debug.WriteLine("Writing Thumbnail to cache: {0}", cache_filename);
+                            File.WriteAllBytes(path, data);
+                        }
+                    }
+                    result = new OceanAsyncResult<AttachmentData>(
+                        new AttachmentData() { MessageId = Guid.Parse(secureMessageId), AttachmentId = Guid.Parse(secureMessageAttachmentId), Data = data });
+                }
+                finally
+                {
+                   if (callback != null )
+                       callback(result);
+                }
+            });
+        }
+
+          /// <summary>
+          /// Returns null on any exception.
+          /// </summary>
+          public static byte[] GetSecureMessageThumbnailAttachment(OceanBase ocean, string secureMessageId, string secureMessageAttachmentId) 
+        {
+            byte[] test = null;
+            try
+            {
+                SecureMessageProxy proxy = new SecureMessageProxy(ocean);
+                test = proxy.GetSecureMessageThumbnailAttachment(secureMessageId, secureMessageAttachmentId);
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler.HandleException(ex, true);
+            }
+
+            return test;
+        }
+
+    }
+
+}

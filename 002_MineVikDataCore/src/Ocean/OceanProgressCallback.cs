@@ -1,0 +1,4 @@
+namespace MineVik.Data.Core.Ocean
+{
+    public delegate void OceanProgressCallback(object sender, OceanProgressEventArgs e);
+}

@@ -1,0 +1,14 @@
+namespace MineVik.DataModel.SecureMessage
+{
+    using System;
+
+    /// <summary>
+    /// Id is required; Received and Read stay null until those events happen.
+    /// </summary>
+    public class SecureMessageUpdate : SecureMessageBase
+    {
+        public Guid Id { get; set; }
+        public DateTime? Received { get; set; }
+        public DateTime? Read { get; set; }
+    }
+}

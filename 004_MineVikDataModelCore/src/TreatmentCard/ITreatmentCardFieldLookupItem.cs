@@ -1,0 +1,10 @@
+namespace MineVik.DataModel.Core.TreatmentCard
+{
+    /// <summary>
+    /// Single lookup value.
+    /// </summary>
+    public interface ITreatmentCardFieldLookupItem
+    {
+        string Value { get; set; }
+    }
+}

@@ -1,0 +1,38 @@
+using MineVik.DataModel.Core.Images;
+using MineVik.MineVik.ViewModels;
+using MineVik.Utility;
+using System.Collections.Generic;
+using Xamarin.Forms;
+
+namespace MineVik.MineVik
+{
+    /// <summary>
+    /// Page for a patient's image gallery; holds the shown image and the list it belongs to.
+    /// </summary>
+    public class PatientImageGalleryPage : BaseContentPage
+    {
+        public IPatientTimepointImage image { get; protected set; }
+        public List<IPatientTimepointImage> images { get; protected set; }
+
+        public PatientImageGalleryPage (IPatientTimepointImage image, List<IPatientTimepointImage> images)
+	    {
+            // The nav bar is hidden, so this title is not shown.
+            Title = "Not Visible";
+
+            this.image = image;
+            this.images = images;
+
+            HideNavBar = true;
+        }
+
+        public async void Finish()
+        {
+            await Navigation.PopAsync();
+        }
+
+        public async void NavigateTo(Page page)
+        {
+            await this.Navigation.PushAsyncSingle(page, true);
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using MineVik.MineVik.Resources;
+using MineVik.MobileShared.Service.DataLayer;
+using MineVik.MobileShared.Service.MessagingServer;
+using Xamarin.Forms;
+
+
+namespace MineVik.MineVik
+{
+    /// <summary>
+    /// Holds no content of its own; whatever it shows comes from BaseContentPage.
+    /// </summary>
+    public class VirtualBracesPage : BaseContentPage
+    {
+        public VirtualBracesPage()
+        {}
+    }
+}

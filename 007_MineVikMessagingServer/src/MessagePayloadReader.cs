@@ -1,0 +1,58 @@
+using MineVik.MessagingServer.Models;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+
+namespace MineVik.MessagingServer
+{
+    /// <summary>Utility methods for reading and converting messaging payloads</summary>
+    public static class MessagePayloadReader
+    {
+        /// <summary>Read the payload and convert it into the provided type</summary>
+        /// <typeparam name="T">Object type to convert the payload into</typeparam>
+        /// <param name="msg">The application event message</param>
+        /// <returns>Retrieved object from the message</returns>
+        public static T GetMessageData<T>(ApplicationEventMessage msg)
+        {
+            try
+            {
+                //Messages will always contain one item in this list
+                //  so we'll just return the first element
+                var payload = GetMessagePayLoad(msg);
+                if (payload != null && payload.Count > 0)
+                {
+                    var objData = JsonConvert.DeserializeObject<T>(payload[0]);
+                    return objData;
+                }
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler.HandleException(ex);
+            }
+            return default(T);
+        }
+
+
+        /// <summary>Read the message and get the payload of it</summary>
+        /// <param name="msg">The application event message</param>
+        /// <returns>String list of payload</returns>
+        public static List<string> GetMessagePayLoad(ApplicationEventMessage msg)
+        {
+            try
+            {
+                if (!string.IsNullOrEmpty(msg?.Payload))
+                {
+                    List<string> payload = JsonConvert.DeserializeObject<List<string>>(msg.Payload);
+                    return payload;
+                }
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler.HandleException(ex);
+            }
+            return null;
+        }
+    }
+}

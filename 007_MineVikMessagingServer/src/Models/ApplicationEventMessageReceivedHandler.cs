@@ -1,0 +1,4 @@
+namespace MineVik.MessagingServer.Models
+{
+    public delegate void ApplicationEventMessageReceivedHandler(object sender, ApplicationEventArgs e);
+}

@@ -1,0 +1,7 @@
+namespace MineVik.MobileShared.Interfaces
+{
+	public interface IKeyboard
+	{
+		void HideKeyboard();
+	}
+}

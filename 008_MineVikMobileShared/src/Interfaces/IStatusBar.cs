@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace MineVik.MobileShared.Interfaces
+{
+	public interface IStatusBar
+	{
+		void SetStatusColor (Color status_color);
+		void HideStatusBar();
+		void ShowStatusBar();
+	}
+}

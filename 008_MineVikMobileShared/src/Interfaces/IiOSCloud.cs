@@ -1,0 +1,10 @@
+using MineVik.Data.Core.Models;
+
+namespace MineVik.MobileShared.Interfaces
+{
+	public interface IiOSCloud
+	{
+		bool Enabled();
+		void AddDocumentUrlToiCloud (string doc_url);
+	}
+}

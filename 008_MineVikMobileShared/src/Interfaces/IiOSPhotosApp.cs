@@ -1,0 +1,11 @@
+using MineVik.Data.Core.Models;
+
+namespace MineVik.MobileShared.Interfaces
+{
+	public interface IiOSPhotosApp
+	{
+		bool Enabled();
+		bool RequestPermission ();
+		void AddImageUrlToPhotosAlbum(string image_url, string album_name);
+	}
+}

@@ -1,0 +1,8 @@
+namespace MineVik.MobileShared.Models
+{
+	public enum AquariumShareStatus
+	{
+		None,
+		Shareable
+	}
+}

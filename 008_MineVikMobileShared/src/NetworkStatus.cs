@@ -1,0 +1,10 @@
+namespace MineVik.MobileShared
+{
+	public enum NetworkStatus
+	{
+		NotReachable,
+		ReachableViaCarrierDataNetwork,
+		ReachableViaWiFiNetwork,
+		ReachableViaUnknownNetwork
+	}
+}

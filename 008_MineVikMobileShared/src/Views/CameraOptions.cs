@@ -1,0 +1,8 @@
+namespace MineVik.MobileShared.Views
+{
+	public enum CameraOptions
+	{
+		Rear,
+		Front
+	}
+}

@@ -1,0 +1,9 @@
+namespace MineVik.MobileShared.Views
+{
+	public enum GlassType
+	{
+		Black,
+		White,
+		Aquarium
+	}
+}

@@ -1,0 +1,9 @@
+namespace MineVik.MobileShared.Views
+{
+	public enum ShapeType
+	{
+		Box,
+		Circle,
+		CircleIndicator
+	}
+}

@@ -1,0 +1,9 @@
+namespace MineVik.MobileShared.Views
+{
+	public enum StrokeType
+	{
+		Solid,
+		Dotted,
+		Dashed
+	}
+}

@@ -1,0 +1,13 @@
+using Xamarin.Forms;
+
+namespace System
+{
+	public static class DBNull
+	{
+		/// <summary>
+		/// Represents the only instance of the DBNull class.
+		/// </summary>
+		/// <filterpriority>1</filterpriority>
+		public static readonly object Value = DependencyService.Get<MineVik.Utility.IDBNullValue>().Value();
+	}
+}
