@@ -1,9 +1,13 @@
-namespace MineVik.DataModel
+using MineVik.DataModel.Core.Locations;
+
+namespace MineVik.DataModel.Locations
 {
     /// <summary>
-    /// Internal type with no members; it cannot be used from outside this assembly.
+    /// A practice location by ID and name.
     /// </summary>
-    class Location
+    public class Location : ILocation
     {
+        public string ID { get; set; }
+        public string Name { get; set; }
     }
 }

@@ -38,6 +38,25 @@ namespace MineVik.DataModel.Core
         [EnumMember(Value = "11")]
         PasswordMissing,
         [EnumMember(Value = "12")]
-        InvalidCatchAll
+        InvalidCatchAll,
+        [EnumMember(Value = "13")]
+        AccessDenied,
+        [EnumMember(Value = "14")]
+        AccessRevoked,
+        [EnumMember(Value = "15")]
+        ClientIDOrSecretKeyInvalid,
+        [EnumMember(Value = "16")]
+        InvalidClientId,
+        [EnumMember(Value = "17")]
+        ServerUnavailable,
+
+        // Names the app uses for the members above.
+        SessionExpired = SessionTokenExpired,
+        InvalidUsernameOrPassword = InvalidUserNameOrPassword,
+        ClientIdNotActivated = ClientNotActivated,
+        ClientIdNotSpecified = ClientNotSpecified,
+        ClientIdNotRecognized = ClientNotKnown,
+        UserNameNotSpecified = UserNameMissing,
+        CatchAll = InvalidCatchAll
     }
 }

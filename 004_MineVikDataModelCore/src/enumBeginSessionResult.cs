@@ -23,6 +23,19 @@ namespace MineVik.DataModel.Core
         [EnumMember(Value = "4")]
         ClientNotKnown,
         [EnumMember(Value = "5")]
-        AzureNotAuthorized
+        AzureNotAuthorized,
+        [EnumMember(Value = "6")]
+        Fail,
+        [EnumMember(Value = "7")]
+        SessionError,
+        [EnumMember(Value = "8")]
+        SessionExpired,
+
+        // Names the app uses for the members above: a session that began is ready for the login.
+        Complete = ReadyToAuthenticate,
+        SuccessPINLogin = ReadyToAuthenticate,
+        SuccessUsernamePasswordLogin = ReadyToAuthenticate,
+        NotActivated = ClientNotActivated,
+        SessionError_InvalidClientID = ClientNotKnown
     }
 }

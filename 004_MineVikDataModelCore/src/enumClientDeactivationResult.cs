@@ -15,6 +15,10 @@ namespace MineVik.DataModel.Core
         [EnumMember(Value = "2")]
         DeactivationFailed,
         [EnumMember(Value = "3")]
-        DeactivationRequestMissing
+        DeactivationRequestMissing,
+        [EnumMember(Value = "4")]
+        ClientDeactivatedAndFlagsReset,
+        [EnumMember(Value = "5")]
+        ClientDeactivatedFlagsNotResetBecauseNotFunctional
     }
 }

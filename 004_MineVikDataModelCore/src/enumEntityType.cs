@@ -35,7 +35,57 @@ namespace MineVik.DataModel.Core
         [EnumMember(Value = "10")]
         Employer,
         [EnumMember(Value = "11")]
-        EntityContact
+        EntityContact,
+        [EnumMember(Value = "12")]
+        Person = 12,
+        [EnumMember(Value = "13")]
+        Relation,
+        [EnumMember(Value = "14")]
+        Appointment,
+        [EnumMember(Value = "15")]
+        Facility,
+        [EnumMember(Value = "16")]
+        Other,
+        [EnumMember(Value = "17")]
+        General,
+        [EnumMember(Value = "18")]
+        Comp,
+        [EnumMember(Value = "19")]
+        Team,
+        [EnumMember(Value = "20")]
+        Quote,
+        [EnumMember(Value = "21")]
+        Subscriber,
+        [EnumMember(Value = "22")]
+        NonPatient_ER,
+        [EnumMember(Value = "23")]
+        DoctorContact,
+        [EnumMember(Value = "24")]
+        Branch,
+        [EnumMember(Value = "25")]
+        Document,
+        [EnumMember(Value = "26")]
+        Insurance,
+        [EnumMember(Value = "27")]
+        NonUser,
+        [EnumMember(Value = "28")]
+        Personel,
+
+        // Other names the callers use for the members above.
+        PATIENT = Patient,
+        etPatient = Patient,
+        Client = BillingParty,
+        Billing = BillingParty,
+        BILLING_UNIT = BillingParty,
+        etBillingParty = BillingParty,
+        DOCTOR = Doctor,
+        Doctors = Doctor,
+        etDoctor = Doctor,
+        EMPLOYEE = Employee,
+        etEmployee = Employee,
+        PersonalAddressBook = AddressBook,
+        Contact = EntityContact,
+        etPerson = Person
 
     }
 }

@@ -18,6 +18,10 @@ namespace MineVik.DataModel.Core
         [EnumMember(Value = "4")]
         Invalid,
         [EnumMember(Value = "5")]
-        UnknownClient
+        UnknownClient,
+
+        // Names the data layer uses for the members above.
+        SessionUnknown = Unknown,
+        Active = Ok
     }
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using MineVik.DataModel.Core;
-using MineVik.DataModel.Core.Constants;
 using MineVik.DataModel.Core.Doctors;
 using MineVik.DataModel.Core.Entities;
 using MineVik.DataModel.Entities;

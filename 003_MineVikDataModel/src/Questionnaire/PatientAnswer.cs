@@ -155,7 +155,7 @@ namespace	MineVik.DataModel.Questionnaire
                         // Each custom answer is serialised on its own to an XML string and
                         // concatenated. With many entries the repeated string concatenation grows
                         // quadratically.
-                        xtables += patientAnswer.SerializeObjectToXmlString(true);
+                        xtables += SerializationHelpers.SerializeObjectToXmlString(patientAnswer, true);
                     }
                 }
 

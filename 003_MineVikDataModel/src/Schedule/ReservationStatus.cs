@@ -1,7 +1,5 @@
 using System;
-using MineVik.DataModel.Clinical;
 using MineVik.DataModel.Core;
-using MineVik.Utility.Resources;
 
 namespace MineVik.DataModel.Schedule
 {

@@ -7,6 +7,10 @@ namespace MineVik.DataModel.Core.CareCalls
     {
         Open = 0,
         Closed = 1,
-        All = 2
+        All = 2,
+        // Names the app uses for the members above.
+        Active = Open,
+        Inactive = Closed,
+        Both = All
     }
 }

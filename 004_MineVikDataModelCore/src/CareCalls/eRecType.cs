@@ -5,6 +5,7 @@ namespace MineVik.DataModel.Core.CareCalls
     /// </summary>
     public enum eRecType
     {
-        Patient = 1
+        Patient = 1,
+        Regular = Patient
     }
 }

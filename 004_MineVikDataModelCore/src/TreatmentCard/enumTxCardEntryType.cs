@@ -9,6 +9,13 @@ namespace MineVik.DataModel.Core.TreatmentCard
         Visit,
         NextVisit,
         Emergency,
-        Comment
+        Comment,
+        // Names the data layer gives the server's entry codes V, N, E and C, and to any other.
+        Section = Visit,
+        Note = NextVisit,
+        Entry = Emergency,
+        ChartItem = Comment,
+        Unkown = None,
+        btCommentOnly = Comment
     }
 }
