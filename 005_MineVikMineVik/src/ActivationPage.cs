@@ -46,7 +46,7 @@ namespace MineVik.MineVik
             {
                 // The error moves focus back to the entry so the user can correct the code.
                 activation_entry.Focus();
-                TextToast toast = new MineVik.MineVik.TextToast(MineVik.MineVik.Resources.Strings.invalid_activation_code_error);
+                TextToast toast = new global::MineVik.MineVik.TextToast(global::MineVik.MineVik.Resources.Strings.invalid_activation_code_error);
                 // The toast is centred horizontally and placed a quarter of the way down, plus 40
                 // on iOS, 20 on Android and 0 elsewhere. With a page height of 800 and a toast
                 // height of 40 on iOS, the top is 230.
@@ -61,7 +61,7 @@ namespace MineVik.MineVik
         {
             var label_1 = new Label
             {
-                Text = MineVik.MineVik.Resources.Strings.a_header_device_name,
+                Text = global::MineVik.MineVik.Resources.Strings.a_header_device_name,
                 FontSize = 18,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,
@@ -85,7 +85,7 @@ namespace MineVik.MineVik
 
             var label_3 = new Label
             {
-                Text = MineVik.MineVik.Resources.Strings.a_header_server,
+                Text = global::MineVik.MineVik.Resources.Strings.a_header_server,
                 FontSize = 18,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,
@@ -104,13 +104,13 @@ namespace MineVik.MineVik
 
             server_btn = new DropDownButton
             {
-                Text = MineVik.MineVik.Resources.Strings.btn_test,
+                Text = global::MineVik.MineVik.Resources.Strings.btn_test,
                 HeightRequest = 30,
                 FontSize = 16,
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.White,
                 BorderRadius = 5,
-                BackgroundColor = Color.FromHex(MineVik.MineVik.Resources.Colors.primary),
+                BackgroundColor = Color.FromHex(global::MineVik.MineVik.Resources.Colors.primary),
                 IsVisible = !disable_dropdown,
             };
             // The button text follows ServerSelection, but the default-key branch overwrites Text
@@ -126,7 +126,7 @@ namespace MineVik.MineVik
 
             var label_4 = new Label
             {
-                Text = MineVik.MineVik.Resources.Strings.a_header_activation_key,
+                Text = global::MineVik.MineVik.Resources.Strings.a_header_activation_key,
                 FontSize = 18,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,
@@ -192,13 +192,13 @@ namespace MineVik.MineVik
 
             var activate_btn = new ExtendedButton
             {
-                Text = MineVik.MineVik.Resources.Strings.btn_activate,
+                Text = global::MineVik.MineVik.Resources.Strings.btn_activate,
                 HeightRequest = 30,
                 WidthRequest = 90,
                 CornerRadius = 5,
                 TextColor = Color.White,
                 FontAttributes = FontAttributes.Bold,
-                BackgroundColor = Color.FromHex( MineVik.MineVik.Resources.Colors.primary),
+                BackgroundColor = Color.FromHex( global::MineVik.MineVik.Resources.Colors.primary),
             };
 
             activate_btn.Clicked += (sender, e) => 
@@ -208,13 +208,13 @@ namespace MineVik.MineVik
 
             cancel_btn = new ExtendedButton
             {
-                Text = MineVik.MineVik.Resources.Strings.btn_cancel,
+                Text = global::MineVik.MineVik.Resources.Strings.btn_cancel,
                 HeightRequest = 30,
                 WidthRequest = 90,
                 CornerRadius = 5,
                 TextColor = Color.White,
                 FontAttributes = FontAttributes.Bold,
-                BackgroundColor = Color.FromHex( MineVik.MineVik.Resources.Colors.primary),
+                BackgroundColor = Color.FromHex( global::MineVik.MineVik.Resources.Colors.primary),
             };
 
             cancel_btn.Clicked += (sender, e) => 
@@ -262,12 +262,12 @@ namespace MineVik.MineVik
                 // reached the entry through the two-way binding first.
                 if (string.IsNullOrEmpty(activation_entry.Text))
                 {
-                    MineVik.MineVik.TextToast toast = new MineVik.MineVik.TextToast(MineVik.MineVik.Resources.Strings.tm_activate_code_req);
+                    global::MineVik.MineVik.TextToast toast = new global::MineVik.MineVik.TextToast(global::MineVik.MineVik.Resources.Strings.tm_activate_code_req);
                     ToastLayout.ShowToast(toast, Constraint.RelativeToParent(p => { return (this.Width - toast.Width) / 2; }), Constraint.Constant((this.Height - toast.Height) / 4 + Device.OnPlatform(40, 20, 0 )));
                 }
                 else if(activation_entry.Text.Length<8 || activation_entry.Text.Length > 9)
                 {
-                    MineVik.MineVik.TextToast toast = new MineVik.MineVik.TextToast(MineVik.MineVik.Resources.Strings.tm_activate_code_eight_min);
+                    global::MineVik.MineVik.TextToast toast = new global::MineVik.MineVik.TextToast(global::MineVik.MineVik.Resources.Strings.tm_activate_code_eight_min);
                     ToastLayout.ShowToast(toast, Constraint.RelativeToParent(p => { return (this.Width - toast.Width) / 2; }), Constraint.Constant((this.Height - toast.Height) / 4 + Device.OnPlatform(40, 20, 0 )));
                 }
                 else
@@ -294,7 +294,7 @@ namespace MineVik.MineVik
                 // "Add" marks the entry that creates a new server, and
                 // default_value_activation_key marks a server not yet activated. Any other key is
                 // treated as a usable server and restarts at the start page.
-                if (ent.ActivationKey != "Add" && ent.ActivationKey != MineVik.MineVik.Resources.Strings.default_value_activation_key)
+                if (ent.ActivationKey != "Add" && ent.ActivationKey != global::MineVik.MineVik.Resources.Strings.default_value_activation_key)
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
@@ -327,7 +327,7 @@ namespace MineVik.MineVik
                     };
                     await Navigation.PushModalAsync(serv_page);
                 }
-                else if (ent.ActivationKey == MineVik.MineVik.Resources.Strings.default_value_activation_key)
+                else if (ent.ActivationKey == global::MineVik.MineVik.Resources.Strings.default_value_activation_key)
                 {
                     server_btn.Text = ent.Name;
                 }

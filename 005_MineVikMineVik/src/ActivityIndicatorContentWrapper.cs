@@ -2,12 +2,11 @@ namespace MineVik.MineVik
 {
     #region Usings
 
-    using MineVik.MobileShared.Utils;
-    using MineVik.MobileShared.Views;
+    using global::MineVik.MobileShared.Utils;
+    using global::MineVik.MobileShared.Views;
 
     using Xamarin.Forms;
 
-    using Size = MineVik.MobileShared.Utils.Size;
 
     #endregion
 

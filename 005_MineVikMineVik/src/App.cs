@@ -26,7 +26,7 @@ namespace MineVik.MineVik
 	    private static double phone_pixel_width = 0;
 	    private static double phone_pixel_height = 0;
 
-		private static MineVik.MobileShared.Interfaces.DeviceOrientations orientation;
+		private static global::MineVik.MobileShared.Interfaces.DeviceOrientations orientation;
 
 		public static bool Sleeping;
 		public static App Current;
@@ -507,7 +507,7 @@ namespace MineVik.MineVik
 				}
 				else
 				{
-					var qr_scan_error = new TextToast(MineVik.MineVik.Resources.Strings.qr_scan_invalid);
+					var qr_scan_error = new TextToast(global::MineVik.MineVik.Resources.Strings.qr_scan_invalid);
 					ToastLayout.ShowToast(qr_scan_error, 2000, ToastWrapper.Position.Mid);
 				}
 			}
@@ -517,19 +517,19 @@ namespace MineVik.MineVik
 			}
 		}
 
-		private void SendBadgeScanDataCallback(MineVik.Data.Core.Ocean.IOceanAsyncResult<bool> result)
+		private void SendBadgeScanDataCallback(global::MineVik.Data.Core.Ocean.IOceanAsyncResult<bool> result)
 		{
 			try
 			{
 				// A null result or a false result both count as a failed scan.
 				if (result != null && result.Result)
 				{
-					var qr_scan_success = new TextToast(MineVik.MineVik.Resources.Strings.scan_badge_success);
+					var qr_scan_success = new TextToast(global::MineVik.MineVik.Resources.Strings.scan_badge_success);
 					ToastLayout.ShowToast(qr_scan_success, 2000, ToastWrapper.Position.Mid);
 				}
 				else
 				{
-					var qr_scan_error = new TextToast(MineVik.MineVik.Resources.Strings.qr_scan_invalid);
+					var qr_scan_error = new TextToast(global::MineVik.MineVik.Resources.Strings.qr_scan_invalid);
 					ToastLayout.ShowToast(qr_scan_error, 2000, ToastWrapper.Position.Mid);
 				}
 			}
@@ -576,7 +576,7 @@ namespace MineVik.MineVik
             {
                 if (Device.RuntimePlatform == Device.iOS)
                 {
-                    DisplayPermissionDeniedPopup(MineVik.MineVik.Resources.Strings.not_authorized, MineVik.MineVik.Resources.Strings.enable_permissions);
+                    DisplayPermissionDeniedPopup(global::MineVik.MineVik.Resources.Strings.not_authorized, global::MineVik.MineVik.Resources.Strings.enable_permissions);
                 }
                 else if (Device.RuntimePlatform == Device.Android)
                 {
@@ -586,7 +586,7 @@ namespace MineVik.MineVik
                     // the user chose not to be asked again. Only the settings popup can help then.
                     if (!do_not_ask_again && did_ask)
                     {
-                        DisplayPermissionDeniedPopup(MineVik.MineVik.Resources.Strings.not_authorized, MineVik.MineVik.Resources.Strings.enable_permissions);
+                        DisplayPermissionDeniedPopup(global::MineVik.MineVik.Resources.Strings.not_authorized, global::MineVik.MineVik.Resources.Strings.enable_permissions);
                         return false;
                     }
                     else
@@ -604,7 +604,7 @@ namespace MineVik.MineVik
                 var page = GetCurrentDisplayedPage();
                 if (page != null)
                 {
-                    bool request_camera_permission = await page.PrePromptPermission(MineVik.MineVik.Resources.Strings.camera_preprompt_title_ios, MineVik.MineVik.Resources.Strings.camera_preprompt_message_ios, MineVik.MineVik.Resources.Strings.preprompt_give, MineVik.MineVik.Resources.Strings.preprompt_deny);
+                    bool request_camera_permission = await page.PrePromptPermission(global::MineVik.MineVik.Resources.Strings.camera_preprompt_title_ios, global::MineVik.MineVik.Resources.Strings.camera_preprompt_message_ios, global::MineVik.MineVik.Resources.Strings.preprompt_give, global::MineVik.MineVik.Resources.Strings.preprompt_deny);
                     if (request_camera_permission)
                     {
                         var results = await Plugin.Permissions.CrossPermissions.Current.RequestPermissionsAsync(Plugin.Permissions.Abstractions.Permission.Camera);
@@ -629,7 +629,7 @@ namespace MineVik.MineVik
             {
                 if (Device.RuntimePlatform == Device.iOS)
                 {
-                    DisplayPermissionDeniedPopup(MineVik.MineVik.Resources.Strings.not_authorized, MineVik.MineVik.Resources.Strings.enable_permissions);
+                    DisplayPermissionDeniedPopup(global::MineVik.MineVik.Resources.Strings.not_authorized, global::MineVik.MineVik.Resources.Strings.enable_permissions);
                 }
                 else if (Device.RuntimePlatform == Device.Android)
                 {
@@ -668,7 +668,7 @@ namespace MineVik.MineVik
                     {
                         // Any remaining mix of flags ends in the settings popup. The method then
                         // returns false, because the statuses are left unchanged.
-                        DisplayPermissionDeniedPopup(MineVik.MineVik.Resources.Strings.not_authorized, MineVik.MineVik.Resources.Strings.enable_permissions);
+                        DisplayPermissionDeniedPopup(global::MineVik.MineVik.Resources.Strings.not_authorized, global::MineVik.MineVik.Resources.Strings.enable_permissions);
                     }
                 }
             }
@@ -677,7 +677,7 @@ namespace MineVik.MineVik
                 var page = GetCurrentDisplayedPage();
                 if (page != null)
                 {
-                    bool request_camera_permission = await page.PrePromptPermission(MineVik.MineVik.Resources.Strings.camera_preprompt_title_ios, MineVik.MineVik.Resources.Strings.camera_preprompt_message_ios, MineVik.MineVik.Resources.Strings.preprompt_give, MineVik.MineVik.Resources.Strings.preprompt_deny);
+                    bool request_camera_permission = await page.PrePromptPermission(global::MineVik.MineVik.Resources.Strings.camera_preprompt_title_ios, global::MineVik.MineVik.Resources.Strings.camera_preprompt_message_ios, global::MineVik.MineVik.Resources.Strings.preprompt_give, global::MineVik.MineVik.Resources.Strings.preprompt_deny);
                     if (request_camera_permission)
                     {
                         var results = await Plugin.Permissions.CrossPermissions.Current.RequestPermissionsAsync(Plugin.Permissions.Abstractions.Permission.Camera);
@@ -695,7 +695,7 @@ namespace MineVik.MineVik
                 var page = GetCurrentDisplayedPage();
                 if (page != null)
                 {
-                    bool request_storage_permission = await page.PrePromptPermission(MineVik.MineVik.Resources.Strings.camera_preprompt_title_ios, MineVik.MineVik.Resources.Strings.camera_preprompt_message_ios, MineVik.MineVik.Resources.Strings.preprompt_give, MineVik.MineVik.Resources.Strings.preprompt_deny);
+                    bool request_storage_permission = await page.PrePromptPermission(global::MineVik.MineVik.Resources.Strings.camera_preprompt_title_ios, global::MineVik.MineVik.Resources.Strings.camera_preprompt_message_ios, global::MineVik.MineVik.Resources.Strings.preprompt_give, global::MineVik.MineVik.Resources.Strings.preprompt_deny);
                     if (request_storage_permission)
                     {
                         var results = await Plugin.Permissions.CrossPermissions.Current.RequestPermissionsAsync(Plugin.Permissions.Abstractions.Permission.Storage);
@@ -713,7 +713,7 @@ namespace MineVik.MineVik
                 var page = GetCurrentDisplayedPage();
                 if (page != null)
                 {
-                    bool request_camera_storage_permission = await page.PrePromptPermission(MineVik.MineVik.Resources.Strings.camera_preprompt_title_ios, MineVik.MineVik.Resources.Strings.camera_preprompt_message_ios, MineVik.MineVik.Resources.Strings.preprompt_give, MineVik.MineVik.Resources.Strings.preprompt_deny);
+                    bool request_camera_storage_permission = await page.PrePromptPermission(global::MineVik.MineVik.Resources.Strings.camera_preprompt_title_ios, global::MineVik.MineVik.Resources.Strings.camera_preprompt_message_ios, global::MineVik.MineVik.Resources.Strings.preprompt_give, global::MineVik.MineVik.Resources.Strings.preprompt_deny);
                     if (request_camera_storage_permission)
                     {
                         var results = await Plugin.Permissions.CrossPermissions.Current.RequestPermissionsAsync(Plugin.Permissions.Abstractions.Permission.Camera, Plugin.Permissions.Abstractions.Permission.Storage);
@@ -743,8 +743,8 @@ namespace MineVik.MineVik
                     {
                         Title = title,
                         Message = message,
-                        ConfirmBtnText = MineVik.MineVik.Resources.Strings.ok,
-                        DenyBtnText = MineVik.MineVik.Resources.Strings.title_settings
+                        ConfirmBtnText = global::MineVik.MineVik.Resources.Strings.ok,
+                        DenyBtnText = global::MineVik.MineVik.Resources.Strings.title_settings
                     };
 
                     confirm.Confirmed += (object s, ContentEventArgs args) =>

@@ -1,20 +1,14 @@
 using System;
 using Xamarin.Forms;
 using MineVik.MineVik.Resources;
-using Acr.XamForms.SignaturePad;
 using MineVik.MobileShared.Views;
 using MineVik.MineVik.ViewModels;
 using MineVik.MobileShared;
 using Newtonsoft.Json;
-using MineVik.MineVik.Model;
 using Xamarin.Forms.Xaml;
 using MineVik.Utility;
 using MineVik.DataModel.Core;
-using ImageCircle.Forms.Plugin.Abstractions;
-using MineVik.MobileShared.AppointmentCalendarService;
-using MineVik.MobileShared.PatientService;
 using MineVik.DataModel;
-using MineVik.MobileShared.Data.HttpServices;
 
 namespace MineVik.MineVik
 {
@@ -142,7 +136,7 @@ namespace MineVik.MineVik
             {
                 ColumnSpacing = 5,
                 RowSpacing = 0,
-                BackgroundColor = Color.FromHex(Resources.Colors.primary),
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
 
                 RowDefinitions =
                 {

@@ -6,6 +6,7 @@ using MineVik.MobileShared.Popups;
 using MineVik.MobileShared.Views;
 using System.Linq;
 using CarouselView.FormsPlugin.Abstractions;
+using Tab = MineVik.MobileShared.Views.Tab;
 
 namespace MineVik.MineVik
 {

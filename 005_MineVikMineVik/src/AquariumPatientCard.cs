@@ -7,6 +7,7 @@ using MineVik.DataModel.Core;
 using MineVik.MineVik.Resources;
 using MineVik.MineVik.ViewModels;
 using Xamarin.Forms;
+using ImageButton = MineVik.MobileShared.Views.ImageButton;
 
 namespace MineVik.MineVik
 {

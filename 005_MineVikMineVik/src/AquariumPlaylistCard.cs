@@ -6,6 +6,7 @@ using MineVik.MobileShared;
 using MineVik.MobileShared.Popups;
 using MineVik.MobileShared.Views;
 using Xamarin.Forms;
+using ImageButton = MineVik.MobileShared.Views.ImageButton;
 
 namespace MineVik.MineVik
 {
@@ -101,7 +102,7 @@ namespace MineVik.MineVik
                     ConfirmPopup share_popup = new ConfirmPopup(){ Title = Strings.pu_title_share_playlist };
                     // Confirm means "share all" in both variants of the pop-up: when a queued
                     // playlist exists the confirm button reads "all", otherwise it reads "yes".
-                    share_popup.Confirmed += (object sender2, Mobile.MobileShared.ContentEventArgs e2) => {
+                    share_popup.Confirmed += (object sender2, global::MineVik.MobileShared.ContentEventArgs e2) => {
                         view_model.SharePlaylist(true);
                         pop_layout.DismissLayout();
                     };
@@ -113,7 +114,7 @@ namespace MineVik.MineVik
                         share_popup.ConfirmBtnText = Strings.pu_option_all;
                         share_popup.DenyBtnText = Strings.pu_option_selected;
 
-                        share_popup.Cancelled += (object sender2, Mobile.MobileShared.ContentEventArgs e2) => {
+                        share_popup.Cancelled += (object sender2, global::MineVik.MobileShared.ContentEventArgs e2) => {
                             view_model.SharePlaylist(false);
                             pop_layout.DismissLayout();
                         };   
@@ -123,7 +124,7 @@ namespace MineVik.MineVik
                         share_popup.ConfirmBtnText = Strings.yes;
                         share_popup.DenyBtnText = Strings.no;
 
-                        share_popup.Cancelled += (object sender2, Mobile.MobileShared.ContentEventArgs e2) => {
+                        share_popup.Cancelled += (object sender2, global::MineVik.MobileShared.ContentEventArgs e2) => {
                             pop_layout.DismissLayout();
                         };
                     }
@@ -186,7 +187,7 @@ namespace MineVik.MineVik
             ChoosePlaylistPopup playlist_popup = new ChoosePlaylistPopup ();
             playlist_popup.BindingContext = view_model;
             playlist_popup.ItemSelected += (s, args) => {
-                var selection = ((Mobile.MobileShared.RadioButtonItem)args.Content).Source;
+                var selection = ((global::MineVik.MobileShared.RadioButtonItem)args.Content).Source;
                 this.view_model.PlaylistOptionSelectedCommand.Execute (selection);
                 pop_layout.DismissLayout ();
             };

@@ -20,11 +20,11 @@ namespace MineVik.MineVik
 
         public AquariumSettingsPage (AquariumViewModel vm)
         {
-            Title = MineVik.MineVik.Resources.Strings.title_settings;
+            Title = global::MineVik.MineVik.Resources.Strings.title_settings;
             _vm = vm;
             BindingContext = _vm;
             _libraries = new List<AquariumSettingsRadioButtonCell> ();
-            SetNavBarColor (Color.FromHex (MineVik.MineVik.Resources.Colors.aquarium_primary));
+            SetNavBarColor (Color.FromHex (global::MineVik.MineVik.Resources.Colors.aquarium_primary));
             SetupLayout ();
         }
 
@@ -33,7 +33,7 @@ namespace MineVik.MineVik
             base.OnAppearing ();
             // The status bar colour is set on App.Current, so it is applied again every time this
             // page appears rather than once in the constructor.
-            App.Current.SetStatusbarColor (Color.FromHex (MineVik.MineVik.Resources.Colors.aquarium_primary_dark));
+            App.Current.SetStatusbarColor (Color.FromHex (global::MineVik.MineVik.Resources.Colors.aquarium_primary_dark));
             HamburgerMenu.mdp.IsGestureEnabled = true;
         }
 
@@ -46,27 +46,27 @@ namespace MineVik.MineVik
             TableRoot root = new TableRoot ();
             settings_table.Root = root;
 
-            TableSection library_section = new TableSection (MineVik.MineVik.Resources.Strings.ts_library);
+            TableSection library_section = new TableSection (global::MineVik.MineVik.Resources.Strings.ts_library);
             root.Add (library_section);
             // The library section is added first so it sits above General. PopulateLibrary also
             // fills _libraries and marks the current choice.
             PopulateLibrary (library_section);
 
-            TableSection general_section = new TableSection (MineVik.MineVik.Resources.Strings.ts_general);
+            TableSection general_section = new TableSection (global::MineVik.MineVik.Resources.Strings.ts_general);
             root.Add (general_section);
 
             DetailSettingsContentViewTableCell watermark_cell = new DetailSettingsContentViewTableCell {
-                Title = MineVik.MineVik.Resources.Strings.watermark_position_title,
-                Description = MineVik.MineVik.Resources.Strings.watermark_position_desc,
+                Title = global::MineVik.MineVik.Resources.Strings.watermark_position_title,
+                Description = global::MineVik.MineVik.Resources.Strings.watermark_position_desc,
                 ContentView = GetWatermarkPositionIcon ()
             };
             watermark_cell.Tapped += (object sender, EventArgs e) => {
                 var popup = new ScreenPositionChooserPopup (Program.WatermarkPosition);
-                popup.Title = MineVik.MineVik.Resources.Strings.watermark_popup_title;
+                popup.Title = global::MineVik.MineVik.Resources.Strings.watermark_popup_title;
                 popup.SelectedPosition += (s, args) => {
                     // Save before rebuilding the icon: GetWatermarkPositionIcon reads
                     // Program.WatermarkPosition, so the next line shows the new choice.
-                    Program.WatermarkPosition = (MineVik.DataModel.ScreenPosition)args.Content;
+                    Program.WatermarkPosition = (global::MineVik.DataModel.ScreenPosition)args.Content;
                     watermark_cell.ContentView = GetWatermarkPositionIcon ();
                     PopupLayout.DismissLayout ();
                 };
@@ -74,13 +74,13 @@ namespace MineVik.MineVik
             };
 
             SettingsCell refresh_cell = new SettingsCell {
-                Title = MineVik.MineVik.Resources.Strings.btn_refresh,
-                Description = MineVik.MineVik.Resources.Strings.desc_refresh
+                Title = global::MineVik.MineVik.Resources.Strings.btn_refresh,
+                Description = global::MineVik.MineVik.Resources.Strings.desc_refresh
             };
             refresh_cell.Tapped += (object sender, EventArgs e) => {
                 ConfirmPopup p = new ConfirmPopup {
-                    Title = MineVik.MineVik.Resources.Strings.confirm,
-                    Message = MineVik.MineVik.Resources.Strings.confirm_aquarium_clear_cache
+                    Title = global::MineVik.MineVik.Resources.Strings.confirm,
+                    Message = global::MineVik.MineVik.Resources.Strings.confirm_aquarium_clear_cache
                 };
                 // Confirm clears the cache, closes the popup, then leaves the page. Cancel only
                 // closes the popup.
@@ -121,7 +121,7 @@ namespace MineVik.MineVik
             // LibrarySelected receives.
             AquariumSettingsRadioButtonCell everything = new AquariumSettingsRadioButtonCell {
                 ID = "EVERYTHING",
-                Title = MineVik.MineVik.Resources.Strings.lt_everything
+                Title = global::MineVik.MineVik.Resources.Strings.lt_everything
             };
             everything.Tapped += LibraryTapped;
             library_section.Add (everything);
@@ -129,7 +129,7 @@ namespace MineVik.MineVik
 
             AquariumSettingsRadioButtonCell movies = new AquariumSettingsRadioButtonCell {
                 ID = "MOVIES",
-                Title = MineVik.MineVik.Resources.Strings.lt_movies
+                Title = global::MineVik.MineVik.Resources.Strings.lt_movies
             };
             movies.Tapped += LibraryTapped;
             library_section.Add (movies);
@@ -137,7 +137,7 @@ namespace MineVik.MineVik
 
             AquariumSettingsRadioButtonCell stills = new AquariumSettingsRadioButtonCell {
                 ID = "STILLS",
-                Title = MineVik.MineVik.Resources.Strings.lt_stills
+                Title = global::MineVik.MineVik.Resources.Strings.lt_stills
             };
             stills.Tapped += LibraryTapped;
             library_section.Add (stills);
@@ -145,7 +145,7 @@ namespace MineVik.MineVik
 
             AquariumSettingsRadioButtonCell manufacturer = new AquariumSettingsRadioButtonCell {
                 ID = "MANUFACTURER",
-                Title = MineVik.MineVik.Resources.Strings.lt_manufacturer
+                Title = global::MineVik.MineVik.Resources.Strings.lt_manufacturer
             };
             manufacturer.Tapped += LibraryTapped;
             library_section.Add (manufacturer);
@@ -153,7 +153,7 @@ namespace MineVik.MineVik
 
             AquariumSettingsRadioButtonCell user = new AquariumSettingsRadioButtonCell {
                 ID = "USER",
-                Title = MineVik.MineVik.Resources.Strings.lt_user
+                Title = global::MineVik.MineVik.Resources.Strings.lt_user
             };
             user.Tapped += LibraryTapped;
             library_section.Add (user);
@@ -162,7 +162,7 @@ namespace MineVik.MineVik
             if (Program.FeatureSupported (enumAppFeature.Aquarium3)) {
                 AquariumSettingsRadioButtonCell recently_added = new AquariumSettingsRadioButtonCell {
                     ID = "RECENTLYADDED",
-                    Title = MineVik.MineVik.Resources.Strings.lt_recently_added
+                    Title = global::MineVik.MineVik.Resources.Strings.lt_recently_added
                 };
                 recently_added.Tapped += LibraryTapped;
                 library_section.Add (recently_added);
@@ -170,7 +170,7 @@ namespace MineVik.MineVik
 
                 AquariumSettingsRadioButtonCell hidden = new AquariumSettingsRadioButtonCell {
                     ID = "HIDDEN",
-                    Title = MineVik.MineVik.Resources.Strings.lt_hidden
+                    Title = global::MineVik.MineVik.Resources.Strings.lt_hidden
                 };
                 hidden.Tapped += LibraryTapped;
                 library_section.Add (hidden);
@@ -179,7 +179,7 @@ namespace MineVik.MineVik
 
             AquariumSettingsRadioButtonCell recently_played = new AquariumSettingsRadioButtonCell {
                 ID = "RECENTLYPLAYED",
-                Title = MineVik.MineVik.Resources.Strings.lt_recently_played
+                Title = global::MineVik.MineVik.Resources.Strings.lt_recently_played
             };
             recently_played.Tapped += LibraryTapped;
             library_section.Add (recently_played);
@@ -249,29 +249,29 @@ namespace MineVik.MineVik
             DataModel.ScreenPosition position = Program.WatermarkPosition;
             // Resource names are the loader type's namespace plus the file name, resolved against
             // SvgAssemblyType.
-            string watermark_position_icon = typeof (MineVik.MineVik.Resources.SVG.ResourceLoader).Namespace + ".fill_color.svg";
+            string watermark_position_icon = typeof (global::MineVik.MineVik.Resources.SVG.ResourceLoader).Namespace + ".fill_color.svg";
             switch (position) {
-            case MineVik.DataModel.ScreenPosition.OFF:
-                watermark_position_icon = typeof (MineVik.MineVik.Resources.SVG.ResourceLoader).Namespace + ".fill_color.svg";
+            case global::MineVik.DataModel.ScreenPosition.OFF:
+                watermark_position_icon = typeof (global::MineVik.MineVik.Resources.SVG.ResourceLoader).Namespace + ".fill_color.svg";
                 break;
-            case MineVik.DataModel.ScreenPosition.CENTER:
-                watermark_position_icon = typeof (MineVik.MineVik.Resources.SVG.ResourceLoader).Namespace + ".grid.svg";
+            case global::MineVik.DataModel.ScreenPosition.CENTER:
+                watermark_position_icon = typeof (global::MineVik.MineVik.Resources.SVG.ResourceLoader).Namespace + ".grid.svg";
                 break;
-            case MineVik.DataModel.ScreenPosition.TOP_LEFT:
-            case MineVik.DataModel.ScreenPosition.TOP_CENTER:
-            case MineVik.DataModel.ScreenPosition.TOP_RIGHT:
-            case MineVik.DataModel.ScreenPosition.CENTER_RIGHT:
-            case MineVik.DataModel.ScreenPosition.BOTTOM_RIGHT:
-            case MineVik.DataModel.ScreenPosition.BOTTOM_CENTER:
-            case MineVik.DataModel.ScreenPosition.BOTTOM_LEFT:
+            case global::MineVik.DataModel.ScreenPosition.TOP_LEFT:
+            case global::MineVik.DataModel.ScreenPosition.TOP_CENTER:
+            case global::MineVik.DataModel.ScreenPosition.TOP_RIGHT:
+            case global::MineVik.DataModel.ScreenPosition.CENTER_RIGHT:
+            case global::MineVik.DataModel.ScreenPosition.BOTTOM_RIGHT:
+            case global::MineVik.DataModel.ScreenPosition.BOTTOM_CENTER:
+            case global::MineVik.DataModel.ScreenPosition.BOTTOM_LEFT:
                 break;
             default:
-                watermark_position_icon = typeof (MineVik.MineVik.Resources.SVG.ResourceLoader).Namespace + ".grid.svg";
+                watermark_position_icon = typeof (global::MineVik.MineVik.Resources.SVG.ResourceLoader).Namespace + ".grid.svg";
                 break;
             }
 
             NControl.Controls.SvgImage watermark_position_image = new NControl.Controls.SvgImage () {
-                SvgAssemblyType = typeof (MineVik.MineVik.Resources.SVG.ResourceLoader),
+                SvgAssemblyType = typeof (global::MineVik.MineVik.Resources.SVG.ResourceLoader),
                 SvgResource = watermark_position_icon,
                 HeightRequest = 30, WidthRequest = 30,
                 HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Threading;
-using FormsPlugin.Abstractions;
 using MineVik.Data;
 using MineVik.Utility;
 
@@ -331,7 +330,7 @@ namespace MineVik.MineVik
 		{
 			base.OnAppearing();
 
-			App.Current.SetStatusbarColor(Color.FromHex(MineVik.MineVik.Resources.Colors.primary_dark));
+			App.Current.SetStatusbarColor(Color.FromHex(global::MineVik.MineVik.Resources.Colors.primary_dark));
 
 			// App-wide navigation follows this page only when no modal is open, so modal pages do
 			// not take over the root navigation.
@@ -356,7 +355,7 @@ namespace MineVik.MineVik
 		protected void SetupToast()
 		{
 			// Precondition: BindingContext must already be a BaseViewModel, or this cast throws.
-			var vm = (MineVik.MineVik.ViewModels.BaseViewModel)this.BindingContext;
+			var vm = (global::MineVik.MineVik.ViewModels.BaseViewModel)this.BindingContext;
 			vm.ToastMessage += (object sender, MobileShared.ContentEventArgs e) => 
 			{
 				var text = (string)e.Content;
@@ -381,7 +380,7 @@ namespace MineVik.MineVik
 				{
 					// Home pages add no crumb except when home is the current page. In that case
 					// they get a plain label with no tap and no BreadCrumbs entry.
-					if (p.Title != MineVik.MineVik.Resources.Strings.title_home)
+					if (p.Title != global::MineVik.MineVik.Resources.Strings.title_home)
 					{
 						var crumb = new Label { Text = p.Title, TextColor = Color.White, FontSize = 16, Opacity = p.Equals(last) ? 1 : .5, FontAttributes = FontAttributes.Bold, LineBreakMode = LineBreakMode.NoWrap };
 
@@ -412,7 +411,7 @@ namespace MineVik.MineVik
 						BreadCrumbs.Add(new BreadCrumb() { Crumb = crumb, Index = index++ });
 					}
 
-					else if (p.Title == MineVik.MineVik.Resources.Strings.title_home && p.Equals(last))
+					else if (p.Title == global::MineVik.MineVik.Resources.Strings.title_home && p.Equals(last))
 					{
 						var crumb = new Label { Text = p.Title, TextColor = Color.White, FontSize = 16, Opacity = p.Equals(last) ? 1 : .5, FontAttributes = FontAttributes.Bold, VerticalTextAlignment = TextAlignment.Center };
 						bread_layout.Children.Add(crumb);
@@ -447,7 +446,7 @@ namespace MineVik.MineVik
 		public View BuildNavbar()
 		{
 			// Root Layout
-			var root = new AbsoluteLayout { HeightRequest = 55, MinimumHeightRequest = 55, BackgroundColor = Color.FromHex(MineVik.MineVik.Resources.Colors.primary), HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.Fill };
+			var root = new AbsoluteLayout { HeightRequest = 55, MinimumHeightRequest = 55, BackgroundColor = Color.FromHex(global::MineVik.MineVik.Resources.Colors.primary), HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.Fill };
 
 			// Hamburger Menu Image 
 			var ham_image = new Image { Source = "hamburger_icon.png", WidthRequest = 20, HeightRequest = 20, Margin = new Thickness(0, 0, 0, 15), VerticalOptions = LayoutOptions.End };

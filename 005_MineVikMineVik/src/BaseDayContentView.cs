@@ -37,7 +37,7 @@ namespace MineVik.MineVik
             };
             // Bound to the same ShowList through a negation, so exactly one of the list and the
             // label is visible at a time.
-            noItemsView.SetBinding(IsVisibleProperty, "ShowList", converter: new MineVik.MobileShared.Converters.NegateBooleanConverter());
+            noItemsView.SetBinding(IsVisibleProperty, "ShowList", converter: new global::MineVik.MobileShared.Converters.NegateBooleanConverter());
             noItemsView.SetBinding(Label.TextProperty, "NoItemsText");
 
             var layout = new StackLayout

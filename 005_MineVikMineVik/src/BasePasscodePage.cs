@@ -71,7 +71,7 @@ namespace MineVik.MineVik
                 // CleanSensor shows no toast; every other failure shows its message. The toast is
                 // centred across the page and a quarter of the way down, plus 45 on iOS, 20 on
                 // Android, 0 elsewhere.
-                if (status.Status != MineVik.MobileShared.Interfaces.FingerprintStatus.CleanSensor) {
+                if (status.Status != global::MineVik.MobileShared.Interfaces.FingerprintStatus.CleanSensor) {
                     var msg = StatusToMessage (status.Status);
                     var toast = new TextToast (msg);
                     ToastLayout.ShowToast (toast, Constraint.RelativeToParent (p => (this.Width - toast.Width) / 2),
@@ -90,30 +90,30 @@ namespace MineVik.MineVik
         /// text.
         /// </summary>
         string StatusToMessage (MobileShared.Interfaces.FingerprintStatus status) {
-            if (status == MineVik.MobileShared.Interfaces.FingerprintStatus.Success) {
-                return MineVik.MineVik.Resources.Strings.fingerprint_status_success;
-            } else if (status == MineVik.MobileShared.Interfaces.FingerprintStatus.CleanSensor) {
-                return MineVik.MineVik.Resources.Strings.fingerprint_status_clean_sensor;
-            } else if (status == MineVik.MobileShared.Interfaces.FingerprintStatus.CouldntRead) {
-                return MineVik.MineVik.Resources.Strings.fingerprint_status_cant_read;
-            } else if (status == MineVik.MobileShared.Interfaces.FingerprintStatus.Partial) {
-                return MineVik.MineVik.Resources.Strings.fingerprint_status_partial;
-            } else if (status == MineVik.MobileShared.Interfaces.FingerprintStatus.TooFast) {
-                return MineVik.MineVik.Resources.Strings.fingerprint_status_too_fast;
-            } else if (status == MineVik.MobileShared.Interfaces.FingerprintStatus.TooSlow) {
-                return MineVik.MineVik.Resources.Strings.fingerprint_status_too_slow;
-            } else if (status == MineVik.MobileShared.Interfaces.FingerprintStatus.Failed) {
-                return MineVik.MineVik.Resources.Strings.fingerprint_status_cancelled;
-            } else if (status == MineVik.MobileShared.Interfaces.FingerprintStatus.HwUnavailable) {
-                return MineVik.MineVik.Resources.Strings.fingerprint_status_hw_unavailable;
-            } else if (status == MineVik.MobileShared.Interfaces.FingerprintStatus.LockedOut) {
-                return MineVik.MineVik.Resources.Strings.fingerprint_status_locked_out;
-            } else if (status == MineVik.MobileShared.Interfaces.FingerprintStatus.Timeout) {
-                return MineVik.MineVik.Resources.Strings.fingerprint_status_timeout;
-            } else if (status == MineVik.MobileShared.Interfaces.FingerprintStatus.UnableToProcess) {
-                return MineVik.MineVik.Resources.Strings.fingerprint_status_unable_to_process;
+            if (status == global::MineVik.MobileShared.Interfaces.FingerprintStatus.Success) {
+                return global::MineVik.MineVik.Resources.Strings.fingerprint_status_success;
+            } else if (status == global::MineVik.MobileShared.Interfaces.FingerprintStatus.CleanSensor) {
+                return global::MineVik.MineVik.Resources.Strings.fingerprint_status_clean_sensor;
+            } else if (status == global::MineVik.MobileShared.Interfaces.FingerprintStatus.CouldntRead) {
+                return global::MineVik.MineVik.Resources.Strings.fingerprint_status_cant_read;
+            } else if (status == global::MineVik.MobileShared.Interfaces.FingerprintStatus.Partial) {
+                return global::MineVik.MineVik.Resources.Strings.fingerprint_status_partial;
+            } else if (status == global::MineVik.MobileShared.Interfaces.FingerprintStatus.TooFast) {
+                return global::MineVik.MineVik.Resources.Strings.fingerprint_status_too_fast;
+            } else if (status == global::MineVik.MobileShared.Interfaces.FingerprintStatus.TooSlow) {
+                return global::MineVik.MineVik.Resources.Strings.fingerprint_status_too_slow;
+            } else if (status == global::MineVik.MobileShared.Interfaces.FingerprintStatus.Failed) {
+                return global::MineVik.MineVik.Resources.Strings.fingerprint_status_cancelled;
+            } else if (status == global::MineVik.MobileShared.Interfaces.FingerprintStatus.HwUnavailable) {
+                return global::MineVik.MineVik.Resources.Strings.fingerprint_status_hw_unavailable;
+            } else if (status == global::MineVik.MobileShared.Interfaces.FingerprintStatus.LockedOut) {
+                return global::MineVik.MineVik.Resources.Strings.fingerprint_status_locked_out;
+            } else if (status == global::MineVik.MobileShared.Interfaces.FingerprintStatus.Timeout) {
+                return global::MineVik.MineVik.Resources.Strings.fingerprint_status_timeout;
+            } else if (status == global::MineVik.MobileShared.Interfaces.FingerprintStatus.UnableToProcess) {
+                return global::MineVik.MineVik.Resources.Strings.fingerprint_status_unable_to_process;
             } else {
-                return MineVik.MineVik.Resources.Strings.fingerprint_status_cant_read;
+                return global::MineVik.MineVik.Resources.Strings.fingerprint_status_cant_read;
             }
         }
     }

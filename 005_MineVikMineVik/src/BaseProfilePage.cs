@@ -3,15 +3,11 @@ using System.Linq;
 using Xamarin.Forms;
 
 using MineVik.DataModel;
-using MineVik.DataModel.Carousel;
 using MineVik.DataModel.Core;
-using MineVik.DataModel.Messaging;
 using MineVik.DataModel.Settings;
-using MineVik.DataModel.Users;
 
 using MineVik.MobileShared;
 using MineVik.MobileShared.Views;
-using MineVik.MobileShared.Values;
 using MineVik.Utility;
 
 using MineVik.MineVik.Resources;

@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using MineVik.DataModel;
-using MineVik.RestCaller.DataObjects;
 using MineVik.MineVik.Models;
 using MineVik.MineVik.ViewModels;
 
@@ -13,7 +12,7 @@ namespace MineVik.MineVik
 
 		public BillingPartiesAndRelsPage (string entity_id)
 		{
-			Title = Resources.Strings.title_billpartandrels;
+			Title = MineVik.Resources.Strings.title_billpartandrels;
 			_vm = new BillingPartiesAndRelsViewModel (entity_id);
 			BindingContext = _vm;
 			SetupLayout();
@@ -48,7 +47,7 @@ namespace MineVik.MineVik
 							this.Navigation, 
 							_vm.BillingPartyEntityList,
 							index,
-							(MineVik.MobileShared.EntityType)selected.EntityType, 
+							(global::MineVik.MobileShared.EntityType)selected.EntityType, 
 							ChangedDefault);
 					} 
 					else if (selected.GroupType == (int)BillingPartyReferralViewModel.ReferralItemGroupType.RELATIONSHIP)
@@ -58,7 +57,7 @@ namespace MineVik.MineVik
 							this.Navigation, 
 							_vm.RelationshipEntityList, 
 							index, 
-							(MineVik.MobileShared.EntityType)selected.EntityType, 
+							(global::MineVik.MobileShared.EntityType)selected.EntityType, 
 							ChangedDefault);
 					}
 						

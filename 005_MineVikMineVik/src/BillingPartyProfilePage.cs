@@ -7,8 +7,6 @@ using MineVik.MobileShared.Views;
 using MineVik.Data.Core;
 using MineVik.DataModel.Core.Entities;
 using MineVik.MineVik.Interfaces;
-using MineVik.MineVik.Helpers;
-using MineVik.MobileShared.Controls;
 
 namespace MineVik.MineVik
 {

@@ -9,7 +9,6 @@ using MineVik.DataModel.Entities;
 using MineVik.DataModel.Core.Entities;
 using MineVik.DataModel.Core.Financial;
 using MineVik.MineVik.ViewModels;
-using MineVik.MobileShared.Forms.XFmodified.Behaviors;
 using System.Linq;
 using MineVik.MobileShared.Models;
 using MineVik.DataModel.BillingParties;
@@ -92,14 +91,14 @@ namespace MineVik.MineVik
 
             // The three requests are started without waiting. Their callbacks only fill fields,
             // and values reach the bindings in PopulateData.
-            MineVik.Data.BillingParties.DataFactory.GetBillingPartyAsync(Program.GetOcean(), 
+            global::MineVik.Data.BillingParties.DataFactory.GetBillingPartyAsync(Program.GetOcean(), 
                                                                                 EntityID, 
                                                                                 EntityLoaded);
-            MineVik.Data.Entities.DataFactory.GetEntityRelationshipsAsync(Program.GetOcean(), 
+            global::MineVik.Data.Entities.DataFactory.GetEntityRelationshipsAsync(Program.GetOcean(), 
                                                                                 EntityID, 
                                                                                 enumEntityType.BillingParty, 
                                                                                 LoadRelationshipsCallback);
-            MineVik.Data.Financials.DataFactory.GetBalanceSummaryForBillingPartyAsync(Program.GetOcean(),
+            global::MineVik.Data.Financials.DataFactory.GetBalanceSummaryForBillingPartyAsync(Program.GetOcean(),
                                                                                             EntityID, 
                                                                                             BalanceSummaryItemsLoaded);
             base.FindEntity();

@@ -14,8 +14,8 @@ namespace MineVik.MineVik
         {
             var shape = new ShapeView()
             {
-                Color = Color.FromHex(Resources.Colors.call_btn_color),
-                ShapeType = MineVik.MobileShared.Views.ShapeType.Circle,
+                Color = Color.FromHex(MineVik.Resources.Colors.call_btn_color),
+                ShapeType = global::MineVik.MobileShared.Views.ShapeType.Circle,
                 StrokeWidth = 0.5f,
                 StrokeColor = Color.Gray,
             };

@@ -2,6 +2,7 @@ using Xamarin.Forms;
 using MineVik.MineVik.Models;
 using MineVik.MobileShared.Views;
 using MineVik.MobileShared;
+using CheckBox = MineVik.MobileShared.Views.CheckBox;
 
 namespace MineVik.MineVik
 {

@@ -6,8 +6,6 @@ using MineVik.Data.Core.Ocean;
 using MineVik.Data.Images;
 using MineVik.MineVik.ViewModels;
 using MineVik.MobileShared.Interfaces;
-using Plugin.Permissions;
-using Plugin.Permissions.Abstractions;
 using Acr.XamForms.SignaturePad;
 using Xamarin.Forms;
 
@@ -22,7 +20,7 @@ namespace MineVik.MineVik
 
         public CaptureSignaturePage() : base()
         {
-            Title = Resources.Strings.title_cap_sig;
+            Title = MineVik.Resources.Strings.title_cap_sig;
             var view_model = new CaptureSignatureViewModel();
 
             BindingContext = view_model;
@@ -39,8 +37,8 @@ namespace MineVik.MineVik
                 BackgroundColor = Color.White,
                 ClearTextColor = Color.Red,
                 PromptText = "X",
-                ClearText = Resources.Strings.sign_clear,
-                CaptionText = Resources.Strings.sign_caption,
+                ClearText = MineVik.Resources.Strings.sign_clear,
+                CaptionText = MineVik.Resources.Strings.sign_caption,
                 PromptTextColor = Color.Black,
                 SignatureLineColor = Color.Black,
                 StrokeColor = Color.Black,
@@ -50,27 +48,27 @@ namespace MineVik.MineVik
 
             Button submit_btn = new Button
             {
-                Text = Resources.Strings.btn_submit,
+                Text = MineVik.Resources.Strings.btn_submit,
                 FontSize = 16,
                 WidthRequest = 90,
                 HeightRequest = Device.OnPlatform(35, 40, 0),
                 TextColor = Color.White,
                 FontAttributes = FontAttributes.Bold,
                 BorderRadius = Device.OnPlatform(5, 6, 0),
-                BackgroundColor = Color.FromHex(Resources.Colors.primary)
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary)
             };
             submit_btn.Clicked += SubmitSignature;
 
             Button close_btn = new Button
             {
-                Text = Resources.Strings.btn_close,
+                Text = MineVik.Resources.Strings.btn_close,
                 FontSize = 16,
                 WidthRequest = 80,
                 HeightRequest = Device.OnPlatform(35, 40, 0),
                 TextColor = Color.White,
                 FontAttributes = FontAttributes.Bold,
                 BorderRadius = Device.OnPlatform(5, 6, 0),
-                BackgroundColor = Color.FromHex(Resources.Colors.primary)
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary)
             };
             close_btn.Clicked += ReturnHome;
 

@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using System.Collections.Generic;
-using MineVik.MobileShared.Localization;
 using MineVik.MobileShared.Views;
 using MineVik.DataModel.Questionnaire;
 

@@ -4,11 +4,11 @@ using Xamarin.Forms;
 
 using MineVik.MobileShared;
 using MineVik.MobileShared.Views;
-using MineVik.DataModel.Objects;
 using MineVik.DataModel.CareCalls;
 using MineVik.DataModel.Employees;
 
 using MineVik.MineVik.ViewModels;
+using ImageButton = MineVik.MobileShared.Views.ImageButton;
 
 namespace MineVik.MineVik
 {
@@ -71,7 +71,7 @@ namespace MineVik.MineVik
 
             //********* Status Filter Expand Row
             Label status_name_label = new Label {
-                Text = Resources.Strings.label_status_filter,
+                Text = MineVik.Resources.Strings.label_status_filter,
                 FontSize = 16,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,
@@ -99,7 +99,7 @@ namespace MineVik.MineVik
                 Footer = "",
                 Margin = new Thickness(0, 5, 0, 5),
                 SeparatorVisibility = SeparatorVisibility.None,
-                BackgroundColor = Color.FromHex(Resources.Colors.carecalls_card_bg_color),
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.carecalls_card_bg_color),
                 RowHeight = 30
             };
             // For some reason for iphone4s/iphone3 size: device guesture for tapping on an item doesn't work unless there is a defined height for the status list
@@ -151,7 +151,7 @@ namespace MineVik.MineVik
 
             //********* Date Range Filter Expand Row
             Label date_range_name_label = new Label {
-                Text = Resources.Strings.label_date_range_filter,
+                Text = MineVik.Resources.Strings.label_date_range_filter,
                 FontSize = 16,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,
@@ -204,7 +204,7 @@ namespace MineVik.MineVik
               }else if(date_timespan.Days < 0){ // End must come after start
                 OnToastMessage("End date must come after start date");
               }else{ // 90 day run over
-                OnToastMessage(Resources.Strings.cc_ninety_days);
+                OnToastMessage(MineVik.Resources.Strings.cc_ninety_days);
               }
             })});
 
@@ -239,7 +239,7 @@ namespace MineVik.MineVik
                 Footer = "",
                 Margin = new Thickness(0, 5, 0, 5),
                 SeparatorVisibility = SeparatorVisibility.None,
-                BackgroundColor = Color.FromHex(Resources.Colors.carecalls_card_bg_color),
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.carecalls_card_bg_color),
                 RowHeight = 30
             };
             // For some reason for iphone4s/iphone3 size: device guesture for tapping on an item doesn't work unless there is a defined height for the date range list
@@ -281,7 +281,7 @@ namespace MineVik.MineVik
 
             //********* Employee Filter Expand Row
             Label employee_name_label = new Label {
-                Text = Resources.Strings.label_employee_filter,
+                Text = MineVik.Resources.Strings.label_employee_filter,
                 FontSize = 16,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,
@@ -309,7 +309,7 @@ namespace MineVik.MineVik
                 Footer = "",
                 Margin = new Thickness(0, 5, 0, 5),
                 SeparatorVisibility = SeparatorVisibility.None,
-                BackgroundColor = Color.FromHex(Resources.Colors.carecalls_card_bg_color),
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.carecalls_card_bg_color),
                 RowHeight = 30
             };
             employee_list.SetBinding(RadioButtonListView.OptionListProperty, "EmployeeOptionList");

@@ -10,7 +10,7 @@ namespace MineVik.MineVik
 	{
 		public CareCallsPage()
 		{
-			Title = Resources.Strings.title_carecalls;
+			Title = MineVik.Resources.Strings.title_carecalls;
 			BindingContext = new ViewModels.CareCallsViewModel();
 
 			SetupToast();
@@ -65,7 +65,7 @@ namespace MineVik.MineVik
 
 			Label no_results_label = new Label
 			{
-				Text = Resources.Strings.no_results,
+				Text = MineVik.Resources.Strings.no_results,
 				FontSize = 24,
 				Opacity = 0.5,
 				FontAttributes = FontAttributes.Bold,
@@ -81,7 +81,7 @@ namespace MineVik.MineVik
 
 			ActivityIndicator.Content = new StackLayout
 			{
-				BackgroundColor = Color.FromHex(Resources.Colors.main_bg),
+				BackgroundColor = Color.FromHex(MineVik.Resources.Colors.main_bg),
 				VerticalOptions = LayoutOptions.Fill,
 				Children =
 				{

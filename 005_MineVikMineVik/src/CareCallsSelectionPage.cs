@@ -8,6 +8,7 @@ using MineVik.MineVik.Resources;
 using MineVik.DataModel;
 using MineVik.MobileShared.Views;
 using MineVik.DataModel.CareCalls;
+using CheckBox = MineVik.MobileShared.Views.CheckBox;
 
 namespace MineVik.MineVik
 {

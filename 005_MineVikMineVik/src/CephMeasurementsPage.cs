@@ -79,7 +79,7 @@ namespace MineVik.MineVik
 			// both grids together.
 			var grid = new Grid()
 			{
-				BackgroundColor = Color.FromHex(Resources.Colors.primary),
+				BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
 				Padding = new Thickness(10, 5, 10, 5),
 				ColumnSpacing = 5,
 				RowSpacing = 0,

@@ -3,7 +3,6 @@ using MineVik.Data.Images;
 using MineVik.Data.Ocean;
 using MineVik.DataModel.Core.Images;
 using MineVik.DataModel.Images;
-using MineVik.DataModel.Ocean;
 using MineVik.MineVik.Resources;
 using MineVik.MineVik.ViewModels;
 using MineVik.MobileShared.Models;
@@ -14,6 +13,7 @@ using System.Linq;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Color = Xamarin.Forms.Color;
 
 namespace MineVik.MineVik
 {

@@ -1,6 +1,5 @@
 using System;
 using Xamarin.Forms;
-using MineVik.MobileShared.Features;
 using MineVik.MobileShared.Views;
 
 namespace MineVik.MineVik {
@@ -22,7 +21,7 @@ namespace MineVik.MineVik {
 			// exist and pick up the view model's values.
 			SetupLayout ();
 
-			Title = Resources.Strings.btn_change_password;
+			Title = MineVik.Resources.Strings.btn_change_password;
 
 			// The page raises its own PasswordChanged only when the view model reports success, so
 			// listeners never see a change for input rejected here.
@@ -37,7 +36,7 @@ namespace MineVik.MineVik {
 		void SetupLayout ()
 		{
 			var userKeyLabel = new Label{
-				Text = Resources.Strings.label_user,
+				Text = MineVik.Resources.Strings.label_user,
 				HorizontalOptions = LayoutOptions.Fill,
 				TextColor = Color.Black, 
 				FontSize = 16,
@@ -63,7 +62,7 @@ namespace MineVik.MineVik {
 				TextColor = Color.Black,
 				IsPassword = true,
 				HorizontalOptions = LayoutOptions.FillAndExpand,
-				Placeholder = Resources.Strings.ph_old_password,
+				Placeholder = MineVik.Resources.Strings.ph_old_password,
 				PlaceholderTextColor = Color.Gray,
 				ReturnType = ReturnType.Next
 			};
@@ -77,7 +76,7 @@ namespace MineVik.MineVik {
 				TextColor = Color.Black,
 				IsPassword = true,
 				HorizontalOptions = LayoutOptions.FillAndExpand,
-				Placeholder = Resources.Strings.ph_new_password,
+				Placeholder = MineVik.Resources.Strings.ph_new_password,
 				PlaceholderTextColor = Color.Gray,
 				ReturnType = ReturnType.Next
 			};
@@ -90,7 +89,7 @@ namespace MineVik.MineVik {
 				TextColor = Color.Black,
 				IsPassword = true,
 				HorizontalOptions = LayoutOptions.FillAndExpand,
-				Placeholder = Resources.Strings.ph_reenter_new_password,
+				Placeholder = MineVik.Resources.Strings.ph_reenter_new_password,
 				PlaceholderTextColor = Color.Gray,
 				ReturnType = ReturnType.Done
 			};
@@ -99,8 +98,8 @@ namespace MineVik.MineVik {
 			reenter_new_password_entry.Completed += SubmitChangePasswordInfo;
 
 			ok_btn = new ExtendedButton {
-				Text = Resources.Strings.btn_okay,
-				BackgroundColor = Color.FromHex (Resources.Colors.primary),
+				Text = MineVik.Resources.Strings.btn_okay,
+				BackgroundColor = Color.FromHex (MineVik.Resources.Colors.primary),
 				BorderRadius = Device.OnPlatform (5, 6, 0),
 				Padding = 0,
 				TextColor = Color.White,
@@ -109,8 +108,8 @@ namespace MineVik.MineVik {
 			ok_btn.Clicked += SubmitChangePasswordInfo;
 
 			cancel_btn = new ExtendedButton {
-				Text = Resources.Strings.btn_cancel,
-				BackgroundColor = Color.FromHex (Resources.Colors.primary),
+				Text = MineVik.Resources.Strings.btn_cancel,
+				BackgroundColor = Color.FromHex (MineVik.Resources.Colors.primary),
 				BorderRadius = Device.OnPlatform (5, 6, 0),
 				Padding = 0,
 				TextColor = Color.White,
@@ -174,7 +173,7 @@ namespace MineVik.MineVik {
 		void SubmitChangePasswordInfo (object sender, EventArgs e)
 		{
 			if (string.IsNullOrEmpty (old_password_entry.Text)) {
-				var toast = new TextToast (Resources.Strings.ChangePasswordOldPasswordMissing);
+				var toast = new TextToast (MineVik.Resources.Strings.ChangePasswordOldPasswordMissing);
 				// The horizontal position is a relative constraint and is recomputed on each
 				// layout, while the vertical one is a constant taken from Height when the toast is
 				// shown.
@@ -182,22 +181,22 @@ namespace MineVik.MineVik {
 				old_password_entry.Focus ();
 			}
 			else if (string.IsNullOrEmpty (new_password_entry.Text)) {
-				var toast = new TextToast (Resources.Strings.ChangePasswordNewPasswordMissing);
+				var toast = new TextToast (MineVik.Resources.Strings.ChangePasswordNewPasswordMissing);
 				ToastLayout.ShowToast (toast, Constraint.RelativeToParent (p => (Width - toast.Width) / 2), Constraint.Constant ((Height - toast.Height) / 2));
 				new_password_entry.Focus ();
 			}
 			else if (string.IsNullOrEmpty (reenter_new_password_entry.Text)) {
-				var toast = new TextToast (Resources.Strings.ChangePasswordReenterNewPasswordMissing);
+				var toast = new TextToast (MineVik.Resources.Strings.ChangePasswordReenterNewPasswordMissing);
 				ToastLayout.ShowToast (toast, Constraint.RelativeToParent (p => (Width - toast.Width) / 2), Constraint.Constant ((Height - toast.Height) / 2));
 				reenter_new_password_entry.Focus ();
 			}
 			else if (new_password_entry.Text != reenter_new_password_entry.Text) {
-				var toast = new TextToast (Resources.Strings.ChangePasswordFieldsDoNotMatch);
+				var toast = new TextToast (MineVik.Resources.Strings.ChangePasswordFieldsDoNotMatch);
 				ToastLayout.ShowToast (toast, Constraint.RelativeToParent (p => (Width - toast.Width) / 2), Constraint.Constant ((Height - toast.Height) / 2));
 				reenter_new_password_entry.Focus ();
 			}
 			else if (new_password_entry.Text == old_password_entry.Text) {
-				var toast = new TextToast (Resources.Strings.ChangePasswordDifferentNewFromOld);
+				var toast = new TextToast (MineVik.Resources.Strings.ChangePasswordDifferentNewFromOld);
 				ToastLayout.ShowToast (toast, Constraint.RelativeToParent (p => (Width - toast.Width) / 2), Constraint.Constant ((Height - toast.Height) / 2));
 				reenter_new_password_entry.Focus ();
 			}

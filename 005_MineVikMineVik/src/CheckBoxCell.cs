@@ -1,6 +1,7 @@
 using Xamarin.Forms;
 
 using MineVik.MobileShared.Views;
+using CheckBox = MineVik.MobileShared.Views.CheckBox;
 
 
 namespace MineVik.MineVik

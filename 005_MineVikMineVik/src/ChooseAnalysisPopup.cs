@@ -1,6 +1,4 @@
 using MineVik.DataModel.Core.Images;
-using MineVik.DataModel.Core.People;
-using MineVik.DataModel.People;
 using MineVik.MineVik.Resources;
 using MineVik.MineVik.ViewModels;
 using MineVik.MobileShared;

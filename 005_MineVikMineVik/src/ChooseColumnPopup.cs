@@ -26,7 +26,7 @@ namespace MineVik.MineVik
 
             Label title_label = new Label()
             {
-                Text = Resources.Strings.choose_column,
+                Text = MineVik.Resources.Strings.choose_column,
                 FontSize = 18,
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.Black

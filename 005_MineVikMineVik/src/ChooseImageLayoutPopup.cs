@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using MineVik.DataModel.Images;
 using Xamarin.Forms;
 using MineVik.MineVik.ViewModels;
+using Color = Xamarin.Forms.Color;
 
 namespace MineVik.MineVik
 {
@@ -25,7 +26,7 @@ namespace MineVik.MineVik
             //Add Title
             Label title = new Label
             {
-                Text = Resources.Strings.pu_title_choose_image_layout,
+                Text = MineVik.Resources.Strings.pu_title_choose_image_layout,
                 FontSize = 18,
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.Black

@@ -32,7 +32,7 @@ namespace MineVik.MineVik
         {
             var title = new Label
             {
-                Text = Resources.Strings.choose_language_style,
+                Text = MineVik.Resources.Strings.choose_language_style,
                 FontSize = 18,
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.Black,

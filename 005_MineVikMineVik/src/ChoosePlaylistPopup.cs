@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using MineVik.MobileShared;
-using MineVik.MobileShared.UserConfig;
 using Xamarin.Forms;
 
 namespace MineVik.MineVik
@@ -22,7 +21,7 @@ namespace MineVik.MineVik
 			// Width matches the popup's 300 so the list spans the full popup.
 			RelativeLayout content = new RelativeLayout { WidthRequest = 300 };
 
-			Label label = new Label { Text = Resources.Strings.choose_playlist, FontSize = 18, FontAttributes = FontAttributes.Bold, TextColor = Color.Black };
+			Label label = new Label { Text = MineVik.Resources.Strings.choose_playlist, FontSize = 18, FontAttributes = FontAttributes.Bold, TextColor = Color.Black };
 			content.Children.Add(label,
 				xConstraint: Constraint.RelativeToParent(parent => parent.X + 20),
 				yConstraint: Constraint.RelativeToParent(parent => parent.Y + 20));

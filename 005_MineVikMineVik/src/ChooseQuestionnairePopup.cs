@@ -33,7 +33,7 @@ namespace MineVik.MineVik
         {
             var title = new Label 
             {
-                Text = Resources.Strings.choose_questionnaire,
+                Text = MineVik.Resources.Strings.choose_questionnaire,
                 FontSize = 18,
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.Black,

@@ -9,14 +9,14 @@ namespace MineVik.MineVik
 	public class ChooseServerPopup : ListBasePopup
 	{
 		bool show_checkbox;
-		System.Collections.ObjectModel.ObservableCollection<MineVik.DataModel.Settings.Server> servers;
+		System.Collections.ObjectModel.ObservableCollection<global::MineVik.DataModel.Settings.Server> servers;
 		ListView list_view;
 
 		public ChooseServerPopup(bool checkbox = false)
 		{
 			show_checkbox = checkbox;
 
-			servers = new System.Collections.ObjectModel.ObservableCollection<MineVik.DataModel.Settings.Server>();
+			servers = new System.Collections.ObjectModel.ObservableCollection<global::MineVik.DataModel.Settings.Server>();
 			// The list is copied into a local collection so the extra "add server" entry can be
 			// appended without touching the stored settings.
 			foreach (var server in Program.GetAppSettings().Servers.ToList())

@@ -1,30 +1,16 @@
 #region
 
 using System.Collections.Generic;
-using Plugin.Permissions.Abstractions;
 using Xamarin.Forms;
-using MineVik.Utility.Collections;
 using MineVik.DataModel.Core.Entities;
-using MineVik.DataModel.Core.Messages;
-using MineVik.DataModel.Core.Entities.Forms;
-using MineVik.DataModel.Core.Sync;
-using MineVik.Data.ControllerDAO;
-using MineVik.Data.SharedDAO;
 using MineVik.MineVik.Resources;
 using MineVik.MineVik.Resources.SVG;
-using MineVik.MineVik.Signatures;
-using MineVik.MineVik.Verification;
 using MineVik.MineVik.ViewModels;
 using MineVik.MobileShared;
 using MineVik.MobileShared.Interfaces;
 using MineVik.MobileShared.Popups;
-using MineVik.MobileShared.Query;
 using MineVik.MobileShared.Views;
-using ImageCircle.Forms.Plugin.Abstractions;
-using NControl.Controls;
 using MineVik.Utility;
-using MineVik.Data.Factory;
-using MineVik.MineVik.Pages.Scanning;
 
 #endregion
 

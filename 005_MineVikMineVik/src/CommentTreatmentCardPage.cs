@@ -19,7 +19,7 @@ namespace MineVik.MineVik
 
         public CommentTreatmentCardPage(TreatmentCardModel view_model)
         {
-            Title = Resources.Strings.title_treatment_comment;
+            Title = MineVik.Resources.Strings.title_treatment_comment;
             vm = view_model;
             BindingContext = vm;
             // This handler is detached in OnExit. Otherwise the shared view model would keep the
@@ -67,11 +67,11 @@ namespace MineVik.MineVik
 
                 DropDownButton drop_btn = new DropDownButton
                 {
-                    Text = Resources.Strings.btn_select,
+                    Text = MineVik.Resources.Strings.btn_select,
                     FontSize = 16,
                     FontAttributes = FontAttributes.Bold,                   
                     TextColor = Color.White,
-                    BackgroundColor = Color.FromHex(Resources.Colors.primary),
+                    BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
                     BorderRadius = 5,
                     HeightRequest = 30
                 };
@@ -80,10 +80,10 @@ namespace MineVik.MineVik
                 {
                     var page = new TemplateRadioButtonListPopup
                     {
-                        Title = Resources.Strings.btn_select + " " + field.Description,
+                        Title = MineVik.Resources.Strings.btn_select + " " + field.Description,
                         ItemCount = items.Count,
                         OptionList = items,
-                        OptionSelected = drop_btn.Text == Resources.Strings.btn_select ? "" : drop_btn.Text
+                        OptionSelected = drop_btn.Text == MineVik.Resources.Strings.btn_select ? "" : drop_btn.Text
                     };
 
                     page.ItemSelected += (sr, ags) =>
@@ -94,7 +94,7 @@ namespace MineVik.MineVik
 
                         // An empty value puts the placeholder text back. It is still sent to the
                         // view model, so clearing a field takes effect.
-                        drop_btn.Text = value == "" ? Resources.Strings.btn_select : value;
+                        drop_btn.Text = value == "" ? MineVik.Resources.Strings.btn_select : value;
                         vm.LookUpItemSelectedCommand.Execute(new Tuple<ITreatmentCardField, String>(field, value));
                         PopupLayout.DismissLayout();
                     };
@@ -116,7 +116,7 @@ namespace MineVik.MineVik
 
             Label comment_label = new Label
             {
-                Text = Resources.Strings.textb_header_comment,
+                Text = MineVik.Resources.Strings.textb_header_comment,
                 FontSize = 16,
                 TextColor = Color.Black,
                 HorizontalOptions = LayoutOptions.Start,
@@ -134,14 +134,14 @@ namespace MineVik.MineVik
 
             ExtendedButton save_button = new ExtendedButton
             {
-                Text = Resources.Strings.btn_save,
+                Text = MineVik.Resources.Strings.btn_save,
                 HeightRequest = 30,
                 WidthRequest = 90,
                 BorderRadius = Device.OnPlatform(5,6,0),
                 Padding = 0,
                 TextColor = Color.White,
                 FontAttributes = FontAttributes.Bold,
-                BackgroundColor = Color.FromHex(Resources.Colors.primary),
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
             };
 
             save_button.Clicked += (object sender, EventArgs e) =>
@@ -150,7 +150,7 @@ namespace MineVik.MineVik
                 // instead. Lookup selections alone cannot be saved.
                 if (String.IsNullOrEmpty(comment_editor.Text)){
 
-                    TextToast toast = new TextToast(Resources.Strings.textb_comment_error);
+                    TextToast toast = new TextToast(MineVik.Resources.Strings.textb_comment_error);
                     ToastLayout.ShowToast(toast, 
                                           Constraint.RelativeToParent((RelativeLayout p) => { return (this.Width - toast.Width)/2;}), 
                                           Constraint.Constant((this.Height - toast.Height) / 2));
@@ -164,14 +164,14 @@ namespace MineVik.MineVik
 
             ExtendedButton cancel_button = new ExtendedButton
             {
-                Text = Resources.Strings.btn_cancel,
+                Text = MineVik.Resources.Strings.btn_cancel,
                 HeightRequest = 30,
                 WidthRequest = 90,
                 BorderRadius = Device.OnPlatform(5, 6, 0),
                 Padding = 0,
                 TextColor = Color.White,
                 FontAttributes = FontAttributes.Bold,
-                BackgroundColor = Color.FromHex(Resources.Colors.primary),
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
             };
 
             cancel_button.Clicked += (object sender, EventArgs e) =>

@@ -20,7 +20,7 @@ namespace MineVik.MineVik
 
         StackLayout contact_info;
         ViewModels.BaseProfileViewModel vm;
-        public ContactInfo(MineVik.MineVik.ViewModels.BaseProfileViewModel view_model)
+        public ContactInfo(global::MineVik.MineVik.ViewModels.BaseProfileViewModel view_model)
         {
             vm = view_model;
             number_layout = new StackLayout

@@ -10,7 +10,6 @@ using MineVik.MobileShared.Models;
 using MineVik.MineVik.Models;
 using MineVik.MobileShared.Converters;
 using MineVik.Utility;
-using MineVik.MobileShared.Cells;
 
 namespace MineVik.MineVik
 {
@@ -146,7 +145,7 @@ namespace MineVik.MineVik
             {
                 HeightRequest = 55,
                 MinimumHeightRequest = 55,
-                BackgroundColor = Color.FromHex(Resources.Colors.primary),
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.Fill
             };
@@ -163,7 +162,7 @@ namespace MineVik.MineVik
             };
 
             ViewButton return_btn = new ViewButton();
-            return_btn.BackgroundColor = Color.FromHex(Resources.Colors.primary);
+            return_btn.BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary);
             return_btn.StrokeWidth = 0;
             return_btn.ShapeType = ShapeType.Circle;
             // Device.OnPlatform takes iOS, Android, then Windows Phone values, so the button is 40
@@ -225,7 +224,7 @@ namespace MineVik.MineVik
                 }
                 else
                 {
-                    var layout = new TextToast(Resources.Strings.error_occurred);
+                    var layout = new TextToast(MineVik.Resources.Strings.error_occurred);
                     ToastLayout.ShowToast(layout, 2000, ToastWrapper.Position.Mid);
                 }
             });

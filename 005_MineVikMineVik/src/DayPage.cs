@@ -11,6 +11,7 @@ using Xamarin.Forms;
 using MineVik.MineVik.Resources;
 using MineVik.MobileShared;
 using MineVik.DataModel.Locations;
+using Tab = MineVik.MobileShared.Views.Tab;
 
 namespace MineVik.MineVik
 {

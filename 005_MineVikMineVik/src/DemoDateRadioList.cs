@@ -55,7 +55,7 @@ namespace MineVik.MineVik
             // Staff starts selected, to match SelectedNum's default of 1.
             staff = new RadioButtonOption
             {
-                Text = Resources.Strings.radio_disabled,
+                Text = MineVik.Resources.Strings.radio_disabled,
                 IsSelected = true
             };
 
@@ -69,7 +69,7 @@ namespace MineVik.MineVik
 
             patient = new RadioButtonOption
             {
-                Text = Resources.Strings.radio_enabled
+                Text = MineVik.Resources.Strings.radio_enabled
             };
 
             patient.Selected += (sender, e) =>

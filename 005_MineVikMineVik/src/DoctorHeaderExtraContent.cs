@@ -37,10 +37,10 @@ namespace MineVik.MineVik
                 }
             };
 
-            var labelStartsLastTwelveMos = new Label { Text = MineVik.MineVik.Resources.Strings.starts_last_twlve_mos, Style = labelHeaderStyle };
-            var labelStartsAllTime = new Label { Text = MineVik.MineVik.Resources.Strings.starts_all_time, Style = labelHeaderStyle };
-            var labelPayments = new Label { Text = MineVik.MineVik.Resources.Strings.payments, Style = labelHeaderStyle };
-            var labelCharges = new Label { Text = MineVik.MineVik.Resources.Strings.charges, Style = labelHeaderStyle };
+            var labelStartsLastTwelveMos = new Label { Text = global::MineVik.MineVik.Resources.Strings.starts_last_twlve_mos, Style = labelHeaderStyle };
+            var labelStartsAllTime = new Label { Text = global::MineVik.MineVik.Resources.Strings.starts_all_time, Style = labelHeaderStyle };
+            var labelPayments = new Label { Text = global::MineVik.MineVik.Resources.Strings.payments, Style = labelHeaderStyle };
+            var labelCharges = new Label { Text = global::MineVik.MineVik.Resources.Strings.charges, Style = labelHeaderStyle };
             // Value labels have no Text of their own; until a BindingContext with the named
             // properties is set, they stay empty.
             var labelStartsLastTwelveMosValue = new Label { Style = labelValueStyle };

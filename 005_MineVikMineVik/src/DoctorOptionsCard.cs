@@ -8,9 +8,9 @@ namespace MineVik.MineVik
     public class DoctorOptionsCard : ContentView
     {
 		BaseContentPage _page;
-		MineVik.MineVik.ViewModels.DoctorProfileViewModel _vm;
+		global::MineVik.MineVik.ViewModels.DoctorProfileViewModel _vm;
 
-        public DoctorOptionsCard(MineVik.MineVik.ViewModels.DoctorProfileViewModel vm, BaseContentPage page)
+        public DoctorOptionsCard(global::MineVik.MineVik.ViewModels.DoctorProfileViewModel vm, BaseContentPage page)
         {
 			_vm = vm;
 			_page = page;
@@ -30,7 +30,7 @@ namespace MineVik.MineVik
 				}
 			};
 
-			var lblReferredIn = new Label { Text = MineVik.MineVik.Resources.Strings.op_referred_in, Style = labelStyle };
+			var lblReferredIn = new Label { Text = global::MineVik.MineVik.Resources.Strings.op_referred_in, Style = labelStyle };
             var imgReferredIn = new Image { Source = "profile_option.png", HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.Center, Opacity = 0.5, WidthRequest = 20, HeightRequest = 20 };
 			var stkReferredIn = new StackLayout {
 				Orientation = StackOrientation.Horizontal,
@@ -43,7 +43,7 @@ namespace MineVik.MineVik
 			// whatever the view model holds at tap time.
 			stkReferredIn.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => { BaseContentPage.NavigateToPage(this.Navigation, typeof(ReferredInPage), new object[] { _vm.EntityID }); }) });
 
-            var lblReferredOut = new Label { Text = MineVik.MineVik.Resources.Strings.op_referred_out, Style = labelStyle };
+            var lblReferredOut = new Label { Text = global::MineVik.MineVik.Resources.Strings.op_referred_out, Style = labelStyle };
             var imgReferredOut = new Image { Source = "profile_option.png", HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.Center, Opacity = 0.5, WidthRequest = 20, HeightRequest = 20 };
 			var stkReferredOut = new StackLayout {
 				Orientation = StackOrientation.Horizontal,
@@ -54,7 +54,7 @@ namespace MineVik.MineVik
 			};
 			stkReferredOut.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => { BaseContentPage.NavigateToPage(this.Navigation, typeof(ReferredOutPage), new object[] { _vm.EntityID }); }) });
 
-			var lblRelationships = new Label { Text = MineVik.MineVik.Resources.Strings.op_relationships, Style = labelStyle };
+			var lblRelationships = new Label { Text = global::MineVik.MineVik.Resources.Strings.op_relationships, Style = labelStyle };
 			var imgRelationships = new Image { Source = "profile_option.png", HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.Center, Opacity = 0.5, WidthRequest = 20, HeightRequest = 20 };
 			var stkRelationships = new StackLayout {
 				Orientation = StackOrientation.Horizontal,
@@ -67,10 +67,10 @@ namespace MineVik.MineVik
             {
                 // Relationships and Documents also pass an entity type of Team, while Referred
                 // In/Out, History and Contacts pass only the ID.
-                BaseContentPage.NavigateToPage(this.Navigation, typeof(RelationshipsPage), new object[] { _vm.EntityID, MineVik.DataModel.Core.enumEntityType.Team });
+                BaseContentPage.NavigateToPage(this.Navigation, typeof(RelationshipsPage), new object[] { _vm.EntityID, global::MineVik.DataModel.Core.enumEntityType.Team });
             }) });
 
-			var lblDocuments = new Label { Text = MineVik.MineVik.Resources.Strings.op_documents, Style = labelStyle };
+			var lblDocuments = new Label { Text = global::MineVik.MineVik.Resources.Strings.op_documents, Style = labelStyle };
 			var imgDocuments = new Image { Source = "profile_option.png", HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.Center, Opacity = 0.5, WidthRequest = 20, HeightRequest = 20 };
 			var stkDocuments = new StackLayout {
 				Orientation = StackOrientation.Horizontal,
@@ -84,7 +84,7 @@ namespace MineVik.MineVik
 			stkDocuments.SetBinding(StackLayout.IsVisibleProperty, "DocumentsLicense");
 			stkDocuments.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() =>
             {
-                BaseContentPage.NavigateToPage(this.Navigation, typeof(DocumentsPage), new object[] { _vm.EntityID, MineVik.DataModel.Core.enumEntityType.Team });
+                BaseContentPage.NavigateToPage(this.Navigation, typeof(DocumentsPage), new object[] { _vm.EntityID, global::MineVik.DataModel.Core.enumEntityType.Team });
             }) });
 
 			var lblHistory = new Label { Text = "History", Style = labelStyle };
@@ -143,7 +143,7 @@ namespace MineVik.MineVik
 				}
 			};
 
-			var cardTeam = new MineVik.MobileShared.Views.Card
+			var cardTeam = new global::MineVik.MobileShared.Views.Card
 			{
 				CornerRadius = 0,
 				Content = stkTeam

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using MineVik.MobileShared.Interfaces;
-using ImageCircle.Forms.Plugin.Abstractions;
 using MineVik.MobileShared.Views;
 using MineVik.MobileShared.Utils;
 using MineVik.MobileShared;
@@ -21,7 +20,7 @@ namespace MineVik.MineVik
 
 		public DoctorProfilePage (List<EntityListItem> list, int index)
 		{
-			Title = Resources.Strings.title_doctor_prof;
+			Title = MineVik.Resources.Strings.title_doctor_prof;
 
 			_vm = new DoctorProfileViewModel (list, index);
 			// The view model may raise this from a background thread, so the pull-down is shown on

@@ -41,25 +41,25 @@ namespace MineVik.MineVik
 				}
 			};
 
-			Label lblUnbilledContracts = new Label { Text = Resources.Strings.unbilled_contracts, Style = labelstyle };
+			Label lblUnbilledContracts = new Label { Text = MineVik.Resources.Strings.unbilled_contracts, Style = labelstyle };
 			Label lblUnbilledContractsValue = new Label { Style = labelvaluestyle};
 			// Values bind one way by property name, so a renamed view model property leaves the
 			// label blank with no error.
 			lblUnbilledContractsValue.SetBinding (Label.TextProperty, "UnbilledContracts", BindingMode.OneWay, null);
 
-			Label lblUnbilledBenefits = new Label { Text = Resources.Strings.unbilled_benefits, Style = labelstyle };
+			Label lblUnbilledBenefits = new Label { Text = MineVik.Resources.Strings.unbilled_benefits, Style = labelstyle };
 			Label lblUnbilledBenefitsValue = new Label { Style = labelvaluestyle};
 			lblUnbilledBenefitsValue.SetBinding (Label.TextProperty, "UnbilledBenefits", BindingMode.OneWay, null);
 
-			Label lblPatientTotalDue = new Label { Text = Resources.Strings.patient_total_due, Style = labelstyle };
+			Label lblPatientTotalDue = new Label { Text = MineVik.Resources.Strings.patient_total_due, Style = labelstyle };
 			Label lblPatientTotalDueValue = new Label { Style = labelvaluestyle };
 			lblPatientTotalDueValue.SetBinding (Label.TextProperty, "PatientTotal", BindingMode.OneWay, null);
 
-			Label lblInsTotalDue = new Label { Text = Resources.Strings.ins_total_due, Style = labelstyle };
+			Label lblInsTotalDue = new Label { Text = MineVik.Resources.Strings.ins_total_due, Style = labelstyle };
 			Label lblInsTotalDueValue = new Label { Style = labelvaluestyle };
 			lblInsTotalDueValue.SetBinding (Label.TextProperty, "InsuranceTotal", BindingMode.OneWay, null);
 
-			Label lblUnstartedTreatment = new Label { Text = Resources.Strings.unstarted_treatments, Style = labelstyle };
+			Label lblUnstartedTreatment = new Label { Text = MineVik.Resources.Strings.unstarted_treatments, Style = labelstyle };
 			Label lblUnstartedTreatmentValue = new Label { Style = labelvaluestyle };
 			lblUnstartedTreatmentValue.SetBinding (Label.TextProperty, "UnstartedTreatment", BindingMode.OneWay, null);
 
@@ -97,7 +97,7 @@ namespace MineVik.MineVik
 
 
 			Label title = new Label {
-				Text = Resources.Strings.ch_statistics,
+				Text = MineVik.Resources.Strings.ch_statistics,
 				FontSize = 16,
 				TextColor = Color.Gray,
 				FontAttributes = FontAttributes.Bold,

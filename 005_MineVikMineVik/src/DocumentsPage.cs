@@ -6,7 +6,6 @@ using MineVik.MineVik.Resources;
 using MineVik.MineVik.ViewModels;
 using MineVik.MobileShared;
 using MineVik.MobileShared.Converters;
-using MineVik.MobileShared.Services;
 using Xamarin.Forms;
 using MineVik.MobileShared.Views;
 using NControl.Controls;
@@ -156,8 +155,8 @@ namespace MineVik.MineVik
                 VerticalOptions = LayoutOptions.End,
                 View = new SvgImage
                 {
-                    SvgAssemblyType = typeof(MineVik.MineVik.Resources.SVG.ResourceLoader),
-                    SvgResource = $"{typeof(MineVik.MineVik.Resources.SVG.ResourceLoader).Namespace}.add.svg",
+                    SvgAssemblyType = typeof(global::MineVik.MineVik.Resources.SVG.ResourceLoader),
+                    SvgResource = $"{typeof(global::MineVik.MineVik.Resources.SVG.ResourceLoader).Namespace}.add.svg",
                     HeightRequest = 35,
                     WidthRequest = 35,
                     HorizontalOptions = LayoutOptions.CenterAndExpand,

@@ -22,7 +22,7 @@ namespace MineVik.MineVik
 
         public EditColumnWidthPage(TreatmentCardModel vm)
         {
-            Title = Resources.Strings.title_edit_width;
+            Title = MineVik.Resources.Strings.title_edit_width;
 
             _vm = vm;
 
@@ -41,7 +41,7 @@ namespace MineVik.MineVik
                 FontAttributes = FontAttributes.Bold,
                 HeightRequest = 30,
                 BorderRadius = 5,
-                BackgroundColor = Color.FromHex(Resources.Colors.primary),
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
                 HorizontalOptions = LayoutOptions.StartAndExpand
             };
             change_layout_btn.SetBinding(DropDownButton.TextProperty, "EditWidthLayoutName");
@@ -70,7 +70,7 @@ namespace MineVik.MineVik
                 FontAttributes = FontAttributes.Bold,
                 HeightRequest = 30,
                 BorderRadius = 5,
-                BackgroundColor = Color.FromHex(Resources.Colors.primary),
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
                 HorizontalOptions = LayoutOptions.StartAndExpand
             };
             change_column_btn.SetBinding(DropDownButton.TextProperty, "SelectedColumnText");
@@ -114,7 +114,7 @@ namespace MineVik.MineVik
 
             Label preview_label = new Label()
             {
-                Text = Resources.Strings.title_preview + ":",
+                Text = MineVik.Resources.Strings.title_preview + ":",
                 FontSize = 18,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,

@@ -60,7 +60,7 @@ namespace MineVik.MineVik
             {
 				HeightRequest = 55,
 				MinimumHeightRequest = 55,
-                BackgroundColor = Color.FromHex(MineVik.MineVik.Resources.Colors.primary),
+                BackgroundColor = Color.FromHex(global::MineVik.MineVik.Resources.Colors.primary),
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.Fill,
             };
@@ -68,7 +68,7 @@ namespace MineVik.MineVik
             var cancelButton = new ViewButton
             {
                 ShapeType = ShapeType.Circle,
-                BackgroundColor = Color.FromHex(MineVik.MineVik.Resources.Colors.primary),
+                BackgroundColor = Color.FromHex(global::MineVik.MineVik.Resources.Colors.primary),
 				StrokeWidth = 0f,
                 WidthRequest = Device.OnPlatform(40, 50, 0),
 				MinimumWidthRequest = Device.OnPlatform(40, 50, 0),
@@ -209,7 +209,7 @@ namespace MineVik.MineVik
 				HeightRequest = 30,
 				TextColor = Color.White,
 				BorderRadius = 5,
-				BackgroundColor = Color.FromHex(MineVik.MineVik.Resources.Colors.primary),
+				BackgroundColor = Color.FromHex(global::MineVik.MineVik.Resources.Colors.primary),
 				HorizontalOptions = LayoutOptions.Fill
 			};
 			typeDrop.SetBinding(DropDownButton.TextProperty, "EditTypeSelection");
@@ -222,7 +222,7 @@ namespace MineVik.MineVik
 				HeightRequest = 30,
 				TextColor = Color.White,
 				BorderRadius = 5,
-				BackgroundColor = Color.FromHex(MineVik.MineVik.Resources.Colors.primary),
+				BackgroundColor = Color.FromHex(global::MineVik.MineVik.Resources.Colors.primary),
 				HorizontalOptions = LayoutOptions.Fill
 			};
 			bpInsDrop.SetBinding(DropDownButton.TextProperty, "EditBpInsSelection");
@@ -235,7 +235,7 @@ namespace MineVik.MineVik
 				HeightRequest = 30,
 				TextColor = Color.White,
 				BorderRadius = 5,
-				BackgroundColor = Color.FromHex(MineVik.MineVik.Resources.Colors.primary),
+				BackgroundColor = Color.FromHex(global::MineVik.MineVik.Resources.Colors.primary),
 				HorizontalOptions = LayoutOptions.Fill
 			};
 			patSpecialtyDrop.SetBinding(DropDownButton.TextProperty, "EditPatSpecialtySelection");
@@ -302,7 +302,7 @@ namespace MineVik.MineVik
 			{
 				// Assumes every item in CommentTypes is a SelectableIdItem; any other type throws
 				// InvalidCastException here.
-				vm.SelectedEditCommentType(((MineVik.MobileShared.Models.SelectableIdItem)(e2.Content)).Id);
+				vm.SelectedEditCommentType(((global::MineVik.MobileShared.Models.SelectableIdItem)(e2.Content)).Id);
 				PopupLayout.DismissLayout();
 			};
 			PopupLayout.ShowPopup(listPopup);
@@ -321,7 +321,7 @@ namespace MineVik.MineVik
             {
                 // Same cast rule as the comment type list: BpInsEditSource must hold
                 // SelectableIdItem entries.
-                vm.SelectedEditBpInsPolicy(((MineVik.MobileShared.Models.SelectableIdItem)(e2.Content)).Id);
+                vm.SelectedEditBpInsPolicy(((global::MineVik.MobileShared.Models.SelectableIdItem)(e2.Content)).Id);
                 PopupLayout.DismissLayout();
             };
             PopupLayout.ShowPopup(listPopup);
@@ -339,7 +339,7 @@ namespace MineVik.MineVik
             listPopup.ItemSelected += (sender2, e2) =>
             {
                 // PatSpEditSource items must also be SelectableIdItem.
-                vm.SelectedEditPatSpecialty(((MineVik.MobileShared.Models.SelectableIdItem)(e2.Content)).Id);
+                vm.SelectedEditPatSpecialty(((global::MineVik.MobileShared.Models.SelectableIdItem)(e2.Content)).Id);
                 PopupLayout.DismissLayout();
             };
             PopupLayout.ShowPopup(listPopup);

@@ -7,7 +7,7 @@ using MineVik.Data.Employees;
 using MineVik.MobileShared.Views;
 using MineVik.Data;
 using MineVik.Utility;
-using MineVik.Data.Core.FileCache;
+using static MineVik.Data.Core.FileCache;
 using MineVik.MobileShared.Interfaces;
 using MineVik.MineVik.Resources;
 using MineVik.VoiceCommand;

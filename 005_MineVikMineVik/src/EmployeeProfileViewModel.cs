@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 
 using MineVik.Data;
-using MineVik.Data.Locations;
 using MineVik.Data.Core.Ocean;
 using MineVik.DataModel.Locations;
 using MineVik.DataModel.Entities;
@@ -36,7 +35,7 @@ namespace MineVik.MineVik
         /// </summary>
 		public EmployeeProfileViewModel(string entity_id)
 		{
-			EntityID = MineVik.Data.Security.DataFactory.AuthenticatedEmpID;
+			EntityID = global::MineVik.Data.Security.DataFactory.AuthenticatedEmpID;
 			RefreshProfile();
 		}
 			
@@ -50,7 +49,7 @@ namespace MineVik.MineVik
 			Email = " ";
 			Address = " ";
 
-			MineVik.Data.Employees.DataFactory.GetEmployeeAsync(Program.GetOcean(), EntityID, new OceanAsyncCallback<IEmployee>(EntityLoaded));
+			global::MineVik.Data.Employees.DataFactory.GetEmployeeAsync(Program.GetOcean(), EntityID, new OceanAsyncCallback<IEmployee>(EntityLoaded));
 			base.FindEntity();
 		}
 
@@ -61,7 +60,7 @@ namespace MineVik.MineVik
 
 				// Locations are fetched only after the employee loads, so a failure to load the
 				// employee also skips the locations.
-				MineVik.Data.Employees.DataFactory.GetEmployeeLocationsAsync(Program.GetOcean(), EntityID, new OceanAsyncCallback<List<Location>>(LoadLocationsCallback));
+				global::MineVik.Data.Employees.DataFactory.GetEmployeeLocationsAsync(Program.GetOcean(), EntityID, new OceanAsyncCallback<List<Location>>(LoadLocationsCallback));
 			}
 			catch(Exception ex) {
 				ExceptionHandler.HandleException(ex, true);
@@ -88,7 +87,7 @@ namespace MineVik.MineVik
 			// The key includes the entity type and the last authenticated user, so the pull-down
 			// hint shows once per user per server.
 			ShowedPullDown = cache.GetEncryptedTempData<bool>(
-				MineVik.Data.Core.FileCache.CacheScope.Server, "ShowPullDown" + DataModel.Core.enumEntityType.Employee.ToString() + Program.GetActiveServer().LastUserAuthenticated
+				global::MineVik.Data.Core.FileCache.CacheScope.Server, "ShowPullDown" + DataModel.Core.enumEntityType.Employee.ToString() + Program.GetActiveServer().LastUserAuthenticated
 			);
 
 			FindEntity();
@@ -148,7 +147,7 @@ namespace MineVik.MineVik
 						this.OnAutoPullUp();
 
 						Program.GetOceanCache().SetEncryptedTempData<bool>(
-							MineVik.Data.Core.FileCache.CacheScope.Server, 
+							global::MineVik.Data.Core.FileCache.CacheScope.Server, 
 							"ShowPullDown" + DataModel.Core.enumEntityType.Employee.ToString() + Program.GetActiveServer().LastUserAuthenticated, 
 							true);
 					});

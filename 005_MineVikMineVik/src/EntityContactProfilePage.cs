@@ -7,7 +7,6 @@ using MineVik.MineVik.Interfaces;
 using MineVik.MineVik.Resources;
 using MineVik.Data.Core.Ocean;
 using MineVik.Data.Core;
-using MineVik.DataModel.Entry;
 using MineVik.DataModel;
 using MineVik.DataModel.Core;
 using MineVik.DataModel.Settings;

@@ -12,7 +12,7 @@ using MineVik.Data.Core.Ocean;
 using MineVik.Utility;
 using MineVik.MineVik.ViewModels;
 using MineVik.DataModel.Core;
-using MineVik.Data.Core.FileCache;
+using static MineVik.Data.Core.FileCache;
 using MineVik.DataModel.Persons;
 
 namespace MineVik.MineVik

@@ -14,7 +14,7 @@ namespace MineVik.MineVik
             var thumbImage = new CircleImage
             {
                 Aspect = Aspect.AspectFill,
-                BorderColor = Color.FromHex(MineVik.MineVik.Resources.Colors.prof_image_border_color),
+                BorderColor = Color.FromHex(global::MineVik.MineVik.Resources.Colors.prof_image_border_color),
                 BorderThickness = 1f
             };
             thumbImage.WidthRequest = 48;

@@ -12,8 +12,6 @@ using MineVik.MobileShared.Popups;
 using MineVik.Utility.IO;
 using NControl.Controls;
 using Xamarin.Forms;
-using MineVik.MobileShared.ViewModels;
-using MineVik.MineVik.Behaviors;
 
 namespace MineVik.MineVik
 {
@@ -51,7 +49,7 @@ namespace MineVik.MineVik
 
         public FilePreviewerPage(string path)
         {
-            Title = Resources.Strings.title_file_preview;
+            Title = MineVik.Resources.Strings.title_file_preview;
             file_path = path;
             BindingContext = vm = new DocumentsViewModel();
             SetupLayout();
@@ -64,7 +62,7 @@ namespace MineVik.MineVik
         /// <param name="file">File.</param>
 		public FilePreviewerPage(DocumentsViewModel m, IDocumentItem file)
         {
-            Title = Resources.Strings.title_file_preview;
+            Title = MineVik.Resources.Strings.title_file_preview;
             file_info = file;
             BindingContext = vm = m;
             SetupLayout();
@@ -107,9 +105,9 @@ namespace MineVik.MineVik
                 {
                     ConfirmPopup popup = new ConfirmPopup()
                     {
-                        Message = Resources.Strings.document_signed_not_submitted,
-                        ConfirmBtnText = Resources.Strings.okay_confirm,
-                        DenyBtnText = Resources.Strings.btn_cap_cancel
+                        Message = MineVik.Resources.Strings.document_signed_not_submitted,
+                        ConfirmBtnText = MineVik.Resources.Strings.okay_confirm,
+                        DenyBtnText = MineVik.Resources.Strings.btn_cap_cancel
                     };
                     popup.Confirmed += async (s, args) =>
                     {
@@ -132,10 +130,10 @@ namespace MineVik.MineVik
                 }
             };
 
-            ActivityIndicator ai = new ActivityIndicator { IsRunning = true, Color = Color.FromHex(Resources.Colors.primary) };
+            ActivityIndicator ai = new ActivityIndicator { IsRunning = true, Color = Color.FromHex(MineVik.Resources.Colors.primary) };
             Label l = new Label
             {
-                Text = Resources.Strings.ai_downloading,
+                Text = MineVik.Resources.Strings.ai_downloading,
                 Opacity = 0.54,
                 FontSize = 16,
                 TextColor = Color.Black,
@@ -172,12 +170,12 @@ namespace MineVik.MineVik
             message.SetBinding(Label.TextProperty, "FileMessage");
             ExtendedButton open_file = new ExtendedButton
             {
-                Text = Resources.Strings.btn_open,
+                Text = MineVik.Resources.Strings.btn_open,
                 TextColor = Color.White,
                 FontAttributes = FontAttributes.Bold,
                 HeightRequest = 30,
                 WidthRequest = 100,
-                BackgroundColor = Color.FromHex(Resources.Colors.primary),
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
                 HorizontalOptions = LayoutOptions.Center
             };
             open_file.SetBinding(ContentView.IsVisibleProperty, "ShowChooseBtn");
@@ -204,7 +202,7 @@ namespace MineVik.MineVik
                 ClearTextColor = Color.Red,
                 PromptText = ".",
                 PromptTextColor = Color.White,
-                ClearText = Resources.Strings.sign_clear,
+                ClearText = MineVik.Resources.Strings.sign_clear,
                 SignatureLineColor = Color.Black,
                 StrokeColor = Color.Black,
                 StrokeWidth = 3,
@@ -269,7 +267,7 @@ namespace MineVik.MineVik
             close_sig = new ViewButton
             {
                 ShapeType = ShapeType.Circle,
-                Color = Color.FromHex(Resources.Colors.primary_dark),
+                Color = Color.FromHex(MineVik.Resources.Colors.primary_dark),
                 WidthRequest = Device.OnPlatform(40, 50, 0),
                 MinimumWidthRequest = Device.OnPlatform(40, 50, 0),
                 HeightRequest = Device.OnPlatform(40, 50, 0),
@@ -453,7 +451,7 @@ namespace MineVik.MineVik
             };
             sigpad_btn_layout = new StackLayout
             {
-                BackgroundColor = Color.FromHex(Resources.Colors.primary),
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
                 Padding = new Thickness(5, 15, 5, 5),
                 Margin = new Thickness(0, Device.OnPlatform(30, 35, 0), 0, 0),
                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -509,7 +507,7 @@ namespace MineVik.MineVik
                 StrokeWidth = 0,
                 Margin = new Thickness(0, 0, 30, 30),
                 ShapeType = ShapeType.Circle,
-                Color = Color.FromHex(Resources.Colors.primary),
+                Color = Color.FromHex(MineVik.Resources.Colors.primary),
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.End,
                 View = new SvgImage
@@ -647,7 +645,7 @@ namespace MineVik.MineVik
             Label mode_label = new Label
             {
                 FontSize = 14,
-                Text = Resources.Strings.staff_mode,
+                Text = MineVik.Resources.Strings.staff_mode,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,
                 VerticalTextAlignment = TextAlignment.Center
@@ -729,10 +727,10 @@ namespace MineVik.MineVik
 					{
 						ConfirmPopup popup = new ConfirmPopup()
 						{
-							Title = Resources.Strings.label_done_signing,
-							Message = Resources.Strings.label_done_signing_desc,
-							ConfirmBtnText = Resources.Strings.yes,
-							DenyBtnText = Resources.Strings.no
+							Title = MineVik.Resources.Strings.label_done_signing,
+							Message = MineVik.Resources.Strings.label_done_signing_desc,
+							ConfirmBtnText = MineVik.Resources.Strings.yes,
+							DenyBtnText = MineVik.Resources.Strings.no
 						};
 						// Once the patient confirms, a note asks them to return the device, then
 						// the passcode page opens. Only after it passes does the mode switch and
@@ -741,8 +739,8 @@ namespace MineVik.MineVik
 						{
                             NotificationPopup note_popup = new NotificationPopup
                             {
-                                Title = Resources.Strings.label_thank_you,
-                                Message = Resources.Strings.label_return_device
+                                Title = MineVik.Resources.Strings.label_thank_you,
+                                Message = MineVik.Resources.Strings.label_return_device
                             };
                             note_popup.Confirmed += async (s3, e3) =>
 							{
@@ -794,10 +792,10 @@ namespace MineVik.MineVik
 				ThreeOptionPopup popup = new ThreeOptionPopup()
 				{
 					Title = string.Empty,
-					Message = Resources.Strings.label_save_signed_doc_prompt,
-					ConfirmBtnText = Resources.Strings.btn_save.ToUpper(),
-					CancelBtnText = Resources.Strings.btn_review.ToUpper(),
-					DenyBtnText = Resources.Strings.btn_exit.ToUpper()
+					Message = MineVik.Resources.Strings.label_save_signed_doc_prompt,
+					ConfirmBtnText = MineVik.Resources.Strings.btn_save.ToUpper(),
+					CancelBtnText = MineVik.Resources.Strings.btn_review.ToUpper(),
+					DenyBtnText = MineVik.Resources.Strings.btn_exit.ToUpper()
 				};
 				popup.Confirmed += (s2, e2) =>
 				{
@@ -828,9 +826,9 @@ namespace MineVik.MineVik
 				ConfirmPopup popup = new ConfirmPopup()
 				{
 					Title = string.Empty,
-					Message = Resources.Strings.label_save_signed_doc_no_change_prompt,
-					ConfirmBtnText = Resources.Strings.btn_review.ToUpper(),
-					DenyBtnText = Resources.Strings.btn_exit.ToUpper()
+					Message = MineVik.Resources.Strings.label_save_signed_doc_no_change_prompt,
+					ConfirmBtnText = MineVik.Resources.Strings.btn_review.ToUpper(),
+					DenyBtnText = MineVik.Resources.Strings.btn_exit.ToUpper()
 				};
 				popup.Confirmed += (s2, e2) =>
 				{
@@ -881,11 +879,11 @@ namespace MineVik.MineVik
                     // edits.
                     if(vm.PDFNeedsSignature && vm.PDFEdited())
                     {
-                        Title = Resources.Strings.title_sign_file_preview;
+                        Title = MineVik.Resources.Strings.title_sign_file_preview;
                     }
                     else
                     {
-                        Title = Resources.Strings.title_file_preview;
+                        Title = MineVik.Resources.Strings.title_file_preview;
                     }
                 }
             });
@@ -927,8 +925,8 @@ namespace MineVik.MineVik
                     {
 						NotificationPopup popup = new NotificationPopup
 						{
-							Title = Resources.Strings.error_occurred,
-							Message = Resources.Strings.label_upload_failed
+							Title = MineVik.Resources.Strings.error_occurred,
+							Message = MineVik.Resources.Strings.label_upload_failed
 						};
 						popup.Confirmed += (s, args) =>
                         {
@@ -1065,9 +1063,9 @@ namespace MineVik.MineVik
 			{
 				ConfirmPopup popup = new ConfirmPopup()
 				{
-					Message = Resources.Strings.document_signed_not_submitted,
-					ConfirmBtnText = Resources.Strings.okay_confirm,
-					DenyBtnText = Resources.Strings.btn_cap_cancel
+					Message = MineVik.Resources.Strings.document_signed_not_submitted,
+					ConfirmBtnText = MineVik.Resources.Strings.okay_confirm,
+					DenyBtnText = MineVik.Resources.Strings.btn_cap_cancel
 				};
 				popup.Confirmed += async (s, args) =>
 				{

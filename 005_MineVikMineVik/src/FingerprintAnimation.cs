@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using NControl.Controls;
 using MineVik.MobileShared;
 
 namespace MineVik.MineVik

@@ -5,10 +5,9 @@ using NControl.Controls;
 
 using MineVik.MineVik.ViewModels;
 using MineVik.MobileShared;
-using MineVik.MobileShared.ContentPages;
 using MineVik.MobileShared.Popups;
-using MineVik.MobileShared.Scanner;
 using MineVik.MobileShared.Views;
+using CheckBox = MineVik.MobileShared.Views.CheckBox;
 
 namespace MineVik.MineVik
 {
@@ -23,7 +22,7 @@ namespace MineVik.MineVik
 
 		public GPSLightBarUpdatePage(PatientGPSViewModel m, Models.GpsAppointmentItem item, bool ismodal)
 		{
-			Title = Resources.Strings.title_lighting_system;
+			Title = MineVik.Resources.Strings.title_lighting_system;
 
 			vm = m;
 			is_modal = ismodal;
@@ -52,14 +51,14 @@ namespace MineVik.MineVik
 
 			CheckBox button = new CheckBox
 			{
-				Color = Color.FromHex(Resources.Colors.primary)
+				Color = Color.FromHex(MineVik.Resources.Colors.primary)
 			};
 			button.SetBinding(CheckBox.IsCheckedProperty, "FlashOnLightbar", BindingMode.TwoWay);
 
 			Label flash_light_label = new Label
 			{
 				FontSize = 18,
-				Text = Resources.Strings.lbl_flash_on_lightbar,
+				Text = MineVik.Resources.Strings.lbl_flash_on_lightbar,
 				TextColor = Color.Black,
 				FontAttributes = FontAttributes.Bold,
 				VerticalTextAlignment = TextAlignment.Center
@@ -135,7 +134,7 @@ namespace MineVik.MineVik
         		WidthRequest = 50,
         		MinimumWidthRequest = 50,
 				ShapeType = ShapeType.RoundedRectangle,
-				BackgroundColor = Color.FromHex(Resources.Colors.primary),
+				BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
 				CornerRadius = 0,
 				StrokeWidth = 0,
 				View = new SvgImage
@@ -160,7 +159,7 @@ ColorMapping = "#000000=#FFFFFF",
 
 			Label lbl = new Label
 			{
-				Text = Resources.Strings.title_lighting_system,
+				Text = MineVik.Resources.Strings.title_lighting_system,
 				FontSize = 20,
 				TextColor = Color.White,
 				FontAttributes = FontAttributes.Bold,
@@ -173,7 +172,7 @@ ColorMapping = "#000000=#FFFFFF",
 				HeightRequest = 55,
 				MinimumHeightRequest = 55,
 				Spacing = 0,
-				BackgroundColor = Color.FromHex(Resources.Colors.primary),
+				BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
 				HorizontalOptions = LayoutOptions.FillAndExpand,
 				VerticalOptions = LayoutOptions.Start,
 				Orientation = StackOrientation.Horizontal,
@@ -210,8 +209,8 @@ ColorMapping = "#000000=#FFFFFF",
 				{
 					NotificationPopup popup = new NotificationPopup
 					{
-						Title = Resources.Strings.popup_update_failed_title,
-						Message = Resources.Strings.popup_update_failed_chair_msg
+						Title = MineVik.Resources.Strings.popup_update_failed_title,
+						Message = MineVik.Resources.Strings.popup_update_failed_chair_msg
 					};
 
 					popup.Confirmed += (s, e) =>

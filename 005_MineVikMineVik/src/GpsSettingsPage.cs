@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using SettingsPage = MineVik.MineVik.ViewModels.GpsSettingsViewModel;
 using MineVik.MobileShared.Popups;
 using MineVik.MobileShared.Views;
-using CheckBoxCell = MineVik.MobileShared.Views.CheckBoxCell;
 
 namespace MineVik.MineVik
 {
@@ -30,7 +29,7 @@ namespace MineVik.MineVik
 		{
 			Label instructions_lbl = new Label
 			{
-				Text = Resources.Strings.lbl_gps_settings_instructions,
+				Text = MineVik.Resources.Strings.lbl_gps_settings_instructions,
 				FontSize = 16,
 				TextColor = Color.Gray,
 				Margin = new Thickness(10, Device.OnPlatform(iOS: 20, Android: 10, WinPhone: 0), 10, 0),
@@ -62,8 +61,8 @@ namespace MineVik.MineVik
 
 			ExtendedButton save_btn = new ExtendedButton
 			{
-				Text = Resources.Strings.btn_save,
-				BackgroundColor = Color.FromHex(Resources.Colors.primary),
+				Text = MineVik.Resources.Strings.btn_save,
+				BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
 				Padding = 0,
 				CornerRadius = 5,
 				TextColor = Color.White,
@@ -78,8 +77,8 @@ namespace MineVik.MineVik
 
 			ExtendedButton close_btn = new ExtendedButton
 			{
-				Text = Resources.Strings.btn_close,
-				BackgroundColor = Color.FromHex(Resources.Colors.primary),
+				Text = MineVik.Resources.Strings.btn_close,
+				BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
 				Padding = 0,
 				CornerRadius = 5,
 				TextColor = Color.White,

@@ -22,7 +22,7 @@ namespace MineVik.MineVik
 
         public HamburgerHelpPage()
         {
-            Title = Resources.Strings.title_help;
+            Title = MineVik.Resources.Strings.title_help;
 
             var vm = new HamburgerHelpViewModel();
             vm.FileDownloaded += (sender, e) =>
@@ -38,8 +38,8 @@ namespace MineVik.MineVik
                     {
                         var popup = new NotificationPopup
                         {
-                            Title = Resources.Strings.pu_title_notice,
-                            Message = Resources.Strings.pu_message_error_download_guide
+                            Title = MineVik.Resources.Strings.pu_title_notice,
+                            Message = MineVik.Resources.Strings.pu_message_error_download_guide
                         };
                         popup.Confirmed += (sender2, e2) =>
                         {
@@ -103,7 +103,7 @@ namespace MineVik.MineVik
 
             var start_minevik = new Label
             {
-                Text = Resources.Strings.start_minevik,
+                Text = MineVik.Resources.Strings.start_minevik,
                 TextColor = Color.Black,
                 FontSize = 32,
                 FontAttributes = FontAttributes.Bold,
@@ -118,7 +118,7 @@ namespace MineVik.MineVik
                 FontSize = 14,
                 WidthRequest = 110,
                 BorderRadius = Xamarin.Forms.Device.OnPlatform<int>(5,6,0),
-                BackgroundColor = Color.FromHex(Resources.Colors.primary)
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary)
             };
             // This flips the global logging switch and then rewrites the label from the new value,
             // so the button text always matches Program.LoggingEnabled.
@@ -136,7 +136,7 @@ namespace MineVik.MineVik
                 FontSize = 14,
                 WidthRequest = 80,
                 BorderRadius = Xamarin.Forms.Device.OnPlatform<int>(5, 6, 0),
-                BackgroundColor = Color.FromHex(Resources.Colors.primary)
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary)
             };
             email_log.Clicked += (sender, e) =>
             {
@@ -181,7 +181,7 @@ namespace MineVik.MineVik
                 FontSize = 14,
                 WidthRequest = 80,
                 BorderRadius = Xamarin.Forms.Device.OnPlatform<int>(5, 6, 0),
-                BackgroundColor = Color.FromHex(Resources.Colors.primary)
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary)
             };
             clear_log.Clicked += (sender, e) =>
             {
@@ -225,7 +225,7 @@ namespace MineVik.MineVik
 
             var build_date_header = new Label
             {
-                Text = Resources.Strings.build_date,
+                Text = MineVik.Resources.Strings.build_date,
                 TextColor = Color.Black,
             };
             var build_date = new Label
@@ -248,7 +248,7 @@ namespace MineVik.MineVik
 
             var build_version_header = new Label
             {
-                Text = Resources.Strings.build_version,
+                Text = MineVik.Resources.Strings.build_version,
                 TextColor = Color.Black,
             };
             var build_version_value = new Label
@@ -270,7 +270,7 @@ namespace MineVik.MineVik
 
             var device_name_header = new Label
             {
-                Text = Resources.Strings.device_name,
+                Text = MineVik.Resources.Strings.device_name,
                 TextColor = Color.Black,
             };
             var device_name_value = new Label
@@ -292,7 +292,7 @@ namespace MineVik.MineVik
 
             var device_os_header = new Label
             {
-                Text = Resources.Strings.device_os,
+                Text = MineVik.Resources.Strings.device_os,
                 TextColor = Color.Black,
             };
             var device_os_value = new Label
@@ -314,7 +314,7 @@ namespace MineVik.MineVik
 
             var ocean_server_header = new Label
             {
-                Text = Resources.Strings.ocean_server,
+                Text = MineVik.Resources.Strings.ocean_server,
                 TextColor = Color.Black,
             };
             var ocean_server_value = new Label
@@ -336,7 +336,7 @@ namespace MineVik.MineVik
 
             var ocean_version_header = new Label
             {
-                Text = Resources.Strings.ocean_version,
+                Text = MineVik.Resources.Strings.ocean_version,
                 TextColor = Color.Black,
             };
             var ocean_version_value = new Label
@@ -358,7 +358,7 @@ namespace MineVik.MineVik
 
             var activation_key_header = new Label
             {
-                Text = Resources.Strings.entry_header_activation_num,
+                Text = MineVik.Resources.Strings.entry_header_activation_num,
                 TextColor = Color.Black,
             };
             var activation_key_value = new Label
@@ -382,14 +382,14 @@ namespace MineVik.MineVik
             // follows DisplayIPInfo, shared with the line below.
             var device_ip_info_text = new Label
             {
-                Text = Resources.Strings.device_os,
+                Text = MineVik.Resources.Strings.device_os,
                 TextColor = Color.Black
             };
             device_ip_info_text.SetBinding(Label.TextProperty, "DeviceIPInfo", BindingMode.Default);
             device_ip_info_text.SetBinding(Label.IsVisibleProperty, "DisplayIPInfo", BindingMode.Default);
             var ocean_ip_info_text = new Label
             {
-                Text = Resources.Strings.device_os,
+                Text = MineVik.Resources.Strings.device_os,
                 TextColor = Color.Black
             };
             ocean_ip_info_text.SetBinding(Label.TextProperty, "OceanIPInfo", BindingMode.Default);
@@ -397,7 +397,7 @@ namespace MineVik.MineVik
 
             var feedback_text = new Label
             {
-                Text = Resources.Strings.feedback,
+                Text = MineVik.Resources.Strings.feedback,
                 TextColor = Color.Black,
             };
 
@@ -409,7 +409,7 @@ namespace MineVik.MineVik
             company_number_one.SetBinding(Label.TextProperty, "CompanyNumberOne", BindingMode.Default);
             var callTextOne = new Label
             {
-                Text = Resources.Strings.us_and_canada,
+                Text = MineVik.Resources.Strings.us_and_canada,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold
             };
@@ -479,13 +479,13 @@ namespace MineVik.MineVik
 
             var download_guide_button = new ExtendedButton
             {
-                Text = Resources.Strings.users_guide,
+                Text = MineVik.Resources.Strings.users_guide,
                 HeightRequest = 30,
                 WidthRequest = 130,
                 BorderRadius = Xamarin.Forms.Device.OnPlatform<int>(5, 6, 0),
                 TextColor = Color.White,
                 FontAttributes = FontAttributes.Bold,
-                BackgroundColor = Color.FromHex(Resources.Colors.primary)
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary)
             };
             download_guide_button.Command = vm.DownloadGuideCommand;
 
@@ -501,7 +501,7 @@ namespace MineVik.MineVik
 
             var disclaimer_text = new Label
             {
-                Text = Resources.Strings.disclaimer_title + ": " + Resources.Strings.disclaimer,
+                Text = MineVik.Resources.Strings.disclaimer_title + ": " + MineVik.Resources.Strings.disclaimer,
                 FontSize = 12,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold
@@ -509,14 +509,14 @@ namespace MineVik.MineVik
 
             var help_text = new Label
             {
-                Text = Resources.Strings.app_help_warning,
+                Text = MineVik.Resources.Strings.app_help_warning,
                 FontSize = 12,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold
             };
             var copyright = new Label
             {
-                Text = Resources.Strings.copyright,
+                Text = MineVik.Resources.Strings.copyright,
                 FontSize = 12,
                 TextColor = Color.Black,
                 VerticalTextAlignment = Xamarin.Forms.TextAlignment.End,

@@ -6,12 +6,10 @@ using MineVik.Data.Core.Ocean;
 using MineVik.Data.Ocean;
 using MineVik.DataModel.Settings;
 
-using PopupLayout;
 using MineVik.MobileShared.Popups;
 using MineVik.MobileShared.Views;
 using MineVik.VoiceCommand.DataModel.Core;
 using MineVik.VoiceCommand.DataModel;
-using MineVik.MobileShared.Child;
 using MineVik.MobileShared.Interfaces;
 
 namespace MineVik.MineVik
@@ -36,7 +34,7 @@ namespace MineVik.MineVik
         
         public HomePage() : base()
         {
-            this.Title = MineVik.MineVik.Resources.Strings.title_home;
+            this.Title = global::MineVik.MineVik.Resources.Strings.title_home;
             vm = new HomeViewModel();
             // Rebuilds every card and then adds them to the fresh, empty _layout in the order of
             // the collection in e.Content. Only the items listed there are shown, so the view
@@ -182,15 +180,15 @@ namespace MineVik.MineVik
                 Server server = Program.GetActiveServer();
                 // The flag key is prefixed with the active server's activation key. The question
                 // is asked once per activated server, not once per device.
-                if (!cache.GetTempData<bool>(MineVik.Data.Core.FileCache.CacheScope.BothCaches, server.ActivationKey + "FirstPasscode"))
+                if (!cache.GetTempData<bool>(global::MineVik.Data.Core.FileCache.CacheScope.BothCaches, server.ActivationKey + "FirstPasscode"))
                 {
                     // The flag is set before the popup is shown. If the page appears again while
                     // the popup is open, or the app closes without an answer, the user is not
                     // asked a second time.
-                    cache.SetTempData<bool>(MineVik.Data.Core.FileCache.CacheScope.BothCaches, server.ActivationKey + "FirstPasscode", true);
+                    cache.SetTempData<bool>(global::MineVik.Data.Core.FileCache.CacheScope.BothCaches, server.ActivationKey + "FirstPasscode", true);
 
                     YesNoPopup popup = new YesNoPopup();
-                    popup.SetMessage(Resources.Strings.fingerprints_confirm);
+                    popup.SetMessage(MineVik.Resources.Strings.fingerprints_confirm);
                     // The notification prompt is chained from inside both answer handlers. This
                     // keeps the push dialog from opening on top of the fingerprint popup.
                     popup.SelectionConfirmed += (object s, EventArgs args) => {
@@ -241,10 +239,10 @@ namespace MineVik.MineVik
                     {
                         Program.SetShownPreConfirmationDialogSetting(true);
 
-                        if (await DisplayAlert(Resources.Strings.push_preprompt_title_ios,
-                                               Resources.Strings.push_preprompt_message_ios,
-                                               Resources.Strings.preprompt_give,
-                                               Resources.Strings.preprompt_deny) == true)
+                        if (await DisplayAlert(MineVik.Resources.Strings.push_preprompt_title_ios,
+                                               MineVik.Resources.Strings.push_preprompt_message_ios,
+                                               MineVik.Resources.Strings.preprompt_give,
+                                               MineVik.Resources.Strings.preprompt_deny) == true)
                         {
                             // Records that the user accepted the pre-prompt. The else branch uses
                             // this to register again later without asking.
@@ -346,19 +344,19 @@ namespace MineVik.MineVik
             // final text.
             voice_command_tgr.Tapped += (s, e) => {
                 ((HomeViewModel)BindingContext).IsPageBusy = true;
-                ((HomeViewModel)BindingContext).PageIndicatorMessage = Resources.Strings.speak_to_me;
+                ((HomeViewModel)BindingContext).PageIndicatorMessage = MineVik.Resources.Strings.speak_to_me;
                 // Start listening process
-                DependencyService.Get<MineVik.MobileShared.Interfaces.IDeviceHelper>().StartVoiceCommand(new OceanAsyncCallback<string>(result =>
+                DependencyService.Get<global::MineVik.MobileShared.Interfaces.IDeviceHelper>().StartVoiceCommand(new OceanAsyncCallback<string>(result =>
                 {
-                    ((HomeViewModel)BindingContext).PageIndicatorMessage = Resources.Strings.speak_to_me + result.Result;
+                    ((HomeViewModel)BindingContext).PageIndicatorMessage = MineVik.Resources.Strings.speak_to_me + result.Result;
                 }),
                 new OceanAsyncCallback<string>(result =>
                 {
                     // A null or empty final result ends listening and clears the busy state below.
                     if (result != null && result.Result != null && result.Result.Length > 0)
                     {
-                        ((HomeViewModel)BindingContext).PageIndicatorMessage = Resources.Strings.sending_command;
-                        MineVik.VoiceCommand.DataModel.VoiceCommand command = new MineVik.VoiceCommand.DataModel.VoiceCommand();
+                        ((HomeViewModel)BindingContext).PageIndicatorMessage = MineVik.Resources.Strings.sending_command;
+                        global::MineVik.VoiceCommand.DataModel.VoiceCommand command = new global::MineVik.VoiceCommand.DataModel.VoiceCommand();
                         // The match is not case-sensitive because ToUpper is applied. Substring(5)
                         // drops the five letters of the prefix and keeps the rest as is; for
                         // example "Chair 3" gives " 3", with its leading space.
@@ -389,7 +387,7 @@ namespace MineVik.MineVik
             };
             var patient_label = new Xamarin.Forms.Label
             {
-                Text = Resources.Strings.patients,
+                Text = MineVik.Resources.Strings.patients,
                 FontSize = 24,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,
@@ -398,7 +396,7 @@ namespace MineVik.MineVik
             // The search bar is only a shortcut to the search page. Typing is never done here.
             var patient_searchBar = new BaseSearchBar
             {
-                Placeholder = Resources.Strings.ph_search_patients,
+                Placeholder = MineVik.Resources.Strings.ph_search_patients,
                 Margin = new Thickness(0, 10, 0, 0)
             };
             // On focus the bar is disabled before navigating, so a second focus event does not
@@ -433,7 +431,7 @@ namespace MineVik.MineVik
             patient_stack_view.GestureRecognizers.Add(patient_tgr);
             // Every card uses a fixed height of 100 and square corners, which keeps the cards the
             // same size in the vertical list.
-            _patient_card = new MineVik.MobileShared.Views.Card
+            _patient_card = new global::MineVik.MobileShared.Views.Card
             {
                 HeightRequest = 100,
                 CornerRadius = 0,
@@ -449,7 +447,7 @@ namespace MineVik.MineVik
             };
             var billingparty_label = new Xamarin.Forms.Label
             {
-                Text = Resources.Strings.billingparties,
+                Text = MineVik.Resources.Strings.billingparties,
                 FontSize = 24,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,
@@ -457,7 +455,7 @@ namespace MineVik.MineVik
             };
             var billingparty_searchBar = new BaseSearchBar
             {
-                Placeholder = Resources.Strings.ph_search_billing_parties,
+                Placeholder = MineVik.Resources.Strings.ph_search_billing_parties,
                 Margin = new Thickness(0, 10, 0, 0)
             };
             billingparty_searchBar.Focused += (s, e) => {
@@ -485,7 +483,7 @@ namespace MineVik.MineVik
                 }
             };
             billingparty_stack_view.GestureRecognizers.Add(billingparty_tgr);
-            _billingparty_card = new MineVik.MobileShared.Views.Card
+            _billingparty_card = new global::MineVik.MobileShared.Views.Card
             {
                 HeightRequest = 100,
                 CornerRadius = 0,
@@ -501,7 +499,7 @@ namespace MineVik.MineVik
             };
             var doctor_label = new Xamarin.Forms.Label
             {
-                Text = Resources.Strings.doctors,
+                Text = MineVik.Resources.Strings.doctors,
                 FontSize = 24,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,
@@ -509,7 +507,7 @@ namespace MineVik.MineVik
             };
             var doctor_searchBar = new BaseSearchBar
             {
-                Placeholder = Resources.Strings.ph_search_doctors,
+                Placeholder = MineVik.Resources.Strings.ph_search_doctors,
                 Margin = new Thickness(0, 10, 0, 0)
             };
             doctor_searchBar.Focused += (s, e) => {
@@ -536,7 +534,7 @@ namespace MineVik.MineVik
                 }
             };
             doctor_stack_view.GestureRecognizers.Add(doctor_tgr);
-            _doctor_card = new MineVik.MobileShared.Views.Card
+            _doctor_card = new global::MineVik.MobileShared.Views.Card
             {
                 HeightRequest = 100,
                 CornerRadius = 0,
@@ -552,7 +550,7 @@ namespace MineVik.MineVik
             };
             var schedule_label = new Xamarin.Forms.Label
             {
-                Text = Resources.Strings.schedule,
+                Text = MineVik.Resources.Strings.schedule,
                 FontSize = 24,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,
@@ -574,7 +572,7 @@ namespace MineVik.MineVik
                 }
             };
             schedule_stack_view.GestureRecognizers.Add(schedule_tgr);
-            _schedule_card = new MineVik.MobileShared.Views.Card
+            _schedule_card = new global::MineVik.MobileShared.Views.Card
             {
                 HeightRequest = 100,
                 CornerRadius = 0,
@@ -590,7 +588,7 @@ namespace MineVik.MineVik
             };
             var pqa_label = new Xamarin.Forms.Label
             {
-                Text = Resources.Strings.questionnaire,
+                Text = MineVik.Resources.Strings.questionnaire,
                 FontSize = 24,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,
@@ -610,7 +608,7 @@ namespace MineVik.MineVik
                 }
             };
             pqa_stack_view.GestureRecognizers.Add(questionnaire_tgr);
-            _questionnaire_card = new MineVik.MobileShared.Views.Card
+            _questionnaire_card = new global::MineVik.MobileShared.Views.Card
             {
                 HeightRequest = 100,
                 CornerRadius = 0,
@@ -626,7 +624,7 @@ namespace MineVik.MineVik
             };
             var aquarium_label = new Xamarin.Forms.Label
             {
-                Text = Resources.Strings.aquarium,
+                Text = MineVik.Resources.Strings.aquarium,
                 FontSize = 24,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,
@@ -646,7 +644,7 @@ namespace MineVik.MineVik
                 }
             };
             aquarium_stack_view.GestureRecognizers.Add(aquarium_tgr);
-            _aquarium_card = new MineVik.MobileShared.Views.Card
+            _aquarium_card = new global::MineVik.MobileShared.Views.Card
             {
                 HeightRequest = 100,
                 CornerRadius = 0,
@@ -662,7 +660,7 @@ namespace MineVik.MineVik
             };
             var care_calls_label = new Xamarin.Forms.Label
             {
-                Text = Resources.Strings.care_calls,
+                Text = MineVik.Resources.Strings.care_calls,
                 FontSize = 24,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,
@@ -682,7 +680,7 @@ namespace MineVik.MineVik
                 }
             };
             care_calls_stack_view.GestureRecognizers.Add(carecalls_tgr);
-            _carecalls_card = new MineVik.MobileShared.Views.Card
+            _carecalls_card = new global::MineVik.MobileShared.Views.Card
             {
                 HeightRequest = 100,
                 CornerRadius = 0,
@@ -698,7 +696,7 @@ namespace MineVik.MineVik
             };
             var tximage_capture_label = new Xamarin.Forms.Label
             {
-                Text = Resources.Strings.txcard_image_capture,
+                Text = MineVik.Resources.Strings.txcard_image_capture,
                 FontSize = 24,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,
@@ -718,7 +716,7 @@ namespace MineVik.MineVik
                 }
             };
             tximage_capture_stack_view.GestureRecognizers.Add(tximage_capture_tgr);
-            _tximage_capture_card = new MineVik.MobileShared.Views.Card
+            _tximage_capture_card = new global::MineVik.MobileShared.Views.Card
             {
                 HeightRequest = 100,
                 CornerRadius = 0,
@@ -734,7 +732,7 @@ namespace MineVik.MineVik
             };
             var capture_signature_label = new Xamarin.Forms.Label
             {
-                Text = Resources.Strings.capture_signature,
+                Text = MineVik.Resources.Strings.capture_signature,
                 FontSize = 24,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,
@@ -754,7 +752,7 @@ namespace MineVik.MineVik
                 }
             };
             capture_signature_stack_view.GestureRecognizers.Add(capture_signature_tgr);
-            _capture_signature_card = new MineVik.MobileShared.Views.Card
+            _capture_signature_card = new global::MineVik.MobileShared.Views.Card
             {
                 HeightRequest = 100,
                 CornerRadius = 0,
@@ -770,7 +768,7 @@ namespace MineVik.MineVik
             };
             var voice_command_label = new Xamarin.Forms.Label
             {
-                Text = Resources.Strings.voice_command,
+                Text = MineVik.Resources.Strings.voice_command,
                 FontSize = 24,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,
@@ -790,7 +788,7 @@ namespace MineVik.MineVik
                 }
             };
             voice_command_stack_view.GestureRecognizers.Add(voice_command_tgr);
-            _voice_command_card = new MineVik.MobileShared.Views.Card
+            _voice_command_card = new global::MineVik.MobileShared.Views.Card
             {
                 HeightRequest = 100,
                 CornerRadius = 0,

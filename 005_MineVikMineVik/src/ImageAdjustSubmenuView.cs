@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 
 using MineVik.MineVik.Resources.SVG;
-using MineVik.MobileShared.Utility;
 using MineVik.MobileShared.Views;
 
 namespace MineVik.MineVik

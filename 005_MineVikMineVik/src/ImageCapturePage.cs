@@ -11,7 +11,6 @@ using MineVik.MobileShared;
 using MineVik.MobileShared.Popups;
 using MineVik.MobileShared.Utils;
 using MineVik.MobileShared.Interfaces;
-using MineVik.DataModel.Core.PACS;
 using MineVik.MineVik.Models;
 using MineVik.MineVik.ViewModels;
 using MineVik.DataModel.Core.Images;
@@ -19,9 +18,9 @@ using MineVik.DataModel.Core.Images;
 using NControl.Controls;
 
 using CarouselView.FormsPlugin.Abstractions;
-using MineVik.MineVik.Models.Sequences;
 using MineVik.DataModel.Core;
 using MineVik.MobileShared.Converters;
+using Tab = MineVik.MobileShared.Views.Tab;
 
 namespace MineVik.MineVik
 {
@@ -122,8 +121,8 @@ namespace MineVik.MineVik
                 {
                     var popup = new NotificationPopup
                     {
-                        Title = Resources.Strings.label_licenses,
-                        Message = Resources.Strings.label_no_licenses
+                        Title = MineVik.Resources.Strings.label_licenses,
+                        Message = MineVik.Resources.Strings.label_no_licenses
                     };
                     popup.Confirmed += (object s, ContentEventArgs args) =>
                     {
@@ -368,11 +367,11 @@ namespace MineVik.MineVik
         /// </summary>
         StackLayout BuildCapturingView()
         {
-            var sequence_tab = new Tab { Title = Resources.Strings.image_capture_sequence_tab, Color = Color.Transparent };
-            var image_tab = new Tab { Title = Resources.Strings.image_capture_image_tab, Color = Color.Transparent };
+            var sequence_tab = new Tab { Title = MineVik.Resources.Strings.image_capture_sequence_tab, Color = Color.Transparent };
+            var image_tab = new Tab { Title = MineVik.Resources.Strings.image_capture_image_tab, Color = Color.Transparent };
             tabs = new TabContainer
             {
-                BackgroundColor = Color.FromHex(Resources.Colors.primary),
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
                 Pages = new List<Tab> { sequence_tab, image_tab },
                 VerticalOptions = LayoutOptions.Start,
                 HorizontalOptions = LayoutOptions.FillAndExpand
@@ -430,7 +429,7 @@ namespace MineVik.MineVik
         {
             var date_label = new Label
             {
-                Text = Resources.Strings.label_date,
+                Text = MineVik.Resources.Strings.label_date,
                 FontSize = 18,
                 TextColor = Color.White,
                 FontAttributes = FontAttributes.Bold,
@@ -439,7 +438,7 @@ namespace MineVik.MineVik
             };
             var tpname_label = new Label
             {
-                Text = Resources.Strings.label_name,
+                Text = MineVik.Resources.Strings.label_name,
                 FontSize = 18,
                 TextColor = Color.White,
                 FontAttributes = FontAttributes.Bold,
@@ -452,7 +451,7 @@ namespace MineVik.MineVik
                 ColumnSpacing = 5,
                 Padding = new Thickness(10, 0, 10, 0),
                 HorizontalOptions = LayoutOptions.FillAndExpand,
-                BackgroundColor = Color.FromHex(Resources.Colors.primary),
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
                 RowDefinitions =
                 {
                     new RowDefinition{ Height = new GridLength(40, GridUnitType.Absolute) }
@@ -474,7 +473,7 @@ namespace MineVik.MineVik
                 HeightRequest = 60,
                 StrokeWidth = 0,
                 ShapeType = ShapeType.OvalHorizontal,
-                Color = Color.FromHex(Resources.Colors.primary),
+                Color = Color.FromHex(MineVik.Resources.Colors.primary),
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.EndAndExpand,
                 Margin = new Thickness(0, 0, 30, 20),
@@ -496,7 +495,7 @@ namespace MineVik.MineVik
             };
             var createtimepoint_label = new Label
             {
-                Text = Resources.Strings.label_create_timepoint,
+                Text = MineVik.Resources.Strings.label_create_timepoint,
                 Opacity = 0.54,
                 TextColor = Color.Black,
                 FontSize = 21,
@@ -579,10 +578,10 @@ namespace MineVik.MineVik
                     {
                         ConfirmPopup popUp = new ConfirmPopup
                         {
-                            Title = Resources.Strings.confirm,
-                            Message = Resources.Strings.leave_image_capture_mode,
-                            ConfirmBtnText = Resources.Strings.yes,
-                            DenyBtnText = Resources.Strings.no
+                            Title = MineVik.Resources.Strings.confirm,
+                            Message = MineVik.Resources.Strings.leave_image_capture_mode,
+                            ConfirmBtnText = MineVik.Resources.Strings.yes,
+                            DenyBtnText = MineVik.Resources.Strings.no
                         };
                         popUp.Confirmed += (object s, ContentEventArgs args) =>
                         {
@@ -658,10 +657,10 @@ namespace MineVik.MineVik
                     {
                         var not_finished_popUp = new ConfirmPopup
                         {
-                            Title = Resources.Strings.confirm,
-                            Message = Resources.Strings.not_captured_all_images,
-                            ConfirmBtnText = Resources.Strings.yes,
-                            DenyBtnText = Resources.Strings.no
+                            Title = MineVik.Resources.Strings.confirm,
+                            Message = MineVik.Resources.Strings.not_captured_all_images,
+                            ConfirmBtnText = MineVik.Resources.Strings.yes,
+                            DenyBtnText = MineVik.Resources.Strings.no
                         };
                         not_finished_popUp.Confirmed += async (object s, ContentEventArgs args) =>
                         {
@@ -1065,10 +1064,10 @@ namespace MineVik.MineVik
                 {
                     ConfirmPopup popUp = new ConfirmPopup
                     {
-                        Title = Resources.Strings.confirm,
-                        Message = Resources.Strings.leave_image_capture_mode,
-                        ConfirmBtnText = Resources.Strings.yes,
-                        DenyBtnText = Resources.Strings.no
+                        Title = MineVik.Resources.Strings.confirm,
+                        Message = MineVik.Resources.Strings.leave_image_capture_mode,
+                        ConfirmBtnText = MineVik.Resources.Strings.yes,
+                        DenyBtnText = MineVik.Resources.Strings.no
                     };
                     popUp.Confirmed += (object s, ContentEventArgs args) =>
                     {
@@ -1303,7 +1302,7 @@ namespace MineVik.MineVik
             swipeyo.GestureRecognizers.Add(right);
             var not_capture_label = new Label
             {
-                Text = Resources.Strings.label_no_images_captured,
+                Text = MineVik.Resources.Strings.label_no_images_captured,
                 TextColor = Color.White,
                 Opacity = 0.75,
                 FontSize = 24,
@@ -1319,7 +1318,7 @@ namespace MineVik.MineVik
                 StrokeWidth = 0,
                 ShapeType = ShapeType.OvalHorizontal,
                 Opacity = 0.3,
-                Color = Color.FromHex(Resources.Colors.primary),
+                Color = Color.FromHex(MineVik.Resources.Colors.primary),
                 Margin = new Thickness(20, 0, 0, 80),
                 HorizontalOptions = LayoutOptions.StartAndExpand,
                 VerticalOptions = LayoutOptions.End
@@ -1539,7 +1538,7 @@ namespace MineVik.MineVik
             };
             var edit_image_ok_lbl = new Label 
             { 
-                Text = Resources.Strings.ok, 
+                Text = MineVik.Resources.Strings.ok, 
                 FontSize = 24, 
                 TextColor = Color.White, 
                 FontAttributes = FontAttributes.Bold, 
@@ -1574,10 +1573,10 @@ namespace MineVik.MineVik
                 {
                     var create_new_sequence = new ConfirmPopup
                     {
-                        Title = Resources.Strings.confirm,
-                        Message = Resources.Strings.captured_all_images,
-                        ConfirmBtnText = Resources.Strings.yes,
-                        DenyBtnText = Resources.Strings.no,
+                        Title = MineVik.Resources.Strings.confirm,
+                        Message = MineVik.Resources.Strings.captured_all_images,
+                        ConfirmBtnText = MineVik.Resources.Strings.yes,
+                        DenyBtnText = MineVik.Resources.Strings.no,
                     };
                     create_new_sequence.Confirmed += async (object s, ContentEventArgs args) =>
                     {
@@ -1703,7 +1702,7 @@ namespace MineVik.MineVik
             var close_btn = new ViewButton
             {
                 ShapeType = ShapeType.OvalHorizontal,
-                BackgroundColor = Color.FromHex(Resources.Colors.primary),
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
                 StrokeWidth = 0,
                 WidthRequest = Device.OnPlatform(40, 50, 0),
                 MinimumWidthRequest = Device.OnPlatform(40, 50, 0),
@@ -1726,7 +1725,7 @@ namespace MineVik.MineVik
             };
             header_title = new Label
             {
-                Text = Resources.Strings.lbl_timepoint,
+                Text = MineVik.Resources.Strings.lbl_timepoint,
                 FontSize = 20,
                 TextColor = Color.White,
                 FontAttributes = FontAttributes.Bold,
@@ -1738,7 +1737,7 @@ namespace MineVik.MineVik
             {
                 HeightRequest = 55,
                 MinimumHeightRequest = 55,
-                BackgroundColor = Color.FromHex(Resources.Colors.primary),
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 Orientation = StackOrientation.Horizontal,
                 Spacing = 15,
@@ -1873,7 +1872,7 @@ namespace MineVik.MineVik
             {
                 HeightRequest = 60,
                 MinimumHeightRequest = 60,
-                BackgroundColor = Color.FromHex(Resources.Colors.primary),
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
                 VerticalOptions = LayoutOptions.End,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 Orientation = StackOrientation.Horizontal,

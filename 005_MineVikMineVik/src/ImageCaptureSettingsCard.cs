@@ -47,7 +47,7 @@ namespace MineVik.MineVik
 
             var sizeSetting = new Label
             {
-                Text = MineVik.MineVik.Resources.Strings.label_image_capture_size_setting,
+                Text = global::MineVik.MineVik.Resources.Strings.label_image_capture_size_setting,
                 FontSize = 16,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,
@@ -136,7 +136,7 @@ namespace MineVik.MineVik
 
             var qualitySetting = new Label
             {
-                Text = MineVik.MineVik.Resources.Strings.label_image_capture_quality_setting,
+                Text = global::MineVik.MineVik.Resources.Strings.label_image_capture_quality_setting,
                 FontSize = 16,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using NControl.Abstractions;
 using NControl.Controls;
 
 using Xamarin.Forms;
@@ -331,7 +330,7 @@ namespace MineVik.MineVik
 
             white_lbl = new Label
             {
-                Text = Resources.Strings.lbl_white,
+                Text = MineVik.Resources.Strings.lbl_white,
                 FontSize = 18,
                 TextColor = Color.White,
                 FontAttributes = FontAttributes.Bold,
@@ -374,7 +373,7 @@ namespace MineVik.MineVik
 
             black_lbl = new Label
             {
-                Text = Resources.Strings.lbl_black,
+                Text = MineVik.Resources.Strings.lbl_black,
                 FontSize = 18,
                 TextColor = Color.White,
                 FontAttributes = FontAttributes.Bold,

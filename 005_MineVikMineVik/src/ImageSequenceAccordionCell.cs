@@ -1,7 +1,5 @@
 using Xamarin.Forms;
-using MineVik.MobileShared.ViewModels;
 using MineVik.MobileShared.Views;
-using NControl.Controls;
 
 namespace MineVik.MineVik
 {

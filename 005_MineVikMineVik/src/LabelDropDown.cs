@@ -52,14 +52,14 @@ namespace MineVik.MineVik
 
             drop_down = new DropDownButton
             {
-                Text = Resources.Strings.btn_select,
+                Text = MineVik.Resources.Strings.btn_select,
                 FontSize = 16,
                 HeightRequest = 30,
                 WidthRequest = 130,
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.White,
                 BorderRadius = 4,
-                BackgroundColor = Color.FromHex(Resources.Colors.primary),
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
                 HorizontalOptions = LayoutOptions.EndAndExpand,
                 VerticalOptions = LayoutOptions.Center,
             };
@@ -86,7 +86,7 @@ namespace MineVik.MineVik
             // stored answer that is not deleted is found.
             titles.Add(new OptionItem
             {
-                Title = Resources.Strings.drop_down_default,
+                Title = MineVik.Resources.Strings.drop_down_default,
                 Key = string.Empty,
                 Selected = true
             });
@@ -301,7 +301,7 @@ namespace MineVik.MineVik
                 var item = (OptionItem)e.Content;
                 // Choosing the placeholder, found by its title or its empty key, clears the
                 // choice. Any other option sets it and rebuilds the blank editors.
-                if (item.Title != Resources.Strings.drop_down_default && item.Key != string.Empty)
+                if (item.Title != MineVik.Resources.Strings.drop_down_default && item.Key != string.Empty)
                 {
                     _AnswerID = item.Key;
                     // The editor list is emptied right away, but the label and editors are rebuilt

@@ -14,7 +14,7 @@ namespace MineVik.MineVik
 
 		public LightBarUpdatePage(LightBarViewModel m, Guid chair_id)
 		{
-			Title = Resources.Strings.title_update;
+			Title = MineVik.Resources.Strings.title_update;
 
 			vm = m;
 			// Removing before adding keeps a single subscription when the same view model is
@@ -53,14 +53,14 @@ namespace MineVik.MineVik
 
 			CheckBox button = new CheckBox
 			{
-				Color = Color.FromHex(Resources.Colors.primary)
+				Color = Color.FromHex(MineVik.Resources.Colors.primary)
 			};
 			button.SetBinding(CheckBox.IsCheckedProperty, "FlashOnLightbar", BindingMode.TwoWay);
 
 			Label flash_light_label = new Label
 			{
 				FontSize = 18,
-				Text = Resources.Strings.lbl_flash_on_lightbar,
+				Text = MineVik.Resources.Strings.lbl_flash_on_lightbar,
 				TextColor = Color.Black,
 				FontAttributes = FontAttributes.Bold,
 				VerticalTextAlignment = TextAlignment.Center
@@ -142,8 +142,8 @@ namespace MineVik.MineVik
 				{
 					NotificationPopup popup = new NotificationPopup
 					{
-						Title = Resources.Strings.popup_update_failed_title,
-						Message = Resources.Strings.popup_update_failed_chair_msg
+						Title = MineVik.Resources.Strings.popup_update_failed_title,
+						Message = MineVik.Resources.Strings.popup_update_failed_chair_msg
 					};
 
 					popup.Confirmed += (s, e) =>

@@ -7,8 +7,6 @@ using MineVik.MineVik.Resources;
 using MineVik.MobileShared.Popups;
 using MineVik.Data.Security;
 using MineVik.MineVik.Interfaces;
-using Plugin.Permissions.Abstractions;
-using Plugin.Permissions;
 using MineVik.Utility;
 using MineVik.DataModel.Settings;
 

@@ -5,16 +5,12 @@ using MineVik.MobileShared;
 using MineVik.MineVik.Models;
 using System.Collections.ObjectModel;
 using MineVik.MineVik.ViewModels;
-using MineVik.DataModel.Core.Sovereign;
 using MineVik.VoiceCommand;
-using MineVik.Data.Core.Sovereign;
 using MineVik.Utility;
 using MineVik.Data;
-using Plugin.Permissions.Abstractions;
 using MineVik.DataModel;
 using MineVik.DataModel.Core.Licensing;
 using MineVik.Data.Ocean;
-using ImageCircle.Forms.Plugin.Abstractions;
 using MenuItem = MineVik.MineVik.Models.MenuItem;
 
 
@@ -49,7 +45,7 @@ namespace MineVik.MineVik
             menu_items = new ObservableCollection<MenuItem>();
             // Home is always first, whatever the licence allows.
             menu_items.Add(new MenuItem { 
-                Title = Resources.Strings.label_home,
+                Title = MineVik.Resources.Strings.label_home,
                 IconSource = "ic_home.png",
                 TargetType = typeof(HomePage)
             });
@@ -58,7 +54,7 @@ namespace MineVik.MineVik
             {
                 menu_items.Add(new MenuItem
                 {
-                    Title = Resources.Strings.patient_sign_in,
+                    Title = MineVik.Resources.Strings.patient_sign_in,
                     IconSource = "ic_patient_signin.png",
                     TargetType = typeof(PatientSignInPage)
                 });
@@ -68,7 +64,7 @@ namespace MineVik.MineVik
             {
                 menu_items.Add(new MenuItem
                 {
-                    Title = Resources.Strings.label_patients,
+                    Title = MineVik.Resources.Strings.label_patients,
                     IconSource = "b_patients.png",
                     TargetType = typeof(SearchPatientsPage)
                 });
@@ -78,7 +74,7 @@ namespace MineVik.MineVik
             {
                 menu_items.Add(new MenuItem
                 {
-                    Title = Resources.Strings.label_billing_party,
+                    Title = MineVik.Resources.Strings.label_billing_party,
                     IconSource = "b_billingparty.png",
                     TargetType = typeof(SearchBillingPartiesPage)
                 });
@@ -88,7 +84,7 @@ namespace MineVik.MineVik
             {
                 menu_items.Add(new MenuItem
                 {
-                    Title = Resources.Strings.label_doctors,
+                    Title = MineVik.Resources.Strings.label_doctors,
                     IconSource = "b_doctors.png",
                     TargetType = typeof(SearchDoctorsPage)
                 });
@@ -98,7 +94,7 @@ namespace MineVik.MineVik
             {
                 menu_items.Add(new MenuItem
                 {
-                    Title = Resources.Strings.label_schedule,
+                    Title = MineVik.Resources.Strings.label_schedule,
                     IconSource = "b_schedule.png",
                     TargetType = typeof(SchedulePage)
                 });
@@ -108,7 +104,7 @@ namespace MineVik.MineVik
             {
                 menu_items.Add(new MenuItem
                 {
-                    Title = Resources.Strings.label_questionnaire,
+                    Title = MineVik.Resources.Strings.label_questionnaire,
                     IconSource = "b_questionnaire.png",
                     TargetType = typeof(SearchQPatientsPage)
                 });
@@ -118,7 +114,7 @@ namespace MineVik.MineVik
             {
                 menu_items.Add(new MenuItem
                 {
-                    Title = Resources.Strings.label_aquarium,
+                    Title = MineVik.Resources.Strings.label_aquarium,
                     IconSource = "b_aquarium.png",
                     TargetType = typeof(AquariumPage)
                 });
@@ -128,7 +124,7 @@ namespace MineVik.MineVik
             {
                 menu_items.Add(new MenuItem
                 {
-                    Title = Resources.Strings.label_care_calls,
+                    Title = MineVik.Resources.Strings.label_care_calls,
                     IconSource = "b_carecall.png",
                     TargetType = typeof(CareCallsPage)
                 });
@@ -138,7 +134,7 @@ namespace MineVik.MineVik
             {
                 menu_items.Add(new MenuItem
                 {
-                    Title = Resources.Strings.label_treatment_card_image_capture,
+                    Title = MineVik.Resources.Strings.label_treatment_card_image_capture,
                     IconSource = "b_tx_image_cap.png",
                     TargetType = typeof(TreatmentCardImageCapturePage)
                 });
@@ -148,7 +144,7 @@ namespace MineVik.MineVik
             {
                 menu_items.Add(new MenuItem
                 {
-                    Title = Resources.Strings.label_capture_signature,
+                    Title = MineVik.Resources.Strings.label_capture_signature,
                     IconSource = "cap_signature.png",
                     TargetType = typeof(CaptureSignaturePage)
                 });
@@ -160,7 +156,7 @@ namespace MineVik.MineVik
                 // and must handle the badge scan itself.
                 menu_items.Add(new MenuItem
                 {
-                    Title = Resources.Strings.scan_badge_title,
+                    Title = MineVik.Resources.Strings.scan_badge_title,
                     IconSource = "qrcode.png",
                     TargetType = null
                 });              
@@ -170,21 +166,21 @@ namespace MineVik.MineVik
             // order.
             menu_items.Add(new MenuItem
             {
-                Title = Resources.Strings.label_settings,
+                Title = MineVik.Resources.Strings.label_settings,
                 IconSource = "ic_settings.png",
                 TargetType = typeof(SettingsPage)
             });
 
             menu_items.Add(new MenuItem
             {
-                Title = Resources.Strings.label_help,
+                Title = MineVik.Resources.Strings.label_help,
                 IconSource = "ic_help.png",
                 TargetType = typeof(HamburgerHelpPage)
             });
 
             menu_items.Add(new MenuItem
             {
-                Title = Resources.Strings.logout,
+                Title = MineVik.Resources.Strings.logout,
                 IconSource = "ic_logout.png",
                 TargetType = typeof(LoginPage)
             });

@@ -5,7 +5,6 @@ using MineVik.MineVik.ViewModels;
 using MineVik.MineVik.Resources;
 using MineVik.MobileShared.Views;
 
-using ImageCircle.Forms.Plugin.Abstractions;
 
 namespace MineVik.MineVik
 {

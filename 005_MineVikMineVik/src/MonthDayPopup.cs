@@ -147,7 +147,7 @@ namespace MineVik.MineVik
                 Children = { month_layout, day_layout }
             };
 
-            MineVik.MobileShared.Views.ExtendedButton cancel_button = new MineVik.MobileShared.Views.ExtendedButton()
+            global::MineVik.MobileShared.Views.ExtendedButton cancel_button = new global::MineVik.MobileShared.Views.ExtendedButton()
             {
                 Text = Strings.btn_cancel_popup,
                 FontSize = 18,
@@ -161,7 +161,7 @@ namespace MineVik.MineVik
                 OnSelectionCancelled(e);
             };
 
-            MineVik.MobileShared.Views.ExtendedButton done_button = new MineVik.MobileShared.Views.ExtendedButton()
+            global::MineVik.MobileShared.Views.ExtendedButton done_button = new global::MineVik.MobileShared.Views.ExtendedButton()
             {
                 Text = Strings.btn_done_popup,
                 FontSize = 18,

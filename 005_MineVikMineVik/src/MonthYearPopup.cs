@@ -1,10 +1,7 @@
 using System;
 using Xamarin.Forms;
-using MineVik.Data.Core.Models;
 using MineVik.Data.Core;
-using MineVik.MineVik.BasePopups;
 using MineVik.MobileShared;
-using MineVik.MineVik.CustomBase;
 using MineVik.MobileShared.Views;
 
 namespace MineVik.MineVik
@@ -65,7 +62,7 @@ namespace MineVik.MineVik
             };
             Label top_month_label = new Label()
             {
-                Text = Resources.Strings.title_select_date_popup,
+                Text = MineVik.Resources.Strings.title_select_date_popup,
                 FontSize = 18,
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.Black,
@@ -171,7 +168,7 @@ namespace MineVik.MineVik
             #region cancel and all buttons layout
             ExtendedButton cancel_btn = new ExtendedButton()
             {
-                Text = Resources.Strings.btn_done_popup,
+                Text = MineVik.Resources.Strings.btn_done_popup,
                 FontSize = 18,
                 TextColor = Color.Black,
                 BackgroundColor = Color.Transparent,
@@ -185,7 +182,7 @@ namespace MineVik.MineVik
             };
             ExtendedButton done_btn = new ExtendedButton()
             {
-                Text = Resources.Strings.btn_cancel_popup,
+                Text = MineVik.Resources.Strings.btn_cancel_popup,
                 FontSize = 18,
                 TextColor = Color.Black,
                 BackgroundColor = Color.Transparent,

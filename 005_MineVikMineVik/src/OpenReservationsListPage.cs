@@ -5,7 +5,6 @@ using MineVik.MineVik.ViewTemplates;
 using MineVik.MineVik.Models;
 using MineVik.MobileShared.Popups;
 using MineVik.MobileShared;
-using MineVik.MobileShared.Caching;
 using MineVik.MineVik.Resources;
 using MineVik.MobileShared.Views;
 
@@ -102,7 +101,7 @@ namespace MineVik.MineVik
                         // Only the search page's own PatientSelected pops the modal; the shared
                         // SearchModalPage pages pushed below are never popped here.
                         searchPage.PatientSelected += (sender3, e3) => {
-                            var item = (MineVik.DataModel.Settings.RecentEntity)e3.Content;
+                            var item = (global::MineVik.DataModel.Settings.RecentEntity)e3.Content;
                             vm.PatientPopupSelected(item.ID, item.IndexName);
                             // The pop task is not awaited, so the handler returns before the
                             // search page has closed.

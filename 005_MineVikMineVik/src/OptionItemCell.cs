@@ -2,6 +2,7 @@ using MineVik.MobileShared.Views;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using CheckBox = MineVik.MobileShared.Views.CheckBox;
 
 namespace MineVik.MineVik
 {

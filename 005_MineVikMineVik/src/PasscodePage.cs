@@ -373,7 +373,7 @@ namespace MineVik.MineVik
 
       serverSelectionLabel.SetBinding(Label.TextProperty, "ServerSelection");
 
-      var serverButton = new MineVik.MobileShared.Views.DropDownPicker(serverSelectionLabel);
+      var serverButton = new global::MineVik.MobileShared.Views.DropDownPicker(serverSelectionLabel);
 
       serverButton.Clicked += ServerClicked;
 
@@ -388,7 +388,7 @@ namespace MineVik.MineVik
 
       usernameSelectionLabel.SetBinding(Label.TextProperty, "UserSelection");
 
-      var userButton = new MineVik.MobileShared.Views.ExtendedButton()
+      var userButton = new global::MineVik.MobileShared.Views.ExtendedButton()
       {
         Text = Strings.change,
         WidthRequest = 80,
@@ -433,7 +433,7 @@ namespace MineVik.MineVik
         {
           PasscodeViewModel vm = (PasscodeViewModel)BindingContext;  
 
-          if ((await DependencyService.Get<MineVik.MobileShared.Interfaces.IBiometrics>().Evaluate()).Result)
+          if ((await DependencyService.Get<global::MineVik.MobileShared.Interfaces.IBiometrics>().Evaluate()).Result)
           {
             Device.BeginInvokeOnMainThread(() =>
             {

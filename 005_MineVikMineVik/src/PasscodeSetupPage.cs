@@ -31,7 +31,7 @@ namespace MineVik.MineVik
 				// setting is left untouched.
 				if(DependencyService.Get<IBiometrics>().IsAvailable()) {
 					Data.Ocean.OceanFileCache cache = Program.GetOceanCache();
-					MineVik.DataModel.Settings.Server server = Program.GetActiveServer();
+					global::MineVik.DataModel.Settings.Server server = Program.GetActiveServer();
 
 					// The flag is keyed by activation key, so the fingerprint question is asked
 					// once per activated server; it is set before the popup so even an abandoned
@@ -41,7 +41,7 @@ namespace MineVik.MineVik
 						cache.SetTempData<bool>(Data.Core.FileCache.CacheScope.Setting, server.ActivationKey + "FirstPasscode", true);
 						YesNoPopup yes_no_passcode = new YesNoPopup();
 
-						yes_no_passcode.SetMessage(MineVik.MineVik.Resources.Strings.fingerprints_confirm);
+						yes_no_passcode.SetMessage(global::MineVik.MineVik.Resources.Strings.fingerprints_confirm);
 						yes_no_passcode.SelectionConfirmed += (s, args) =>
 						{
 							Program.SetFingerprintEnabledSetting(true);
@@ -67,7 +67,7 @@ namespace MineVik.MineVik
 			};
 
 			vm.Errored += (object sender, EventArgs e) => {
-				TextToast toast = new TextToast(MineVik.MineVik.Resources.Strings.passcode_incorrect);
+				TextToast toast = new TextToast(global::MineVik.MineVik.Resources.Strings.passcode_incorrect);
 				ToastLayout.ShowToast(toast,
 				                                 Constraint.RelativeToParent((RelativeLayout p) =>
 				                                 { 
@@ -119,7 +119,7 @@ namespace MineVik.MineVik
 			                        AbsoluteLayoutFlags.PositionProportional
 			);
 
-			BackgroundColor = Xamarin.Forms.Color.FromHex(MineVik.MineVik.Resources.Colors.primary);
+			BackgroundColor = Xamarin.Forms.Color.FromHex(global::MineVik.MineVik.Resources.Colors.primary);
 			Content = mainLayout;
 		}
 	}

@@ -17,7 +17,7 @@ namespace MineVik.MineVik
 		/// </summary>
 		public PatientCommentsPage(String patient_id, string patient_name)
 		{
-			Title = MineVik.MineVik.Resources.Strings.title_comments;
+			Title = global::MineVik.MineVik.Resources.Strings.title_comments;
 
 			vm = new PatientCommentsViewModel(patient_id);
 			BindingContext = vm;
@@ -47,7 +47,7 @@ namespace MineVik.MineVik
 				HeightRequest = 30,
 				TextColor = Color.White,
 				BorderRadius = 5,
-				BackgroundColor = Color.FromHex(MineVik.MineVik.Resources.Colors.primary),
+				BackgroundColor = Color.FromHex(global::MineVik.MineVik.Resources.Colors.primary),
 				HorizontalOptions = LayoutOptions.Fill,
 				Margin = new Thickness(10, 0, 10, 0)
 			};
@@ -78,7 +78,7 @@ namespace MineVik.MineVik
 				HeightRequest = 30,
 				TextColor = Color.White,
 				BorderRadius = 5,
-				BackgroundColor = Color.FromHex(MineVik.MineVik.Resources.Colors.primary),
+				BackgroundColor = Color.FromHex(global::MineVik.MineVik.Resources.Colors.primary),
 				HorizontalOptions = LayoutOptions.Fill,
 				Margin = new Thickness(10, 10, 10, 0)
 			};
@@ -109,13 +109,13 @@ namespace MineVik.MineVik
 				Margin = new Thickness(0, 0, 30, 30),
 				StrokeWidth = 0,
 				ShapeType = ShapeType.Oval,
-				Color = Color.FromHex(MineVik.MineVik.Resources.Colors.primary),
+				Color = Color.FromHex(global::MineVik.MineVik.Resources.Colors.primary),
 				HorizontalOptions = LayoutOptions.End,
 				VerticalOptions = LayoutOptions.End,
 				View = new SvgImage
 				{ 
-					SvgAssemblyType = typeof(MineVik.MineVik.Resources.SVG.ResourceLoader),
-					SvgResource = typeof(MineVik.MineVik.Resources.SVG.ResourceLoader).Namespace + ".add.svg",
+					SvgAssemblyType = typeof(global::MineVik.MineVik.Resources.SVG.ResourceLoader),
+					SvgResource = typeof(global::MineVik.MineVik.Resources.SVG.ResourceLoader).Namespace + ".add.svg",
 					ColorMapping = "#000000=#FFFFFF",
 					HeightRequest = 35,
 					WidthRequest = 35,
@@ -154,7 +154,7 @@ namespace MineVik.MineVik
 
 			var no_comments = new Label
 			{
-				Text = MineVik.MineVik.Resources.Strings.lbl_no_comments,
+				Text = global::MineVik.MineVik.Resources.Strings.lbl_no_comments,
 				FontSize = 24,
 				Opacity = .5,
 				FontAttributes = FontAttributes.Bold,

@@ -10,7 +10,6 @@ using MineVik.MobileShared;
 using MineVik.MobileShared.Models;
 using MineVik.MobileShared.ViewTemplates;
 using MineVik.MobileShared.Views;
-using NControl.Controls;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -58,7 +57,7 @@ namespace MineVik.MineVik
                     var loc = new ChooseLocationPopup(vm.LocationList);
                     // The selected item is cast to Location without a check, so the popup must
                     // only ever be filled with Location objects or the ID read throws.
-                    loc.ItemSelected += (object s, MineVik.MobileShared.ContentEventArgs args) =>
+                    loc.ItemSelected += (object s, global::MineVik.MobileShared.ContentEventArgs args) =>
                     {
                         PopupLayout.DismissLayout();
                         vm.LocationSelected((args.Content as Location).ID);
@@ -413,7 +412,7 @@ namespace MineVik.MineVik
                     if (!vm.IsContentBusy)
                     {
                         var loc = new ChooseLocationPopup(vm.LocationList);
-                        loc.ItemSelected += (object sender, MineVik.MobileShared.ContentEventArgs args) =>
+                        loc.ItemSelected += (object sender, global::MineVik.MobileShared.ContentEventArgs args) =>
                         {
                             PopupLayout.DismissLayout();
 

@@ -74,8 +74,8 @@ namespace MineVik.MineVik
             // type's namespace; renaming or moving that type breaks the lookup.
             SvgImage img = new SvgImage()
             {
-                SvgAssemblyType = typeof(MineVik.MineVik.Resources.SVG.ResourceLoader),
-                SvgResource = typeof(MineVik.MineVik.Resources.SVG.ResourceLoader).Namespace + ".more_vert.svg",
+                SvgAssemblyType = typeof(global::MineVik.MineVik.Resources.SVG.ResourceLoader),
+                SvgResource = typeof(global::MineVik.MineVik.Resources.SVG.ResourceLoader).Namespace + ".more_vert.svg",
                 WidthRequest = Size.DeviceDimensionSize(30),
                 MinimumWidthRequest = Size.DeviceDimensionSize(30),
                 HeightRequest = Size.DeviceDimensionSize(30),

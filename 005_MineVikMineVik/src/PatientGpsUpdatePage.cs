@@ -6,6 +6,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using RtfPipe;
 using MineVik.MobileShared.Views;
+using TextAlignment = Xamarin.Forms.TextAlignment;
 
 namespace MineVik.MineVik
 {
@@ -20,7 +21,7 @@ namespace MineVik.MineVik
 
         public PatientGpsUpdatePage(PatientGPSViewModel m, GpsAppointmentItem item)
         {
-            Title = Resources.Strings.title_update;
+            Title = MineVik.Resources.Strings.title_update;
             vm = m;
             BindingContext = vm;
             // Removing the handler before adding it keeps one subscription per handler even when
@@ -102,10 +103,10 @@ namespace MineVik.MineVik
                     {
                         var popup = new ConfirmPopup
                         {
-                            Title = Resources.Strings.confirm,
+                            Title = MineVik.Resources.Strings.confirm,
                             Message = vm.GenerateConfirm(),
-                            ConfirmBtnText = Resources.Strings.yes,
-                            DenyBtnText = Resources.Strings.no
+                            ConfirmBtnText = MineVik.Resources.Strings.yes,
+                            DenyBtnText = MineVik.Resources.Strings.no
                         };
 
                         popup.Confirmed += async (sender2, e2) =>
@@ -183,7 +184,7 @@ namespace MineVik.MineVik
         /// The event content is cast straight to bool, so the view model must always send a bool
         /// here; anything else throws.
         /// </summary>
-        void UpdatedGPS(object sender, Mobile.MobileShared.ContentEventArgs args)
+        void UpdatedGPS(object sender, global::MineVik.MobileShared.ContentEventArgs args)
         {
             if ((bool)args.Content)
             {
@@ -200,8 +201,8 @@ namespace MineVik.MineVik
                 {
                     var popup = new NotificationPopup
                     {
-                        Title = Resources.Strings.popup_update_failed_title,
-                        Message = Resources.Strings.popup_update_failed_apt_msg
+                        Title = MineVik.Resources.Strings.popup_update_failed_title,
+                        Message = MineVik.Resources.Strings.popup_update_failed_apt_msg
                     };
                     popup.Confirmed += (s, e) =>
                     {

@@ -84,21 +84,21 @@ namespace MineVik.MineVik
                 VerticalOptions = LayoutOptions.FillAndExpand
             };
 
-            var labelStartDate = new Label { Text = Resources.Strings.start_date, Style = headerStyle };
-            var labelMonths = new Label { Text = Resources.Strings.treat_months, Style = headerStyle };
-            var labelDeband = new Label { Text = Resources.Strings.deband_date, Style = headerStyle };
+            var labelStartDate = new Label { Text = MineVik.Resources.Strings.start_date, Style = headerStyle };
+            var labelMonths = new Label { Text = MineVik.Resources.Strings.treat_months, Style = headerStyle };
+            var labelDeband = new Label { Text = MineVik.Resources.Strings.deband_date, Style = headerStyle };
             // The deband row follows the ShowDebandDate flag and not the DebandDate text, so an
             // empty date can still show its header when the flag is true.
             labelDeband.SetBinding(Label.IsVisibleProperty, "ShowDebandDate");
-            var labelRecall = new Label { Text = Resources.Strings.recall, Style = headerStyle };
+            var labelRecall = new Label { Text = MineVik.Resources.Strings.recall, Style = headerStyle };
             // The last four rows show only while their bound string is non-empty. The label and
             // its value bind to the same property, so they always appear or vanish together.
             labelRecall.SetBinding(Label.IsVisibleProperty, "Recall", BindingMode.Default, new NonEmptyStringBoolConverter());
-            var labelAppointmentType = new Label { Text = Resources.Strings.lbl_recall_appt_type, Style = headerStyle };
+            var labelAppointmentType = new Label { Text = MineVik.Resources.Strings.lbl_recall_appt_type, Style = headerStyle };
             labelAppointmentType.SetBinding(Label.IsVisibleProperty, "RecallType", BindingMode.Default, new NonEmptyStringBoolConverter());
-            var labelLocation = new Label { Text = Resources.Strings.lbl_location, Style = headerStyle };
+            var labelLocation = new Label { Text = MineVik.Resources.Strings.lbl_location, Style = headerStyle };
             labelLocation.SetBinding(Label.IsVisibleProperty, "Location", BindingMode.Default, new NonEmptyStringBoolConverter());
-            var labelProvider = new Label { Text = Resources.Strings.lbl_provider, Style = headerStyle };
+            var labelProvider = new Label { Text = MineVik.Resources.Strings.lbl_provider, Style = headerStyle };
             labelProvider.SetBinding(Label.IsVisibleProperty, "Provider", BindingMode.Default, new NonEmptyStringBoolConverter()); 
             var startDateText = new Label { Style = dataStyle };
             // Start date and months have no visibility binding. They stay shown, even empty,

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using MineVik.Data.Core.FileCache;
+using static MineVik.Data.Core.FileCache;
 using MineVik.Data.Core.Ocean;
 using MineVik.Data.Images;
 using MineVik.DataModel.Core.Images;
@@ -67,7 +67,7 @@ namespace MineVik.MineVik
                             {
                                 if (!string.IsNullOrEmpty(capture_image.EditHistory))
                                 {
-                                    var history = JsonConvert.DeserializeObject<IndexedDictionary<MineVik.MobileShared.Interfaces.HistoryType, IndexedDictionary<MineVik.MobileShared.Interfaces.ImageFilter, string>>>(capture_image.EditHistory);
+                                    var history = JsonConvert.DeserializeObject<IndexedDictionary<global::MineVik.MobileShared.Interfaces.HistoryType, IndexedDictionary<global::MineVik.MobileShared.Interfaces.ImageFilter, string>>>(capture_image.EditHistory);
                                     // Edits are applied to the full-size data before DownSample.
                                     capture_image.ImageData = DependencyService.Get<IImageEditing>().ApplyAdjustments(capture_image.ImageData, history);
                                 }

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using MineVik.DataModel.Core.Images;
-using MineVik.DataModel.Core.Cancerregister;
-using MineVik.DataModel.Enumeration;
 using MineVik.MineVik.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

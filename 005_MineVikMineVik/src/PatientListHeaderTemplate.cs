@@ -1,4 +1,3 @@
-using MineVik.DataModel.Contacts;
 using MineVik.DataModel.Core;
 using Xamarin.Forms;
 

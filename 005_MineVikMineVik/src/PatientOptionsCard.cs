@@ -39,7 +39,7 @@ namespace MineVik.MineVik
 				}
 			};
 
-			var lblAppts = new Label { Text = Resources.Strings.op_appointments, Style = labelStyle };
+			var lblAppts = new Label { Text = MineVik.Resources.Strings.op_appointments, Style = labelStyle };
 
 			// Each row creates its own Image instance, because a view can have only one parent and
 			// cannot be shared between rows.
@@ -69,7 +69,7 @@ namespace MineVik.MineVik
 			lbAppts.SetBinding(IsVisibleProperty, "AppointmentLicense");
 			lbAppts.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(OnAppointmentsTapped) });
 
-			var lblPartiesRels = new Label { Text = Resources.Strings.op_bill_part_and_rels, Style = labelStyle };
+			var lblPartiesRels = new Label { Text = MineVik.Resources.Strings.op_bill_part_and_rels, Style = labelStyle };
 			var rightArrowMarker2 = new Image
 			{
 				Source = "profile_option.png",
@@ -90,7 +90,7 @@ namespace MineVik.MineVik
 			};
 			lbPartiesRels.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(OnBillingPartiesTapped) });
 
-			var lblBalSumm = new Label { Text = Resources.Strings.op_patient_balance_summary, Style = labelStyle };
+			var lblBalSumm = new Label { Text = MineVik.Resources.Strings.op_patient_balance_summary, Style = labelStyle };
 			var rightArrowMarker3 = new Image
 			{
 				Source = "profile_option.png",
@@ -112,7 +112,7 @@ namespace MineVik.MineVik
 			lbBalSumm.SetBinding(IsVisibleProperty, "BalanceSummaryLicense");
 			lbBalSumm.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(OnBalanceSummaryTapped) });
 
-			var lblTreatCard = new Label { Text = Resources.Strings.op_treatment_card, Style = labelStyle };
+			var lblTreatCard = new Label { Text = MineVik.Resources.Strings.op_treatment_card, Style = labelStyle };
 			var rightArrowMarker4 = new Image
 			{
 				Source = "profile_option.png",
@@ -134,7 +134,7 @@ namespace MineVik.MineVik
 			lbTreatCard.SetBinding(IsVisibleProperty, "TreatmentCardLicense");
 			lbTreatCard.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(OnTreatmentCardTapped) });
 
-			var lblProfAndRefs = new Label { Text = Resources.Strings.op_prof_and_refs, Style = labelStyle };
+			var lblProfAndRefs = new Label { Text = MineVik.Resources.Strings.op_prof_and_refs, Style = labelStyle };
 			var rightArrowMarker5 = new Image
 			{
 				Source = "profile_option.png",
@@ -155,7 +155,7 @@ namespace MineVik.MineVik
 			};
 			lbProfAndRefs.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(OnProfsAndRefsTapped) });
 
-			var lblDocs = new Label { Text = Resources.Strings.op_documents, Style = labelStyle };
+			var lblDocs = new Label { Text = MineVik.Resources.Strings.op_documents, Style = labelStyle };
 			var rightArrowMarker6 = new Image
 			{
 				Source = "profile_option.png",
@@ -177,7 +177,7 @@ namespace MineVik.MineVik
 			lbDocs.SetBinding(IsVisibleProperty, "DocumentsLicense");
 			lbDocs.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(OnDocumentsTapped) });
 
-			var lblQuest = new Label { Text = Resources.Strings.op_super_questionnaire, Style = labelStyle };
+			var lblQuest = new Label { Text = MineVik.Resources.Strings.op_super_questionnaire, Style = labelStyle };
 			var rightArrowMarker7 = new Image
 			{
 				Source = "profile_option.png",
@@ -199,7 +199,7 @@ namespace MineVik.MineVik
 			lbQuest.SetBinding(IsVisibleProperty, "SQuestionnaireLicense");
 			lbQuest.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(OnQuestionnaireTapped) });
 
-			var lblAquariumShare = new Label { Text = Resources.Strings.op_aquarium, Style = labelStyle };
+			var lblAquariumShare = new Label { Text = MineVik.Resources.Strings.op_aquarium, Style = labelStyle };
 			var rightArrowMarker8 = new Image
 			{
 				Source = "profile_option.png",
@@ -246,7 +246,7 @@ namespace MineVik.MineVik
 			var sep8 = Utilities.Line();
 			sep8.SetBinding(IsVisibleProperty, "CommentsLicense");
 
-			var lblSuperImpose = new Label { Text = Resources.Strings.title_super_impose, Style = labelStyle };
+			var lblSuperImpose = new Label { Text = MineVik.Resources.Strings.title_super_impose, Style = labelStyle };
 			var rightArrowMarker10 = new Image
 			{
 				Source = "profile_option.png",
@@ -267,7 +267,7 @@ namespace MineVik.MineVik
 			};
 			lbSuperImpose.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(OnSuperImposeTapped) });
 
-			var lblPatComments = new Label { Text = Resources.Strings.lbl_comments, Style = labelStyle };
+			var lblPatComments = new Label { Text = MineVik.Resources.Strings.lbl_comments, Style = labelStyle };
 			var rightArrowMarker15 = new Image
 			{
 				Source = "profile_option.png",

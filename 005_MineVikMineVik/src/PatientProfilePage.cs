@@ -5,13 +5,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using MineVik.DataModel;
 using MineVik.MineVik.ViewModels;
-using MineVik.MineVik.Hamburger;
 using MineVik.MobileShared;
-using Plugin.Permissions.Abstractions;
 using MineVik.MobileShared.Views;
-using NControl.Controls;
-using MineVik.MineVik.RestCalls;
-using ImageCircle.Forms.Plugin.Abstractions;
 
 namespace MineVik.MineVik
 {
@@ -22,7 +17,7 @@ namespace MineVik.MineVik
 
 		public PatientProfilePage(List<EntityListItem> list, int index)
 		{
-			Title = Resources.Strings.title_patient_prof;
+			Title = MineVik.Resources.Strings.title_patient_prof;
 			// The header is 25 units taller than the base platform height; Windows Phone gets 0,
 			// so the header and options collapse there.
 			min = Device.OnPlatform (ios_header_height + 25, droid_header_height + 25, 0);
@@ -71,14 +66,14 @@ namespace MineVik.MineVik
 
 			TabContainer PatientTabContainer = new TabContainer
 			{
-				BackgroundColor = Color.FromHex(Resources.Colors.primary),
+				BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
 				SelectorColor = Color.Yellow,
 				HeightRequest = 30,
 				MinimumHeightRequest = 30,
 			};
 
 			PatientTabContainer.SetBinding (VisualElement.IsVisibleProperty, "MultiSpecVisible");
-			PatientTabContainer.SetBinding<PatientProfileViewModel> (MineVik.MobileShared.Views.TabContainer.PagesProperty, v => v.PatSpSource);
+			PatientTabContainer.SetBinding<PatientProfileViewModel> (global::MineVik.MobileShared.Views.TabContainer.PagesProperty, v => v.PatSpSource);
 
 			PatientTabContainer.TabSelected += delegate(object sender, ContentEventArgs e) {
 				// The tab content carries the specialty as an int; a non-int value throws here.

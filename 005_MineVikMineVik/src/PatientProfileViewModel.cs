@@ -13,6 +13,7 @@ using MineVik.MineVik.ViewModels;
 using MineVik.MobileShared.Views;
 using MineVik.Utility;
 using MineVik.DataModel.Settings;
+using Tab = MineVik.MobileShared.Views.Tab;
 
 namespace MineVik.MineVik
 {

@@ -1,9 +1,7 @@
 using ImageCircle.Forms.Plugin.Abstractions;
 using Xamarin.Forms;
 using MineVik.MineVik.Resources;
-using avm = MineVik.MineVik.ViewModels.Patient_ViewModels.Add_Patient;
 using MineVik.MineVik.ViewModels;
-using MineVik.DataModel.Core.Types;
 using MineVik.MobileShared;
 namespace MineVik.MineVik
 {

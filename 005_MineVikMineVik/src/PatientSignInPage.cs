@@ -11,13 +11,12 @@ using MineVik.MobileShared.Views;
 using MineVik.MobileShared.Models;
 using MineVik.MobileShared.Popups;
 using MineVik.DataModel.Images;
-using MineVik.DataModel.RequestResponse2;
-using MineVik.DataModel.CustomInputForm;
-using MineVik.Data.Services;
+using static MineVik.DataModel.RequestResponse2;
 using MineVik.MineVik.Models;
 using MineVik.MobileShared.Interfaces;
 using MineVik.MineVik.ViewModels;
 using MineVik.MineVik.Views.Popups;
+using Color = Xamarin.Forms.Color;
 
 namespace MineVik.MineVik
 {
@@ -106,8 +105,8 @@ namespace MineVik.MineVik
 			vm.DisplayExitReminder += (sender, e) => {
 				Device.BeginInvokeOnMainThread (() => {
 					var notif = new NotificationPopup {
-						Title = Resources.Strings.notification_reminder_title,
-						Message = Resources.Strings.notification_reminder_msg
+						Title = MineVik.Resources.Strings.notification_reminder_title,
+						Message = MineVik.Resources.Strings.notification_reminder_msg
 					};
 
 					notif.Confirmed += (s, args) => {
@@ -123,8 +122,8 @@ namespace MineVik.MineVik
 			vm.DisplayWarning += (sender, e) => {
 				Device.BeginInvokeOnMainThread (() => {
 					var notif = new NotificationPopup {
-						Title = Resources.Strings.notification_warning_title,
-						Message = Resources.Strings.notification_warning_msg
+						Title = MineVik.Resources.Strings.notification_warning_title,
+						Message = MineVik.Resources.Strings.notification_warning_msg
 					};
 
 					notif.Confirmed += (s, args) => {
@@ -177,7 +176,7 @@ namespace MineVik.MineVik
 
 					location.ItemSelected += (s, args) => {
 						PopupLayout.DismissLayout();
-						vm.LocationSelected ((MineVik.DataModel.Locations.Location)args.Content);
+						vm.LocationSelected ((global::MineVik.DataModel.Locations.Location)args.Content);
 					};
 
 					// The location popup relayouts whenever the popup layer changes size.
@@ -218,8 +217,8 @@ namespace MineVik.MineVik
 			success_lbl.SetBinding (VisualElement.IsVisibleProperty, "PracticeTextVis");
 		    all_page.Children.Add(success_lbl);
 
-            Label patient_select_name = new Label { Text = Resources.Strings.lbl_name, FontSize = 26, FontAttributes = FontAttributes.Bold, VerticalTextAlignment = TextAlignment.Center, LineBreakMode = LineBreakMode.WordWrap };
-            Label patient_select_appt_time = new Label { Text = Resources.Strings.lbl_appt_time, FontSize = 26, FontAttributes = FontAttributes.Bold, VerticalTextAlignment = TextAlignment.Center, LineBreakMode = LineBreakMode.WordWrap };
+            Label patient_select_name = new Label { Text = MineVik.Resources.Strings.lbl_name, FontSize = 26, FontAttributes = FontAttributes.Bold, VerticalTextAlignment = TextAlignment.Center, LineBreakMode = LineBreakMode.WordWrap };
+            Label patient_select_appt_time = new Label { Text = MineVik.Resources.Strings.lbl_appt_time, FontSize = 26, FontAttributes = FontAttributes.Bold, VerticalTextAlignment = TextAlignment.Center, LineBreakMode = LineBreakMode.WordWrap };
             Grid patient_select_headers = new Grid()
             {
                 BackgroundColor = Color.FromHex("400b008b"),
@@ -278,7 +277,7 @@ namespace MineVik.MineVik
 			sign_in_prompt.SetBinding (VisualElement.IsVisibleProperty, "SignInPromptVis");
 			all_page.Children.Add (sign_in_prompt);
 
-			name_entry = new BorderedEntry { Placeholder = Resources.Strings.lbl_name, WidthRequest = 350, ReturnType = ReturnType.Next };
+			name_entry = new BorderedEntry { Placeholder = MineVik.Resources.Strings.lbl_name, WidthRequest = 350, ReturnType = ReturnType.Next };
 			name_entry.Completed += (s, e) => {
 				name_entry.Unfocus ();
 
@@ -342,7 +341,7 @@ namespace MineVik.MineVik
 									// The catch may run after awaits on another thread, so the
 									// message overlay is built on the main thread.
 									Device.BeginInvokeOnMainThread(() => {
-										ShowMessage(Resources.Strings.error_incorrect_qrcode, 64);
+										ShowMessage(MineVik.Resources.Strings.error_incorrect_qrcode, 64);
 									});
 
 									Utility.ExceptionHandler.HandleException (ex, true);
@@ -360,7 +359,7 @@ namespace MineVik.MineVik
 			background_prompt.SetBinding (VisualElement.IsVisibleProperty, "BackgroundImgVis");
 
 			// if device isn't supported
-			Label not_supported = new Label { Text = Resources.Strings.error_input_device_psignin, FontSize = 44, Margin = new Thickness (0, 25, 0, 0), HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center, FontAttributes = FontAttributes.Bold };
+			Label not_supported = new Label { Text = MineVik.Resources.Strings.error_input_device_psignin, FontSize = 44, Margin = new Thickness (0, 25, 0, 0), HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center, FontAttributes = FontAttributes.Bold };
 			not_supported.SetBinding (Label.TextColorProperty, "TextColor");
 			not_supported.SetBinding (VisualElement.IsVisibleProperty, "NonSupportVis");
 			not_supported.GestureRecognizers.Add (new TapGestureRecognizer{ 
@@ -477,7 +476,7 @@ namespace MineVik.MineVik
 
 		public void PatientApptSelected(PatientSignInItem pat_appt_selected)
 		{	
-			var patient_birthday = new PatientSignInPopup(string.Format(Resources.Strings.lbl_prompt_birthday, pat_appt_selected.Title));
+			var patient_birthday = new PatientSignInPopup(string.Format(MineVik.Resources.Strings.lbl_prompt_birthday, pat_appt_selected.Title));
 			patient_birthday.BindingContext = vm;
 
 			patient_birthday.Cancelled += (s, a) => {
@@ -503,11 +502,11 @@ namespace MineVik.MineVik
 					else
 					{
 						// different patient
-						ShowMessage(Resources.Strings.error_incorrect_bday_psignin, 64);
+						ShowMessage(MineVik.Resources.Strings.error_incorrect_bday_psignin, 64);
 					}
 				} else {
 					// different patient
-					ShowMessage(Resources.Strings.error_incorrect_bday_psignin, 64);
+					ShowMessage(MineVik.Resources.Strings.error_incorrect_bday_psignin, 64);
 				}
 			};
 

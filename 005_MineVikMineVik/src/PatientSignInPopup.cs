@@ -54,40 +54,40 @@ namespace MineVik.MineVik
                 Margin = new Thickness(0, 0, 0, 50)
             };
 
-            jan = new ExtendedButton() { Text = Resources.Strings.label_january_initial, FontSize = 23, HeightRequest = 30, CornerRadius = 5, TextColor = Color.White, FontAttributes = FontAttributes.Bold, BackgroundColor = Color.Gray };
+            jan = new ExtendedButton() { Text = MineVik.Resources.Strings.label_january_initial, FontSize = 23, HeightRequest = 30, CornerRadius = 5, TextColor = Color.White, FontAttributes = FontAttributes.Bold, BackgroundColor = Color.Gray };
 			jan.Clicked += (sender, e) => MonthSelected(jan, 1);
 
-            feb = new ExtendedButton() { Text = Resources.Strings.label_february_initial, FontSize = 23, HeightRequest = 30, CornerRadius = 5, TextColor = Color.White, FontAttributes = FontAttributes.Bold, BackgroundColor = Color.Gray };
+            feb = new ExtendedButton() { Text = MineVik.Resources.Strings.label_february_initial, FontSize = 23, HeightRequest = 30, CornerRadius = 5, TextColor = Color.White, FontAttributes = FontAttributes.Bold, BackgroundColor = Color.Gray };
 			feb.Clicked += (sender, e) => MonthSelected(feb, 2);
 
-            mar = new ExtendedButton() { Text = Resources.Strings.label_march_initial, FontSize = 23, HeightRequest = 30, CornerRadius = 5, TextColor = Color.White, FontAttributes = FontAttributes.Bold, BackgroundColor = Color.Gray };
+            mar = new ExtendedButton() { Text = MineVik.Resources.Strings.label_march_initial, FontSize = 23, HeightRequest = 30, CornerRadius = 5, TextColor = Color.White, FontAttributes = FontAttributes.Bold, BackgroundColor = Color.Gray };
 			mar.Clicked += (sender, e) => MonthSelected(mar, 3);
 
-            apr = new ExtendedButton() { Text = Resources.Strings.label_april_initial, FontSize = 23, HeightRequest = 30, CornerRadius = 5, TextColor = Color.White, FontAttributes = FontAttributes.Bold, BackgroundColor = Color.Gray };
+            apr = new ExtendedButton() { Text = MineVik.Resources.Strings.label_april_initial, FontSize = 23, HeightRequest = 30, CornerRadius = 5, TextColor = Color.White, FontAttributes = FontAttributes.Bold, BackgroundColor = Color.Gray };
 			apr.Clicked += (sender, e) => MonthSelected(apr, 4);
 
-            may = new ExtendedButton() { Text = Resources.Strings.label_may_initial, FontSize = 23, HeightRequest = 30, CornerRadius = 5, TextColor = Color.White, FontAttributes = FontAttributes.Bold, BackgroundColor = Color.Gray };
+            may = new ExtendedButton() { Text = MineVik.Resources.Strings.label_may_initial, FontSize = 23, HeightRequest = 30, CornerRadius = 5, TextColor = Color.White, FontAttributes = FontAttributes.Bold, BackgroundColor = Color.Gray };
 			may.Clicked += (sender, e) => MonthSelected(may, 5);
 
-            jun = new ExtendedButton() { Text = Resources.Strings.label_june_initial, FontSize = 23, HeightRequest = 30, CornerRadius = 5, TextColor = Color.White, FontAttributes = FontAttributes.Bold, BackgroundColor = Color.Gray };
+            jun = new ExtendedButton() { Text = MineVik.Resources.Strings.label_june_initial, FontSize = 23, HeightRequest = 30, CornerRadius = 5, TextColor = Color.White, FontAttributes = FontAttributes.Bold, BackgroundColor = Color.Gray };
 			jun.Clicked += (sender, e) => MonthSelected(jun, 6);
 
-            jul = new ExtendedButton() { Text = Resources.Strings.label_july_initial, FontSize = 23, HeightRequest = 30, CornerRadius = 5, TextColor = Color.White, FontAttributes = FontAttributes.Bold, BackgroundColor = Color.Gray };
+            jul = new ExtendedButton() { Text = MineVik.Resources.Strings.label_july_initial, FontSize = 23, HeightRequest = 30, CornerRadius = 5, TextColor = Color.White, FontAttributes = FontAttributes.Bold, BackgroundColor = Color.Gray };
 			jul.Clicked += (sender, e) => MonthSelected(jul, 7);
 
-            aug = new ExtendedButton() { Text = Resources.Strings.label_august_initial, FontSize = 23, HeightRequest = 30, CornerRadius = 5, TextColor = Color.White, FontAttributes = FontAttributes.Bold, BackgroundColor = Color.Gray };
+            aug = new ExtendedButton() { Text = MineVik.Resources.Strings.label_august_initial, FontSize = 23, HeightRequest = 30, CornerRadius = 5, TextColor = Color.White, FontAttributes = FontAttributes.Bold, BackgroundColor = Color.Gray };
 			aug.Clicked += (sender, e) => MonthSelected(aug, 8);
 
-            sept = new ExtendedButton() { Text = Resources.Strings.label_september_initial, FontSize = 23, HeightRequest = 30, CornerRadius = 5, TextColor = Color.White, FontAttributes = FontAttributes.Bold, BackgroundColor = Color.Gray };
+            sept = new ExtendedButton() { Text = MineVik.Resources.Strings.label_september_initial, FontSize = 23, HeightRequest = 30, CornerRadius = 5, TextColor = Color.White, FontAttributes = FontAttributes.Bold, BackgroundColor = Color.Gray };
 			sept.Clicked += (sender, e) => MonthSelected(sept, 9);
 
-            oct = new ExtendedButton() { Text = Resources.Strings.label_october_initial, FontSize = 23, HeightRequest = 30, CornerRadius = 5, TextColor = Color.White, FontAttributes = FontAttributes.Bold, BackgroundColor = Color.Gray };
+            oct = new ExtendedButton() { Text = MineVik.Resources.Strings.label_october_initial, FontSize = 23, HeightRequest = 30, CornerRadius = 5, TextColor = Color.White, FontAttributes = FontAttributes.Bold, BackgroundColor = Color.Gray };
 			oct.Clicked += (sender, e) => MonthSelected(oct, 10);
 
-            nov = new ExtendedButton() { Text = Resources.Strings.label_november_initial, FontSize = 23, HeightRequest = 30, CornerRadius = 5, TextColor = Color.White, FontAttributes = FontAttributes.Bold, BackgroundColor = Color.Gray };
+            nov = new ExtendedButton() { Text = MineVik.Resources.Strings.label_november_initial, FontSize = 23, HeightRequest = 30, CornerRadius = 5, TextColor = Color.White, FontAttributes = FontAttributes.Bold, BackgroundColor = Color.Gray };
 			nov.Clicked += (sender, e) => MonthSelected(nov, 11);
 
-            dec = new ExtendedButton() { Text = Resources.Strings.label_december_initial, FontSize = 23, HeightRequest = 30, CornerRadius = 5, TextColor = Color.White, FontAttributes = FontAttributes.Bold, BackgroundColor = Color.Gray };
+            dec = new ExtendedButton() { Text = MineVik.Resources.Strings.label_december_initial, FontSize = 23, HeightRequest = 30, CornerRadius = 5, TextColor = Color.White, FontAttributes = FontAttributes.Bold, BackgroundColor = Color.Gray };
 			dec.Clicked += (sender, e) => MonthSelected(dec, 12);
 
 			StackLayout month_layout = new StackLayout
@@ -132,8 +132,8 @@ namespace MineVik.MineVik
 					// The day value comes from the cell's own text, which is always its index + 1
 					// and never changes.
 					day = int.Parse(day_btn.Text);
-					day_btn.BackgroundColor = Color.FromHex(MineVik.MineVik.Resources.Colors.primary);
-                    day_btn.BorderColor = Color.FromHex(MineVik.MineVik.Resources.Colors.primary);
+					day_btn.BackgroundColor = Color.FromHex(global::MineVik.MineVik.Resources.Colors.primary);
+                    day_btn.BorderColor = Color.FromHex(global::MineVik.MineVik.Resources.Colors.primary);
 					day_btn.TextColor = Color.White;
 
 					// The month selection is read back from button colours: any month button that
@@ -184,7 +184,7 @@ namespace MineVik.MineVik
             // and a day have been picked.
             confirm_btn = new Button
             {
-                Text = Resources.Strings.btn_okay,
+                Text = MineVik.Resources.Strings.btn_okay,
                 FontSize = 24,
                 TextColor = Color.FromHex("#007AFF"),
                 HeightRequest = (int)Device.OnPlatform<int>(
@@ -207,7 +207,7 @@ namespace MineVik.MineVik
 
             cancel_btn = new Button
             {
-                Text = Resources.Strings.btn_cap_cancel,
+                Text = MineVik.Resources.Strings.btn_cap_cancel,
                 FontSize = 24,
                 TextColor = Color.FromHex("#007AFF"),
                 HeightRequest = (int)Device.OnPlatform<int>(
@@ -286,7 +286,7 @@ namespace MineVik.MineVik
                 day_cells[i].IsVisible = i + 1 > num_days ? false : true;
 			}
 
-			((ExtendedButton)sender).BackgroundColor = Color.FromHex(Resources.Colors.primary);
+			((ExtendedButton)sender).BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary);
             // Choosing a month clears the day highlight and disables confirm. The patient must tap
             // a day again after every month change.
             confirm_btn.Opacity = 0.5;

@@ -63,7 +63,7 @@ namespace MineVik.MineVik
 			var commonStyle = new Style(typeof(CircleButton))
 			{
 				Setters = {
-					new Setter{ Property = Button.BackgroundColorProperty, Value = Color.FromHex(Resources.Colors.btn_passcode_digit_bg)},
+					new Setter{ Property = Button.BackgroundColorProperty, Value = Color.FromHex(MineVik.Resources.Colors.btn_passcode_digit_bg)},
 					new Setter{ Property = Button.TextColorProperty, Value = Color.White},
 					new Setter{ Property = Button.WidthRequestProperty, Value = ButtonSize},
 					new Setter{ Property = Button.HeightRequestProperty, Value = ButtonSize},
@@ -161,7 +161,7 @@ namespace MineVik.MineVik
 
 			var backBtn = new ExtendedButton()
 			{
-				Text = Resources.Strings.btn_passcode_clear,
+				Text = MineVik.Resources.Strings.btn_passcode_clear,
 				FontSize = 12,
 				FontAttributes = FontAttributes.Bold,
 				TextColor = Color.White,

@@ -21,7 +21,7 @@ namespace MineVik.MineVik
 
 			var title_label = new Label
 			{
-				Text = Resources.Strings.pu_title_save_as,
+				Text = MineVik.Resources.Strings.pu_title_save_as,
 				FontSize = 18,
 				FontAttributes = FontAttributes.Bold,
 				TextColor = Color.Black,
@@ -29,13 +29,13 @@ namespace MineVik.MineVik
 
 			var default_button = new ExtendedButton
 			{
-				Text = Resources.Strings.btn_default,
+				Text = MineVik.Resources.Strings.btn_default,
 				WidthRequest = 75,
 				FontSize = 12,
 				BorderRadius = Device.OnPlatform(5, 6, 0),
 				FontAttributes = FontAttributes.Bold,
 				BorderColor = Color.Transparent,
-				BackgroundColor = Color.FromHex(Resources.Colors.primary),
+				BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
 				TextColor = Color.White
 			};
 
@@ -46,13 +46,13 @@ namespace MineVik.MineVik
 
 			var save_button = new ExtendedButton
 			{
-				Text = Resources.Strings.btn_save,
+				Text = MineVik.Resources.Strings.btn_save,
 				WidthRequest = 55,
 				FontSize = 12,
 				BorderRadius = Device.OnPlatform(5, 6, 0),
 				FontAttributes = FontAttributes.Bold,
 				BorderColor = Color.Transparent,
-				BackgroundColor = Color.FromHex(Resources.Colors.primary),
+				BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
 				TextColor = Color.White
 			};
 
@@ -63,13 +63,13 @@ namespace MineVik.MineVik
 
 			var cancel_button = new ExtendedButton
 			{
-				Text = Resources.Strings.btn_cancel,
+				Text = MineVik.Resources.Strings.btn_cancel,
 				WidthRequest = 65,
 				FontSize = 12,
 				BorderRadius = Device.OnPlatform(5, 6, 0),
 				FontAttributes = FontAttributes.Bold,
 				BorderColor = Color.Transparent,
-				BackgroundColor = Color.FromHex(Resources.Colors.primary),
+				BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
 				TextColor = Color.White
 			};
 

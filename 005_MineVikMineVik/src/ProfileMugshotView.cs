@@ -69,7 +69,7 @@ namespace MineVik.MineVik
             // Fixed caption shown before the bound ID value.
             var lblId = new Label
             {
-                Text = Resources.Strings.lbl_id,
+                Text = MineVik.Resources.Strings.lbl_id,
                 FontSize = 12,
                 TextColor = Color.Gray,
                 FontAttributes = FontAttributes.Bold,
@@ -97,7 +97,7 @@ namespace MineVik.MineVik
             proImage = new CircleImage
             {
                 Margin = new Thickness(0, 0, 0, 5),
-                BorderColor = Color.FromHex(Resources.Colors.prof_image_border_color),
+                BorderColor = Color.FromHex(MineVik.Resources.Colors.prof_image_border_color),
                 HeightRequest = 96,
                 WidthRequest = 96,
                 Aspect = Aspect.AspectFill,

@@ -9,6 +9,7 @@ using MineVik.DataModel.Questionnaire;
 using MineVik.MineVik.ViewModels;
 using MineVik.MineVik.Resources;
 using MineVik.MobileShared.Views;
+using ImageButton = MineVik.MobileShared.Views.ImageButton;
 
 namespace MineVik.MineVik
 {

@@ -1,8 +1,5 @@
 using System;
-using MineVik.DataModel.Core.Visits;
-using MineVik.DataModel.Entities.Visits;
 using MineVik.DataModel.Entities;
-using MineVik.DataModel.Enumeration;
 using MineVik.MobileShared;
 using MineVik.MobileShared.Views;
 using Xamarin.Forms;
@@ -26,7 +23,7 @@ namespace MineVik.MineVik
 
 			var title_label = new Label
 			{
-				Text = Resources.Strings.pu_title_note,
+				Text = MineVik.Resources.Strings.pu_title_note,
 				FontSize = 18,
 				FontAttributes = FontAttributes.Bold,
 				TextColor = Color.Black
@@ -38,7 +35,7 @@ namespace MineVik.MineVik
 
 			var ok = new ExtendedButton
 			{
-				Text = Resources.Strings.okay_confirm,
+				Text = MineVik.Resources.Strings.okay_confirm,
 				FontSize = 18,
 				TextColor = Color.Black,
 				BackgroundColor = Color.Transparent,

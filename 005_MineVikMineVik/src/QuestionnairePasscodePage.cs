@@ -2,15 +2,11 @@
 
 using System;
 using System.Threading.Tasks;
-using MineVik.Data.Factory;
 using MineVik.Data.Security;
-using MineVik.DataModel.Core.DTOS;
-using MineVik.DataModel.Core.Entities.Security;
 using MineVik.MineVik.Resources;
 using MineVik.MineVik.Resources.SVG;
 using MineVik.MineVik.ViewModels;
 using MineVik.MobileShared;
-using MineVik.MobileShared.Configuration;
 using MineVik.MobileShared.Interfaces;
 using MineVik.MobileShared.Popups;
 using MineVik.MobileShared.Views;
@@ -112,7 +108,7 @@ namespace MineVik.MineVik
 
 						yesPopup.SelectionConfirmed += async (s, args) =>
 						{
-							ChangePasswordPage page = await BaseContentPage.BuildPage<ChangePasswordPage>(new object[] { MineVik.Data.Security.DataFactory.AuthenticatedUsername });
+							ChangePasswordPage page = await BaseContentPage.BuildPage<ChangePasswordPage>(new object[] { global::MineVik.Data.Security.DataFactory.AuthenticatedUsername });
 							page.Cancelled += (object s1, EventArgs args1) =>
 							{
 								PopupLayout.DismissLayout();

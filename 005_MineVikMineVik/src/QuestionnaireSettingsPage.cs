@@ -52,7 +52,7 @@ namespace MineVik.MineVik
 
 			// Saves the cell's Toggle value after each tap, so the setting is stored right away
 			// with no separate save step.
-			toggle_exit_cell.CellTapped += (object sender, MineVik.MobileShared.ContentEventArgs e) => {
+			toggle_exit_cell.CellTapped += (object sender, global::MineVik.MobileShared.ContentEventArgs e) => {
 
 				Program.SetQuestionnaireExitToHomeSetting(toggle_exit_cell.Toggle);
 			};
@@ -66,7 +66,7 @@ namespace MineVik.MineVik
 
 			general_section.Add(toggle_skip_cell);
 
-			toggle_skip_cell.CellTapped += (object sender, MineVik.MobileShared.ContentEventArgs e) => {
+			toggle_skip_cell.CellTapped += (object sender, global::MineVik.MobileShared.ContentEventArgs e) => {
 
 				Program.SetQuestionnaireSkipToUnansweredSetting(toggle_skip_cell.Toggle);
 			};

@@ -10,7 +10,7 @@ namespace MineVik.MineVik
         ViewModels.ReferredOutViewModel _vm;
         public ReferredOutPage(string entity_id)
         {
-            Title = Resources.Strings.title_referredout;
+            Title = MineVik.Resources.Strings.title_referredout;
 
             _vm = new ViewModels.ReferredOutViewModel(entity_id);
 
@@ -49,7 +49,7 @@ namespace MineVik.MineVik
 
             Label noPeople = new Label
             {
-                Text = Resources.Strings.no_referrals_note,
+                Text = MineVik.Resources.Strings.no_referrals_note,
                 Opacity = 0.5,
                 FontSize = 24,
                 FontAttributes = FontAttributes.Bold,
@@ -62,7 +62,7 @@ namespace MineVik.MineVik
 
             var content = new StackLayout
             {
-                BackgroundColor = Color.FromHex(Resources.Colors.main_bg),
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.main_bg),
                 VerticalOptions = LayoutOptions.Fill,
                 Children = {
                     peopleList,
@@ -79,13 +79,13 @@ namespace MineVik.MineVik
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            ((MineVik.MineVik.ViewModels.ReferredOutViewModel)BindingContext).OnAppearing();
+            ((global::MineVik.MineVik.ViewModels.ReferredOutViewModel)BindingContext).OnAppearing();
         }
 
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            ((MineVik.MineVik.ViewModels.ReferredOutViewModel)BindingContext).OnDisappearing();
+            ((global::MineVik.MineVik.ViewModels.ReferredOutViewModel)BindingContext).OnDisappearing();
         }
     }
 }

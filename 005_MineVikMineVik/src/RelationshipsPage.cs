@@ -13,7 +13,7 @@ namespace MineVik.MineVik
         public RelationshipsPage(string entity_id, DataModel.Core.enumEntityType type)
         {
 
-            Title = Resources.Strings.title_relationships;
+            Title = MineVik.Resources.Strings.title_relationships;
 
 
             _vm = new ViewModels.RelationshipsViewModel(entity_id, type);
@@ -57,7 +57,7 @@ namespace MineVik.MineVik
 
             Label noPeople = new Label
             {
-                Text = Resources.Strings.no_relationships,
+                Text = MineVik.Resources.Strings.no_relationships,
                 Opacity = 0.5,
                 FontSize = 24,
                 FontAttributes = FontAttributes.Bold,
@@ -70,7 +70,7 @@ namespace MineVik.MineVik
 
             var content = new StackLayout
             {
-                BackgroundColor = Color.FromHex(Resources.Colors.main_bg),
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.main_bg),
                 VerticalOptions = LayoutOptions.Fill,
                 Children = {
                     peopleList,

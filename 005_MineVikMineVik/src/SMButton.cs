@@ -1,6 +1,6 @@
 using Xamarin.Forms;
 
-using MineVik.MobileShared.Constants;
+using static MineVik.MobileShared.Constants;
 using MineVik.MobileShared.Views;
 
 using MineVik.MineVik.Resources;

@@ -15,7 +15,7 @@ namespace MineVik.MineVik
 
       if (value != null)
       {
-        return_color = Utilities.ToColor(((MineVik.DataModel.Core.Schedule.IAppointmentType)value).BackColor);
+        return_color = Utilities.ToColor(((global::MineVik.DataModel.Core.Schedule.IAppointmentType)value).BackColor);
       }
 
       return return_color;
@@ -38,7 +38,7 @@ namespace MineVik.MineVik
 
       if (value != null)
       {
-        return_string = ((MineVik.DataModel.Core.Schedule.IAppointmentType)value).Code;
+        return_string = ((global::MineVik.DataModel.Core.Schedule.IAppointmentType)value).Code;
       }
 
       return return_string;
@@ -62,7 +62,7 @@ namespace MineVik.MineVik
 
       if (value != null)
       {
-        return_string = Program.LineTranslator(((MineVik.DataModel.Core.Schedule.IAppointmentStatus)value).Description);
+        return_string = Program.LineTranslator(((global::MineVik.DataModel.Core.Schedule.IAppointmentStatus)value).Description);
       }
 
       return return_string;
@@ -108,7 +108,7 @@ namespace MineVik.MineVik
 
       if (value != null)
       {
-        return_string = ((MineVik.DataModel.Core.Schedule.IAppointmentType)value).Description;
+        return_string = ((global::MineVik.DataModel.Core.Schedule.IAppointmentType)value).Description;
       }
 
       return return_string;

@@ -63,7 +63,7 @@ namespace MineVik.MineVik
 
             closed = new Label
             {
-                Text = Resources.Strings.closed,
+                Text = MineVik.Resources.Strings.closed,
                 TextColor = Color.Gray,
                 FontSize = Device.Idiom == TargetIdiom.Phone ? 12 : 24,
                 FontAttributes = FontAttributes.Bold,

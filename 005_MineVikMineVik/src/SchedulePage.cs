@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using MineVik.MineVik.Cells;
 using MineVik.MineVik.ViewModels;
 using MineVik.MineVik.Resources.SVG;
 using MineVik.MineVik.Views.Popups;
@@ -48,7 +47,7 @@ namespace MineVik.MineVik
 		public SchedulePage()
 		{
 			
-			Title = Resources.Strings.title_schedule;
+			Title = MineVik.Resources.Strings.title_schedule;
 
 			vm = new ScheduleCalendarViewModel();
 			BindingContext = vm;
@@ -82,7 +81,7 @@ namespace MineVik.MineVik
 				}
 				else
 				{
-					var toast = new TextToast(Resources.Strings.tm_day_no_appointments);
+					var toast = new TextToast(MineVik.Resources.Strings.tm_day_no_appointments);
 					// The horizontal constraint is re-evaluated against the parent, while the
 					// vertical one is fixed once from the page and toast heights at call time.
 					ToastLayout.ShowToast(toast, Constraint.RelativeToParent(p => (Width - toast.Width) / 2), Constraint.Constant((Height - toast.Height) / 2));
@@ -220,14 +219,14 @@ namespace MineVik.MineVik
 				Padding = 0,
 				Orientation = StackOrientation.Horizontal,
 				HorizontalOptions = LayoutOptions.Center,
-				BackgroundColor = Color.FromHex(Resources.Colors.primary),
+				BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
 				Children = {left_swipe_img, month_year, right_swipe_img}
 			};
 
-			dateline = new ContentView{Content = month_year_layout, BackgroundColor = Color.FromHex(Resources.Colors.primary)};
-			dateline_padding = new BoxView{Color = Color.FromHex(Resources.Colors.primary)};
+			dateline = new ContentView{Content = month_year_layout, BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary)};
+			dateline_padding = new BoxView{Color = Color.FromHex(MineVik.Resources.Colors.primary)};
 
-			daysWeek = new Grid{ColumnSpacing = 0, RowSpacing = 0, BackgroundColor = Color.FromHex(Resources.Colors.primary)};
+			daysWeek = new Grid{ColumnSpacing = 0, RowSpacing = 0, BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary)};
 
 			daysWeek.RowDefinitions.Add(new RowDefinition(){Height = new GridLength(25 , GridUnitType.Absolute)});
 
@@ -239,13 +238,13 @@ namespace MineVik.MineVik
 			daysWeek.ColumnDefinitions.Add(new ColumnDefinition(){Width = new GridLength(1 , GridUnitType.Star)});
 			daysWeek.ColumnDefinitions.Add(new ColumnDefinition(){Width = new GridLength(1 , GridUnitType.Star)});
 
-			daysWeek.Children.Add(new Label{Text = Resources.Strings.label_sunday_initial, HorizontalTextAlignment = TextAlignment.Center, TextColor = Color.White, FontSize = Device.Idiom == TargetIdiom.Phone ? 12 : 24}, 0, 0 );
-			daysWeek.Children.Add(new Label{Text = Resources.Strings.label_monday_initial, HorizontalTextAlignment = TextAlignment.Center, TextColor = Color.White, FontSize = Device.Idiom == TargetIdiom.Phone ? 12 : 24}, 1, 0 );
-			daysWeek.Children.Add(new Label{Text = Resources.Strings.label_tuesday_initial, HorizontalTextAlignment = TextAlignment.Center, TextColor = Color.White, FontSize = Device.Idiom == TargetIdiom.Phone ? 12 : 24}, 2, 0 );
-			daysWeek.Children.Add(new Label{Text = Resources.Strings.label_wednesday_initial, HorizontalTextAlignment = TextAlignment.Center, TextColor = Color.White, FontSize = Device.Idiom == TargetIdiom.Phone ? 12 : 24}, 3, 0 );
-			daysWeek.Children.Add(new Label{Text = Resources.Strings.label_thursday_initial, HorizontalTextAlignment = TextAlignment.Center, TextColor = Color.White, FontSize = Device.Idiom == TargetIdiom.Phone ? 12 : 24}, 4, 0 );
-			daysWeek.Children.Add(new Label{Text = Resources.Strings.label_friday_initial, HorizontalTextAlignment = TextAlignment.Center, TextColor = Color.White, FontSize = Device.Idiom == TargetIdiom.Phone ? 12 : 24}, 5, 0 );
-			daysWeek.Children.Add(new Label{Text = Resources.Strings.label_saturday_initial, HorizontalTextAlignment = TextAlignment.Center, TextColor = Color.White, FontSize = Device.Idiom == TargetIdiom.Phone ? 12 : 24}, 6, 0 );
+			daysWeek.Children.Add(new Label{Text = MineVik.Resources.Strings.label_sunday_initial, HorizontalTextAlignment = TextAlignment.Center, TextColor = Color.White, FontSize = Device.Idiom == TargetIdiom.Phone ? 12 : 24}, 0, 0 );
+			daysWeek.Children.Add(new Label{Text = MineVik.Resources.Strings.label_monday_initial, HorizontalTextAlignment = TextAlignment.Center, TextColor = Color.White, FontSize = Device.Idiom == TargetIdiom.Phone ? 12 : 24}, 1, 0 );
+			daysWeek.Children.Add(new Label{Text = MineVik.Resources.Strings.label_tuesday_initial, HorizontalTextAlignment = TextAlignment.Center, TextColor = Color.White, FontSize = Device.Idiom == TargetIdiom.Phone ? 12 : 24}, 2, 0 );
+			daysWeek.Children.Add(new Label{Text = MineVik.Resources.Strings.label_wednesday_initial, HorizontalTextAlignment = TextAlignment.Center, TextColor = Color.White, FontSize = Device.Idiom == TargetIdiom.Phone ? 12 : 24}, 3, 0 );
+			daysWeek.Children.Add(new Label{Text = MineVik.Resources.Strings.label_thursday_initial, HorizontalTextAlignment = TextAlignment.Center, TextColor = Color.White, FontSize = Device.Idiom == TargetIdiom.Phone ? 12 : 24}, 4, 0 );
+			daysWeek.Children.Add(new Label{Text = MineVik.Resources.Strings.label_friday_initial, HorizontalTextAlignment = TextAlignment.Center, TextColor = Color.White, FontSize = Device.Idiom == TargetIdiom.Phone ? 12 : 24}, 5, 0 );
+			daysWeek.Children.Add(new Label{Text = MineVik.Resources.Strings.label_saturday_initial, HorizontalTextAlignment = TextAlignment.Center, TextColor = Color.White, FontSize = Device.Idiom == TargetIdiom.Phone ? 12 : 24}, 6, 0 );
 			
 			// The calendar receives both handlers so a pan that starts on a day cell is still seen
 			// as a swipe.
@@ -266,7 +265,7 @@ namespace MineVik.MineVik
 				}
 				else
 				{
-					var toast = new TextToast(Resources.Strings.tm_day_no_appointments);
+					var toast = new TextToast(MineVik.Resources.Strings.tm_day_no_appointments);
 					ToastLayout.ShowToast(toast, Constraint.RelativeToParent(p => (Width - toast.Width) / 2), Constraint.Constant((Height - toast.Height) / 2));
 				}
 
@@ -283,7 +282,7 @@ namespace MineVik.MineVik
 				}
 				else
 				{
-					var toast = new TextToast(Resources.Strings.tm_day_no_appointments);
+					var toast = new TextToast(MineVik.Resources.Strings.tm_day_no_appointments);
 					ToastLayout.ShowToast(toast, Constraint.RelativeToParent(p => (Width - toast.Width) / 2), Constraint.Constant((Height - toast.Height) / 2));
 				}
 
@@ -316,7 +315,7 @@ namespace MineVik.MineVik
 				HeightRequest = 60,
 				StrokeWidth = 0,
 				ShapeType = ShapeType.Circle,
-				Color = Color.FromHex(Resources.Colors.primary),
+				Color = Color.FromHex(MineVik.Resources.Colors.primary),
 				HorizontalOptions = LayoutOptions.End,
 				VerticalOptions = LayoutOptions.End,
 				Margin = new Thickness(0,0,30,30),

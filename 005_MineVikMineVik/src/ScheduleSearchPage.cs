@@ -94,7 +94,7 @@ namespace MineVik.MineVik
                 {
                     // The popup is dismissed only after the view model records the choice, so
                     // LocationSelection is already updated when the button text refreshes.
-                    vm.LocationSelected((MineVik.MobileShared.Models.SelectableIdItem)e2.Content);
+                    vm.LocationSelected((global::MineVik.MobileShared.Models.SelectableIdItem)e2.Content);
                     PopupLayout.DismissLayout();
                 };
                 PopupLayout.ShowPopup(dlp);
@@ -116,7 +116,7 @@ namespace MineVik.MineVik
                 {
                     // The same order as the location popup: record the provider first, then close
                     // the popup.
-                    vm.ProviderSelected((MineVik.MobileShared.Models.SelectableIdItem)e2.Content);
+                    vm.ProviderSelected((global::MineVik.MobileShared.Models.SelectableIdItem)e2.Content);
                     PopupLayout.DismissLayout();
                 };
                 PopupLayout.ShowPopup(dlp);

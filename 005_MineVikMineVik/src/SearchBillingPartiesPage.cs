@@ -19,7 +19,7 @@ namespace MineVik.MineVik
 		/// </summary>
 		public SearchBillingPartiesPage() : base (new BillingPartySearchViewModel())
 		{
-			Title = Resources.Strings.title_search_billingparties;
+			Title = MineVik.Resources.Strings.title_search_billingparties;
 			_vm = (BillingPartySearchViewModel)BindingContext;
 			_vm.ItemSelected += (sender, e) => {
 				RecentEntity entity = (RecentEntity)e.Content;
@@ -36,7 +36,7 @@ namespace MineVik.MineVik
 		}
 			
 		public SearchBillingPartiesPage(BillingPartySearchViewModel vm) : base (vm){
-			Title = Resources.Strings.title_search_billingparties;
+			Title = MineVik.Resources.Strings.title_search_billingparties;
 			_vm = (BillingPartySearchViewModel)BindingContext;
 		}
 		
@@ -50,9 +50,9 @@ namespace MineVik.MineVik
 			// iOS shows the short title while the page is visible. Android switches to the short
 			// title when the page is hidden and restores the full one when it appears again.
 			if (Device.OS == TargetPlatform.Android) {
-				Title = Resources.Strings.title_search_billingparties;
+				Title = MineVik.Resources.Strings.title_search_billingparties;
 			} else if (Device.OS == TargetPlatform.iOS) {
-				Title = Resources.Strings.title_search;
+				Title = MineVik.Resources.Strings.title_search;
 			}
 		}
 
@@ -60,7 +60,7 @@ namespace MineVik.MineVik
 		{
 			base.OnDisappearing ();
 			if (Device.OS == TargetPlatform.Android) {
-				Title = Resources.Strings.title_search;
+				Title = MineVik.Resources.Strings.title_search;
 			}
 		}
 

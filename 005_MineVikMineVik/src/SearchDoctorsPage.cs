@@ -3,20 +3,15 @@ using Xamarin.Forms;
 
 using MineVik.DataModel;
 using MineVik.DataModel.Core;
-using MineVik.DataModel.Filters;
 using MineVik.DataModel.Settings;
-using MineVik.DataModel.Users;
 
 using MineVik.MobileShared;
 using MineVik.MobileShared.Views;
-using MineVik.MobileShared.Values;
 using MineVik.Utility;
 
 using MineVik.MineVik.Resources;
 using MineVik.MineVik.ViewModels;
 using MineVik.MobileShared.Popups;
-using Acr.XamForms.SignaturePad;
-using ImageCircle.Forms.Plugin.Abstractions;
 
 namespace MineVik.MineVik
 {

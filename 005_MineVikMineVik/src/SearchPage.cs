@@ -5,18 +5,13 @@ namespace MineVik.MineVik
 
     using Xamarin.Forms;
 
-    using MineVik.DataModel;
-    using MineVik.DataModel.Navigation;
-    using MineVik.DataModel.Settings;
-    using MineVik.DataModel.Serialization;
-    using MineVik.DataModel.User;
-    using MineVik.MobileShared;
-    using MineVik.MobileShared.Popups;
-    using MineVik.MobileShared.Views;
-    using MineVik.MineVik.Domain;
-    using MineVik.MineVik.Resources;
-    using MineVik.MineVik.FormsControls;
-    using MineVik.MineVik.ViewModels;
+    using global::MineVik.DataModel;
+    using global::MineVik.DataModel.Settings;
+    using global::MineVik.MobileShared;
+    using global::MineVik.MobileShared.Popups;
+    using global::MineVik.MobileShared.Views;
+    using global::MineVik.MineVik.Resources;
+    using global::MineVik.MineVik.ViewModels;
 
     public class SearchPage : BaseContentPage
     {

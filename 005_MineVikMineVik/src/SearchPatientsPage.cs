@@ -7,7 +7,6 @@ using MineVik.Utility;
 
 using MineVik.MineVik.Resources;
 using MineVik.MineVik.ViewModels;
-using MineVik.DataModel.Users;
 using MineVik.DataModel.Core;
 using MineVik.DataModel.Settings;
 

@@ -12,7 +12,7 @@ namespace MineVik.MineVik
 	{
 		public SearchQPatientsPage() : base(new SuperQPatientSearchViewModel())
 		{
-			Title = Resources.Strings.title_search_patients;
+			Title = MineVik.Resources.Strings.title_search_patients;
 
 			SuperQPatientSearchViewModel search_model = (SuperQPatientSearchViewModel)this.BindingContext;
 
@@ -20,8 +20,8 @@ namespace MineVik.MineVik
 			// returns to the home page.
 			search_model.NoQuestionnaires += (sender, e) => {
 				NotificationPopup notification = new NotificationPopup ();
-				notification.Title = Resources.Strings.not_supported;
-				notification.Message = Resources.Strings.superq_not_supported_message;
+				notification.Title = MineVik.Resources.Strings.not_supported;
+				notification.Message = MineVik.Resources.Strings.superq_not_supported_message;
 
 				notification.Confirmed += (s, args) => {
 					Device.BeginInvokeOnMainThread (() => {
@@ -65,9 +65,9 @@ namespace MineVik.MineVik
 			// Android shows the long title only while the page is visible and resets it when
 			// leaving.
 			if (Device.OS == TargetPlatform.Android) {
-				Title = Resources.Strings.title_search_patients;
+				Title = MineVik.Resources.Strings.title_search_patients;
 			} else if (Device.OS == TargetPlatform.iOS) {
-				Title = Resources.Strings.title_search;
+				Title = MineVik.Resources.Strings.title_search;
 			}
 		}
 
@@ -76,7 +76,7 @@ namespace MineVik.MineVik
 			base.OnDisappearing();
 
 			if (Device.OS == TargetPlatform.Android) {
-				Title = Resources.Strings.title_search;
+				Title = MineVik.Resources.Strings.title_search;
 			}
 		}
 	}

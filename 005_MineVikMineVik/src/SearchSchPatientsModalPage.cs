@@ -1,4 +1,3 @@
-using MineVik.MineVik.Pages;
 using MineVik.MineVik.Resources;
 using MineVik.MobileShared.Views;
 using Xamarin.Forms;

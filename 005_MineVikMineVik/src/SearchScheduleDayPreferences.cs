@@ -144,12 +144,12 @@ namespace MineVik.MineVik {
 			// so with the defaults (Enabled true, all days false) a button keeps .4 until its day
 			// or Enabled changes.
 			sun = new ExtendedButton {
-				Text = MineVik.MineVik.Resources.Strings.weekday_sun,
+				Text = global::MineVik.MineVik.Resources.Strings.weekday_sun,
 				Opacity = .4,
 				FontSize = Size.DeviceFontSize(12),
 				FontAttributes = FontAttributes.Bold,
 				TextColor = Color.White,
-				BackgroundColor = Color.FromHex(MineVik.MineVik.Resources.Colors.primary),
+				BackgroundColor = Color.FromHex(global::MineVik.MineVik.Resources.Colors.primary),
 				HeightRequest = Size.DeviceDimensionSize(34),
 				WidthRequest = Size.DeviceDimensionSize(34),
 				HorizontalOptions = LayoutOptions.Start
@@ -163,12 +163,12 @@ namespace MineVik.MineVik {
 			};
 
 			mon = new ExtendedButton {
-				Text = MineVik.MineVik.Resources.Strings.weekday_mon,
+				Text = global::MineVik.MineVik.Resources.Strings.weekday_mon,
 				Opacity = .4,
 				FontSize = Size.DeviceFontSize(12),
 				FontAttributes = FontAttributes.Bold,
 				TextColor = Color.White,
-				BackgroundColor = Color.FromHex(MineVik.MineVik.Resources.Colors.primary),
+				BackgroundColor = Color.FromHex(global::MineVik.MineVik.Resources.Colors.primary),
 				HeightRequest = Size.DeviceDimensionSize(34),
 				WidthRequest = Size.DeviceDimensionSize(34),
 				HorizontalOptions = LayoutOptions.Start
@@ -180,12 +180,12 @@ namespace MineVik.MineVik {
 			};
 
 			tue = new ExtendedButton {
-				Text = MineVik.MineVik.Resources.Strings.weekday_tue,
+				Text = global::MineVik.MineVik.Resources.Strings.weekday_tue,
 				Opacity = .4,
 				FontSize = Size.DeviceFontSize(12),
 				FontAttributes = FontAttributes.Bold,
 				TextColor = Color.White,
-				BackgroundColor = Color.FromHex(MineVik.MineVik.Resources.Colors.primary),
+				BackgroundColor = Color.FromHex(global::MineVik.MineVik.Resources.Colors.primary),
 				HeightRequest = Size.DeviceDimensionSize(34),
 				WidthRequest = Size.DeviceDimensionSize(34),
 				HorizontalOptions = LayoutOptions.Start
@@ -197,12 +197,12 @@ namespace MineVik.MineVik {
 			};
 
 			wed = new ExtendedButton {
-				Text = MineVik.MineVik.Resources.Strings.weekday_wed,
+				Text = global::MineVik.MineVik.Resources.Strings.weekday_wed,
 				Opacity = .4,
 				FontSize = Size.DeviceFontSize(12),
 				FontAttributes = FontAttributes.Bold,
 				TextColor = Color.White,
-				BackgroundColor = Color.FromHex(MineVik.MineVik.Resources.Colors.primary),
+				BackgroundColor = Color.FromHex(global::MineVik.MineVik.Resources.Colors.primary),
 				HeightRequest = Size.DeviceDimensionSize(34),
 				WidthRequest = Size.DeviceDimensionSize(34),
 				HorizontalOptions = LayoutOptions.Start
@@ -214,12 +214,12 @@ namespace MineVik.MineVik {
 			};
 
 			thu = new ExtendedButton {
-				Text = MineVik.MineVik.Resources.Strings.weekday_thu,
+				Text = global::MineVik.MineVik.Resources.Strings.weekday_thu,
 				Opacity = .4,
 				FontSize = Size.DeviceFontSize(12),
 				FontAttributes = FontAttributes.Bold,
 				TextColor = Color.White,
-				BackgroundColor = Color.FromHex(MineVik.MineVik.Resources.Colors.primary),
+				BackgroundColor = Color.FromHex(global::MineVik.MineVik.Resources.Colors.primary),
 				HeightRequest = Size.DeviceDimensionSize(34),
 				WidthRequest = Size.DeviceDimensionSize(34),
 				HorizontalOptions = LayoutOptions.Start
@@ -231,12 +231,12 @@ namespace MineVik.MineVik {
 			};
 
 			fri = new ExtendedButton {
-				Text = MineVik.MineVik.Resources.Strings.weekday_fri,
+				Text = global::MineVik.MineVik.Resources.Strings.weekday_fri,
 				Opacity = .4,
 				FontSize = Size.DeviceFontSize(12),
 				FontAttributes = FontAttributes.Bold,
 				TextColor = Color.White,
-				BackgroundColor = Color.FromHex(MineVik.MineVik.Resources.Colors.primary),
+				BackgroundColor = Color.FromHex(global::MineVik.MineVik.Resources.Colors.primary),
 				HeightRequest = Size.DeviceDimensionSize(34),
 				WidthRequest = Size.DeviceDimensionSize(34),
 				HorizontalOptions = LayoutOptions.Start
@@ -248,12 +248,12 @@ namespace MineVik.MineVik {
 			};
 
 			sat = new ExtendedButton {
-				Text = MineVik.MineVik.Resources.Strings.weekday_sat,
+				Text = global::MineVik.MineVik.Resources.Strings.weekday_sat,
 				Opacity = .4,
 				FontSize = Size.DeviceFontSize(12),
 				FontAttributes = FontAttributes.Bold,
 				TextColor = Color.White,
-				BackgroundColor = Color.FromHex(MineVik.MineVik.Resources.Colors.primary),
+				BackgroundColor = Color.FromHex(global::MineVik.MineVik.Resources.Colors.primary),
 				HeightRequest = Size.DeviceDimensionSize(34),
 				WidthRequest = Size.DeviceDimensionSize(34),
 				HorizontalOptions = LayoutOptions.Start

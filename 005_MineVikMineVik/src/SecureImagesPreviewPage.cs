@@ -3,14 +3,10 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Newtonsoft.Json;
-using CarouselView.FormsPlugin.Abstractions;
 using NControl.Controls;
 
 using MineVik.Data;
-using MineVik.MineVik.Services;
 using MineVik.DataModel;
-using MineVik.DataModel.Base;
-using MineVik.MobileShared.Controls.ItemTemplateSelectors;
 using MineVik.MobileShared.Views;
 using MineVik.MobileShared.Utils;
 using MineVik.MineVik.ViewModels;
@@ -19,7 +15,6 @@ using MineVik.Data.Core;
 using MineVik.MobileShared;
 using MineVik.MobileShared.Resources.SVG;
 using System.Runtime.CompilerServices;
-using MineVik.MessagingServer.RequestResponse.Request;
 
 namespace MineVik.MineVik
 {

@@ -4,13 +4,12 @@ namespace MineVik.MineVik
 
     using Xamarin.Forms;
 
-    using MineVik.MineVik.ViewModels;
-    using MineVik.MobileShared.Extensions;
-    using MineVik.MobileShared.Views;
-    using MineVik.MobileShared.Models;
-    using MineVik.DataModel.Settings;
-    using MineVik.MineVik.Resources;
-    using MineVik.MineVik.Views.Popups;
+    using global::MineVik.MineVik.ViewModels;
+    using global::MineVik.MobileShared.Views;
+    using global::MineVik.MobileShared.Models;
+    using global::MineVik.DataModel.Settings;
+    using global::MineVik.MineVik.Resources;
+    using global::MineVik.MineVik.Views.Popups;
 
     public class SecureMessageEntitySearchPage : BaseContentPage
     {

@@ -5,7 +5,7 @@ using NControl.Controls;
 using Xamarin.Forms;
 using MineVik.MobileShared.Views;
 using MineVik.MobileShared;
-using MineVik.Data.Core.FileCache;
+using static MineVik.Data.Core.FileCache;
 using MineVik.DataModel.SecureMessage;
 using MineVik.MineVik.Resources;
 using MineVik.MineVik.ViewModels;

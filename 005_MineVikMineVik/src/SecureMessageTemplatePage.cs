@@ -93,7 +93,7 @@ namespace MineVik.MineVik
 
             Label EmptyLabel = new Label()
             {
-                Text = Resources.Strings.lbl_empty,
+                Text = MineVik.Resources.Strings.lbl_empty,
                 TextColor = Color.Black.MultiplyAlpha(0.35),
                 FontSize = 24,
                 FontAttributes = FontAttributes.Bold,
@@ -142,7 +142,7 @@ namespace MineVik.MineVik
             {
                 HeightRequest = 55,
                 MinimumHeightRequest = 55,
-                BackgroundColor = Color.FromHex(Resources.Colors.primary),
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
 
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.Fill
@@ -186,7 +186,7 @@ namespace MineVik.MineVik
 
             Label Title = new Label()
             {
-                Text = Resources.Strings.title_select_template,
+                Text = MineVik.Resources.Strings.title_select_template,
                 TextColor = Color.White,
                 FontSize = 24,
                 Margin = new Thickness(65, 0, 0, 0),

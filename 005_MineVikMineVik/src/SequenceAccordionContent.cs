@@ -1,6 +1,5 @@
 using System.Collections;
 using Xamarin.Forms;
-using NControl.Controls;
 
 namespace MineVik.MineVik
 {

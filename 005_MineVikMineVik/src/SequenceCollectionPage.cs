@@ -10,8 +10,6 @@ using MineVik.MobileShared.Models;
 using MineVik.MineVik.Models;
 using MineVik.MobileShared.Converters;
 using MineVik.Utility;
-using MineVik.MobileShared.Cells;
-using Acr.XamForms;
 using NControl.Controls;
 
 namespace MineVik.MineVik
@@ -64,7 +62,7 @@ namespace MineVik.MineVik
             {
                 HeightRequest = 55,
                 MinimumHeightRequest = 55,
-                BackgroundColor = Color.FromHex(Resources.Colors.primary),
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 Orientation = StackOrientation.Horizontal,
                 Spacing = 10,
@@ -82,7 +80,7 @@ namespace MineVik.MineVik
 
             Label no_timepoint_location = new Label
             {
-                Text = Resources.Strings.lbl_no_captured_img_sequence,
+                Text = MineVik.Resources.Strings.lbl_no_captured_img_sequence,
                 Opacity = 0.54,
                 Margin = new Thickness(30, 0, 30, 0),
                 FontSize = 20,

@@ -94,7 +94,7 @@ namespace MineVik.MineVik
             };  
 
 
-            Label lbl = new Label {Text = Resources.Strings.pu_add_server, FontSize=18, VerticalTextAlignment=TextAlignment.Center};
+            Label lbl = new Label {Text = MineVik.Resources.Strings.pu_add_server, FontSize=18, VerticalTextAlignment=TextAlignment.Center};
 
             StackLayout add_layout = new StackLayout
             {

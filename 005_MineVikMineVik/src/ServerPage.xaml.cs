@@ -35,10 +35,10 @@ namespace MineVik.MineVik
         public ServerPage(Server server)
         {
             if(server == null){
-                Title = Resources.Strings.title_add_server;
+                Title = MineVik.Resources.Strings.title_add_server;
             }
             else{
-                Title = Resources.Strings.title_edit_server;
+                Title = MineVik.Resources.Strings.title_edit_server;
             }
 
             // The view model events are subscribed before BindingContext is set and before the
@@ -93,14 +93,14 @@ namespace MineVik.MineVik
         {
             Label server_name_header = new Label()
             { 
-                Text = Resources.Strings.entry_header_server_name,
+                Text = MineVik.Resources.Strings.entry_header_server_name,
                 FontSize = 18,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,
                 HorizontalOptions = LayoutOptions.FillAndExpand
             };
 
-            BorderedEntry server_name_entry = new BorderedEntry(){Placeholder = Resources.Strings.lbl_name};
+            BorderedEntry server_name_entry = new BorderedEntry(){Placeholder = MineVik.Resources.Strings.lbl_name};
 
             // Only Android tablets get a fixed entry height of 30. Other platforms and idioms keep
             // the default. The same rule is repeated for the address and port entries.
@@ -131,7 +131,7 @@ namespace MineVik.MineVik
 
             Label connection_type_header = new Label()
             { 
-                Text = Resources.Strings.entry_header_connection_type,
+                Text = MineVik.Resources.Strings.entry_header_connection_type,
                 FontSize = 18,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,
@@ -169,7 +169,7 @@ namespace MineVik.MineVik
 
             Label server_address_header = new Label()
             { 
-                Text = Resources.Strings.entry_header_server_address,
+                Text = MineVik.Resources.Strings.entry_header_server_address,
                 FontSize = 18,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,
@@ -189,7 +189,7 @@ namespace MineVik.MineVik
 
             Label server_port_header = new Label()
             { 
-                Text = Resources.Strings.entry_header_server_port,
+                Text = MineVik.Resources.Strings.entry_header_server_port,
                 FontSize = 18,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,
@@ -221,7 +221,7 @@ namespace MineVik.MineVik
 
             Label enrollment_num_header = new Label()
             { 
-                Text = Resources.Strings.entry_header_enrollment_num,
+                Text = MineVik.Resources.Strings.entry_header_enrollment_num,
                 FontSize = 18,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,
@@ -281,13 +281,13 @@ namespace MineVik.MineVik
             azure_grid.SetBinding(VisualElement.IsVisibleProperty,"EnrollmentOptionsVisible");
 
             ExtendedButton test_button = new ExtendedButton()
-            { Text = Resources.Strings.btn_test,
+            { Text = MineVik.Resources.Strings.btn_test,
                 HeightRequest = 20, 
                 WidthRequest = 90,
                 BorderRadius = Device.OnPlatform<int>(5,6,0), 
                 TextColor = Color.White,
                 FontAttributes = FontAttributes.Bold,
-                BackgroundColor = Color.FromHex(Resources.Colors.primary) 
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary) 
             };
             // Test needs only the connection fields, not a name. Save also requires the name.
             test_button.Clicked += (sender, e) => {
@@ -302,7 +302,7 @@ namespace MineVik.MineVik
                     // or null field stops here with a toast, and no test is run.
                     if(String.IsNullOrEmpty(server_port_entry.Text) || String.IsNullOrEmpty(server_address_entry.Text))
                     {
-                            TextToast toast = new TextToast(Resources.Strings.tm_direct_req_entries);
+                            TextToast toast = new TextToast(MineVik.Resources.Strings.tm_direct_req_entries);
                             ToastLayout.ShowToast(toast,
                                 Constraint.RelativeToParent(p => { return (this.Width-toast.Width)/2; }),
                                 Constraint.RelativeToParent(p => { return (this.Height-toast.Height)/2 + (Device.OnPlatform<int>(0,20,0));}));
@@ -315,7 +315,7 @@ namespace MineVik.MineVik
                     enrollment_num_entry.Unfocus();
                     if(String.IsNullOrEmpty(enrollment_num_entry.Text))
                     {
-                            TextToast toast = new TextToast(Resources.Strings.tm_azure_req_enroll_entry);
+                            TextToast toast = new TextToast(MineVik.Resources.Strings.tm_azure_req_enroll_entry);
                             ToastLayout.ShowToast(toast,
                                 Constraint.RelativeToParent(p => { return (this.Width-toast.Width)/2; }),
                                 Constraint.RelativeToParent(p => { return (this.Height-toast.Height)/2 + (Device.OnPlatform<int>(0,20,0));}));
@@ -326,19 +326,19 @@ namespace MineVik.MineVik
             };
 
             ExtendedButton clear_button = new ExtendedButton()
-            { Text = Resources.Strings.btn_clear_cache,
+            { Text = MineVik.Resources.Strings.btn_clear_cache,
                 HeightRequest = 30, 
                 WidthRequest = 110,
                 BorderRadius = Device.OnPlatform<int>(5,6,0), 
                 TextColor = Color.White,
                 FontAttributes = FontAttributes.Bold,
-                BackgroundColor = Color.FromHex(Resources.Colors.primary) 
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary) 
             };
             clear_button.Clicked +=  (sender, e) => 
             {
                 ConfirmPopup popup = new ConfirmPopup()
-                    { Title = Resources.Strings.confirm, 
-                        Message = Resources.Strings.msg_clear_cache,
+                    { Title = MineVik.Resources.Strings.confirm, 
+                        Message = MineVik.Resources.Strings.msg_clear_cache,
                     };
                 // The cache is cleared before the popup is dismissed.
                 popup.Confirmed += (s, args) => 
@@ -357,7 +357,7 @@ namespace MineVik.MineVik
 
             Label activation_num_header = new Label()
             { 
-                Text = Resources.Strings.entry_header_activation_num,
+                Text = MineVik.Resources.Strings.entry_header_activation_num,
                 FontSize = 18,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,
@@ -384,7 +384,7 @@ namespace MineVik.MineVik
                 TextColor = Color.White,
                 HorizontalOptions = LayoutOptions.Center,
                 FontAttributes = FontAttributes.Bold,
-                BackgroundColor = Color.FromHex(Resources.Colors.primary) 
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary) 
             };
             reactivate_button.SetBinding(VisualElement.IsVisibleProperty,"ReactivateVisible");
 
@@ -392,7 +392,7 @@ namespace MineVik.MineVik
             reactivate_button.Clicked +=  (sender, e) => 
             { 
                 ConfirmPopup popup = new ConfirmPopup()
-                    { Title = Resources.Strings.confirm,
+                    { Title = MineVik.Resources.Strings.confirm,
                         Message = "Are you sure you want to reactivate this server?",
                     };
                 // Reactivate dismisses the popup first, then calls the view model. Success or
@@ -412,19 +412,19 @@ namespace MineVik.MineVik
             };
 
             ExtendedButton delete_button = new ExtendedButton()
-            { Text = Resources.Strings.btn_delete,
+            { Text = MineVik.Resources.Strings.btn_delete,
                 HeightRequest = 30, 
                 WidthRequest = 80,
                 BorderRadius = Device.OnPlatform<int>(5,6,0), 
                 TextColor = Color.White,
                 FontAttributes = FontAttributes.Bold,
-                BackgroundColor = Color.FromHex(Resources.Colors.primary) 
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary) 
             };
             delete_button.SetBinding(VisualElement.IsVisibleProperty,"DeleteVisible");
             delete_button.Clicked +=  (sender, e) => 
             { 
                 ConfirmPopup popup = new ConfirmPopup()
-                    { Title = Resources.Strings.confirm,
+                    { Title = MineVik.Resources.Strings.confirm,
                         Message = vm.ConfirmDeleteMessage,
                     };
                 popup.Confirmed += (s, args) => 
@@ -454,13 +454,13 @@ namespace MineVik.MineVik
             };
 
             ExtendedButton okay_button = new ExtendedButton()
-            { Text = Resources.Strings.btn_okay,
+            { Text = MineVik.Resources.Strings.btn_okay,
                 HeightRequest = 30, 
                 WidthRequest = 80,
                 BorderRadius = Device.OnPlatform<int>(5,6,0), 
                 TextColor = Color.White, 
                 FontAttributes = FontAttributes.Bold,
-                BackgroundColor = Color.FromHex(Resources.Colors.primary) 
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary) 
             };
             // Save requires the name plus the fields of the visible connection type. Missing input
             // shows a toast and returns without saving. Saved is raised only through the view
@@ -475,7 +475,7 @@ namespace MineVik.MineVik
                     server_address_entry.Unfocus();
                     if(String.IsNullOrEmpty(server_name_entry.Text) || String.IsNullOrEmpty(server_port_entry.Text) || String.IsNullOrEmpty(server_address_entry.Text))
                     {
-                            TextToast toast = new TextToast(Resources.Strings.tm_direct_req_all_entries);
+                            TextToast toast = new TextToast(MineVik.Resources.Strings.tm_direct_req_all_entries);
                             ToastLayout.ShowToast(toast,
                                 Constraint.RelativeToParent(p => { return (this.Width-toast.Width)/2; }),
                                 Constraint.RelativeToParent(p => { return (this.Height-toast.Height)/2 + (Device.OnPlatform<int>(0,20,0));}));
@@ -488,7 +488,7 @@ namespace MineVik.MineVik
                     enrollment_num_entry.Unfocus();
                     if(String.IsNullOrEmpty(server_name_entry.Text) || String.IsNullOrEmpty(enrollment_num_entry.Text))
                     {
-                            TextToast toast = new TextToast(Resources.Strings.tm_azure_req_all_entries);
+                            TextToast toast = new TextToast(MineVik.Resources.Strings.tm_azure_req_all_entries);
                             ToastLayout.ShowToast(toast,
                                 Constraint.RelativeToParent(p => { return (this.Width-toast.Width)/2; }),
                                 Constraint.RelativeToParent(p => { return (this.Height-toast.Height)/2 + (Device.OnPlatform<int>(0,20,0));}));
@@ -502,13 +502,13 @@ namespace MineVik.MineVik
             // cancel_btn is a field because DisableCancel and OnBackButtonPressed read it. It is
             // assigned in SetupLayout, which the constructor calls, so it is set before either can
             // be used.
-            cancel_btn = new ExtendedButton() { Text = Resources.Strings.btn_cancel,
+            cancel_btn = new ExtendedButton() { Text = MineVik.Resources.Strings.btn_cancel,
                 HeightRequest = 30, 
                 WidthRequest = 80,
                 BorderRadius = Device.OnPlatform<int>(5,6,0),  
                 TextColor = Color.White,
                 FontAttributes = FontAttributes.Bold,
-                BackgroundColor = Color.FromHex(Resources.Colors.primary) 
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary) 
             };
             cancel_btn.Clicked += (sender, e) => 
             {

@@ -19,7 +19,7 @@ namespace MineVik.MineVik
 
         public SettingsPage() : base()
         {
-            Title = Resources.Strings.title_settings;
+            Title = MineVik.Resources.Strings.title_settings;
             SetupLayout();
         }
 
@@ -37,7 +37,7 @@ namespace MineVik.MineVik
             // ignoring case.
             if (Program.GetActiveServer().Name.ToUpper().Contains("DEMO"))
             {
-                TableSection demo_section = new TableSection(Resources.Strings.ts_demo);
+                TableSection demo_section = new TableSection(MineVik.Resources.Strings.ts_demo);
                 root.Add(demo_section);
 
                 //Demo Date
@@ -59,7 +59,7 @@ namespace MineVik.MineVik
             if (Program.FeatureSupported(enumAppFeature.EntityImages) ||
                 Program.FeatureSupported(enumAppFeature.TreatmentCardImageCapture))
             {
-                root.Add(new TableSection(Resources.Strings.ts_image_capture)
+                root.Add(new TableSection(MineVik.Resources.Strings.ts_image_capture)
                 {
                     new ImageSizeCell(),
                     new ImageQualityCell(),
@@ -67,7 +67,7 @@ namespace MineVik.MineVik
             }
 
             //General Section
-            TableSection general_section = new TableSection(Resources.Strings.ts_general);
+            TableSection general_section = new TableSection(MineVik.Resources.Strings.ts_general);
             root.Add(general_section);
 
             //Phone Cell
@@ -93,8 +93,8 @@ namespace MineVik.MineVik
 
             push_cell = new DetailSettingsToggleTableCell
             {
-                Title = Resources.Strings.push_notifications_cell_title,
-                Description = Resources.Strings.push_notifications_cell_desc,
+                Title = MineVik.Resources.Strings.push_notifications_cell_title,
+                Description = MineVik.Resources.Strings.push_notifications_cell_desc,
                 Toggle = push_enabled
             };
             general_section.Add(push_cell);
@@ -117,9 +117,9 @@ namespace MineVik.MineVik
                         // DisplayAlert must run on the UI thread.
                         Device.BeginInvokeOnMainThread(async () =>
                         {
-                            bool result = await DisplayAlert(Resources.Strings.push_preprompt_title_ios,
-                               Resources.Strings.push_preprompt_message_ios,
-                               Resources.Strings.preprompt_give, Resources.Strings.preprompt_deny);
+                            bool result = await DisplayAlert(MineVik.Resources.Strings.push_preprompt_title_ios,
+                               MineVik.Resources.Strings.push_preprompt_message_ios,
+                               MineVik.Resources.Strings.preprompt_give, MineVik.Resources.Strings.preprompt_deny);
 
                             if (result)
                             {
@@ -149,8 +149,8 @@ namespace MineVik.MineVik
                         push_cell.DisableRecursive();
                         push_cell.Toggle = DependencyService.Get<MobileShared.Interfaces.IPushNotifications>().Enabled();
 
-                        App.Current.DisplayPermissionDeniedPopup(Resources.Strings.push_not_authorized_ios,
-                                                                          Resources.Strings.push_not_authorized_message_ios);
+                        App.Current.DisplayPermissionDeniedPopup(MineVik.Resources.Strings.push_not_authorized_ios,
+                                                                          MineVik.Resources.Strings.push_not_authorized_message_ios);
                     }
                 }
             };
@@ -158,8 +158,8 @@ namespace MineVik.MineVik
             //Build Cache Cell
             SettingsCell build_cache_cell = new SettingsCell
             {
-                Title = Resources.Strings.btn_clear_cache,
-                Description = Resources.Strings.desc_clear_cache
+                Title = MineVik.Resources.Strings.btn_clear_cache,
+                Description = MineVik.Resources.Strings.desc_clear_cache
             };
             build_cache_cell.Tapped += (sender, e) =>
             {
@@ -167,7 +167,7 @@ namespace MineVik.MineVik
                 Program.GetOceanCache();
                 Program.ClearTempCache();
 
-                TextToast toast = new TextToast(Resources.Strings.tm_cache_cleared);
+                TextToast toast = new TextToast(MineVik.Resources.Strings.tm_cache_cleared);
 
                 ToastLayout.ShowToast(
                     toast,
@@ -180,8 +180,8 @@ namespace MineVik.MineVik
             //Change Passcode Cell
             SettingsCell change_passcode_cell = new SettingsCell
             {
-                Title = Resources.Strings.btn_edit_passcode,
-                Description = Resources.Strings.desc_edit_passcode
+                Title = MineVik.Resources.Strings.btn_edit_passcode,
+                Description = MineVik.Resources.Strings.desc_edit_passcode
             };
             change_passcode_cell.Tapped += (sender, e) =>
             {
@@ -199,8 +199,8 @@ namespace MineVik.MineVik
             //Customize Home Screen Layout
             SettingsCell home_screen_layout = new SettingsCell
             {
-                Title = Resources.Strings.btn_customize_home,
-                Description = Resources.Strings.desc_customize_home
+                Title = MineVik.Resources.Strings.btn_customize_home,
+                Description = MineVik.Resources.Strings.desc_customize_home
             };
             // Pushes the home layout editor; saving or cancelling both pop it back to this page.
             home_screen_layout.Tapped += async (sender, e) =>
@@ -224,8 +224,8 @@ namespace MineVik.MineVik
             {
                 SettingsCell change_password = new SettingsCell
                 {
-                    Title = Resources.Strings.btn_change_password,
-                    Description = Resources.Strings.desc_password_expiration + ":" + 
+                    Title = MineVik.Resources.Strings.btn_change_password,
+                    Description = MineVik.Resources.Strings.desc_password_expiration + ":" + 
                     DataFactory.AuthenticatedEmployeePasswordExpirationDate.ToString(App.Locale.DateTimeFormat.ShortDatePattern)
                 };
                 change_password.Tapped += async (sender, e) =>
@@ -238,7 +238,7 @@ namespace MineVik.MineVik
                     form.PasswordChanged += (s, args) =>
                     {
                         Navigation.PopAsync();
-                        TextToast toast = new TextToast(Resources.Strings.tm_password_changed);
+                        TextToast toast = new TextToast(MineVik.Resources.Strings.tm_password_changed);
 
                         ToastLayout.ShowToast(
                             toast,

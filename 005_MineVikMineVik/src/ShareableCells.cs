@@ -1,5 +1,6 @@
 using Xamarin.Forms;
 using MineVik.MobileShared.Views;
+using ImageButton = MineVik.MobileShared.Views.ImageButton;
 
 namespace MineVik.MineVik
 {

@@ -37,7 +37,7 @@ namespace MineVik.MineVik
                 TextColor = Color.White,
                 FontAttributes = FontAttributes.Bold,
                 HorizontalOptions = LayoutOptions.Center,
-                BackgroundColor = Color.FromHex(Resources.Colors.primary),
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
             };
 
             // The handler goes through OnPulloutClicked so that a click with no subscriber is
@@ -55,7 +55,7 @@ namespace MineVik.MineVik
                 HeightRequest = 30,
                 TextColor = Color.White,   
                 BorderRadius = 5,
-                BackgroundColor = Color.FromHex(Resources.Colors.primary),
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
                 HorizontalOptions = LayoutOptions.Fill
             };
 

@@ -18,7 +18,7 @@ namespace MineVik.MineVik
         {
             kiosk = new RadioButtonOption
             {
-                Text = Resources.Strings.kiosk_mode,
+                Text = MineVik.Resources.Strings.kiosk_mode,
                 IsSelected = true
             };
             // Sets the property and raises Clicked. The property change runs the handler below,
@@ -31,7 +31,7 @@ namespace MineVik.MineVik
 
             staff = new RadioButtonOption
             {
-                Text = Resources.Strings.staff
+                Text = MineVik.Resources.Strings.staff
             };
 
             staff.Selected += (sender, e) =>

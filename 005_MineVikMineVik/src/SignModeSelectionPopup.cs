@@ -1,8 +1,8 @@
 namespace MineVik.MineVik
 {
 	using System;
-	using MineVik.MineVik.Resources;
-	using MineVik.MobileShared;
+	using global::MineVik.MineVik.Resources;
+	using global::MineVik.MobileShared;
 	using Xamarin.Forms;
 
 	/// <summary>

@@ -2,16 +2,12 @@ using System;
 using System.IO;
 using Acr.XamForms.SignaturePad;
 using MineVik.DataModel.Core.Entities;
-using MineVik.DataModel.Core.Projects;
-using MineVik.DataModel.Core.Resources.Questions;
-using MineVik.DataModel.Core.Visits;
-using MineVik.DataModel.Entities.Visits;
-using MineVik.DataModel.Stores;
 using MineVik.MineVik.ViewModels;
 using MineVik.MobileShared;
 using MineVik.MobileShared.Popups;
 using MineVik.MobileShared.Views;
 using Xamarin.Forms;
+using ImageButton = MineVik.MobileShared.Views.ImageButton;
 
 namespace MineVik.MineVik
 {
@@ -44,8 +40,8 @@ namespace MineVik.MineVik
 				{
 					var notice_popup = new NotificationPopup
 					{
-						Title = Resources.Strings.pu_title_notice,
-						Message = Resources.Strings.pu_squestionnaire_no_save,
+						Title = MineVik.Resources.Strings.pu_title_notice,
+						Message = MineVik.Resources.Strings.pu_squestionnaire_no_save,
 					};
 
 					notice_popup.Confirmed += (s3, e3) => 
@@ -152,14 +148,14 @@ namespace MineVik.MineVik
 
 		void SetupLayout ()
 		{
-			var choose_user_label = new Label () { Text = Resources.Strings.signing_party, FontAttributes = FontAttributes.Bold, VerticalTextAlignment = TextAlignment.Center };
+			var choose_user_label = new Label () { Text = MineVik.Resources.Strings.signing_party, FontAttributes = FontAttributes.Bold, VerticalTextAlignment = TextAlignment.Center };
 			choose_user_label.HorizontalOptions = LayoutOptions.Fill;
 
 			var choose_user = new DropDownButton () { FontSize = 16, FontAttributes = FontAttributes.Bold };
 			choose_user.HeightRequest = 35;
 			choose_user.TextColor = Color.White;
 			choose_user.BorderRadius = 4;
-			choose_user.BackgroundColor = Color.FromHex (Resources.Colors.primary);
+			choose_user.BackgroundColor = Color.FromHex (MineVik.Resources.Colors.primary);
 			// The button text follows the view model's PersonSelection, so it updates after either
 			// the wizard or PersonClicked.
 			choose_user.SetBinding (DropDownButton.TextProperty, "PersonSelection");
@@ -175,12 +171,12 @@ namespace MineVik.MineVik
 			note_button.WidthRequest = 45;
 			note_button.ImageDimension = 30;
 			note_button.CornerRadius = 5;
-			note_button.ButtonColor = Color.FromHex(Resources.Colors.primary);
+			note_button.ButtonColor = Color.FromHex(MineVik.Resources.Colors.primary);
 			note_button.HorizontalOptions = LayoutOptions.CenterAndExpand;
 			note_button.SetBinding (ImageButton.ImageProperty, "NoteButton");
 			note_button.Clicked += NoteBtnClicked;
 
-			var date_label = new Label () { Text = Resources.Strings.date, FontAttributes = FontAttributes.Bold, VerticalTextAlignment = TextAlignment.Center };
+			var date_label = new Label () { Text = MineVik.Resources.Strings.date, FontAttributes = FontAttributes.Bold, VerticalTextAlignment = TextAlignment.Center };
 			// The date is formatted once when the layout is built and does not change while the
 			// page stays open.
 			var date_value_label = new Label () { Text = Program.DateNow.ToString(App.Locale.DateTimeFormat.ShortDatePattern), VerticalTextAlignment = TextAlignment.Center };
@@ -194,30 +190,30 @@ namespace MineVik.MineVik
 			sig_pad.BackgroundColor = Color.White;
 			sig_pad.ClearTextColor = Color.Red;
 			sig_pad.PromptText = "X";
-			sig_pad.ClearText = Resources.Strings.sign_clear;
-			sig_pad.CaptionText = Resources.Strings.sign_caption;
+			sig_pad.ClearText = MineVik.Resources.Strings.sign_clear;
+			sig_pad.CaptionText = MineVik.Resources.Strings.sign_caption;
 			sig_pad.PromptTextColor = Color.Black;
 			sig_pad.SignatureLineColor = Color.Black;
 			sig_pad.StrokeColor = Color.Black;
 			sig_pad.StrokeWidth = 3;
 			sig_pad.HorizontalOptions = LayoutOptions.Fill;
 
-			var h_ok = new Button () { Text = Resources.Strings.btn_submit, FontSize = 16 };
+			var h_ok = new Button () { Text = MineVik.Resources.Strings.btn_submit, FontSize = 16 };
 			h_ok.WidthRequest = 80;
 			h_ok.HeightRequest = Device.OnPlatform<int>(35, 40, 0);
 			h_ok.TextColor = Color.White;
 			h_ok.FontAttributes = FontAttributes.Bold;
 			h_ok.BorderRadius = Device.OnPlatform<int>(5, 15, 0);
-			h_ok.BackgroundColor = Color.FromHex (Resources.Colors.primary);
+			h_ok.BackgroundColor = Color.FromHex (MineVik.Resources.Colors.primary);
 			h_ok.Clicked += SubmitQuestionnaire;
 
-			var v_cancel = new Button () { Text = Resources.Strings.btn_cancel, FontSize = 16 };
+			var v_cancel = new Button () { Text = MineVik.Resources.Strings.btn_cancel, FontSize = 16 };
 			v_cancel.WidthRequest = 80;
 			v_cancel.HeightRequest = Device.OnPlatform<int>(35, 40, 0);
 			v_cancel.TextColor = Color.White;
 			v_cancel.FontAttributes = FontAttributes.Bold;
 			v_cancel.BorderRadius = Device.OnPlatform<int>(5, 15, 0);
-			v_cancel.BackgroundColor = Color.FromHex (Resources.Colors.primary);
+			v_cancel.BackgroundColor = Color.FromHex (MineVik.Resources.Colors.primary);
 			// The pop task is not awaited; SubmittedQuestionnaire is not raised on cancel.
 			v_cancel.Clicked += (object sender, EventArgs e) => { Navigation.PopModalAsync (); };
 
@@ -250,8 +246,8 @@ namespace MineVik.MineVik
 			{
 				var confirm = new ConfirmPopup
 				{
-					Title = Resources.Strings.confirm,
-					Message = Resources.Strings.submit_confirm,
+					Title = MineVik.Resources.Strings.confirm,
+					Message = MineVik.Resources.Strings.submit_confirm,
 				};
 
 				confirm.Confirmed += (s, args) =>

@@ -72,7 +72,7 @@ namespace MineVik.MineVik
 						// Unlike the startup picker, this one tells "Add" apart from the
 						// default-key entry: "Add" creates a new server, while the default entry
 						// becomes active and goes to activation.
-						if (s1.ActivationKey != "Add" && s1.ActivationKey != MineVik.MineVik.Resources.Strings.default_value_activation_key)
+						if (s1.ActivationKey != "Add" && s1.ActivationKey != global::MineVik.MineVik.Resources.Strings.default_value_activation_key)
 						{
 							vm.ChangeServerCommand.Execute(s1);
 						}
@@ -140,7 +140,7 @@ namespace MineVik.MineVik
 						Server s = (Server)es.Content;
 						// The "Add" entry and the default-key entry are not real servers, so both
 						// open the new-server page instead of switching.
-						if (s.ActivationKey != "Add" && s.ActivationKey != MineVik.MineVik.Resources.Strings.default_value_activation_key)
+						if (s.ActivationKey != "Add" && s.ActivationKey != global::MineVik.MineVik.Resources.Strings.default_value_activation_key)
 						{
 							vm.ChangeServerCommand.Execute(s);
 						}
@@ -175,8 +175,8 @@ namespace MineVik.MineVik
 		{
 			NotificationPopup popup = new NotificationPopup()
 			{
-				Title = MineVik.MineVik.Resources.Strings.start_minevik,
-				Message = MineVik.MineVik.Resources.Strings.start_config_server
+				Title = global::MineVik.MineVik.Resources.Strings.start_minevik,
+				Message = global::MineVik.MineVik.Resources.Strings.start_config_server
 			};
 			popup.Confirmed += (object sender, ContentEventArgs args) =>
 			{
@@ -237,7 +237,7 @@ namespace MineVik.MineVik
 
 			PopupLayout.EnableBackgroundGesture = false;
 
-			BackgroundColor = Xamarin.Forms.Color.FromHex(MineVik.MineVik.Resources.Colors.primary);
+			BackgroundColor = Xamarin.Forms.Color.FromHex(global::MineVik.MineVik.Resources.Colors.primary);
 			Content = new ScrollView(){
 				                      Content = new StackLayout()
 			                      };

@@ -1,6 +1,5 @@
 using System;
 using Xamarin.Forms;
-using MineVik.DataModel.Messaging;
 namespace MineVik.MineVik
 {
     /// <summary>

@@ -3,16 +3,13 @@ using Xamarin.Forms;
 using MineVik.MobileShared.Models;
 using MineVik.MobileShared.Views;
 using MineVik.MobileShared;
-using MineVik.MobileShared.Helpers;
 using MineVik.MineVik.ViewModels;
-using MineVik.MineVik.ViewModels.Base;
 using MineVik.MineVik.Views;
 using MineVik.DataModel;
 using MineVik.DataModel.Core;
 using MineVik.DataModel.Schedule;
-using CarouselView.FormsPlugin.Abstractions;
-using ImageCircle.Forms.Plugin.Abstractions;
 using Xamarin.Forms.Xaml;
+using Color = Xamarin.Forms.Color;
 
 namespace MineVik.MineVik
 {
@@ -25,7 +22,7 @@ namespace MineVik.MineVik
         DayViewModel _vm;
         public SummaryPage(DayViewModel vm)
         {
-            this.Title = Resources.Strings.title_summary;
+            this.Title = MineVik.Resources.Strings.title_summary;
             _vm = vm;
             // Every binding path below (LocationString, FilteredByType, TotalFiltered and the
             // rest) resolves against this view model.
@@ -47,7 +44,7 @@ namespace MineVik.MineVik
                 HeightRequest = 25,
                 TextColor = Color.White,
                 BorderRadius = 5,
-                BackgroundColor = Color.FromHex(Resources.Colors.primary),
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
             };
             typeButton.SetBinding(DropDownButton.TextProperty, new Binding("FilteredSelection"));
             typeButton.Clicked += (object sender, EventArgs e) =>
@@ -56,7 +53,7 @@ namespace MineVik.MineVik
                 // at that moment.
                 var popup = new TemplateRadioButtonListPopup
                 {
-                    Title = Resources.Strings.pu_title_ap_type,
+                    Title = MineVik.Resources.Strings.pu_title_ap_type,
                     OptionList = _vm.SummaryList
                 };
                 // These bindings have no explicit source and resolve through the popup's inherited
@@ -120,7 +117,7 @@ namespace MineVik.MineVik
 
             Content = new StackLayout
             {
-                BackgroundColor = Color.FromHex(Resources.Colors.main_bg),
+                BackgroundColor = Color.FromHex(MineVik.Resources.Colors.main_bg),
                 Children = { headerLayout, summaryListView, bottomLayout }
             };
         }

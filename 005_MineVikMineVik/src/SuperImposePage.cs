@@ -370,7 +370,7 @@ namespace MineVik.MineVik
                 image_two.GestureRecognizers.Add(ptgr);
             }
 
-            MineVik.MobileShared.Views.ImageButton flip_button = new MineVik.MobileShared.Views.ImageButton
+            global::MineVik.MobileShared.Views.ImageButton flip_button = new global::MineVik.MobileShared.Views.ImageButton
             {
                 Image = "flip.png",
                 BackgroundColor = Color.Transparent,

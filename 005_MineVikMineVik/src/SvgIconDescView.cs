@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using NControl.Controls;
 
 using MineVik.MineVik.Resources.SVG;
-using MineVik.MobileShared.Utility;
 using MineVik.MobileShared.Views;
 
 namespace MineVik.MineVik

@@ -3,8 +3,6 @@ using MineVik.MineVik.ViewModels;
 using Xamarin.Forms;
 using System.Collections.Generic;
 using MineVik.MobileShared;
-using MineVik.MobileShared.GestureRecognizers;
-using MineVik.MobileShared.ViewModels;
 using MineVik.MineVik.Resources;
 
 namespace MineVik.MineVik

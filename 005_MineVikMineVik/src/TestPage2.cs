@@ -5,10 +5,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using MineVik.MobileShared.Interfaces;
 using MineVik.Data.Core;
-using MineVik.Utilities;
 using System.IO;
 using System.Linq;
-using NControl.Controls;
 using MineVik.MineVik.ViewModels;
 using MineVik.MobileShared.Views;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using CarouselView.FormsPlugin.Abstractions;
 using MineVik.DataModel.TreatmentCard;
 using MineVik.MineVik.Resources;
 using MineVik.MineVik.ViewModels;

@@ -22,7 +22,7 @@ namespace MineVik.MineVik
 
 		public TreatmentCardImageCapturePage()
 		{
-		    Title = Resources.Strings.title_txcardimagecapture;
+		    Title = MineVik.Resources.Strings.title_txcardimagecapture;
 		    vm = new TreatmentCardImageCaptureViewModel();
 	      BindingContext = vm;
 
@@ -118,8 +118,8 @@ namespace MineVik.MineVik
 	    {
             var confirm_popup = new ConfirmPopup
             {
-                Title = Resources.Strings.confirm,
-                Message = Resources.Strings.image_not_sent,
+                Title = MineVik.Resources.Strings.confirm,
+                Message = MineVik.Resources.Strings.image_not_sent,
             };
             confirm_popup.Confirmed += (s, args) =>
             {

@@ -86,7 +86,7 @@ namespace MineVik.MineVik
 			};
 
 			//layout name button
-			var LayoutNameButton = new MineVik.MobileShared.Views.DropDownButton
+			var LayoutNameButton = new global::MineVik.MobileShared.Views.DropDownButton
 				{ 
 					TextColor = Color.White, 
 					HeightRequest = 30, 
@@ -95,7 +95,7 @@ namespace MineVik.MineVik
 					FontAttributes = FontAttributes.Bold, 
 					HorizontalOptions = LayoutOptions.StartAndExpand 
 				};
-			LayoutNameButton.SetBinding(MineVik.MobileShared.Views.DropDownButton.TextProperty, "LayoutName");
+			LayoutNameButton.SetBinding(global::MineVik.MobileShared.Views.DropDownButton.TextProperty, "LayoutName");
 			LayoutNameButton.Clicked += (sender, e) =>
 			{
 				// This local shadows the vm field and reads the current BindingContext.

@@ -1,8 +1,5 @@
 using Xamarin.Forms;
 
-using MineVik.DataModel.Core.Bllt;
-using MineVik.DataModel.Core.Treatment;
-using MineVik.DataModel.Core.Utility;
 using MineVik.MobileShared;
 using MineVik.MobileShared.Popups;
 using MineVik.MobileShared.Views;
@@ -20,7 +17,7 @@ namespace MineVik.MineVik
 
         public TreatmentCardSettingsPage(TreatmentCardModel vm)
         {
-            Title = Resources.Strings.title_settings;
+            Title = MineVik.Resources.Strings.title_settings;
 
             _vm = vm;
 
@@ -33,14 +30,14 @@ namespace MineVik.MineVik
             TableRoot table_root = new TableRoot();
             table_view.Root = table_root;
 
-            TableSection general_section = new TableSection(Resources.Strings.ts_general);
+            TableSection general_section = new TableSection(MineVik.Resources.Strings.ts_general);
             table_root.Add(general_section);
 
             SettingsCell edit_columns_cell = new SettingsCell()
             {
-                Title = Resources.Strings.btn_customize_columns,
+                Title = MineVik.Resources.Strings.btn_customize_columns,
                 Height = 60,
-                Description = Resources.Strings.desc_customize_columns,
+                Description = MineVik.Resources.Strings.desc_customize_columns,
             };
             edit_columns_cell.Tapped += (sender, e) =>
             {
@@ -52,16 +49,16 @@ namespace MineVik.MineVik
 
             SettingsCell clear_cache_cell = new SettingsCell()
             {
-                Title = Resources.Strings.btn_clear_cache,
+                Title = MineVik.Resources.Strings.btn_clear_cache,
                 Height = 60,
-                Description = Resources.Strings.desc_column_clear_cache
+                Description = MineVik.Resources.Strings.desc_column_clear_cache
             };
             clear_cache_cell.Tapped += (sender, e) =>
             {
                 var confirm_popup = new ConfirmPopup()
                 {
-                    Title = Resources.Strings.confirm,
-                    Message = Resources.Strings.confirm_column_clear_cache
+                    Title = MineVik.Resources.Strings.confirm,
+                    Message = MineVik.Resources.Strings.confirm_column_clear_cache
                 };
                 // The cache is cleared only after the user confirms. Both outcomes dismiss the
                 // popup, otherwise it would stay on screen.

@@ -16,7 +16,7 @@ namespace MineVik.MineVik
     {
 
         public event EventHandler<EventArgs> Refresh;
-        public event EventHandler<MineVik.MobileShared.ContentEventArgs> ToothChartTapped;
+        public event EventHandler<global::MineVik.MobileShared.ContentEventArgs> ToothChartTapped;
 
         /// <summary>
         /// All four properties are one-way with no change callbacks, so setting them does not

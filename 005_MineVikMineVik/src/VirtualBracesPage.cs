@@ -1,6 +1,4 @@
 using MineVik.MineVik.Resources;
-using MineVik.MobileShared.Service.DataLayer;
-using MineVik.MobileShared.Service.MessagingServer;
 using Xamarin.Forms;
 
 

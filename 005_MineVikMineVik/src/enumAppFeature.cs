@@ -1,4 +1,3 @@
-using MineVik.DataModel.Core.AccessManager;
 
 namespace MineVik.MineVik
 {

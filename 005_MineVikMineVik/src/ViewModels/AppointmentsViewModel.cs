@@ -1,38 +1,24 @@
 using System;
 using Xamarin.Forms;
 using System.Windows.Input;
-using NControl.Abstractions;
-using Xamarin.Forms.Maps;
 using System.Collections.Generic;
 using MineVik.Utility;
 using MineVik.Data.Core.Ocean;
-using MineVik.Data.Core.Exceptions;
-using MineVik.Data.Core.FilterSort.Filters;
-using MineVik.Data.Core.FilterSort.Sorts;
 using MineVik.Data.Core;
 using MineVik.DataModel.Core.Patients;
-using MineVik.DataModel.Core.Contacts;
 using MineVik.DataModel.Core.Schedule;
-using MineVik.DataModel.Patient;
-using MineVik.DataModel.Contact;
 using MineVik.DataModel.Schedule;
 using MineVik.DataModel;
-using Plugin.Permissions.Abstractions;
-using Acr.XamForms.SignaturePad;
 using MineVik.DataModel.Financial;
 using MineVik.DataModel.Core.Financial;
 using MineVik.MobileShared.Models;
-using MineVik.Data.Entities.Filters;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using MineVik.DataModel.Entities;
 using MineVik.DataModel.Settings;
 using MineVik.DataModel.Core.Entities;
-using MineVik.DataModel.Settings.EntityStubs.Entities;
-using ModernHttpClient;
 using Newtonsoft.Json;
 using System.Net.Http;
-using MineVik.MobileShared.Assistant;
 
 namespace MineVik.MineVik.ViewModels
 {
@@ -94,14 +80,14 @@ namespace MineVik.MineVik.ViewModels
         {
             IsContentBusy = true;
             ContentIndicatorMessage = Resources.Strings.ai_loading;
-            MineVik.Data.Schedule.DataFactory.GetPatientAppointmentsAsync(Program.GetOcean(), entity_id, LoadAppointmentsCallback);
+            global::MineVik.Data.Schedule.DataFactory.GetPatientAppointmentsAsync(Program.GetOcean(), entity_id, LoadAppointmentsCallback);
         }
 
         /// <summary>
         /// Completion handler that builds display rows. A null ar does nothing and leaves the busy
         /// indicator on; a null Result makes apps.Count throw, which goes to the catch.
         /// </summary>
-        void LoadAppointmentsCallback(MineVik.Data.Core.Ocean.IOceanAsyncResult<List<IAppointment>> ar)
+        void LoadAppointmentsCallback(global::MineVik.Data.Core.Ocean.IOceanAsyncResult<List<IAppointment>> ar)
         {
             try
             {

@@ -16,7 +16,6 @@ using MineVik.DataModel.Core;
 using MineVik.DataModel.Core.Licensing;
 
 using MineVik.MineVik.Resources;
-using MineVik.MineVik.Controls;
 using MineVik.DataModel.Core.Entities;
 using MineVik.DataModel.Entities;
 
@@ -172,7 +171,7 @@ namespace MineVik.MineVik.ViewModels
             // must end in that callback or the page stays busy.
             PageIndicatorMessage = Strings.ai_saving_image;
             IsPageBusy = true;
-            MineVik.Data.Images.DataFactory.SetEntityImageAsync(Program.GetOcean(), GetEntity(), EntityType, DefaultSave, _DefaultImageToSet, SetEntityImageCallback);
+            global::MineVik.Data.Images.DataFactory.SetEntityImageAsync(Program.GetOcean(), GetEntity(), EntityType, DefaultSave, _DefaultImageToSet, SetEntityImageCallback);
         }
         
         protected void OnAutoPullDown()
@@ -255,14 +254,14 @@ namespace MineVik.MineVik.ViewModels
                 // E-mail addresses are fetched only for people, and only when the phone-number
                 // feature is on; companies keep whatever Email held before.
                 if(EntityType == enumEntityType.Person)
-                    MineVik.Data.Entities.DataFactory.GetEntityEmailAddressesAsync(Program.GetOcean(), EntityID, LoadEmailAddressesCallback);
+                    global::MineVik.Data.Entities.DataFactory.GetEntityEmailAddressesAsync(Program.GetOcean(), EntityID, LoadEmailAddressesCallback);
                 // Both requests complete independently, so the e-mail and phone callbacks may run
                 // in either order.
-                MineVik.Data.Entities.DataFactory.GetEntityPhoneNumbers2Async(Program.GetOcean(), EntityID, GetEntityType(), LoadPhoneNumbersCallback);
+                global::MineVik.Data.Entities.DataFactory.GetEntityPhoneNumbers2Async(Program.GetOcean(), EntityID, GetEntityType(), LoadPhoneNumbersCallback);
             }
             else
             {
-                MineVik.Data.Entities.DataFactory.GetEntityPhoneNumbersAsync(Program.GetOcean(), EntityID, GetEntityType(), LoadPhoneNumbersCallback);
+                global::MineVik.Data.Entities.DataFactory.GetEntityPhoneNumbersAsync(Program.GetOcean(), EntityID, GetEntityType(), LoadPhoneNumbersCallback);
             }
         }
 

@@ -1,37 +1,23 @@
 using System;
 using Xamarin.Forms;
-using NControl.Abstractions;
-using Xamarin.Forms.Maps;
 using System.Collections.Generic;
 using MineVik.Utility;
 using MineVik.Data.Core.Ocean;
-using MineVik.Data.Core.Exceptions;
-using MineVik.Data.Core.FilterSort.Filters;
-using MineVik.Data.Core.FilterSort.Sorts;
 using MineVik.Data.Core;
 using MineVik.DataModel.Core.Patients;
-using MineVik.DataModel.Core.Contacts;
 using MineVik.DataModel.Core.Schedule;
-using MineVik.DataModel.Patient;
-using MineVik.DataModel.Contact;
 using MineVik.DataModel.Schedule;
 using MineVik.DataModel;
-using Plugin.Permissions.Abstractions;
-using Acr.XamForms.SignaturePad;
 using MineVik.DataModel.Financial;
 using MineVik.DataModel.Core.Financial;
 using MineVik.MobileShared.Models;
-using MineVik.Data.Entities.Filters;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using MineVik.DataModel.Entities;
 using MineVik.DataModel.Settings;
 using MineVik.DataModel.Core.Entities;
-using MineVik.DataModel.Settings.EntityStubs.Entities;
-using ModernHttpClient;
 using Newtonsoft.Json;
 using System.Net.Http;
-using MineVik.MobileShared.Assistant;
 using MineVik.DataModel.Core;
 using MineVik.MineVik.Models;
 
@@ -80,7 +66,7 @@ namespace MineVik.MineVik.ViewModels
 
         void SetupBillingPartiesAndRels()
         {
-            MineVik.Data.Entities.DataFactory.GetEntityRelationshipsAsync(Program.GetOcean(), EntityID, DataModel.Core.enumEntityType.etPatient, LoadRelationshipsCallback);
+            global::MineVik.Data.Entities.DataFactory.GetEntityRelationshipsAsync(Program.GetOcean(), EntityID, DataModel.Core.enumEntityType.etPatient, LoadRelationshipsCallback);
         }
 
         public void OnAppearing ()
@@ -102,7 +88,7 @@ namespace MineVik.MineVik.ViewModels
         /// ItemsSource is only added to, never cleared, so a second call would add the headings
         /// again.
         /// </summary>
-        void LoadRelationshipsCallback(MineVik.Data.Core.Ocean.IOceanAsyncResult<List<IRelationship>> ar)
+        void LoadRelationshipsCallback(global::MineVik.Data.Core.Ocean.IOceanAsyncResult<List<IRelationship>> ar)
         {
             try
             {
@@ -114,7 +100,7 @@ namespace MineVik.MineVik.ViewModels
                     List<BillingPartyReferralItem> new_bp_items = new List<BillingPartyReferralItem>();
                     List<BillingPartyReferralItem> new_other_items = new List<BillingPartyReferralItem>();
 
-                    foreach (MineVik.DataModel.Core.Entities.IRelationship rels in ar.Result)
+                    foreach (global::MineVik.DataModel.Core.Entities.IRelationship rels in ar.Result)
                     {
 
                         // Blank descriptions get an entity type label; a non-blank one is
@@ -151,7 +137,7 @@ namespace MineVik.MineVik.ViewModels
                         if (rels.EntityType == DataModel.Core.enumEntityType.etBillingParty)
                         {
 
-                            MineVik.DataModel.Entities.Relationship brels = (MineVik.DataModel.Entities.Relationship)rels;
+                            global::MineVik.DataModel.Entities.Relationship brels = (global::MineVik.DataModel.Entities.Relationship)rels;
 
                             BillingPartyEntityList.Add(new EntityListItem() { ID = rels.EntityID, Name = rels.Name });
                             rels.Description = Program.LineTranslator(rels.Description);
@@ -164,7 +150,7 @@ namespace MineVik.MineVik.ViewModels
                         else
                         {
 
-                            MineVik.DataModel.Entities.Relationship brels = (MineVik.DataModel.Entities.Relationship)rels;
+                            global::MineVik.DataModel.Entities.Relationship brels = (global::MineVik.DataModel.Entities.Relationship)rels;
 
                             RelationshipEntityList.Add(new EntityListItem() { ID = rels.EntityID, Name = rels.Name });
                             rels.Description = Program.LineTranslator(rels.Description);

@@ -20,10 +20,7 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Linq;
 using MineVik.DataModel.Core.Patients;
-using MineVik.Data.Core.Treatments;
 using MineVik.DataModel.Core.Entities;
-using MineVik.Data.Core.Treatments.Entities;
-using MineVik.DataModel.Core.Treatments.Entities;
 
 namespace MineVik.MineVik.ViewModels
 {
@@ -66,7 +63,7 @@ namespace MineVik.MineVik.ViewModels
 		public CareCallsSelectionViewModel( CareCallInfo careCall )
 		{
 			IsContentBusy = true;
-			ContentIndicatorMessage = MineVik.MineVik.Resources.Strings.ai_loading;
+			ContentIndicatorMessage = global::MineVik.MineVik.Resources.Strings.ai_loading;
 			// Must run before LoadPhoneNumbers, which reads _CareCall.RecID.
 			LoadFromCareCallInfo( careCall );
 			LoadPhoneNumbers();
@@ -291,7 +288,7 @@ namespace MineVik.MineVik.ViewModels
 			// the list without asking for a refresh.
 			if( this.Notes != _LoadedCareCall.Notes || ( this._CareCall.CareCallStatus != _LoadedCareCall.CareCallStatus ) )
 			{
-				PageIndicatorMessage = MineVik.MineVik.Resources.Strings.ai_saving_care_call;
+				PageIndicatorMessage = global::MineVik.MineVik.Resources.Strings.ai_saving_care_call;
 				IsPageBusy = true;
 				_LoadedCareCall.Notes = Notes;
 
@@ -301,7 +298,7 @@ namespace MineVik.MineVik.ViewModels
 					_CareCall.DateCareCallStatusChanged = Program.DateNow;
 				}
 
-				MineVik.Data.CareCalls.DataFactory.SetCareCallAsync( Program.GetOcean(), _CareCall, SaveCareCallCallback );
+				global::MineVik.Data.CareCalls.DataFactory.SetCareCallAsync( Program.GetOcean(), _CareCall, SaveCareCallCallback );
 			}
 			else
 			{
@@ -336,7 +333,7 @@ namespace MineVik.MineVik.ViewModels
 				}
 				else if( !ar.Cancel )
 				{
-					this.OnToastMessage( MineVik.MineVik.Resources.Strings.cc_save_error );
+					this.OnToastMessage( global::MineVik.MineVik.Resources.Strings.cc_save_error );
 				}
 			} );
 		}
@@ -351,7 +348,7 @@ namespace MineVik.MineVik.ViewModels
 					_Layouts = ar.Result;
 				}
 
-				MineVik.Data.TreatmentCard.DataFactory.GetMostRecentTreatmentCardEntriesAsync(Program.GetOcean(), _LoadedCareCall.RecID, _Layouts[0].ID, LoadRecentEntriesCallback, "V");
+				global::MineVik.Data.TreatmentCard.DataFactory.GetMostRecentTreatmentCardEntriesAsync(Program.GetOcean(), _LoadedCareCall.RecID, _Layouts[0].ID, LoadRecentEntriesCallback, "V");
 			}
 			catch (Exception ex)
 			{
@@ -406,7 +403,7 @@ namespace MineVik.MineVik.ViewModels
 				}
 
 				// Runs whether or not a visit was found, so the patient and photo still load.
-				MineVik.Data.Patients.DataFactory.GetPatientAsync(Program.GetOcean(), this.PatientID, EntityLoaded);
+				global::MineVik.Data.Patients.DataFactory.GetPatientAsync(Program.GetOcean(), this.PatientID, EntityLoaded);
 			}
 			catch (Exception ex)
 			{
@@ -418,7 +415,7 @@ namespace MineVik.MineVik.ViewModels
 		{
 			try
 			{
-				MineVik.Data.CareCalls.DataFactory.GetCareCallPhoneNumbersAsync( Program.GetOcean(), _CareCall.RecID, enumEntityType.Patient, PhoneNumbersLoaded, this.DownloadProgress );
+				global::MineVik.Data.CareCalls.DataFactory.GetCareCallPhoneNumbersAsync( Program.GetOcean(), _CareCall.RecID, enumEntityType.Patient, PhoneNumbersLoaded, this.DownloadProgress );
 			}
 			catch( Exception e )
 			{
@@ -474,11 +471,11 @@ namespace MineVik.MineVik.ViewModels
 				// Both branches end in EntityLoaded, which clears the busy indicator.
 				if (Program.FeatureSupported(enumAppFeature.TreatmentCardLastVisit))
 				{
-					MineVik.Data.TreatmentCard.DataFactory.GetTreatmentCardLayoutsAsync(Program.GetOcean(), _LoadedCareCall.RecID, LoadLayoutsCallback);
+					global::MineVik.Data.TreatmentCard.DataFactory.GetTreatmentCardLayoutsAsync(Program.GetOcean(), _LoadedCareCall.RecID, LoadLayoutsCallback);
 				}
 				else
               	{
-					MineVik.Data.Patients.DataFactory.GetPatientAsync(Program.GetOcean(), this.PatientID, EntityLoaded);
+					global::MineVik.Data.Patients.DataFactory.GetPatientAsync(Program.GetOcean(), this.PatientID, EntityLoaded);
               	}
 			}
 			catch( Exception e )
@@ -523,7 +520,7 @@ namespace MineVik.MineVik.ViewModels
 			int      scalewidth = 96;
 			int      scaleheight = 96;
 
-			MineVik.Data.Images.DataFactory.GetEntityDefaultImageAsync( Program.GetOcean(), this._CareCall.RecID, enumEntityType.Patient, 
+			global::MineVik.Data.Images.DataFactory.GetEntityDefaultImageAsync( Program.GetOcean(), this._CareCall.RecID, enumEntityType.Patient, 
 				scalewidth, scaleheight, LoadDefaultImageCallback );
 		}
 

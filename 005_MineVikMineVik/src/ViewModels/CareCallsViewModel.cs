@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows.Input;
 using MineVik.Data.CareCalls;
 using MineVik.Data.Entities;
-using MineVik.Data.Core.FileCache;
+using static MineVik.Data.Core.FileCache;
 using MineVik.Data.Core.Ocean;
 using MineVik.Data.Ocean;
 using MineVik.DataModel;

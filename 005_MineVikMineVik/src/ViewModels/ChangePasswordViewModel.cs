@@ -14,6 +14,7 @@ using MineVik.Utility;
 
 using MineVik.MineVik.Resources;
 using MineVik.MobileShared.Interfaces;
+using WebServiceVersion = MineVik.Data.Ocean.WebServiceVersion;
 
 namespace MineVik.MineVik.ViewModels
 {
@@ -313,7 +314,7 @@ namespace MineVik.MineVik.ViewModels
 				}
 				else
 				{
-					MineVik.Data.Licensing.DataFactory.GetDoliItemsAsync(Program.GetOcean(), DoliItemsLoaded);
+					global::MineVik.Data.Licensing.DataFactory.GetDoliItemsAsync(Program.GetOcean(), DoliItemsLoaded);
 				}
 			}
 			catch (Exception ex)
@@ -330,7 +331,7 @@ namespace MineVik.MineVik.ViewModels
 			Program.ResetOcean();
 			Program.GetOcean().Version = version;
 			
-			MineVik.Data.Licensing.DataFactory.GetDoliItemsAsync(Program.GetOcean(), DoliItemsLoaded);
+			global::MineVik.Data.Licensing.DataFactory.GetDoliItemsAsync(Program.GetOcean(), DoliItemsLoaded);
 		}
 
 		private void DoliItemsLoaded(IOceanAsyncResult<System.Collections.Generic.Dictionary<string, IDoliItem>> result)

@@ -7,8 +7,6 @@ using MineVik.Data.Core.Ocean;
 
 using MineVik.Utility;
 using MineVik.DataModel.Settings;
-using MineVik.MobileShared.Cache;
-using MineVik.MobileShared.Extensions;
 using MineVik.DataModel;
 using MineVik.MobileShared.Models;
 using MineVik.DataModel.Entities;
@@ -44,11 +42,11 @@ namespace MineVik.MineVik.ViewModels
         private void SetupContacts(string entity_id)
         {
             IsContentBusy = true;
-            ContentIndicatorMessage = MineVik.MineVik.Resources.Strings.ai_loading;
+            ContentIndicatorMessage = global::MineVik.MineVik.Resources.Strings.ai_loading;
             DataFactory.GetDoctorContactsAsync(Program.GetOcean(), entity_id, enumEntityType.Doctor, ContactsCallback, null);
         }
 
-        private void ContactsCallback(IOceanAsyncResult<List<MineVik.DataModel.Entities.Contact>> result)
+        private void ContactsCallback(IOceanAsyncResult<List<global::MineVik.DataModel.Entities.Contact>> result)
         {
             try
             {
@@ -58,7 +56,7 @@ namespace MineVik.MineVik.ViewModels
 
                 if (result != null && result.Result != null && result.Result.Count > 0)
                 {
-                    foreach (MineVik.DataModel.Entities.Contact c in result.Result)
+                    foreach (global::MineVik.DataModel.Entities.Contact c in result.Result)
                     {
                         ItemsSource.Add(new RecentEntity()
                         {

@@ -381,7 +381,7 @@ namespace MineVik.MineVik.ViewModels
 				TxCardEntry entry = new TxCardEntry();
 				entry.PatientID = _entity_id;
 				entry.Comment = comment;
-				entry.EmployeeID = MineVik.Data.Security.DataFactory.AuthenticatedEmpID;
+				entry.EmployeeID = global::MineVik.Data.Security.DataFactory.AuthenticatedEmpID;
 				entry.EntryType = enumTxCardEntryType.btCommentOnly;
 				entry.FieldValues = fieldvalues;
 				entry.LayoutID = TreatmentCardLayout.ID;

@@ -3,7 +3,6 @@ using MineVik.Data.Core;
 using MineVik.Data.Core.Ocean;
 using MineVik.Data.Patients;
 using MineVik.Data.Schedule;
-using MineVik.Data.Sys;
 using MineVik.DataModel;
 using MineVik.DataModel.Core.Schedule;
 using MineVik.DataModel.Locations;
@@ -13,13 +12,16 @@ using MineVik.MineVik.Resources;
 using MineVik.MobileShared.Models;
 using MineVik.Utility;
 using MineVik.VoiceCommand;
-using MineVik.VoiceCommand.Intents;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using Xamarin.Forms;
+using Color = Xamarin.Forms.Color;
+using DataFactory = MineVik.Data.Schedule.DataFactory;
+using DataModelFactory = MineVik.DataModel.Schedule.DataModelFactory;
+using ILayout = MineVik.DataModel.Core.Schedule.ILayout;
 
 namespace MineVik.MineVik.ViewModels
 {
@@ -57,7 +59,7 @@ namespace MineVik.MineVik.ViewModels
         private Color location_text_color;
         private Color location_header_color;
 
-        private List<MineVik.DataModel.Schedule.Appointment> filtered_by_type;
+        private List<global::MineVik.DataModel.Schedule.Appointment> filtered_by_type;
         private AppointmentTypeSummary selected_type_summary;
         private String filtered_amount;
         private String filtered_selection;
@@ -188,9 +190,9 @@ namespace MineVik.MineVik.ViewModels
                 CarouselItems.Clear();
                 // The appointment and summary pages get VM so their item templates can reach this
                 // view model's commands. The notes page gets no VM.
-                CarouselItems.Add (new MineVik.MineVik.Models.DayContentItem() { ItemsSource = day_list, ShowList = day_list.Count > 0, NoItemsText = MineVik.MineVik.Resources.Strings.no_appointments ,VM = this });
-                CarouselItems.Add(new MineVik.MineVik.Models.DayContentItem() { ItemsSource = summary_list, ShowList = summary_list.Count > 0, NoItemsText = MineVik.MineVik.Resources.Strings.no_summary ,VM = this});
-                CarouselItems.Add(new MineVik.MineVik.Models.DayContentItem() { ItemsSource = note_list, ShowList = note_list.Count > 0, NoItemsText = MineVik.MineVik.Resources.Strings.no_notes });
+                CarouselItems.Add (new global::MineVik.MineVik.Models.DayContentItem() { ItemsSource = day_list, ShowList = day_list.Count > 0, NoItemsText = global::MineVik.MineVik.Resources.Strings.no_appointments ,VM = this });
+                CarouselItems.Add(new global::MineVik.MineVik.Models.DayContentItem() { ItemsSource = summary_list, ShowList = summary_list.Count > 0, NoItemsText = global::MineVik.MineVik.Resources.Strings.no_summary ,VM = this});
+                CarouselItems.Add(new global::MineVik.MineVik.Models.DayContentItem() { ItemsSource = note_list, ShowList = note_list.Count > 0, NoItemsText = global::MineVik.MineVik.Resources.Strings.no_notes });
             });
         }
 
@@ -324,7 +326,7 @@ namespace MineVik.MineVik.ViewModels
                         }
                         // The patient count is built only from day_list, so it goes with the
                         // summary and not with ApptEntityList.
-                        PatientCount = MineVik.MineVik.Resources.Strings.sch_total_patients + patient_ids.Count.ToString();
+                        PatientCount = global::MineVik.MineVik.Resources.Strings.sch_total_patients + patient_ids.Count.ToString();
                         var result_list = appt_type_summary.Values.ToList();
                         // Orders the summaries by code without regard to case, so "ab" sorts
                         // before "CD".
@@ -342,7 +344,7 @@ namespace MineVik.MineVik.ViewModels
                     {
                         // With no appointments the count reads as zero and the summary page shows
                         // its no-items text.
-                        PatientCount = MineVik.MineVik.Resources.Strings.sch_total_patients + "0";
+                        PatientCount = global::MineVik.MineVik.Resources.Strings.sch_total_patients + "0";
                     }
                 });
                 // This is queued after the lambda above on the same main thread, so the carousel
@@ -389,7 +391,7 @@ namespace MineVik.MineVik.ViewModels
 
             FilteredCount = FilteredByType.Count;
             // For 3 matches this gives total_appts followed by "3".
-            TotalFiltered = MineVik.MineVik.Resources.Strings.total_appts + FilteredCount.ToString();
+            TotalFiltered = global::MineVik.MineVik.Resources.Strings.total_appts + FilteredCount.ToString();
             // For code "NP" with 3 matches this gives "NP [3] " followed by the type description.
             FilteredSelection = selected_type_summary.Type.Code + " [" + FilteredCount.ToString() + "] " + selected_type_summary.Type.Description;
         }
@@ -401,7 +403,7 @@ namespace MineVik.MineVik.ViewModels
             _prof_img_loader.Cancel();
         }
 
-        public List<MineVik.DataModel.Schedule.Appointment> FilteredByType
+        public List<global::MineVik.DataModel.Schedule.Appointment> FilteredByType
         {
             get { return filtered_by_type; }
             protected set
@@ -572,7 +574,7 @@ namespace MineVik.MineVik.ViewModels
             }
         }
 
-        public System.Collections.ObjectModel.ObservableCollection<MineVik.MineVik.Models.DayContentItem> CarouselItems
+        public System.Collections.ObjectModel.ObservableCollection<global::MineVik.MineVik.Models.DayContentItem> CarouselItems
         {
             get { return carousel_items; }
             protected set
@@ -597,7 +599,7 @@ namespace MineVik.MineVik.ViewModels
     	/// on it.
     	/// </summary>
     	private ProfileThumbnailLoader _prof_img_loader = null;
-    	public System.Collections.ObjectModel.ObservableCollection<MineVik.MineVik.Models.DayContentItem> carousel_items;
+    	public System.Collections.ObjectModel.ObservableCollection<global::MineVik.MineVik.Models.DayContentItem> carousel_items;
         private ObservableRangeCollection<AppointmentTypeSummary> summary_list;
     }
 }

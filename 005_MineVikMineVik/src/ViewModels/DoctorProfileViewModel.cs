@@ -1,4 +1,3 @@
-using MineVik.Data.Core.Encryption;
 using System;
 using System.Threading.Tasks;
 
@@ -7,18 +6,17 @@ namespace MineVik.MineVik.ViewModels
     using Xamarin.Forms;
     using System.ComponentModel;
     using System.Collections.Generic;
-    using MineVik.DataModel;
-    using MineVik.DataModel.Core;
-    using MineVik.DataModel.Doctors;
-    using MineVik.Data.Core.Ocean;
-    using MineVik.Data.Doctors;
-    using MineVik.DataModel.Core.Doctors;
+    using global::MineVik.DataModel;
+    using global::MineVik.DataModel.Core;
+    using global::MineVik.DataModel.Doctors;
+    using global::MineVik.Data.Core.Ocean;
+    using global::MineVik.Data.Doctors;
+    using global::MineVik.DataModel.Core.Doctors;
     using System.Linq;
-    using MineVik.MobileShared.Models;
-    using MineVik.DataModel.Entities;
-    using Plugin.Permissions.Abstractions;
-    using MineVik.Utility;
-    using MineVik.Data.Ocean;
+    using global::MineVik.MobileShared.Models;
+    using global::MineVik.DataModel.Entities;
+    using global::MineVik.Utility;
+    using global::MineVik.Data.Ocean;
     using System.Text.RegularExpressions;
     /// <summary>
     /// The View Model to Work with Doctor Profile View.
@@ -378,7 +376,7 @@ namespace MineVik.MineVik.ViewModels
             // The key joins "ShowPullDown", the entity type name and the last authenticated user.
             // The hint is therefore remembered per user for all doctor profiles together, not per
             // doctor.
-            ShowedPullDown = fc.GetEncryptedTempData<bool>(MineVik.Data.Core.FileCache.CacheScope.Consultant, "ShowPullDown" + enumEntityType.Doctors.ToString() + Program.GetActiveServer().LastUserAuthenticated);
+            ShowedPullDown = fc.GetEncryptedTempData<bool>(global::MineVik.Data.Core.FileCache.CacheScope.Consultant, "ShowPullDown" + enumEntityType.Doctors.ToString() + Program.GetActiveServer().LastUserAuthenticated);
             FindEntity();
             OnProfileRefreshed();
         }
@@ -564,7 +562,7 @@ namespace MineVik.MineVik.ViewModels
                         await Task.Delay(1000);
                         OnAutoPullUp();
                         var fc = Program.GetOceanCache();
-                        fc.SetEncryptedTempData<bool>(MineVik.Data.Core.FileCache.CacheScope.Consultant, "ShowPullDown" + enumEntityType.Doctors.ToString() + Program.GetActiveServer().LastUserAuthenticated, true);
+                        fc.SetEncryptedTempData<bool>(global::MineVik.Data.Core.FileCache.CacheScope.Consultant, "ShowPullDown" + enumEntityType.Doctors.ToString() + Program.GetActiveServer().LastUserAuthenticated, true);
 
                     });
                 }
@@ -576,7 +574,7 @@ namespace MineVik.MineVik.ViewModels
         /// Gets the doctor
         /// </summary>
         /// <returns></returns>
-        protected override MineVik.DataModel.Core.Entities.IEntity GetEntity()
+        protected override global::MineVik.DataModel.Core.Entities.IEntity GetEntity()
         {
             return _doctor;
         }

@@ -441,7 +441,7 @@ namespace MineVik.MineVik.ViewModels
                 }
                 else
                 {
-                    string ext = MineVik.Utility.IO.Path.GetExtension(path).ToUpper();
+                    string ext = global::MineVik.Utility.IO.Path.GetExtension(path).ToUpper();
 
 
                     if (ext == ".PDF")
@@ -462,7 +462,7 @@ namespace MineVik.MineVik.ViewModels
                             var dir = path.Substring(0, path.Length - Path.GetFileName(path).Length); //directory
                             // The pending copy sits next to the original. For example,
                             // ".../consent.pdf" gives ".../consent_pending.pdf".
-                            this.pending_file_path = dir + MineVik.Utility.IO.Path.GetFileNameWithoutExtension(this.original_pdf_fpath) + "_pending.pdf";
+                            this.pending_file_path = dir + global::MineVik.Utility.IO.Path.GetFileNameWithoutExtension(this.original_pdf_fpath) + "_pending.pdf";
                             File.WriteAllBytes(this.pending_file_path, this.original_pdf.ToArray());
                             this.pending_pdf = new MemoryStream(File.ReadAllBytes(this.pending_file_path));
 
@@ -561,7 +561,7 @@ namespace MineVik.MineVik.ViewModels
 
             // For example, "consent.pdf" is uploaded as "consent_Signed.pdf". The extension is
             // kept after the suffix.
-            string file_name = MineVik.Utility.IO.Path.GetFileNameWithoutExtension(this.current_document.Filename) + "_Signed" + MineVik.Utility.IO.Path.GetExtension(this.current_document.Filename);
+            string file_name = global::MineVik.Utility.IO.Path.GetFileNameWithoutExtension(this.current_document.Filename) + "_Signed" + global::MineVik.Utility.IO.Path.GetExtension(this.current_document.Filename);
             
             // A document with a share ID is uploaded against that share. Otherwise it goes into
             // the current folder path, in a table picked by entity type.

@@ -1,7 +1,5 @@
-using MineVik.Data.ConnectionManagers;
 using MineVik.Data.Security;
 using MineVik.DataModel;
-using MineVik.DataModel.Applicant;
 using MineVik.DataModel.Settings;
 using MineVik.Utility;
 using System.Collections.ObjectModel;

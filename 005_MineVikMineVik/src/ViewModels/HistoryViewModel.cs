@@ -9,8 +9,6 @@ using MineVik.Data.Core.Ocean;
 using MineVik.Utility;
 using System.IO;
 using MineVik.DataModel.Settings;
-using MineVik.MobileShared.Cache;
-using MineVik.MobileShared.Extensions;
 using MineVik.DataModel;
 using MineVik.MobileShared.Models;
 using MineVik.DataModel.Entities;
@@ -38,7 +36,7 @@ namespace MineVik.MineVik.ViewModels
         private void SetupHistory(string entity_id)
         {
             IsContentBusy = true;
-            ContentIndicatorMessage = MineVik.MineVik.Resources.Strings.ai_loading;
+            ContentIndicatorMessage = global::MineVik.MineVik.Resources.Strings.ai_loading;
             // The load is asynchronous; the busy flag stays set until HistoryCallback runs.
             DataFactory.GetDoctorHistoryAsync(Program.GetOcean(), entity_id, enumEntityType.Doctor, HistoryCallback, null);
         }
@@ -48,7 +46,7 @@ namespace MineVik.MineVik.ViewModels
         /// <summary>
         /// A null result, null list or empty list leaves ItemsSource empty and HasHistory false.
         /// </summary>
-        private void HistoryCallback(IOceanAsyncResult<List<MineVik.DataModel.Entities.History>> result)
+        private void HistoryCallback(IOceanAsyncResult<List<global::MineVik.DataModel.Entities.History>> result)
         {
             try
             {
@@ -57,7 +55,7 @@ namespace MineVik.MineVik.ViewModels
 
                 if (result != null && result.Result != null && result.Result.Count > 0)
                 {
-                    foreach (MineVik.DataModel.Entities.History h in result.Result)
+                    foreach (global::MineVik.DataModel.Entities.History h in result.Result)
                     {
                         HistoryItem hitem = new HistoryItem()
                         {

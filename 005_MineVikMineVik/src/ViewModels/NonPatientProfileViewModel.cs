@@ -94,8 +94,8 @@ namespace MineVik.MineVik.ViewModels
 
             // The person and the relationships are requested in parallel and may complete in
             // either order. Neither callback here calls PopulateData.
-            MineVik.Data.Persons.DataFactory.GetPersonAsync(Program.GetOcean(), EntityID, EntityLoadedCallback);
-            MineVik.Data.Entities.DataFactory.GetEntityRelationshipsAsync(Program.GetOcean(), EntityID, enumEntityType.NonPatient, LoadRelationshipsCallback);
+            global::MineVik.Data.Persons.DataFactory.GetPersonAsync(Program.GetOcean(), EntityID, EntityLoadedCallback);
+            global::MineVik.Data.Entities.DataFactory.GetEntityRelationshipsAsync(Program.GetOcean(), EntityID, enumEntityType.NonPatient, LoadRelationshipsCallback);
 
 
             base.FindEntity();
@@ -114,7 +114,7 @@ namespace MineVik.MineVik.ViewModels
             var fc = Program.GetOceanCache();
             // Same hint flag scheme as doctors, but keyed by the NonPatient type, so it is tracked
             // separately for each user.
-            ShowedPullDown = fc.GetEncryptedTempData<bool>(MineVik.Data.Core.FileCache.CacheScope.Consultant, "ShowPullDown" + enumEntityType.NonPatient.ToString() + Program.GetActiveServer().LastUserAuthenticated);
+            ShowedPullDown = fc.GetEncryptedTempData<bool>(global::MineVik.Data.Core.FileCache.CacheScope.Consultant, "ShowPullDown" + enumEntityType.NonPatient.ToString() + Program.GetActiveServer().LastUserAuthenticated);
             FindEntity();
             OnProfileRefreshed();
         }
@@ -173,7 +173,7 @@ namespace MineVik.MineVik.ViewModels
 
         #endregion
         #region Callback Methods
-        private void EntityLoadedCallback(IOceanAsyncResult<MineVik.DataModel.Core.Persons.IPerson> ar)
+        private void EntityLoadedCallback(IOceanAsyncResult<global::MineVik.DataModel.Core.Persons.IPerson> ar)
         {
             try
             {
@@ -313,7 +313,7 @@ namespace MineVik.MineVik.ViewModels
                     await Task.Delay(1000);
                     OnAutoPullUp();
                     var fc = Program.GetOceanCache();
-                    fc.SetEncryptedTempData<bool>(MineVik.Data.Core.FileCache.CacheScope.Consultant, "ShowPullDown" + enumEntityType.NonPatient.ToString() + Program.GetActiveServer().LastUserAuthenticated, true);
+                    fc.SetEncryptedTempData<bool>(global::MineVik.Data.Core.FileCache.CacheScope.Consultant, "ShowPullDown" + enumEntityType.NonPatient.ToString() + Program.GetActiveServer().LastUserAuthenticated, true);
 
                 });
 

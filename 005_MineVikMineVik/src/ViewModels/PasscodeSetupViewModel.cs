@@ -70,7 +70,7 @@ namespace MineVik.MineVik.ViewModels
 
 		private void SavePasscode()
 		{
-			PageIndicatorMessage = MineVik.MineVik.Resources.Strings.ai_saving_passcode;
+			PageIndicatorMessage = global::MineVik.MineVik.Resources.Strings.ai_saving_passcode;
 			IsPageBusy = true;
 			try
 			{
@@ -121,7 +121,7 @@ namespace MineVik.MineVik.ViewModels
 					{
 						_confirm_mode = true;
 						ClearPin();
-						Directions = MineVik.MineVik.Resources.Strings.enter_passcode_again;
+						Directions = global::MineVik.MineVik.Resources.Strings.enter_passcode_again;
 					}
 					(ClearDigitsCommand as Command).ChangeCanExecute();
 				}
@@ -236,7 +236,7 @@ namespace MineVik.MineVik.ViewModels
 			_input_confirm = "";
 			_confirm_mode = false;
 			ClearPin();
-			Directions = MineVik.MineVik.Resources.Strings.enter_passcode;
+			Directions = global::MineVik.MineVik.Resources.Strings.enter_passcode;
 		}
 
 		private void ClearPin()
@@ -263,19 +263,19 @@ namespace MineVik.MineVik.ViewModels
 			}
 			else if (count == 1)
 			{
-				PinOne = Color.FromHex(MineVik.MineVik.Resources.Colors.btn_passcode_digit_bg);
+				PinOne = Color.FromHex(global::MineVik.MineVik.Resources.Colors.btn_passcode_digit_bg);
 			}
 			else if (count == 2)
 			{
-				PinTwo = Color.FromHex(MineVik.MineVik.Resources.Colors.btn_passcode_digit_bg);
+				PinTwo = Color.FromHex(global::MineVik.MineVik.Resources.Colors.btn_passcode_digit_bg);
 			}
 			else if (count == 3)
 			{
-				PinThree = Color.FromHex(MineVik.MineVik.Resources.Colors.btn_passcode_digit_bg);
+				PinThree = Color.FromHex(global::MineVik.MineVik.Resources.Colors.btn_passcode_digit_bg);
 			}
 			else if (count == 4)
 			{
-				PinFour = Color.FromHex(MineVik.MineVik.Resources.Colors.btn_passcode_digit_bg);
+				PinFour = Color.FromHex(global::MineVik.MineVik.Resources.Colors.btn_passcode_digit_bg);
 			}
 		}
 		#endregion

@@ -12,11 +12,11 @@ using MineVik.DataModel.Core.Licensing;
 using MineVik.DataModel.Core.Settings;
 using MineVik.DataModel.Licensing;
 using MineVik.DataModel.Settings;
-using MineVik.DataModel.Utility;
 using MineVik.MineVik.Resources;
 using MineVik.MobileShared;
 using MineVik.MobileShared.Interfaces;
 using Xamarin.Forms;
+using WebServiceVersion = MineVik.Data.Ocean.WebServiceVersion;
 
 namespace MineVik.MineVik.ViewModels
 {
@@ -319,7 +319,7 @@ namespace MineVik.MineVik.ViewModels
                         // after the rights arrive.
                         if (grab_rights)
                         {
-                            MineVik.Data.Licensing.DataFactory.GetDoliItemsAsync(Program.GetOcean(), DoliItemsLoaded);
+                            global::MineVik.Data.Licensing.DataFactory.GetDoliItemsAsync(Program.GetOcean(), DoliItemsLoaded);
                         }
                         else
                         {
@@ -448,7 +448,7 @@ namespace MineVik.MineVik.ViewModels
         /// Switches only when the server reports a local IP, the device lists client IPs, and the
         /// server IP shares a subnet with the device. Otherwise the connection is left as it is.
         /// </summary>
-        private void SecureOceanServer(IOceanAsyncResult<MineVik.Data.OceanServerInfo> info)
+        private void SecureOceanServer(IOceanAsyncResult<global::MineVik.Data.OceanServerInfo> info)
         {
             //attempt to switch to direct connection
             if (info != null && info.Result != null && !String.IsNullOrEmpty(info.Result.LocalIpAddress))

@@ -1,4 +1,3 @@
-using MineVik.Data.Core.Client;
 using MineVik.Data.Core.Ocean;
 using MineVik.Data.Images;
 using MineVik.DataModel.Images;
@@ -17,7 +16,7 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using Xamarin.Forms;
 using MineVik.MobileShared.Models;
-using MineVik.Data.Core.FileCache;
+using static MineVik.Data.Core.FileCache;
 using MineVik.Data.Security;
 using MineVik.DataModel.Licensing;
 using MineVik.DataModel.Core.Images;
@@ -1284,7 +1283,7 @@ namespace MineVik.MineVik.ViewModels
                         {
                             this.IsContentBusy = false;
                             OnLoadedTPImages();
-                            Mobile.Utility.ThreadPool.QueueUserWorkItem(GetExistingTimepointThumbnails);
+                            global::MineVik.Utility.ThreadPool.QueueUserWorkItem(GetExistingTimepointThumbnails);
                         }
                     }
                     else
@@ -1354,12 +1353,12 @@ namespace MineVik.MineVik.ViewModels
                 // Other stored photos exist, so their thumbnails are fetched in the background.
                 if (existing_tp.Images.Count > 1)
                 {
-                    Mobile.Utility.ThreadPool.QueueUserWorkItem(GetExistingTimepointThumbnails);
+                    global::MineVik.Utility.ThreadPool.QueueUserWorkItem(GetExistingTimepointThumbnails);
                 }
             }
             catch (Exception ex)
             {
-                Mobile.Utility.ExceptionHandler.HandleException(ex, true);
+                global::MineVik.Utility.ExceptionHandler.HandleException(ex, true);
             }
         }
 
@@ -1391,7 +1390,7 @@ namespace MineVik.MineVik.ViewModels
             }
             catch (Exception ex)
             {
-                Mobile.Utility.ExceptionHandler.HandleException(ex, true);
+                global::MineVik.Utility.ExceptionHandler.HandleException(ex, true);
             }
         }
 
@@ -1539,7 +1538,7 @@ namespace MineVik.MineVik.ViewModels
             // only a stored photo fetches that photo. An empty slot shows the no-image state.
             if (capt_thumbs[image_index] != null)
             {
-                Mobile.Utility.ThreadPool.QueueUserWorkItem(() =>
+                global::MineVik.Utility.ThreadPool.QueueUserWorkItem(() =>
                 {
                     string cache_key = $"PatientImageCapture{this.patient_id}{this.selected_timepoint.Id}";
                     if (capture_mode.Equals(CaptureType.Sequence))
@@ -1711,7 +1710,7 @@ namespace MineVik.MineVik.ViewModels
             if (ar != null && ar.Result != null)
             {
                 this.capture_license_session = ar.Result;
-                if (!Mobile.Utility.NullHelpers.IsNullDate(this.capture_license_session.ExpirationDate))
+                if (!global::MineVik.Utility.NullHelpers.IsNullDate(this.capture_license_session.ExpirationDate))
                 {
                     // The session is renewed every 90 seconds while photos are being taken. Each
                     // renewal callback creates and starts a new timer, replacing the reference
@@ -1735,7 +1734,7 @@ namespace MineVik.MineVik.ViewModels
             if (ar != null && ar.Result != null)
             {
                 this.capture_license_session = ar.Result;
-                if (!Mobile.Utility.NullHelpers.IsNullDate(this.capture_license_session.ExpirationDate))
+                if (!global::MineVik.Utility.NullHelpers.IsNullDate(this.capture_license_session.ExpirationDate))
                 {
                     KeepSessionAliveTimer = new Timer(TimeSpan.FromSeconds(90), () =>
                     {

@@ -3,7 +3,6 @@ using MineVik.Data.Images;
 using MineVik.DataModel;
 using MineVik.DataModel.Core.Images;
 using MineVik.DataModel.Images;
-using MineVik.MineVik.Messages;
 using MineVik.MineVik.Models;
 using MineVik.MineVik.Resources;
 using MineVik.MobileShared;

@@ -8,7 +8,6 @@ using System.Diagnostics.Contracts;
 using Xamarin.Forms;
 
 using MineVik.MobileShared.Interfaces;
-using MineVik.MobileShared.Exceptions;
 using MineVik.MobileShared.Models;
 using MineVik.DataModel;
 using MineVik.DataModel.PatientSignIn;
@@ -22,10 +21,10 @@ using MineVik.DataModel.Locations;
 using MineVik.Utility;
 using MineVik.MobileShared.Utils;
 
-using Plugin.Permissions.Abstractions;
 
 using SecurityDataFactory = MineVik.Data.Security.DataFactory;
 using EmployeesDataFactory = MineVik.Data.Employees.DataFactory;
+using Color = Xamarin.Forms.Color;
 
 namespace MineVik.MineVik.ViewModels
 {

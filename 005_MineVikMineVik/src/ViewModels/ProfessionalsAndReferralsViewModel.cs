@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Grouping = MineVik.MobileShared.Models.Grouping<string,MineVik.MineVik.Models.PatientReferralItem>;
 using MineVik.Data.Patients;
 using MineVik.MobileShared.Models;
-using MineVik.Data.Patients.Web;
 using MineVik.DataModel;
 using MineVik.DataModel.Patients;
 using MineVik.DataModel.Core.Patients;

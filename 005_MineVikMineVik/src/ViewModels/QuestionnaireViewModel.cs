@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MineVik.Data.Core.Ocean;
-using MineVik.DataModel.Base;
 using MineVik.MineVik.Resources;
 using MineVik.DataModel.Questionnaire;
 using Xamarin.Forms;
@@ -15,7 +14,7 @@ using MineVik.Data.Entities;
 using MineVik.Data.Security;
 using MineVik.Utility;
 using MineVik.DataModel.Core.Entities;
-using MineVik.Data.Core.FileCache;
+using static MineVik.Data.Core.FileCache;
 using MineVik.DataModel.Core;
 using MineVik.MobileShared;
 using MineVik.MineVik.Models;
@@ -142,7 +141,7 @@ namespace MineVik.MineVik.ViewModels
                     if (parameter.DateTime  != default(DateTime))
                     {
                         DateTime dt = parameter.DateTime;
-                        this.TimepointSelection = dt.ToString( MineVik.MineVik.App.Locale.DateTimeFormat.ShortDatePattern) +  " - " + parameter.Description;
+                        this.TimepointSelection = dt.ToString( global::MineVik.MineVik.App.Locale.DateTimeFormat.ShortDatePattern) +  " - " + parameter.Description;
                     }
                     else
                     {
@@ -229,11 +228,11 @@ namespace MineVik.MineVik.ViewModels
                     // listed as started, not submitted.
                     if (pq_info.DateLocked != default(System.DateTime) && !(pq_info.DateLocked.Date.Month == 12 && pq_info.DateLocked.Date.Year == 1899) && !(pq_info.DateLocked.Date.Month == 1 && pq_info.DateLocked.Date.Year == 1))
                     {
-                        patient_questionnaires.Add(new QuestionnaireItem { Title = pq_info.Name, QuestionnaireID = pq_info.QuestionnaireID, PatientQuestionnaireID = pq_info.ID, Detail = Resources.Strings.ques_submitted + pq_info.DateLocked.ToString( MineVik.MineVik.App.Locale.DateTimeFormat.ShortDatePattern), Type = QuestionnaireType.Completed });
+                        patient_questionnaires.Add(new QuestionnaireItem { Title = pq_info.Name, QuestionnaireID = pq_info.QuestionnaireID, PatientQuestionnaireID = pq_info.ID, Detail = Resources.Strings.ques_submitted + pq_info.DateLocked.ToString( global::MineVik.MineVik.App.Locale.DateTimeFormat.ShortDatePattern), Type = QuestionnaireType.Completed });
                     }
                     else
                     {
-                        patient_questionnaires.Add(new QuestionnaireItem { Title = pq_info.Name, QuestionnaireID = pq_info.QuestionnaireID, PatientQuestionnaireID = pq_info.ID, Detail = Resources.Strings.ques_started + pq_info.DateCreated.ToString( MineVik.MineVik.App.Locale.DateTimeFormat.ShortDatePattern), Type = QuestionnaireType.PartiallyCompleted });
+                        patient_questionnaires.Add(new QuestionnaireItem { Title = pq_info.Name, QuestionnaireID = pq_info.QuestionnaireID, PatientQuestionnaireID = pq_info.ID, Detail = Resources.Strings.ques_started + pq_info.DateCreated.ToString( global::MineVik.MineVik.App.Locale.DateTimeFormat.ShortDatePattern), Type = QuestionnaireType.PartiallyCompleted });
                     }
                 }
             }
@@ -307,7 +306,7 @@ namespace MineVik.MineVik.ViewModels
             if (ar != null && ar.Result != null)
             {
                 TimepointItemsSource = ar.Result;
-                TimepointItemsSource.Insert(0, new MineVik.DataModel.Images.Timepoint{ ID = string.Empty, Code = 0, Description = "<" + Resources.Strings.default_option_none + ">", DateTime = new DateTime(), DateTimeFormatted = string.Empty });
+                TimepointItemsSource.Insert(0, new global::MineVik.DataModel.Images.Timepoint{ ID = string.Empty, Code = 0, Description = "<" + Resources.Strings.default_option_none + ">", DateTime = new DateTime(), DateTimeFormatted = string.Empty });
             }
             // The flag is set even when the timepoint result was null, so TimepointItemsSource can
             // stay null while later code indexes it.

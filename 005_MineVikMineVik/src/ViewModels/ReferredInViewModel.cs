@@ -1,37 +1,23 @@
 using System;
 using Xamarin.Forms;
-using NControl.Abstractions;
-using Xamarin.Forms.Maps;
 using System.Collections.Generic;
 using MineVik.Utility;
 using MineVik.Data.Core.Ocean;
-using MineVik.Data.Core.Exceptions;
-using MineVik.Data.Core.FilterSort.Filters;
-using MineVik.Data.Core.FilterSort.Sorts;
 using MineVik.Data.Core;
 using MineVik.DataModel.Core.Patients;
-using MineVik.DataModel.Core.Contacts;
 using MineVik.DataModel.Core.Schedule;
-using MineVik.DataModel.Patient;
-using MineVik.DataModel.Contact;
 using MineVik.DataModel.Schedule;
 using MineVik.DataModel;
-using Plugin.Permissions.Abstractions;
-using Acr.XamForms.SignaturePad;
 using MineVik.DataModel.Financial;
 using MineVik.DataModel.Core.Financial;
 using MineVik.MobileShared.Models;
-using MineVik.Data.Entities.Filters;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using MineVik.DataModel.Entities;
 using MineVik.DataModel.Settings;
 using MineVik.DataModel.Core.Entities;
-using MineVik.DataModel.Settings.EntityStubs.Entities;
-using ModernHttpClient;
 using Newtonsoft.Json;
 using System.Net.Http;
-using MineVik.MobileShared.Assistant;
 using MineVik.Data;
 
 namespace MineVik.MineVik.ViewModels
@@ -65,7 +51,7 @@ namespace MineVik.MineVik.ViewModels
         {
             IsContentBusy = true;
             ContentIndicatorMessage = Resources.Strings.ai_loading;
-            MineVik.Data.Doctors.DataFactory.GetDoctorReferralsInAsync(Program.GetOcean(), entity_id, LoadCallback);
+            global::MineVik.Data.Doctors.DataFactory.GetDoctorReferralsInAsync(Program.GetOcean(), entity_id, LoadCallback);
         }
 
         /// <summary>
@@ -85,7 +71,7 @@ namespace MineVik.MineVik.ViewModels
         /// For a null or empty result ItemsSource is left unchanged but RefEntityList is cleared,
         /// and the flags follow the remaining item count.
         /// </summary>
-        void LoadCallback(MineVik.Data.Core.Ocean.IOceanAsyncResult<List<IPatient>> ar)
+        void LoadCallback(global::MineVik.Data.Core.Ocean.IOceanAsyncResult<List<IPatient>> ar)
         {
             try
             {

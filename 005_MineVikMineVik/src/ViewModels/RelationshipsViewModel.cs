@@ -1,37 +1,23 @@
 using System;
 using Xamarin.Forms;
-using NControl.Abstractions;
-using Xamarin.Forms.Maps;
 using System.Collections.Generic;
 using MineVik.Utility;
 using MineVik.Data.Core.Ocean;
-using MineVik.Data.Core.Exceptions;
-using MineVik.Data.Core.FilterSort.Filters;
-using MineVik.Data.Core.FilterSort.Sorts;
 using MineVik.Data.Core;
 using MineVik.DataModel.Core.Patients;
-using MineVik.DataModel.Core.Contacts;
 using MineVik.DataModel.Core.Schedule;
-using MineVik.DataModel.Patient;
-using MineVik.DataModel.Contact;
 using MineVik.DataModel.Schedule;
 using MineVik.DataModel;
-using Plugin.Permissions.Abstractions;
-using Acr.XamForms.SignaturePad;
 using MineVik.DataModel.Financial;
 using MineVik.DataModel.Core.Financial;
 using MineVik.MobileShared.Models;
-using MineVik.Data.Entities.Filters;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using MineVik.DataModel.Entities;
 using MineVik.DataModel.Settings;
 using MineVik.DataModel.Core.Entities;
-using MineVik.DataModel.Settings.EntityStubs.Entities;
-using ModernHttpClient;
 using Newtonsoft.Json;
 using System.Net.Http;
-using MineVik.MobileShared.Assistant;
 using MineVik.DataModel.Core;
 
 namespace MineVik.MineVik.ViewModels
@@ -82,14 +68,14 @@ namespace MineVik.MineVik.ViewModels
         {
             IsContentBusy = true;
             ContentIndicatorMessage = Resources.Strings.ai_loading;
-            MineVik.Data.Entities.DataFactory.GetEntityRelationshipsAsync(Program.GetOcean(), entity_id, type, LoadRelationshipsCallback);
+            global::MineVik.Data.Entities.DataFactory.GetEntityRelationshipsAsync(Program.GetOcean(), entity_id, type, LoadRelationshipsCallback);
         }
 
         /// <summary>
         /// Completion handler for the relationship fetch. A null result or an empty list leaves
         /// ItemsSource as it was and only recomputes the flags from the current count.
         /// </summary>
-        void LoadRelationshipsCallback(MineVik.Data.Core.Ocean.IOceanAsyncResult<List<IRelationship>> ar)
+        void LoadRelationshipsCallback(global::MineVik.Data.Core.Ocean.IOceanAsyncResult<List<IRelationship>> ar)
         {
             try
             {
@@ -103,7 +89,7 @@ namespace MineVik.MineVik.ViewModels
 
                     // Each element is cast to the concrete Relationship, so a different
                     // IRelationship implementation throws here and goes to the catch.
-                    foreach (MineVik.DataModel.Entities.Relationship rels in ar.Result)
+                    foreach (global::MineVik.DataModel.Entities.Relationship rels in ar.Result)
                     {
 
                         // A blank description gets the label for its entity type so each row shows
@@ -113,19 +99,19 @@ namespace MineVik.MineVik.ViewModels
 
                             switch (rels.EntityType)
                             {
-                                case MineVik.DataModel.Core.enumEntityType.etPatient:
+                                case global::MineVik.DataModel.Core.enumEntityType.etPatient:
                                     rels.Description = Resources.Strings.et_patient;
                                     break;
-                                case MineVik.DataModel.Core.enumEntityType.etBillingParty:
+                                case global::MineVik.DataModel.Core.enumEntityType.etBillingParty:
                                     rels.Description = Resources.Strings.et_billing_party;
                                     break;
-                                case MineVik.DataModel.Core.enumEntityType.etDoctor:
+                                case global::MineVik.DataModel.Core.enumEntityType.etDoctor:
                                     rels.Description = Resources.Strings.et_doctor;
                                     break;
-                                case MineVik.DataModel.Core.enumEntityType.etEmployee:
+                                case global::MineVik.DataModel.Core.enumEntityType.etEmployee:
                                     rels.Description = Resources.Strings.et_employee;
                                     break;
-                                case MineVik.DataModel.Core.enumEntityType.etPerson:
+                                case global::MineVik.DataModel.Core.enumEntityType.etPerson:
                                     rels.Description = Resources.Strings.et_person;
                                     break;
                                 default:

@@ -15,6 +15,7 @@ using MineVik.MobileShared;
 using MineVik.MobileShared.Models;
 using Xamarin.Forms;
 using static MineVik.DataModel.AppRights.AvailableRightsEnumerations;
+using Color = Xamarin.Forms.Color;
 
 namespace MineVik.MineVik.ViewModels
 {
@@ -148,7 +149,7 @@ namespace MineVik.MineVik.ViewModels
 
             // Only users with the change-length right get an editable minutes field in the booking
             // popup. Otherwise the length is shown read-only.
-            this.PopupMinutesEntryVis = MineVik.MineVik.Program.HasRightsTo(AvailableRightsEnumerations.AvailableRights.Schedule_Chairside_CanChangeApptLength);
+            this.PopupMinutesEntryVis = global::MineVik.MineVik.Program.HasRightsTo(AvailableRightsEnumerations.AvailableRights.Schedule_Chairside_CanChangeApptLength);
 
             // A stored mode of 0 means nothing was saved yet, so the screen falls back to
             // searching by appointment type.

@@ -5,8 +5,6 @@ using MineVik.DataModel.Specialties;
 using MineVik.MineVik.Models;
 using MineVik.MineVik.Views;
 using MineVik.MobileShared.Models;
-using MineVik.MobileShared.Services;
-using MineVik.MobileShared.ViewModels;
 using Xamarin.Forms;
 
 namespace MineVik.MineVik.ViewModels

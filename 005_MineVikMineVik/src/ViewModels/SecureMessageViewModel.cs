@@ -16,7 +16,6 @@ using MineVik.Data.Core.Ocean;
 using MineVik.MobileShared;
 using MineVik.MineVik.Models;
 using MineVik.MobileShared.Models;
-using MineVik.MobileShared.Extensions;
 using MineVik.MobileShared.Interfaces;
 using MineVik.MobileShared.SecureMessage;
 using MineVik.MobileShared.Utils;
@@ -1718,7 +1717,7 @@ namespace MineVik.MineVik.ViewModels
             }
         }
 
-        private void GetSecureMessagesCallback(IOceanAsyncResult<List<MineVik.DataModel.SecureMessage.SecureMessage>> result)
+        private void GetSecureMessagesCallback(IOceanAsyncResult<List<global::MineVik.DataModel.SecureMessage.SecureMessage>> result)
         {
             this.WillInsertNextPage?.Invoke(this, EventArgs.Empty);
 
@@ -1731,7 +1730,7 @@ namespace MineVik.MineVik.ViewModels
 
                      List<SecureMessageAttachmentItem> image_attachments = new List<SecureMessageAttachmentItem>();
 
-                     foreach (MineVik.DataModel.SecureMessage.SecureMessage message in result.Result)
+                     foreach (global::MineVik.DataModel.SecureMessage.SecureMessage message in result.Result)
                      {
                          if (!this.MessageInThread(message.Id))
                          {
@@ -1844,7 +1843,7 @@ namespace MineVik.MineVik.ViewModels
             }
         }
 
-        private void GetRecentSecureMessagesCallback(IOceanAsyncResult<List<MineVik.DataModel.SecureMessage.SecureMessage>> result)
+        private void GetRecentSecureMessagesCallback(IOceanAsyncResult<List<global::MineVik.DataModel.SecureMessage.SecureMessage>> result)
         {
             if (result != null && result.Result != null && result.Result.Count > 0)
             {
@@ -1852,7 +1851,7 @@ namespace MineVik.MineVik.ViewModels
                 {
                     int current_size = this.Messages.Count;
 
-                    foreach (MineVik.DataModel.SecureMessage.SecureMessage message in result.Result)
+                    foreach (global::MineVik.DataModel.SecureMessage.SecureMessage message in result.Result)
                     {
                         if (!this.MessageInThread(message.Id))
                         {
@@ -2264,7 +2263,7 @@ namespace MineVik.MineVik.ViewModels
             }
         }
 
-        private SecureMessageItem ProcessSecureMessage(MineVik.DataModel.SecureMessage.SecureMessage secure_message)
+        private SecureMessageItem ProcessSecureMessage(global::MineVik.DataModel.SecureMessage.SecureMessage secure_message)
         {
             ObservableCollection<SecureMessageAttachmentItem> attachments = new ObservableCollection<SecureMessageAttachmentItem>();
 

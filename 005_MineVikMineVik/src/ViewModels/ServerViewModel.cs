@@ -5,7 +5,6 @@ using System.Threading;
 using System.Windows.Input;
 
 using Xamarin.Forms;
-using Plugin.Permissions.Abstractions;
 
 using MineVik.Data.Security;
 using MineVik.Data.Core.Ocean;
@@ -18,11 +17,7 @@ using MineVik.MobileShared.Interfaces;
 using MineVik.DataModel;
 using MineVik.DataModel.Core;
 using MineVik.DataModel.Core.Settings;
-using MineVik.MineVik.Logs;
-using MineVik.DataModel.Core.AssetScan;
-using MineVik.DataModel.Core.Travel;
-using MineVik.DataModel.Core.Basic;
-using MineVik.DataModel.Travel;
+using WebServiceVersion = MineVik.Data.Ocean.WebServiceVersion;
 
 namespace MineVik.MineVik.ViewModels
 {
@@ -41,8 +36,8 @@ namespace MineVik.MineVik.ViewModels
 		#region Private Fields
 
 		private ImageSource type_connection;
-		private Settings.Server _Server;
-		private Settings.Server _LoadedServer;
+		private DataModel.Settings.Server _Server;
+		private DataModel.Settings.Server _LoadedServer;
 		private bool server_options_vis;
 		private bool enrollment_options_vis;
 		private bool delete_btn_visible;
@@ -56,13 +51,13 @@ namespace MineVik.MineVik.ViewModels
 
 		#region Constructor
 
-		public ServerViewModel(Settings.Server server)
+		public ServerViewModel(DataModel.Settings.Server server)
 		{
 			//assign incoming server and create a mutable server
 			_LoadedServer = server;
 			// Edits go to this copy; the stored entry is only updated when SaveCommand runs in
 			// edit mode, so cancelling the page leaves settings untouched.
-			_Server = new Settings.Server();
+			_Server = new DataModel.Settings.Server();
 
 			//initialize variables
 			if (_LoadedServer != null)
@@ -217,7 +212,7 @@ namespace MineVik.MineVik.ViewModels
 
 					// Copies the edited fields onto every stored entry with this ServerID, in
 					// place, so references held elsewhere see the change.
-					foreach (Settings.Server server in Program.GetAppSettings().Servers.Where(x => x.ServerID == _Server.ServerID))
+					foreach (DataModel.Settings.Server server in Program.GetAppSettings().Servers.Where(x => x.ServerID == _Server.ServerID))
 					{
 						server.Address = _Server.Address;
 						server.ClientID = _Server.ClientID;

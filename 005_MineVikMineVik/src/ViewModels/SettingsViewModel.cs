@@ -1,4 +1,4 @@
-using MineVik.Data.Core.FileCache;
+using static MineVik.Data.Core.FileCache;
 using MineVik.Data.Ocean;
 using MineVik.MineVik.Resources;
 using MineVik.Utility;

@@ -73,7 +73,7 @@ namespace MineVik.MineVik.ViewModels
 			this.ContentIndicatorMessage = Strings.ai_loading_image;
 			ViewName = " "; //force refreshing of the contentview, so that Xamarin won't permatently disable binding
 
-			MineVik.Data.TreatmentCard.DataFactory.GetToothChartViewAsync(Program.GetOcean(), ToothChartViewsCallback);
+			global::MineVik.Data.TreatmentCard.DataFactory.GetToothChartViewAsync(Program.GetOcean(), ToothChartViewsCallback);
 		}
 
 		void ToothChartViewsCallback(IOceanAsyncResult<List<ToothChartView>> ar)

@@ -60,7 +60,7 @@ namespace MineVik.MineVik.ViewModels
             HasTxNotes = false;
             // The license is evaluated once at construction. Changes to rights or features later
             // are not picked up.
-            AddCommentLicense = Program.FeatureSupported(enumAppFeature.TreatmentCardEnhancements) && Program.HasRightsTo(MineVik.DataModel.AppRights.AvailableRightsEnumerations.AvailableRights.AddTxCardNote);
+            AddCommentLicense = Program.FeatureSupported(enumAppFeature.TreatmentCardEnhancements) && Program.HasRightsTo(global::MineVik.DataModel.AppRights.AvailableRightsEnumerations.AvailableRights.AddTxCardNote);
             SetupTreatmentCard(entity_id);
             //inline code on purpose
             ChangeLayoutCommand = new Command<ITreatmentCardLayout>((ITreatmentCardLayout card) =>
@@ -68,7 +68,7 @@ namespace MineVik.MineVik.ViewModels
                 // The lookup dictionary is rebuilt before entries load, so comment fields match
                 // the newly chosen layout.
                 IsContentBusy = true;
-                ContentIndicatorMessage = MineVik.MineVik.Resources.Strings.ai_loading_layout;
+                ContentIndicatorMessage = global::MineVik.MineVik.Resources.Strings.ai_loading_layout;
                 TreatmentCardLayout = card;
                 LayoutName = TreatmentCardLayout.Description;
                 BuildLookupItemDictionary();
@@ -79,8 +79,8 @@ namespace MineVik.MineVik.ViewModels
                 // The button text always names the other mode: "top ten" while showing all
                 // entries, "all" while showing recent ones.
                 ShowAll = !ShowAll;
-                if (ShowAll) { ShowButton = MineVik.MineVik.Resources.Strings.btn_top_ten; }
-                else { ShowButton = MineVik.MineVik.Resources.Strings.btn_all;}
+                if (ShowAll) { ShowButton = global::MineVik.MineVik.Resources.Strings.btn_top_ten; }
+                else { ShowButton = global::MineVik.MineVik.Resources.Strings.btn_all;}
                 RefreshTable();
             });
             LookUpItemSelectedCommand = new Command<Tuple<ITreatmentCardField, string>>((parameter) =>
@@ -90,7 +90,7 @@ namespace MineVik.MineVik.ViewModels
             });
             SaveCommentCommand = new Command(() =>
             {
-                PageIndicatorMessage = MineVik.MineVik.Resources.Strings.ai_saving_comment;
+                PageIndicatorMessage = global::MineVik.MineVik.Resources.Strings.ai_saving_comment;
                 IsPageBusy = true;
                 SaveCommentEntry();
             });
@@ -139,7 +139,7 @@ namespace MineVik.MineVik.ViewModels
         void LoadEntries()
         {
             IsContentBusy = true;
-            ContentIndicatorMessage = MineVik.MineVik.Resources.Strings.ai_loading_entries;
+            ContentIndicatorMessage = global::MineVik.MineVik.Resources.Strings.ai_loading_entries;
             DataFactory.GetTreatmentCardEntriesAsync(Program.GetOcean(), _entity_id, TreatmentCardLayout.ID, LoadEntriesCallback);
         }
 
@@ -152,7 +152,7 @@ namespace MineVik.MineVik.ViewModels
             }
             LayoutDirty = false;
             IsContentBusy = true;
-            ContentIndicatorMessage = MineVik.MineVik.Resources.Strings.ai_refreshing_layout;
+            ContentIndicatorMessage = global::MineVik.MineVik.Resources.Strings.ai_refreshing_layout;
             RefreshTable();
         }
 
@@ -169,13 +169,13 @@ namespace MineVik.MineVik.ViewModels
         void SetupTreatmentCard(string entity_id)
         {
             IsContentBusy = true;
-            ContentIndicatorMessage = MineVik.MineVik.Resources.Strings.ai_loading_layout;
+            ContentIndicatorMessage = global::MineVik.MineVik.Resources.Strings.ai_loading_layout;
             _entity_id = entity_id;
             ShowAll = false;
             // A single space is used as a placeholder until the first layout's description
             // arrives.
             LayoutName = " ";
-            ShowButton = MineVik.MineVik.Resources.Strings.btn_all;
+            ShowButton = global::MineVik.MineVik.Resources.Strings.btn_all;
             LookUpItemsDictionary = new Dictionary<ITreatmentCardField, string>();
             LookUpItems = new List<ITreatmentCardField>();
             TreatmentCardEntries = new List<ITreatmentCardEntry>();
@@ -432,7 +432,7 @@ namespace MineVik.MineVik.ViewModels
                 }
                 else
                 {
-                    OnToastMessage(MineVik.MineVik.Resources.Strings.tm_treat_entry_not_saved);
+                    OnToastMessage(global::MineVik.MineVik.Resources.Strings.tm_treat_entry_not_saved);
                 }
             });
         }

@@ -30,7 +30,7 @@ namespace MineVik.MineVik.Views.Popups
 
             var title_label = new Label()
             {
-                Text = Resources.Strings.pu_title_choose_entity,
+                Text = MineVik.Resources.Strings.pu_title_choose_entity,
                 FontSize = 18,
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.Black

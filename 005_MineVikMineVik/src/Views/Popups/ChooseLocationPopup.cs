@@ -29,7 +29,7 @@ namespace MineVik.MineVik.Views.Popups
 
             Label title_label = new Label()
             {
-                Text = Resources.Strings.choose_location,
+                Text = MineVik.Resources.Strings.choose_location,
                 FontSize = 18,
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.Black
