@@ -15,7 +15,10 @@ namespace MineVik.Data.Core
         public enum CacheScope
         {
             Shared = 0,
-            Server = 1
+            Server = 1,
+            Application,
+            User,
+            Assets
         }
         
         protected string _CacheRootDir = String.Empty;

@@ -10,6 +10,8 @@ namespace MineVik.Data.Aquarium
     using MineVik.DataModel.Aquarium;
     using MineVik.DataModel.Core.Aquarium;
     using MineVik.Utility;
+    using ThreadPool = MineVik.Utility.ThreadPool;
+    using IO = MineVik.Utility.IO;
 
     public class DataFactory : Data.Core.Aquarium.DataFactory
     {
@@ -229,7 +231,7 @@ namespace MineVik.Data.Aquarium
                     var interpolator = new ProgressInterpolator(300);
                     // The rate is sampled at most once per second, so the per-second figure in
                     // early progress events may not be settled yet.
-                    interpolator.MinSampleTicks = TimeSpan.TicksPerSecond;
+                    interpolator.MinSampleTicks = (int)TimeSpan.TicksPerSecond;
 
                     for (int i = 0; i < presentations.Count; i++)
                     {
@@ -275,7 +277,7 @@ namespace MineVik.Data.Aquarium
                 {
                     // setup progress interpolator
                     var interpolator = new ProgressInterpolator(300);
-                    interpolator.MinSampleTicks = TimeSpan.TicksPerSecond;
+                    interpolator.MinSampleTicks = (int)TimeSpan.TicksPerSecond;
 
                     for (int i = 0; i < presentations.Count; i++)
                     {
@@ -316,7 +318,7 @@ namespace MineVik.Data.Aquarium
                 if (presentation != null)
                 {
                     ProgressInterpolator interpolator = new ProgressInterpolator(300);
-                    interpolator.MinSampleTicks = TimeSpan.TicksPerSecond;
+                    interpolator.MinSampleTicks = (int)TimeSpan.TicksPerSecond;
                     var instancePresentation = presentation;
 
                     if (instancePresentation.ThumbImage == null || instancePresentation.ThumbImage.Length == 0)

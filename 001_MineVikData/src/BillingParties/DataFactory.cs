@@ -3,6 +3,7 @@ using MineVik.Data.Entities;
 using MineVik.Data.Ocean;
 using MineVik.DataModel;
 using MineVik.DataModel.BillingParties;
+using MineVik.DataModel.Core;
 using MineVik.DataModel.Core.BillingParties;
 using MineVik.Utility;
 using System;

@@ -4,10 +4,8 @@ using MineVik.DataModel;
 using MineVik.DataModel.Core;
 using MineVik.DataModel.Core.Doctors;
 using MineVik.DataModel.Core.Entities;
-using MineVik.DataModel.Core.Enumerations;
 using MineVik.DataModel.Entities;
 using MineVik.Utility;
-using MineVik.Utility.Core;
 using System;
 using System.Collections.Generic;
 

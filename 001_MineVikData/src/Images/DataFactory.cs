@@ -2,26 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using MineVik.Data.Core.Session;
-using MineVik.Data.Core.Data;
 using MineVik.Utility;
 using MineVik.DataModel;
 using MineVik.DataModel.Core;
 using MineVik.DataModel.Core.Entities;
-using MineVik.DataModel.Core.Session;
-using MineVik.DataModel.Core.Errors;
 using MineVik.DataModel.Core.Images;
 using MineVik.Data.Core;
-using MineVik.Data.Core.Errors;
 using MineVik.Data.Core.Ocean;
 using MineVik.Data.Ocean;
 using MineVik.DataModel.Core.Licensing;
 using MineVik.DataModel.Images;
-using MineVik.Data.Core.Cache;
-using MineVik.Data.Cache;
-using MineVik.Data.Core.Images;
-using MineVik.DataModel.Core.Practices;
-using MineVik.Utility.Server;
 
 namespace MineVik.Data.Images
 {
@@ -1012,7 +1002,7 @@ namespace MineVik.Data.Images
             try
             {
                 ImagesProxy images = new ImagesProxy(ocean);
-                image = images.GetEntityDefaultImage(entity.ID, type, width, height); 
+                image = images.GetEntityDefaultImage(entity.ID, type, width, height, null); 
             }
             catch (Exception ex)
             {
@@ -1036,7 +1026,7 @@ namespace MineVik.Data.Images
             try
             {
                 ImagesProxy images = new ImagesProxy(ocean);
-                image = images.GetEntityDefaultImage(entityID, type, width, height);
+                image = images.GetEntityDefaultImage(entityID, type, width, height, null);
             }
             catch (Exception ex)
             {
@@ -1082,7 +1072,7 @@ namespace MineVik.Data.Images
             try
             {
                 ImagesProxy images = new ImagesProxy(ocean);
-                tooth_chart = images.GetToothChartImageDataForTreatmentCardEntry(ptceID);
+                tooth_chart = images.GetToothChartImageDataForTreatmentCardEntry(ptceID, null);
             }
             catch (Exception ex)
             {
@@ -1130,7 +1120,7 @@ namespace MineVik.Data.Images
             try
             {
                 ImagesProxy images = new ImagesProxy(ocean);
-                tooth_chart = images.GetToothChartImageDataForTreatmentCardEntry(ptceID, width, height);
+                tooth_chart = images.GetToothChartImageDataForTreatmentCardEntry(ptceID, width, height, null);
             }
             catch (Exception ex)
             {
@@ -1177,7 +1167,7 @@ namespace MineVik.Data.Images
             try
             {
                 ImagesProxy images = new ImagesProxy(ocean);
-                tooth_chart = images.GetToothChartImageDataForTreatmentCardEntry2(ptceID, width, height, toothChartViewId);
+                tooth_chart = images.GetToothChartImageDataForTreatmentCardEntry2(ptceID, width, height, toothChartViewId, null);
             }
             catch (Exception ex)
             {

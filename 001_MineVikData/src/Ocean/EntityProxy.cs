@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using MineVik.DataModel.Entities;
-using MineVik.Data.ProxyMockData;
 using MineVik.DataModel.Core;
 using Newtonsoft.Json;
 using MineVik.Utility;

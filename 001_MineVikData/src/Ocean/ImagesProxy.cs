@@ -9,14 +9,9 @@ using System.Xml.XPath;
 using MineVik.Utility;
 using MineVik.Data.Core.Ocean;
 using MineVik.DataModel.Core;
-using MineVik.DataModel.Core.Tenets;
-using MineVik.DataModel.Core.Configuration;
-using MineVik.DataModel.Core.Ocean;
 using MineVik.DataModel.Core.Images;
 
 using MineVik.DataModel.Images;
-using MineVik.DataModel.Ocean;
-using MineVik.DataModel.Tenets;
 
 using Newtonsoft.Json;
 

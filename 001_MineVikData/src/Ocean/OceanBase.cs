@@ -457,7 +457,7 @@ namespace MineVik.Data.Ocean
             return oImageStream;
         }
 
-        public byte[] GetResponseBodyBinary(WebResponse response, Core.Ocean.OceanProgressCallback progressCallback)
+        public byte[] GetResponseBodyBinary(WebResponse response, Data.Core.Ocean.OceanProgressCallback progressCallback)
         {
             byte[] binaryData = null;
 
@@ -514,7 +514,7 @@ namespace MineVik.Data.Ocean
             return responseBody;
         }
 
-        public string GetResponseBodyString(WebResponse response, Core.Ocean.OceanProgressCallback progressCallback)
+        public string GetResponseBodyString(WebResponse response, Data.Core.Ocean.OceanProgressCallback progressCallback)
         {
             string oBodyResponse = string.Empty;
 
@@ -544,7 +544,7 @@ namespace MineVik.Data.Ocean
         }
 
         public async Task<string> GetResponseString(Uri uri, string method, string body, 
-            bool retry, Core.Ocean.OceanProgressCallback progressCallback, 
+            bool retry, Data.Core.Ocean.OceanProgressCallback progressCallback, 
             string contentType = "text/xml",
             int timeout = DEFAULT_TIMEOUT)
         {
@@ -575,7 +575,7 @@ namespace MineVik.Data.Ocean
             Uri uri, 
             byte[] body, 
             bool retry, 
-            Core.Ocean.OceanProgressCallback progressCallback,
+            Data.Core.Ocean.OceanProgressCallback progressCallback,
             int timeout = DEFAULT_TIMEOUT)
         {
             string responseBody = string.Empty;

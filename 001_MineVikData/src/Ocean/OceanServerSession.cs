@@ -3,10 +3,10 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using MineVik.Data.Core.Ocean;
+using MineVik.Data.Ocean.Core;
 using MineVik.DataModel.Core;
 using MineVik.DataModel.Settings;
 using MineVik.DataModel.Core.Settings;
-using MineVik.DataModel.Patient;
 using MineVik.Utility;
 using ThreadPool = MineVik.Utility.ThreadPool;
 
@@ -59,7 +59,7 @@ namespace MineVik.Data.Ocean
             }
             catch (System.Exception ex)
             {
-                ex.HandleException();
+                ExceptionHandler.HandleException(ex);
             }
         }
 
@@ -174,7 +174,7 @@ namespace MineVik.Data.Ocean
             }
             catch (System.Exception ex)
             {
-                ex.HandleException();
+                ExceptionHandler.HandleException(ex);
             }
 
             return result;
@@ -228,7 +228,7 @@ namespace MineVik.Data.Ocean
             }
             catch (System.Exception ex)
             {
-                ex.HandleException();
+                ExceptionHandler.HandleException(ex);
             }
 
             return fullEnrollmentNumber;
@@ -251,7 +251,7 @@ namespace MineVik.Data.Ocean
             }
             catch(System.Exception ex)
             {
-                ex.HandleException();
+                ExceptionHandler.HandleException(ex);
             }
 
             // Null when signing fails; the exception is logged and swallowed.

@@ -2,6 +2,7 @@ using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
 using MineVik.Utility;
+using MineVik.Data.Ocean.Core;
 
 namespace MineVik.Data.Ocean
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MineVik.Data.ProxyMockData;
 using Newtonsoft.Json;
 using MineVik.Utility;
 using MineVik.Data.Core.Ocean;

@@ -6,8 +6,6 @@ using Newtonsoft.Json;
 using MineVik.Utility;
 using MineVik.DataModel.Images;
 using MineVik.DataModel;
-using MineVik.Data.ProxyMockData;
-using MineVik.DataModel.Agenda;
 
 namespace MineVik.Data.Ocean
 {
@@ -63,7 +61,7 @@ namespace MineVik.Data.Ocean
                 patientVoicePath = ReplaceValue(patientVoicePath, "locIds", string.Join(",", locIds));
                 // Only the date part of day is sent, converted with ToUTCTimeStringNoOffset, so
                 // the time of day never reaches the server.
-                patientVoicePath = ReplaceValue(patientVoicePath, "day", day.Date.ToUTCTimeStringNoOffset());
+                patientVoicePath = ReplaceValue(patientVoicePath, "day", DataHelpers.ToUTCTimeStringNoOffset(day.Date));
                 Uri path = new Uri(Ocean.BaseURL + patientVoicePath);
                 string item = Ocean.GetResponseString(path);
                 if (!string.IsNullOrEmpty(item))
@@ -170,7 +168,7 @@ namespace MineVik.Data.Ocean
             {
                 string patientVoicePath = "/Images/StartModelTraining?faceRecognizer={faceRecognizer}&scheduleDay={scheduleDay}&hoursBefore={hoursBefore}&hoursAfter={hoursAfter}&locationIds={locationIds}&runBackgoundThread={runBackgoundThread}";
                 patientVoicePath = ReplaceValue(patientVoicePath, "faceRecognizer", (int)faceRecognizer);
-                patientVoicePath = ReplaceValue(patientVoicePath, "scheduleDay", scheduleDay.ToUTCTimeStringNoOffset());
+                patientVoicePath = ReplaceValue(patientVoicePath, "scheduleDay", DataHelpers.ToUTCTimeStringNoOffset(scheduleDay));
                 patientVoicePath = ReplaceValue(patientVoicePath, "hoursBefore", hoursBefore);
                 patientVoicePath = ReplaceValue(patientVoicePath, "hoursAfter", hoursAfter);
                 patientVoicePath = ReplaceValue(patientVoicePath, "locationIds", locationIds);

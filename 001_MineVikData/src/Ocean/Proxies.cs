@@ -3,15 +3,9 @@ using System.Collections.Generic;
 using System.Net;
 using Newtonsoft.Json;
 using MineVik.Data.Core.Ocean;
-using MineVik.DataModel.Patient;
 using MineVik.DataModel.Documents;
-using MineVik.DataModel.Image;
 
 using MineVik.Utility;
-using BillingModel = MineVik.DataModel.Billing;
-using MineVik.DataModel.Document;
-using MineVik.DataModel.PMS.Patient;
-using MineVik.DataModel.Billing;
 using MineVik.DataModel.Schedule;
 using System.Text;
 
@@ -55,7 +49,7 @@ namespace MineVik.Data.Ocean
         {
             // Dates are sent as UTC strings so the server sees the same instant regardless of
             // device time zone.
-            return ReplaceValue(query, name, value.ToUTCTimeString());
+            return ReplaceValue(query, name, DataHelpers.ToUTCTimeString(value));
         }
     }
 
@@ -92,7 +86,7 @@ namespace MineVik.Data.Ocean
                     note.Text = Convert.ToBase64String(crypto.EncryptData(Encoding.UTF8.GetBytes(note.Text)));
                 }
 
-                body = Ocean.IsOceanServerSession() ? note.SerializeObjectToXmlString(false) : JsonConvert.SerializeObject(note);
+                body = Ocean.IsOceanServerSession() ? SerializationHelpers.SerializeObjectToXmlString(note, false) : JsonConvert.SerializeObject(note);
                 
                 var responseBody = Ocean.GetResponseString(uri, body);
 
@@ -102,7 +96,7 @@ namespace MineVik.Data.Ocean
                     {
                         // The reply format follows the request format, so the parser must match
                         // the session type.
-                        result = responseBody.DeserializeObjectFromXmlString<bool>();
+                        result = SerializationHelpers.DeserializeObjectFromXmlString<bool>(responseBody);
                     }
                     else
                     {
@@ -112,7 +106,7 @@ namespace MineVik.Data.Ocean
             }
             catch (System.Exception ex)
             {
-                ex.HandleException();
+                ExceptionHandler.HandleException(ex);
             }
 
             return result;
@@ -139,7 +133,7 @@ namespace MineVik.Data.Ocean
             }
             catch (System.Exception ex)
             {
-                ex.HandleException();
+                ExceptionHandler.HandleException(ex);
             }
 
             return result;
@@ -177,7 +171,7 @@ namespace MineVik.Data.Ocean
             if (scheduleDate.HasValue)
             {
                 query += "&scheduleDate={scheduleDate}";
-                query = ReplaceValue(query, "scheduleDate", scheduleDate.Value.ToUTCTimeStringNoOffset());
+                query = ReplaceValue(query, "scheduleDate", DataHelpers.ToUTCTimeStringNoOffset(scheduleDate.Value));
             }
 
             var uri = new Uri(Ocean.BaseURL + query);
@@ -199,8 +193,8 @@ namespace MineVik.Data.Ocean
             query = ReplaceValue(query, "locationId", locationId);
             // Both bounds are sent without offset; booleans go as "True"/"False" from
             // bool.ToString().
-            query = ReplaceValue(query, "startDate", startDate.ToUTCTimeStringNoOffset());
-            query = ReplaceValue(query, "endDate", endDate.ToUTCTimeStringNoOffset());
+            query = ReplaceValue(query, "startDate", DataHelpers.ToUTCTimeStringNoOffset(startDate));
+            query = ReplaceValue(query, "endDate", DataHelpers.ToUTCTimeStringNoOffset(endDate));
             query = ReplaceValue(query, "includeAppointments", includeAppointments.ToString());
             query = ReplaceValue(query, "includeReservations", includeReservations.ToString());
 

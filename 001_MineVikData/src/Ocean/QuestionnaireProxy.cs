@@ -11,6 +11,7 @@ using Newtonsoft.Json;
 
 namespace MineVik.Data.Ocean
 {
+    using Questionnaire = MineVik.DataModel.Questionnaire.Questionnaire;
     public class QuestionnaireProxy : ProxyBase
     {
         public QuestionnaireProxy(OceanBase ocean)

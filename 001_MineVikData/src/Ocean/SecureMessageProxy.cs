@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MineVik.DataModel.SecureMessage;
-using MineVik.Data.ProxyMockData;
 using Newtonsoft.Json;
 
 namespace MineVik.Data.Ocean
 {
+    using SecureMessage = MineVik.DataModel.SecureMessage.SecureMessage;
     /// <summary>
     /// Secure message calls. None of these methods catch exceptions, so network and JSON errors
     /// reach the caller.

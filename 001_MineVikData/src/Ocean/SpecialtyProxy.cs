@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using MineVik.DataModel.Specialties;
 using Newtonsoft.Json;
-using MineVik.Data.ProxyMockData;
-using MineVik.DataModel.Doctor;
 using MineVik.Utility;
 
 namespace MineVik.Data.Ocean

@@ -6,7 +6,6 @@ namespace MineVik.Data.Persons
     using MineVik.Data.Ocean;
     using MineVik.DataModel;
     using MineVik.DataModel.Core;
-    using MineVik.DataModel.Core.Items;
     using MineVik.DataModel.Core.Persons;
     using MineVik.DataModel.Persons;
     using MineVik.Utility;

@@ -5,7 +5,6 @@ using MineVik.Data.Core.Ocean;
 using MineVik.Data.Ocean;
 using MineVik.DataModel.Questionnaire;
 using MineVik.Utility;
-using MineVik.PclCompatibility;
 namespace MineVik.Data.Questionnaire
 {
     using Questionnaire = MineVik.DataModel.Questionnaire.Questionnaire;

@@ -6,7 +6,6 @@ using MineVik.DataModel;
 using MineVik.DataModel.Core;
 using MineVik.DataModel.TreatmentCard;
 using MineVik.Utility;
-using Recordset = MineVik.DataModel.Recordset;
 using MineVik.DataModel.Core.TreatmentCard;
 
 namespace MineVik.Data.TreatmentCard

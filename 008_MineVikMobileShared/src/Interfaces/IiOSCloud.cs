@@ -1,4 +1,3 @@
-using MineVik.Data.Core.Models;
 
 namespace MineVik.MobileShared.Interfaces
 {

@@ -1,5 +1,6 @@
 using System;
 using Xamarin.Forms;
+using MineVik.MobileShared.Resources;
 using MineVik.MobileShared.Views;
 
 namespace MineVik.MobileShared.Popups

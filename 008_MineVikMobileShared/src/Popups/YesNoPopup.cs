@@ -3,6 +3,7 @@ using System.Linq.Expressions;
 using MineVik.DataModel;
 using MineVik.Utility;
 using Xamarin.Forms;
+using MineVik.MobileShared.Resources;
 using MineVik.MobileShared.Views;
 
 namespace MineVik.MobileShared.Popups

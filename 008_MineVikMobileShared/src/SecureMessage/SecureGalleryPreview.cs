@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MineVik.Utility;
-using MineVik.DataModel.RestModels;
 using Xamarin.Forms;
 using MineVik.MobileShared.Models;
 using MineVik.MobileShared.Views;

@@ -1,12 +1,8 @@
 using MineVik.Data.Core;
-using MineVik.Data.Core.Transmitters;
-using MineVik.Data.Core.Goct;
 using Xamarin.Forms;
-using MineVik.DataModel.RestModels;
 using MineVik.Utility;
 using MineVik.MobileShared.Models;
 using MineVik.MobileShared.Resources;
-using MineVik.MobileShared.Resources.Styles;
 using MineVik.MobileShared.Converters;
 using MineVik.MobileShared.Views;
 

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
-using MineVik.Data.Core.Transmitters;
-using MineVik.Data.Core.Goct;
 using Xamarin.Forms;
-using MineVik.DataModel.RestModels;
 using MineVik.Utility;
 using MineVik.MobileShared.Models;
 

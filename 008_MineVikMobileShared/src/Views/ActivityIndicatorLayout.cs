@@ -1,5 +1,6 @@
 using System;
 using Xamarin.Forms;
+using MineVik.MobileShared.Resources;
 
 namespace MineVik.MobileShared.Views
 {
@@ -181,7 +182,7 @@ namespace MineVik.MobileShared.Views
 			this._ai = new ActivityIndicator
 			{
 				IsRunning = true,
-                Color = Color.FromHex(Resources.Colors.primary)
+                Color = Color.FromHex(Colors.primary)
 
 			};
 
@@ -195,7 +196,7 @@ namespace MineVik.MobileShared.Views
 				TextColor = Color.White,
 				IsVisible = HasCancelBtn,
 				FontAttributes = FontAttributes.Bold,
-                BackgroundColor = Color.FromHex(Resources.Colors.primary)
+                BackgroundColor = Color.FromHex(Colors.primary)
             };
 
 			// handle notification

@@ -122,6 +122,32 @@ namespace MineVik.MobileShared.Views
 			set { SetValue(FaceDetectionProperty, value); }
 		}
 
+		public static readonly BindableProperty BarCodeDetectionProperty =
+			BindableProperty.Create(propertyName: "BarCodeDetection",
+				returnType: typeof(bool),
+				declaringType: typeof(CameraPreview),
+				defaultValue: false,
+				defaultBindingMode: BindingMode.OneWay);
+
+		public bool BarCodeDetection
+		{
+			get { return (bool)GetValue(BarCodeDetectionProperty); }
+			set { SetValue(BarCodeDetectionProperty, value); }
+		}
+
+		public static readonly BindableProperty BarCodeDetectionMSTimerProperty =
+			BindableProperty.Create(propertyName: "BarCodeDetectionMSTimer",
+				returnType: typeof(int),
+				declaringType: typeof(CameraPreview),
+				defaultValue: 1000,
+				defaultBindingMode: BindingMode.OneWay);
+
+		public int BarCodeDetectionMSTimer
+		{
+			get { return (int)GetValue(BarCodeDetectionMSTimerProperty); }
+			set { SetValue(BarCodeDetectionMSTimerProperty, value); }
+		}
+
 		public static readonly BindableProperty FaceConfidenceScoreProperty =
 			BindableProperty.Create(propertyName: "FaceConfidenceScore",
 				returnType: typeof(int),
@@ -210,6 +236,8 @@ namespace MineVik.MobileShared.Views
 		}
 
 	    public event EventHandler<ContentEventArgs> FaceRectangles;
+	    public event EventHandler<ContentEventArgs> BarCodeContent;
+	    public event EventHandler<ContentEventArgs> TapCoordinates;
 	    public event EventHandler<EventArgs> TakePicture;
         public event EventHandler<EventArgs> CameraHasFlash;
 		public event EventHandler<EventArgs> StopCameraPreview;
@@ -247,6 +275,25 @@ namespace MineVik.MobileShared.Views
         {
             if (FaceRectangles != null)
                 FaceRectangles(this, new ContentEventArgs{Content = obj});
+        }
+
+        /// <summary>
+        /// Passes what the renderer read from a barcode to BarCodeContent subscribers.
+        /// </summary>
+        public void OnBarCodeContent(object obj)
+        {
+            if (BarCodeContent != null)
+                BarCodeContent(this, new ContentEventArgs{Content = obj});
+        }
+
+        /// <summary>
+        /// Passes the tapped point of the preview, as fractions of its width and height, to
+        /// TapCoordinates subscribers.
+        /// </summary>
+        public void OnTapCoordinates(object obj)
+        {
+            if (TapCoordinates != null)
+                TapCoordinates(this, new ContentEventArgs{Content = obj});
         }
     }
 }

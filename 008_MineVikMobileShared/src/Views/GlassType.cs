@@ -4,6 +4,12 @@ namespace MineVik.MobileShared.Views
 	{
 		Black,
 		White,
-		Aquarium
+		Aquarium,
+		Glass100,
+		Light,
+		Opaque,
+		Primary,
+		Secundary,
+		Shine
 	}
 }

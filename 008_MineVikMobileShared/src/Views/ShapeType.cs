@@ -4,6 +4,11 @@ namespace MineVik.MobileShared.Views
 	{
 		Box,
 		Circle,
-		CircleIndicator
+		CircleIndicator,
+		Oval,
+		OvalHorizontal,
+		Rectangle,
+		RoundedRectangle,
+		Star
 	}
 }

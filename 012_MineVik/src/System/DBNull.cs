@@ -2,7 +2,7 @@ using Xamarin.Forms;
 
 namespace System
 {
-	public static class DBNull
+	internal static class DBNull
 	{
 		/// <summary>
 		/// Represents the only instance of the DBNull class.

@@ -11,6 +11,10 @@ namespace MineVik.VoiceCommand.DataModel.Core
         [XmlEnum("0")]
         Unknown,
         [XmlEnum("1")]
-        Chair
+        Chair,
+        // The app names the Chair command ChairTiming.
+        ChairTiming = Chair,
+        [XmlEnum("2")]
+        Times
     }
 }

@@ -1,0 +1,9 @@
+namespace MineVik.MobileShared.Models
+{
+	/// <summary>
+	/// An item a MediaGridView shows.
+	/// </summary>
+	public class BaseMediaItem : BaseModel
+	{
+	}
+}

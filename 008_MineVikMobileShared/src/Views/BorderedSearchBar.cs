@@ -1,0 +1,9 @@
+namespace MineVik.MobileShared.Views
+{
+	/// <summary>
+	/// BaseSearchBar drawn with a border.
+	/// </summary>
+	public class BorderedSearchBar : BaseSearchBar
+	{
+	}
+}

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace MineVik.MobileShared.Views
+{
+	/// <summary>
+	/// Button drawn as a circle by the platform CircleButtonRenderer.
+	/// </summary>
+	public class CircleButton : Button
+	{
+	}
+}
