@@ -12,7 +12,7 @@ namespace MineVik.MobileShared.Converters
 	{
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			return Color.FromHex(value as string);
+			return value is string hex ? Color.FromHex(hex) : Color.Default;
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

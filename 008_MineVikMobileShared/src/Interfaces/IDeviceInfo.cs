@@ -22,7 +22,10 @@ namespace MineVik.MobileShared.Interfaces
 		Flip,
 		Mirror,
 		Filter,
-		FillBGColor
+		FillBGColor,
+		CropRotate,
+		Enhance,
+		Effects
 	};
 
 	/// <summary>
@@ -43,6 +46,9 @@ namespace MineVik.MobileShared.Interfaces
 		Sharpen,
 		Gamma,
 		Emboss,
-		BGColor
+		BGColor,
+		RotateAngle,
+		RotateRect,
+		RotateBGColor
 	};
 }

@@ -4,7 +4,8 @@ namespace MineVik.MobileShared.Interfaces
 {
     public enum FillBGColor {
         White,
-        Black
+        Black,
+        Transparent
     }
 
 	/// <summary>

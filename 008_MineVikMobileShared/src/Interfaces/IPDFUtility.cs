@@ -42,7 +42,9 @@ namespace MineVik.MobileShared.Interfaces
     /// Index together with SignerRole ties a Signature to the RequiredSignature it fills.
     /// </summary>
     public class BaseSignature{
+        public uint Page { get; set; }
         public uint Index { get; set; }
+        public uint GlobalIndex { get; set; }
         public SignerRole SignerRole { get; set; }
         public SignatureType SignatureType { get; set; }
     }
