@@ -25,7 +25,8 @@ namespace MineVik.DataModel
         CenterRight = 5,
         BottomLeft = 6,
         BottomCenter = 7,
-        BottomRight = 8
+        BottomRight = 8,
+        Off = 9
     }
 
     public enum enumModelTrainingStatus

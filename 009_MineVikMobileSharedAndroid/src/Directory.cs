@@ -6,6 +6,7 @@ using Java.IO;
 
 using Environment = Android.OS.Environment;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MineVik.MobileShared.Android.Directory))]
 namespace MineVik.MobileShared.Android
 {
     public class Directory : IDirectoryWrapper

@@ -14,6 +14,7 @@ using MineVik.MobileShared.Interfaces;
 using MineVik.Utility;
 using MineVik.MobileShared.Android.Utils;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MineVik.MobileShared.Android.DocumentBrowser))]
 namespace MineVik.MobileShared.Android
 {
     public class DocumentBrowser : IDocumentBrowser

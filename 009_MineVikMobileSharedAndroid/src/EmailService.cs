@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using XF = Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MineVik.MobileShared.Android.EmailService))]
 namespace MineVik.MobileShared.Android
 {
     public class EmailService : IEmailService

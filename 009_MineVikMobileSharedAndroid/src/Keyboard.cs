@@ -8,12 +8,11 @@ using Android.Widget;
 
 
 using MineVik.MobileShared.Interfaces;
-using Java.Security;
 using Android.Views.InputMethods;
-using static Android.Provider.CallLog;
 using Application = Android.App.Application;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MineVik.MobileShared.Android.Keyboard))]
 namespace MineVik.MobileShared.Android
 {
     public class Keyboard : IKeyboard

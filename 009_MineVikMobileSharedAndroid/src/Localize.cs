@@ -4,6 +4,7 @@ using System.Threading;
 
 using MineVik.MobileShared.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MineVik.MobileShared.Android.Localize))]
 namespace MineVik.MobileShared.Android
 {
     public class Localize : ILocalize

@@ -3,6 +3,7 @@ using MineVik.MobileShared.Interfaces;
 using System;
 using System.IO;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MineVik.MobileShared.Android.Logger))]
 namespace MineVik.MobileShared.Android
 {
     /// <summary>
@@ -32,7 +33,7 @@ namespace MineVik.MobileShared.Android
 
             documentsPath = documentsPath + "/Trace";
 
-            if (Directory.Exists(documentsPath))
+            if (System.IO.Directory.Exists(documentsPath))
             {
                 DirectoryInfo directoryInfo = new DirectoryInfo(documentsPath);
                 foreach (FileInfo file in directoryInfo.GetFiles())
@@ -44,9 +45,9 @@ namespace MineVik.MobileShared.Android
                 {
                     documentsPath = documentsPath + "/" + folder;
 
-                    if (Directory.Exists(documentsPath))
+                    if (System.IO.Directory.Exists(documentsPath))
                     {
-                        Directory.Delete(documentsPath, true);
+                        System.IO.Directory.Delete(documentsPath, true);
                     }
                 }
             }
@@ -62,9 +63,9 @@ namespace MineVik.MobileShared.Android
                     documentsPath = documentsPath + "/" + folder;
                 }
 
-                if (!Directory.Exists(documentsPath))
+                if (!System.IO.Directory.Exists(documentsPath))
                 {
-                    Directory.CreateDirectory(documentsPath);
+                    System.IO.Directory.CreateDirectory(documentsPath);
                 }
 
                 // File names use the UTC date, e.g. 03_07_2024.log, so a day rolls over at UTC
@@ -125,9 +126,9 @@ namespace MineVik.MobileShared.Android
                     documentsPath = documentsPath + "/" + folder;
                 }
 
-                if (!Directory.Exists(documentsPath))
+                if (!System.IO.Directory.Exists(documentsPath))
                 {
-                    Directory.CreateDirectory(documentsPath);
+                    System.IO.Directory.CreateDirectory(documentsPath);
                 }
                 var fileName = documentsPath + "/" + DateTime.UtcNow.Date.ToString("MM_dd_yyyy") + ".log";
                 var encryptedText = string.Empty;
@@ -165,9 +166,9 @@ namespace MineVik.MobileShared.Android
         {
             var trace = string.Empty;
             var documentsPath = global::Android.App.Application.Context.ExternalCacheDir.Path + "/Trace";
-            if (!Directory.Exists(documentsPath))
+            if (!System.IO.Directory.Exists(documentsPath))
             {
-                Directory.CreateDirectory(documentsPath);
+                System.IO.Directory.CreateDirectory(documentsPath);
             }
 
             DirectoryInfo directoryInfo = new DirectoryInfo(documentsPath);
@@ -196,9 +197,9 @@ namespace MineVik.MobileShared.Android
             if (!string.IsNullOrEmpty(folder))
             {
                 documentsPath = documentsPath + "/" + folder;
-                if (!Directory.Exists(documentsPath))
+                if (!System.IO.Directory.Exists(documentsPath))
                 {
-                    Directory.CreateDirectory(documentsPath);
+                    System.IO.Directory.CreateDirectory(documentsPath);
                 }
 
                 DirectoryInfo directoryInfoFolder = new DirectoryInfo(documentsPath);
@@ -226,5 +227,21 @@ namespace MineVik.MobileShared.Android
         public EncryptCallback Encrypt { get; set; }
         public DecryptCallback Decrypt { get; set; }
 
+        // The interface's form: no subfolder, and the log as one file (trace.log, which
+        // ClearLogFile removes) made from the trace files.
+        void ILogger.ClearLogFile() => ClearLogFile(null);
+        void ILogger.WriteLine(string tag, string message) => WriteLine(tag, message, null);
+        void ILogger.TimerWriteLine(string tag, string message) => TimerWriteLine(tag, message, null);
+
+        string ILogger.LogFilePath()
+        {
+            var fileName = global::Android.App.Application.Context.ExternalCacheDir.Path + "/trace.log";
+            File.WriteAllText(fileName, LogFileContents(null));
+            return fileName;
+        }
     }
+
+    /// <summary>Turns the log text into what is stored, and back.</summary>
+    public delegate string EncryptCallback(string text);
+    public delegate string DecryptCallback(string text);
 }

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MineVik.MobileShared.Android.NetHelper))]
 namespace MineVik.MobileShared.Android
 {
     /// <summary>
@@ -17,6 +18,8 @@ namespace MineVik.MobileShared.Android
         /// is used. An invalid serverIpRaw or mask makes IPAddress.Parse throw; nothing here
         /// catches it.
         /// </summary>
+        public bool IsInSameSubnet(string serverIpRaw) => IsInSameSubnet(serverIpRaw, null);
+
         public bool IsInSameSubnet(string serverIpRaw, string subnetMaskStr = null)
         {
             var serverIp = IPAddress.Parse(serverIpRaw);

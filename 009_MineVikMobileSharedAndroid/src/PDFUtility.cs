@@ -7,6 +7,7 @@ using Xfinium.Pdf;
 using Xfinium.Pdf.Content;
 using Xfinium.Pdf.Graphics;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MineVik.MobileShared.Android.PDFUtility))]
 namespace MineVik.MobileShared.Android
 {
     /// <summary>
@@ -534,6 +535,13 @@ namespace MineVik.MobileShared.Android
         /// Checks only for open placeholders. Because indexing hides them without removing them,
         /// this still returns true after indexing. Read errors give false.
         /// </summary>
+        // The interface's names for the calls above: indexing also covers the placeholders, a
+        // highlight is a signing with no signatures, and closing the signatures is signing them.
+        public MemoryStream IndexSignatureTokens(Stream pdf_data) => InsertIndexedClientTokens(pdf_data);
+        public MemoryStream CoverSignatureTokens(Stream pdf_data) => InsertIndexedClientTokens(pdf_data);
+        public MemoryStream HighlightPDFAreas(Stream pdf_data, List<RequiredSignature> areas) => SignAndHighlightPDF(pdf_data, new List<Signature>(), DateTime.Now, string.Empty, areas);
+        public MemoryStream ClosePDFSignatures(Stream pdf_data, List<Signature> signatures) => GetSignedPDF(pdf_data, signatures, DateTime.Now, System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern);
+
         public bool HasTokens(Stream pdf_data)
         {
             bool retVal = false;

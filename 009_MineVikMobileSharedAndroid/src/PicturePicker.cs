@@ -7,14 +7,13 @@ using Android.Content;
 using Android.Graphics;
 using Android.OS;
 using Android.Provider;
-using MineVik.Data.Core.Settings;
 using MineVik.MobileShared.Android.Utils;
 using MineVik.MobileShared.Interfaces;
 using MineVik.MobileShared.Models;
 using MineVik.Utility;
-using Javax.Security.Auth;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MineVik.MobileShared.Android.PicturePicker))]
 namespace MineVik.MobileShared.Android
 {
     /// <summary>
@@ -117,14 +116,14 @@ namespace MineVik.MobileShared.Android
                             }
                             else
                             {
-                                bitmap = stream.ScaleImage(scale);
+                                bitmap = ImageUtils.ScaleImage(stream, scale);
                             }
 
                             // A stream that can't be decoded gives a null bitmap and is skipped
                             // without failing the pick.
                             if (bitmap != null)
                             {
-                                ImagesPicked.Add(CreateDeviceImage(bitmap, uri.GetFilename()));
+                                ImagesPicked.Add(CreateDeviceImage(bitmap, UriUtils.GetFilename(uri)));
                                 // The pixels are already encoded to JPEG bytes, so the bitmap is
                                 // released at once. Only one decoded bitmap is alive at a time.
                                 bitmap.Recycle();
@@ -153,12 +152,12 @@ namespace MineVik.MobileShared.Android
                                 }
                                 else
                                 {
-                                    bitmap = stream.ScaleImage(scale);
+                                    bitmap = ImageUtils.ScaleImage(stream, scale);
                                 }
 
                                 if (bitmap != null)
                                 {
-                                    ImagesPicked.Add(CreateDeviceImage(bitmap, _uri.GetFilename()));
+                                    ImagesPicked.Add(CreateDeviceImage(bitmap, UriUtils.GetFilename(_uri)));
                                     bitmap.Recycle();
                                     bitmap.Dispose();
                                     bitmap = null;
@@ -276,7 +275,7 @@ namespace MineVik.MobileShared.Android
                         // Compress left the position at the end of the data. Rewinding lets
                         // DownSampleSizeImage read it from the start.
                         stream.Position = 0;
-                        Bitmap downsizeImage = stream.DownSampleSizeImage(thumbnail_width, thumbnail_height);
+                        Bitmap downsizeImage = ImageUtils.DownSampleSizeImage(stream, thumbnail_width, thumbnail_height);
                         downsizeImage.Compress(Bitmap.CompressFormat.Jpeg, (int)(compression * 100), thumbStream);
 
                         result.ThumbnailData = thumbStream.ToArray();

@@ -1,6 +1,7 @@
 using MineVik.MobileShared.Interfaces;
 using MineVik.Utility;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MineVik.MobileShared.Android.Program))]
 namespace MineVik.MobileShared.Android
 {
     /// <summary>

@@ -12,7 +12,9 @@ using MineVik.MobileShared.Interfaces;
 using MineVik.Utility;
 using Java.IO;
 using Xamarin.Forms;
+using NotificationPriority = Android.App.NotificationPriority;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MineVik.MobileShared.Android.PushNotifications))]
 namespace MineVik.MobileShared.Android
 {
     /// <summary>
@@ -101,7 +103,7 @@ namespace MineVik.MobileShared.Android
             }
 
             // Persistent notifications stay in the shade and are not dismissed by a tap.
-            if ((types & NotificationAlertType.Persistent) == NotificationAlertType.Persistent)
+            if ((types & NotificationAlertType.Ongoing) == NotificationAlertType.Ongoing)
             {
                 builder.SetAutoCancel(false);
                 builder.SetOngoing(true);

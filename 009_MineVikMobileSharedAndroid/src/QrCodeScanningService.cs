@@ -7,6 +7,7 @@ using MineVik.MobileShared.Interfaces;
 using ZXing;
 using Bitmap = Android.Graphics.Bitmap;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MineVik.MobileShared.Android.QrCodeScanningService))]
 namespace MineVik.MobileShared.Android
 {
     /// <summary>

@@ -4,6 +4,7 @@ using Android.Views;
 using MineVik.MobileShared.Interfaces;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+[assembly: Xamarin.Forms.Dependency(typeof(MineVik.MobileShared.Android.StatusBar))]
 namespace MineVik.MobileShared.Android
 {
     /// <summary>

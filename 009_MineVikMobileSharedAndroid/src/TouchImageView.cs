@@ -269,13 +269,13 @@ namespace MineVik.MobileShared.Android
 		/// </summary>
 		private float PointerDistance(MotionEvent e)
 		{
-			return Mobile.Utility.MathHelpers.GetDistance(e.GetX(0), e.GetY(0), e.GetX(1), e.GetY(1));
+			return MineVik.Utility.MathHelpers.GetDistance(e.GetX(0), e.GetY(0), e.GetX(1), e.GetY(1));
 		}
 
 		private void SetMidPoint(ref PointF point, MotionEvent e)
 		{
-			float x = Mobile.Utility.MathHelpers.GetAverage(e.GetX(0), e.GetX(1));
-			float y = Mobile.Utility.MathHelpers.GetAverage(e.GetY(0), e.GetY(1));
+			float x = MineVik.Utility.MathHelpers.GetAverage(e.GetX(0), e.GetX(1));
+			float y = MineVik.Utility.MathHelpers.GetAverage(e.GetY(0), e.GetY(1));
 			point.Set(x, y);
 		}
 

@@ -3,7 +3,8 @@ using Android.Content;
 using System;
 using MineVik.MobileShared.Interfaces;
 
-namespace MineVik.MobileShared.Droid
+[assembly: Xamarin.Forms.Dependency(typeof(MineVik.MobileShared.Android.AppSettings))]
+namespace MineVik.MobileShared.Android
 {
     public class AppSettings : IAppSettings
     {

@@ -18,8 +18,9 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.IO;
 using Camera = Android.Hardware.Camera;
+using Activity = Android.App.Activity;
 
-namespace MineVik.MobileShared.Droid
+namespace MineVik.MobileShared.Android
 {
     /// <summary>
     /// Hosts a TextureView preview driven by the legacy Android.Hardware.Camera API, and routes
@@ -38,7 +39,7 @@ namespace MineVik.MobileShared.Droid
         private Camera.Size otherPreviewSize;
         private Camera.Parameters camera_parameters;
         private Activity activity;
-        private Android.Views.Display display;
+        private global::Android.Views.Display display;
         private CameraFacing camera_type;
         private TextureView texture_view;
         private SurfaceTexture surface_texture;
@@ -87,7 +88,7 @@ namespace MineVik.MobileShared.Droid
         // PROTECTED/PUBLIC METHODS
         //#################################################################
 
-        public CameraPreviewView(IntPtr a, Android.Runtime.JniHandleOwnership b) : base(a, b) { }
+        public CameraPreviewView(IntPtr a, global::Android.Runtime.JniHandleOwnership b) : base(a, b) { }
 
         public CameraPreviewView(Context context) : base(context)
         {
@@ -467,7 +468,7 @@ namespace MineVik.MobileShared.Droid
                         using (Bitmap bm = ProcessImage(image_data, 1.0f))
                         {
                             Frame frame = new Frame.Builder().SetBitmap(bm).Build();
-                            Android.Util.SparseArray barcodes = detector.Detect(frame);
+                            global::Android.Util.SparseArray barcodes = detector.Detect(frame);
                             if ((barcodes != null) && (barcodes.Size() > 0))
                             {
                                 // Only the first detected barcode is reported.
@@ -553,7 +554,7 @@ namespace MineVik.MobileShared.Droid
             // does the camera support flash options? none to off maybe
             var modes = camera_parameters.SupportedFlashModes;
             // A device that lists only the "off" mode is treated as having no flash.
-            if ((modes == null) || (modes.Count == 0) || ((modes.Count == 1) && (modes[0].Equals(Android.Hardware.Camera.Parameters.FlashModeOff))))
+            if ((modes == null) || (modes.Count == 0) || ((modes.Count == 1) && (modes[0].Equals(global::Android.Hardware.Camera.Parameters.FlashModeOff))))
             {
                 return false;
             }
@@ -659,25 +660,25 @@ namespace MineVik.MobileShared.Droid
                 if ((flash_on) && (CameraHasFlash()))
                 {
                     // set flash mode on
-                    camera_parameters.FlashMode = Android.Hardware.Camera.Parameters.FlashModeOn;
+                    camera_parameters.FlashMode = global::Android.Hardware.Camera.Parameters.FlashModeOn;
                 }
                 else
                 {
-                    camera_parameters.FlashMode = Android.Hardware.Camera.Parameters.FlashModeOff;
+                    camera_parameters.FlashMode = global::Android.Hardware.Camera.Parameters.FlashModeOff;
                 }
 
                 // set the focus mode if supported
                 if (camera_parameters.SupportedFocusModes != null)
                 {
                     // continuous
-                    if (camera_parameters.SupportedFocusModes.Contains(Android.Hardware.Camera.Parameters.FocusModeContinuousPicture))
+                    if (camera_parameters.SupportedFocusModes.Contains(global::Android.Hardware.Camera.Parameters.FocusModeContinuousPicture))
                     {
-                        camera_parameters.FocusMode = Android.Hardware.Camera.Parameters.FocusModeContinuousPicture;
+                        camera_parameters.FocusMode = global::Android.Hardware.Camera.Parameters.FocusModeContinuousPicture;
                     }
                     // auto
-                    else if (camera_parameters.SupportedFocusModes.Contains(Android.Hardware.Camera.Parameters.FocusModeAuto))
+                    else if (camera_parameters.SupportedFocusModes.Contains(global::Android.Hardware.Camera.Parameters.FocusModeAuto))
                     {
-                        camera_parameters.FocusMode = Android.Hardware.Camera.Parameters.FocusModeAuto;
+                        camera_parameters.FocusMode = global::Android.Hardware.Camera.Parameters.FocusModeAuto;
                     }
                 }
 
@@ -993,7 +994,7 @@ namespace MineVik.MobileShared.Droid
             {
                 case Views.CameraOptions.Front:
                     return CameraFacing.Front;
-                case Views.CameraOptions.Back:
+                case Views.CameraOptions.Rear:
                     return CameraFacing.Back;
                 default:
                     return CameraFacing.Back;
@@ -1008,7 +1009,7 @@ namespace MineVik.MobileShared.Droid
             }
         }
 
-        public async void OnFaceDetection(Face[] faces, Android.Hardware.Camera camera)
+        public async void OnFaceDetection(Face[] faces, global::Android.Hardware.Camera camera)
         {
             // Both the detection flag and the timer-armed flag must be set, so faces are processed
             // at most once per timer tick.
@@ -1133,7 +1134,7 @@ namespace MineVik.MobileShared.Droid
             }
         }
 
-        public void doTouchFocus(Android.Graphics.Rect focusRect)
+        public void doTouchFocus(global::Android.Graphics.Rect focusRect)
         {
             try
             {

@@ -3,7 +3,8 @@ using MineVik.MobileShared.Interfaces;
 using Xamarin.Forms;
 using Java.Interop;
 
-namespace MineVik.MobileShared.Droid
+[assembly: Xamarin.Forms.Dependency(typeof(MineVik.MobileShared.Android.DeviceOrientation))]
+namespace MineVik.MobileShared.Android
 {
     /// <summary>
     /// 监视系统设备方向变化
@@ -30,23 +31,23 @@ namespace MineVik.MobileShared.Droid
 
         private static DeviceOrientations FetchOrientation()
         {
-            var window_manager = Android.App.Application.Context.GetSystemService(Android.Content.Context.WindowService).JavaCast<Android.Views.IWindowManager>();
+            var window_manager = global::Android.App.Application.Context.GetSystemService(global::Android.Content.Context.WindowService).JavaCast<global::Android.Views.IWindowManager>();
             var rotation = window_manager.DefaultDisplay.Rotation;
-            if (rotation == Android.Views.SurfaceOrientation.Rotation0)
+            if (rotation == global::Android.Views.SurfaceOrientation.Rotation0)
             {
                 return DeviceOrientations.Portrait;
             }
-            else if (rotation == Android.Views.SurfaceOrientation.Rotation180)
+            else if (rotation == global::Android.Views.SurfaceOrientation.Rotation180)
             {
-                return DeviceOrientations.InvertPortrait;
+                return DeviceOrientations.UpsideDownPortrait;
             }
-            else if (rotation == Android.Views.SurfaceOrientation.Rotation270)
+            else if (rotation == global::Android.Views.SurfaceOrientation.Rotation270)
             {
-                return DeviceOrientations.InvertLandscape;
+                return DeviceOrientations.RightLandscape;
             }
-            else if (rotation == Android.Views.SurfaceOrientation.Rotation90)
+            else if (rotation == global::Android.Views.SurfaceOrientation.Rotation90)
             {
-                return DeviceOrientations.Landscape;
+                return DeviceOrientations.LeftLandscape;
             }
 
             return DeviceOrientations.Portrait;
@@ -59,26 +60,26 @@ namespace MineVik.MobileShared.Droid
 
         public void SetOrientation(DeviceOrientations orientation)
         {
-            var activity = Forms.Context as Android.App.Activity;
-            if (orientation == DeviceOrientations.Landscape)
+            var activity = Forms.Context as global::Android.App.Activity;
+            if (orientation == DeviceOrientations.LeftLandscape)
             {
-                activity.RequestedOrientation = Android.Content.PM.ScreenOrientation.Landscape;
+                activity.RequestedOrientation = global::Android.Content.PM.ScreenOrientation.Landscape;
             }
             else if (orientation == DeviceOrientations.Portrait)
             {
-                activity.RequestedOrientation = Android.Content.PM.ScreenOrientation.Portrait;
+                activity.RequestedOrientation = global::Android.Content.PM.ScreenOrientation.Portrait;
             }
-            else if (orientation == DeviceOrientations.InvertLandscape)
+            else if (orientation == DeviceOrientations.RightLandscape)
             {
-                activity.RequestedOrientation = Android.Content.PM.ScreenOrientation.ReverseLandscape;
+                activity.RequestedOrientation = global::Android.Content.PM.ScreenOrientation.ReverseLandscape;
             }
-            else if (orientation == DeviceOrientations.InvertPortrait)
+            else if (orientation == DeviceOrientations.UpsideDownPortrait)
             {
-                activity.RequestedOrientation = Android.Content.PM.ScreenOrientation.ReversePortrait;
+                activity.RequestedOrientation = global::Android.Content.PM.ScreenOrientation.ReversePortrait;
             }
             else if (orientation == DeviceOrientations.Undefined)
             {
-                activity.RequestedOrientation = Android.Content.PM.ScreenOrientation.Unspecified;
+                activity.RequestedOrientation = global::Android.Content.PM.ScreenOrientation.Unspecified;
             }
         }
     }

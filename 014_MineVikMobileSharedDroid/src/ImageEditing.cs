@@ -1,12 +1,13 @@
 using System;
 using System.IO;
-using MineVik.MobileShared.Droid.Utils;
+using MineVik.MobileShared.Android.Utils;
 using MineVik.MobileShared.Interfaces;
 using MineVik.Utilitys;
 using SkiaSharp;
 
 
-namespace MineVik.MobileShared.Droid
+[assembly: Xamarin.Forms.Dependency(typeof(MineVik.MobileShared.Android.ImageEditing))]
+namespace MineVik.MobileShared.Android
 {
     public class ImageEditing : IImageEditing
     {
@@ -298,6 +299,15 @@ namespace MineVik.MobileShared.Droid
             return ImageUtils.DownSample(image_data, per_width, per_height, (int)(quality * 100));
         }
 
+        /// <summary>
+        /// The interface's form: the foreground's own size is the box, so it lands at (fore_x, fore_y).
+        /// </summary>
+        public byte[] Composite(byte[] background, byte[] foreground, int fore_x, int fore_y)
+        {
+            var size = ImageUtils.GetImageDimensions(foreground);
+            return Composite(background, foreground, fore_x, fore_y, (int)size.Width, (int)size.Height);
+        }
+
         public byte[] Composite(byte[] background, byte[] foreground, int fore_x, int fore_y, int fore_width, int fore_height)
         {
             byte[] result = null;
@@ -316,9 +326,9 @@ namespace MineVik.MobileShared.Droid
 
             // The output canvas always matches the background size. Anything of the foreground
             // outside it is clipped.
-            var bitmap = Android.Graphics.Bitmap.CreateBitmap(bg.Width, bg.Height, Android.Graphics.Bitmap.Config.Argb8888);
+            var bitmap = global::Android.Graphics.Bitmap.CreateBitmap(bg.Width, bg.Height, global::Android.Graphics.Bitmap.Config.Argb8888);
             {
-                var canvas = new Android.Graphics.Canvas(bitmap);
+                var canvas = new global::Android.Graphics.Canvas(bitmap);
 
                 canvas.DrawBitmap(bg, 0, 0, null);
                 canvas.DrawBitmap(fg, (float)fore_x, (float)fore_y, null);
@@ -326,7 +336,7 @@ namespace MineVik.MobileShared.Droid
                 using (MemoryStream memory = new MemoryStream())
                 {
                     // The output is JPEG, so any transparency in the inputs is flattened.
-                    bitmap.Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 100, memory);
+                    bitmap.Compress(global::Android.Graphics.Bitmap.CompressFormat.Jpeg, 100, memory);
                     result = memory.ToArray();
                 }
             }
@@ -364,19 +374,19 @@ namespace MineVik.MobileShared.Droid
                 scale = bg.Height / (float)origin_fg.Height;
             }
 
-            Android.Graphics.Bitmap fgResized = origin_fg;
+            global::Android.Graphics.Bitmap fgResized = origin_fg;
 
 			if (scale != 1)
 			{
-                var matrix = new Android.Graphics.Matrix();
+                var matrix = new global::Android.Graphics.Matrix();
                 matrix.PostScale(scale, scale);
-                fgResized = Android.Graphics.Bitmap.CreateBitmap(origin_fg, 0, 0, origin_fg.Width, origin_fg.Height, matrix, true);
+                fgResized = global::Android.Graphics.Bitmap.CreateBitmap(origin_fg, 0, 0, origin_fg.Width, origin_fg.Height, matrix, true);
                 matrix.Dispose();
                 matrix = null;
 			}
 
-			var bitmap = Android.Graphics.Bitmap.CreateBitmap(bg.Width, bg.Height, Android.Graphics.Bitmap.Config.Argb8888);
-			var canvas = new Android.Graphics.Canvas(bitmap);
+			var bitmap = global::Android.Graphics.Bitmap.CreateBitmap(bg.Width, bg.Height, global::Android.Graphics.Bitmap.Config.Argb8888);
+			var canvas = new global::Android.Graphics.Canvas(bitmap);
 
 			canvas.DrawBitmap(bg, 0, 0, null);
 			// The scaled foreground is anchored at the top-left corner, not centred.
@@ -384,7 +394,7 @@ namespace MineVik.MobileShared.Droid
 
 			using (MemoryStream memory = new MemoryStream())
 			{
-				bitmap.Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 100, memory);
+				bitmap.Compress(global::Android.Graphics.Bitmap.CompressFormat.Jpeg, 100, memory);
 				result = memory.ToArray();
 			}
 
@@ -400,30 +410,30 @@ namespace MineVik.MobileShared.Droid
             var w = (float)bg.Width;
             var h = (float)bg.Height;
 
-            var typeface = Android.Graphics.Typeface.Create(text.Font, Android.Graphics.TypefaceStyle.Normal);
+            var typeface = global::Android.Graphics.Typeface.Create(text.Font, global::Android.Graphics.TypefaceStyle.Normal);
 
             // This is the fallback when the named font cannot be created.
             if (typeface == null)
             {
-                typeface = Android.Graphics.Typeface.Create("", Android.Graphics.TypefaceStyle.Normal);
+                typeface = global::Android.Graphics.Typeface.Create("", global::Android.Graphics.TypefaceStyle.Normal);
             }
 
             // The style branches rebuild the typeface from text.Font. Bold and Italic together
             // take precedence over either alone.
             if (((text.Style & TextStyle.Bold) == TextStyle.Bold) && ((text.Style & TextStyle.Italic) == TextStyle.Italic))
             {
-                typeface = Android.Graphics.Typeface.Create(text.Font, Android.Graphics.TypefaceStyle.BoldItalic);
+                typeface = global::Android.Graphics.Typeface.Create(text.Font, global::Android.Graphics.TypefaceStyle.BoldItalic);
             }
             else if ((text.Style & TextStyle.Bold) == TextStyle.Bold)
             {
-                typeface = Android.Graphics.Typeface.Create(text.Font, Android.Graphics.TypefaceStyle.Bold);
+                typeface = global::Android.Graphics.Typeface.Create(text.Font, global::Android.Graphics.TypefaceStyle.Bold);
             }
             else if ((text.Style & TextStyle.Italic) == TextStyle.Italic)
             {
-                typeface = Android.Graphics.Typeface.Create(text.Font, Android.Graphics.TypefaceStyle.Italic);
+                typeface = global::Android.Graphics.Typeface.Create(text.Font, global::Android.Graphics.TypefaceStyle.Italic);
             }
 
-            var brush = new Android.Graphics.Paint();
+            var brush = new global::Android.Graphics.Paint();
             brush.SetTypeface(typeface);
 
             // Colour channels are fractions from 0 to 1, scaled and truncated to 0–255. For
@@ -441,9 +451,9 @@ namespace MineVik.MobileShared.Droid
                 brush.UnderlineText = true;
             }
 
-            var bitmap = Android.Graphics.Bitmap.CreateBitmap(bg.Width, bg.Height, Android.Graphics.Bitmap.Config.Argb8888);
+            var bitmap = global::Android.Graphics.Bitmap.CreateBitmap(bg.Width, bg.Height, global::Android.Graphics.Bitmap.Config.Argb8888);
             {
-                var canvas = new Android.Graphics.Canvas(bitmap);
+                var canvas = new global::Android.Graphics.Canvas(bitmap);
 
                 canvas.DrawBitmap(bg, 0, 0, null);
                 // Android draws text with Y as the baseline, not the top of the glyphs.
@@ -451,7 +461,7 @@ namespace MineVik.MobileShared.Droid
 
                 using (MemoryStream memory = new MemoryStream())
                 {
-                    bitmap.Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 100, memory);
+                    bitmap.Compress(global::Android.Graphics.Bitmap.CompressFormat.Jpeg, 100, memory);
                     result = memory.ToArray();
                 }
             }
@@ -463,16 +473,16 @@ namespace MineVik.MobileShared.Droid
         {
             byte[] result = null;
 
-            var bitmap = Android.Graphics.Bitmap.CreateBitmap(width, height, Android.Graphics.Bitmap.Config.Argb8888);
+            var bitmap = global::Android.Graphics.Bitmap.CreateBitmap(width, height, global::Android.Graphics.Bitmap.Config.Argb8888);
             {
-                var canvas = new Android.Graphics.Canvas(bitmap);
+                var canvas = new global::Android.Graphics.Canvas(bitmap);
 
                 // Alpha is fixed at 255, because JPEG output keeps no transparency.
                 canvas.DrawARGB(255, red, green, blue);
 
                 using (MemoryStream memory = new MemoryStream())
                 {
-                    bitmap.Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 100, memory);
+                    bitmap.Compress(global::Android.Graphics.Bitmap.CompressFormat.Jpeg, 100, memory);
                     result = memory.ToArray();
                 }
             }

@@ -12,7 +12,7 @@ using Path = MineVik.Utility.IO.Path;
 using File = MineVik.Utility.IO.File;
 using Java.Interop;
 
-namespace MineVik.MobileShared.Droid
+namespace MineVik.MobileShared.Android
 {
     /// <summary>
     /// 文档预览控件渲染类
@@ -59,11 +59,11 @@ namespace MineVik.MobileShared.Droid
                 // 禁用长按
                 // https://stackoverflow.com/questions/8906582/android-webview-disable-longpress-and-text-select/16278102#16278102
                 // https://stackoverflow.com/questions/20021167/android-webview-how-to-disable-long-press
-                if ((int)Android.OS.Build.VERSION.SdkInt <= 23)
+                if ((int)global::Android.OS.Build.VERSION.SdkInt <= 23)
                 {
                     Control.LongClickable = false;
                 }
-                if ((int)Android.OS.Build.VERSION.SdkInt >= ((int)Android.OS.BuildVersionCodes.O))
+                if ((int)global::Android.OS.Build.VERSION.SdkInt >= ((int)global::Android.OS.BuildVersionCodes.O))
                 {
                     Control.Settings.SafeBrowsingEnabled = false;
                 }
@@ -121,7 +121,7 @@ namespace MineVik.MobileShared.Droid
                                  "}" +
                                  "ZoomTo();";
 
-                    if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
+                    if ((int)global::Android.OS.Build.VERSION.SdkInt >= 19)
                     {
                         Control.EvaluateJavascript(js, null);
                     }
@@ -174,7 +174,7 @@ namespace MineVik.MobileShared.Droid
                     Control.Settings.LoadWithOverviewMode = true;
                     Control.Settings.UseWideViewPort = true;
 
-                    var mime_type = Android.Webkit.MimeTypeMap.Singleton.GetMimeTypeFromExtension(Path.GetExtension(path).TrimStart('.').ToLower());
+                    var mime_type = global::Android.Webkit.MimeTypeMap.Singleton.GetMimeTypeFromExtension(Path.GetExtension(path).TrimStart('.').ToLower());
                     string info = Convert.ToBase64String(System.IO.File.ReadAllBytes(path));
                     Control.LoadData(info, mime_type, "base64");
                     break;
@@ -209,7 +209,7 @@ namespace MineVik.MobileShared.Droid
                 file_path = path;
             }
 
-            public override void OnPageFinished(Android.Webkit.WebView view, string url)
+            public override void OnPageFinished(global::Android.Webkit.WebView view, string url)
             {
                 base.OnPageFinished(view, url);
 
@@ -255,11 +255,11 @@ namespace MineVik.MobileShared.Droid
                 file_previewer = previewer;
             }
 
-            public ContentDimensionRecorder(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer)
+            public ContentDimensionRecorder(IntPtr handle, global::Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer)
             {
             }
 
-            [Android.Webkit.JavascriptInterface, Export("updateContentDimensions")]
+            [global::Android.Webkit.JavascriptInterface, Export("updateContentDimensions")]
             public void UpdateContentDimensions(Java.Lang.String message)
             {
                 Dictionary<string, string> dict_vars = new Dictionary<string, string>();

@@ -11,6 +11,12 @@ namespace MineVik.MobileShared.Views
 		/// <summary>
 		/// Initializes a new instance of the <see cref="BaseEditor"/> class.
 		/// </summary>
+		/// <summary>
+		/// App-wide switches read by the platform renderers when the control is created.
+		/// </summary>
+		public static bool DisableClipboard;
+		public static bool AutoCapitalization;
+
 		public BaseEditor()
 		{
 		}

@@ -4,6 +4,8 @@ using MineVik.MobileShared.Effects;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ResolutionGroupName("MineVik")]
+[assembly: ExportEffect(typeof(MineVik.MobileShared.Android.Effects.LongPressedEffect), "LongPressedEffect")]
 namespace MineVik.MobileShared.Android.Effects
 {
     /// <summary>

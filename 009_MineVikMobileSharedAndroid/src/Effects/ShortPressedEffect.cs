@@ -4,6 +4,7 @@ using MineVik.MobileShared.Effects;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportEffect(typeof(MineVik.MobileShared.Android.Effects.ShortPressedEffect), "ShortPressedEffect")]
 namespace MineVik.MobileShared.Android.Effects
 {
     /// <summary>

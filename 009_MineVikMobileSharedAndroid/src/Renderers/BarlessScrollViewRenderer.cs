@@ -5,6 +5,7 @@ using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Xamarin.Forms.ScrollView), typeof(MineVik.MobileShared.Android.Renderers.BarlessScrollViewRenderer))]
 namespace MineVik.MobileShared.Android.Renderers
 {
     /// <summary>

@@ -1,7 +1,6 @@
 using Android.Content;
 using Android.Runtime;
 using MineVik.MobileShared.Android.Renderers;
-using MineVik.MobileShared.Renderers;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Android.Text;

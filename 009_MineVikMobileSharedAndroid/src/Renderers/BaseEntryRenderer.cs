@@ -5,7 +5,6 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using MineVik.MobileShared.Android.Renderers;
-using MineVik.MobileShared.Renderers;
 using MineVik.MobileShared.Views;
 using System.ComponentModel;
 using Xamarin.Forms;

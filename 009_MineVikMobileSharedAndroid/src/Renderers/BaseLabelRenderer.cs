@@ -2,6 +2,7 @@ using MineVik.MobileShared.Android.Renderers;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Label), typeof(MineVik.MobileShared.Android.Renderers.BaseLabelRenderer))]
 namespace MineVik.MobileShared.Android.Renderers
 {
     public class BaseLabelRenderer : LabelRenderer

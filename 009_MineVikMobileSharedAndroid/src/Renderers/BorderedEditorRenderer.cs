@@ -1,10 +1,10 @@
 using Android.Content;
 using Android.Graphics.Drawables;
 using MineVik.MobileShared.Android.Renderers;
-using MineVik.MobileShared.Renderers;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Editor), typeof(BorderedEditorRenderer))]
 namespace MineVik.MobileShared.Android.Renderers
 {
     public class BorderedEditorRenderer : EditorRenderer

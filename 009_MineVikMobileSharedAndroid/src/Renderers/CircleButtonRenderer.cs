@@ -14,8 +14,9 @@ using Context = Android.Content.Context;
 using ShapeType = Android.Graphics.Drawables.ShapeType;
 using Color = Android.Graphics.Color;
 using Xamarin.Forms;
+using Button = Xamarin.Forms.Button;
 
-[assembly: ExportRenderer(typeof(Button), typeof(CircleButtonRenderer))]
+[assembly: ExportRenderer(typeof(CircleButton), typeof(CircleButtonRenderer))]
 namespace MineVik.MobileShared.Android.Renderers
 {
     public class CircleButtonRenderer : ButtonRenderer

@@ -6,6 +6,7 @@ using MineVik.MobileShared.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using AColor = Android.Graphics.Color;
+using Rect = Android.Graphics.Rect;
 
 [assembly: ExportRenderer(typeof(EllipseView), typeof(EllipseViewRenderer))]
 namespace MineVik.MobileShared.Android.Renderers

@@ -8,7 +8,7 @@ using Xamarin.Forms.Platform.Android;
 using AView = Android.Views.View;
 using Color = Android.Graphics.Color;
 
-[assembly: ExportRenderer(typeof(Button), typeof(ExtendedButtonRenderer))]
+[assembly: ExportRenderer(typeof(ExtendedButton), typeof(ExtendedButtonRenderer))]
 namespace MineVik.MobileShared.Android.Renderers
 {
     public class ExtendedButtonRenderer : ButtonRenderer

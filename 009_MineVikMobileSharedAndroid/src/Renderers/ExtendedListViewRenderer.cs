@@ -10,6 +10,7 @@ using MineVik.MobileShared.Views;
 using Java.Lang;
 using Exception = System.Exception;
 
+[assembly: ExportRenderer(typeof(ExtendedListView), typeof(MineVik.MobileShared.Android.Renderers.ExtendedListViewRenderer))]
 namespace MineVik.MobileShared.Android.Renderers
 {
 	/// <summary>

@@ -6,6 +6,7 @@ using MineVik.MobileShared.Views;
 using Java.Lang;
 using Exception = System.Exception;
 
+[assembly: ExportRenderer(typeof(ExtendedPicker), typeof(MineVik.MobileShared.Android.Renderers.ExtendedPickerRenderer))]
 namespace MineVik.MobileShared.Android.Renderers
 {
 	public class ExtendedPickerRenderer : PickerRenderer

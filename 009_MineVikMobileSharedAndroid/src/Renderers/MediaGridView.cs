@@ -6,7 +6,6 @@ using Android.Graphics;
 using Android.Content;
 using Android.App;
 using Android.Graphics.Drawables;
-using Android.Graphics.Drawables.Shapes;
 using Android.Content.Res;
 using Java.Lang;
 using Exception = System.Exception;
@@ -18,6 +17,7 @@ using MineVik.MobileShared.Android.Renderers;
 using MineVik.MobileShared.Views;
 using MineVik.MobileShared.Models;
 
+[assembly: ExportRenderer(typeof(MediaGridView), typeof(MineVik.MobileShared.Android.Renderers.MediaGridViewRenderer))]
 namespace MineVik.MobileShared.Android.Renderers
 {
     /// <summary>

@@ -13,6 +13,7 @@ using MineVik.MobileShared.Views;
 using Java.Lang;
 using Exception = System.Exception;
 
+[assembly: ExportRenderer(typeof(Xamarin.Forms.ViewCell), typeof(MineVik.MobileShared.Android.Renderers.NoHighlightViewCellRenderer))]
 namespace MineVik.MobileShared.Android.Renderers
 {
 	/// <summary>

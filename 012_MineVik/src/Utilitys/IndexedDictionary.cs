@@ -28,6 +28,30 @@ namespace MineVik.Utilitys
     }
 
     /// <summary>
+    /// The last item with the given key, or null when there is none
+    /// </summary>
+    /// <param name="key">Key to find</param>
+    public KeyValue<T,U> this[T key]
+    {
+      get
+      {
+        for (int i = Count - 1; i >= 0; i--)
+          if (this[i].Key.Equals(key))
+            return this[i];
+        return null;
+      }
+    }
+
+    /// <summary>
+    /// Whether an item has the given key
+    /// </summary>
+    /// <param name="key">Key to find</param>
+    public bool Contains(T key)
+    {
+      return this.Exists(obj => obj.Key.Equals(key));
+    }
+
+    /// <summary>
     /// Removes an item from the indexed dictionary
     /// </summary>
     /// <param name="key">Key to remove</param>

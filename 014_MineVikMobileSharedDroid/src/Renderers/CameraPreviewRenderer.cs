@@ -4,7 +4,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using c = MineVik.MobileShared.Views;
 
-namespace MineVik.MobileShared.Droid.Renderers
+[assembly: ExportRenderer(typeof(MineVik.MobileShared.Views.CameraPreview), typeof(MineVik.MobileShared.Android.Renderers.CameraPreviewRenderer))]
+namespace MineVik.MobileShared.Android.Renderers
 {
     /// <summary>
     /// Bridges the shared CameraPreview to the native CameraPreviewView. Settings are pushed down,

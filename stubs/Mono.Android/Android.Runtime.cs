@@ -1,0 +1,122 @@
+// Stand-in for Android.Runtime and Android.OS of Mono.Android: JNI handle types (no JVM here, so
+// handles are plain numbers), build information, bundles, the external storage folders, and the
+// main thread: a queue run on one dedicated thread, as Android's main looper is.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Threading;
+
+namespace Android.Runtime
+{
+	public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2 }
+
+	[AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
+	public sealed class GeneratedEnumAttribute : Attribute { }
+
+	/// <summary>No JVM runs here: class and field lookups find nothing and set nothing.</summary>
+	public static class JNIEnv
+	{
+		public static IntPtr FindClass(Type type) => IntPtr.Zero;
+		public static IntPtr GetFieldID(IntPtr jclass, string name, string sig) => IntPtr.Zero;
+		public static void SetField(IntPtr jobject, IntPtr jfieldID, IntPtr val) { }
+	}
+
+	public static class ResourceIdManager
+	{
+		/// <summary>Resource ids are compiled into the designer classes; nothing to update.</summary>
+		public static void UpdateIdValues() { }
+	}
+}
+
+namespace Android.OS
+{
+	public enum BuildVersionCodes { Lollipop = 21, M = 23, N = 24, O = 26, P = 28, Q = 29, R = 30, S = 31, Tiramisu = 33 }
+
+	public static class Build
+	{
+		public static class VERSION
+		{
+			public static BuildVersionCodes SdkInt => BuildVersionCodes.Tiramisu;
+			public static string Release => "13";
+		}
+	}
+
+	public class BaseBundle : Java.Lang.Object
+	{
+		protected readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+		public bool ContainsKey(string key) => _values.ContainsKey(key);
+		public string GetString(string key) => _values.TryGetValue(key, out var v) ? v?.ToString() : null;
+		public int GetInt(string key) => _values.TryGetValue(key, out var v) && v is int i ? i : 0;
+		public int Size() => _values.Count;
+		internal void Put(string key, object value) => _values[key] = value;
+		internal object Get(string key) => _values.TryGetValue(key, out var v) ? v : null;
+	}
+
+	public class Bundle : BaseBundle
+	{
+		public void PutString(string key, string value) => Put(key, value);
+		public void PutInt(string key, int value) => Put(key, value);
+	}
+
+	public static class Environment
+	{
+		public static string DirectoryDownloads => "Download";
+		public static string DirectoryPictures => "Pictures";
+
+		/// <summary>The shared storage root: ANDROID_EXTERNAL_STORAGE, else a folder in the temp folder.</summary>
+		public static Java.IO.File ExternalStorageDirectory =>
+			new Java.IO.File(System.Environment.GetEnvironmentVariable("ANDROID_EXTERNAL_STORAGE")
+				?? System.IO.Path.Combine(System.IO.Path.GetTempPath(), "android-storage"));
+
+		public static Java.IO.File GetExternalStoragePublicDirectory(string type)
+		{
+			var dir = new Java.IO.File(ExternalStorageDirectory, type);
+			dir.Mkdirs();
+			return dir;
+		}
+	}
+
+	/// <summary>The main thread's message queue, run on one dedicated thread.</summary>
+	public sealed class Looper
+	{
+		static readonly Lazy<Looper> s_main = new Lazy<Looper>(() => new Looper("main"));
+		readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
+		readonly Thread _thread;
+
+		Looper(string name)
+		{
+			_thread = new Thread(Loop) { Name = name, IsBackground = true };
+			_thread.Start();
+		}
+
+		public static Looper MainLooper => s_main.Value;
+		public static Looper MyLooper() => s_main.IsValueCreated && Thread.CurrentThread == s_main.Value._thread ? s_main.Value : null;
+		public Thread Thread => _thread;
+		public bool IsCurrentThread => Thread.CurrentThread == _thread;
+
+		internal void Enqueue(Action action) => _queue.Add(action);
+
+		void Loop()
+		{
+			foreach (var action in _queue.GetConsumingEnumerable())
+			{
+				try { action(); }
+				catch (Exception ex) { Console.Error.WriteLine("FATAL EXCEPTION: main\n" + ex); }
+			}
+		}
+	}
+
+	public class Handler : Java.Lang.Object
+	{
+		readonly Looper _looper;
+		public Handler(Looper looper) { _looper = looper; }
+		public Looper Looper => _looper;
+		public bool Post(Action action) { _looper.Enqueue(action); return true; }
+
+		public bool PostDelayed(Action action, long delayMillis)
+		{
+			System.Threading.Tasks.Task.Delay(TimeSpan.FromMilliseconds(delayMillis)).ContinueWith(_ => _looper.Enqueue(action));
+			return true;
+		}
+	}
+}
