@@ -55,6 +55,15 @@ namespace OceanServer
             WebServiceInfo.Map(ocean);
             Utility.Map(ocean);
             Security.Map(ocean);
+            CommandExecutor.Map(ocean);
+            Images.Map(ocean);
+            Documents.Map(ocean);
+            PatientComments.Map(ocean);
+            Questionnaires.Map(ocean);
+            Aquarium.Map(ocean);
+            CareCalls.Map(ocean);
+            EntityContacts.Map(ocean);
+            PatientSignIn.Map(ocean);
 
             // What a practice admin reads off the server: the activation code issued for a
             // ClientID, or the last one issued.

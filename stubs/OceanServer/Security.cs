@@ -1,6 +1,7 @@
 // Stands in for the server's Security area (notes/server.md §1.4, §2.2, §4): client registration
-// and activation, sessions, employee log-in and passwords, rights, device info. Licences: none are
-// ever granted (GetDoliItems answers an empty list), so the app's licence check stays in force.
+// and activation, sessions, employee log-in and passwords, rights, device info, badge scans.
+// Licences: none are ever granted (GetDoliItems answers an empty list, no image-capture seat is
+// free), so the app's licence checks stay in force.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -116,6 +117,27 @@ namespace OceanServer
                 client.ClientVersion = values.GetValueOrDefault("clientVersion");
                 return Wire.Xml(true);
             });
+
+            // A patient's badge scanned by staff names the patient's ID, as text or (as the
+            // sign-in QR code) Base64 of its bytes; a known patient's scan is recorded.
+            app.MapGet("/Security/SendBadgeScanData", (HttpContext c, Store store) =>
+            {
+                string data = Wire.Query(c, "data") ?? string.Empty;
+                byte[] bytes = new byte[16];
+                string id = Store.NormalizeID(data) ?? (Convert.TryFromBase64String(data, bytes, out int length) && length == 16 ? new Guid(bytes).ToString() : null);
+                JsonObject patient = Images.Patient(store, id);
+                if (patient != null)
+                    lock (store.Sync)
+                        store.Rows("BadgeScans").Add(new JsonObject { ["PatientID"] = (string)patient["PersonID"], ["EmployeeID"] = (string)store.Client(c)?.Employee?["PersonID"], ["Scanned"] = DateTime.Now.ToString("s") });
+                return Wire.Xml(patient != null);
+            });
+
+            // Image-capture seats are concurrent licences that come with the practice's imaging
+            // licence. No licence is granted here (GetDoliItems), so the practice has no seat to
+            // hand out: the answer is a session that never started (no ID, no expiry), which the app
+            // reads as "no licences available", and a release finds no such session.
+            app.MapGet("/Security/GetDICaptureSession", () => Wire.Json(new Session()));
+            app.MapGet("/Security/ReleaseDICaptureSession", () => Wire.Json(false));
         }
 
         /// <summary>
