@@ -18,7 +18,13 @@ namespace MineVik.Data.Core
             Server = 1,
             Application,
             User,
-            Assets
+            Assets,
+            // Names the app uses for what it keeps per server (stored with Server) or for all
+            // servers (stored with Application); the other scopes are not stored.
+            Share = Server, Global = Server, GLOBAL = Server, LOCAL = Server, Private = Server, Process = Server,
+            Consultant = Server, Permanent = Server, Temporary = Server, AppUser = Server, CurrentUser = Server,
+            UserLevel = Server, DataFactoryUser = Server, UniversalProfileMetaData = Server,
+            Setting = Application, BothCaches = Application
         }
         
         protected string _CacheRootDir = String.Empty;

@@ -33,6 +33,9 @@ namespace MineVik.DataModel
     {
         Started = 0,
         Completed = 1,
-        Failed = 2
+        Failed = 2,
+        // Names the patient sign-in page uses.
+        Training = Started,
+        Error = Failed
     }
 }

@@ -25,7 +25,9 @@ namespace MineVik.DataModel
         public enum Response2Type
         {
             Normal = 0,
-            Exception = 1
+            Exception = 1,
+            /// <summary>The name the patient sign-in page reads an exception entry by.</summary>
+            FATAL = Exception
         }
     }
 }

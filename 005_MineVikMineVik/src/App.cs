@@ -621,6 +621,29 @@ namespace MineVik.MineVik
             return status == Plugin.Permissions.Abstractions.PermissionStatus.Granted;
         }
 
+        /// <summary>
+        /// Storage counterpart of CheckCameraPermission: asks once, and after a refusal with "do
+        /// not ask again" only the settings popup is left.
+        /// </summary>
+        public async System.Threading.Tasks.Task<bool> CheckStoragePermission()
+        {
+            var status = await Plugin.Permissions.CrossPermissions.Current.CheckPermissionStatusAsync(Plugin.Permissions.Abstractions.Permission.Storage);
+            if (status != Plugin.Permissions.Abstractions.PermissionStatus.Granted)
+            {
+                var did_ask = DependencyService.Get<IAppSettings>().GetSetting<bool>("AskStoragePermission");
+                var do_not_ask_again = await Plugin.Permissions.CrossPermissions.Current.ShouldShowRequestPermissionRationaleAsync(Plugin.Permissions.Abstractions.Permission.Storage);
+                if (status == Plugin.Permissions.Abstractions.PermissionStatus.Denied && did_ask && !do_not_ask_again)
+                {
+                    DisplayPermissionDeniedPopup(global::MineVik.MineVik.Resources.Strings.not_authorized, global::MineVik.MineVik.Resources.Strings.enable_permissions);
+                    return false;
+                }
+                DependencyService.Get<IAppSettings>().SaveSetting(true, "AskStoragePermission");
+                var results = await Plugin.Permissions.CrossPermissions.Current.RequestPermissionsAsync(Plugin.Permissions.Abstractions.Permission.Storage);
+                status = results[Plugin.Permissions.Abstractions.Permission.Storage];
+            }
+            return status == Plugin.Permissions.Abstractions.PermissionStatus.Granted;
+        }
+
         public async System.Threading.Tasks.Task<bool> CheckCameraExternalStoragePermissions()
         {
             var camera_status = await Plugin.Permissions.CrossPermissions.Current.CheckPermissionStatusAsync(Plugin.Permissions.Abstractions.Permission.Camera);

@@ -2,6 +2,7 @@ using System;
 using Xamarin.Forms;
 using MineVik.MineVik.Resources;
 using MineVik.MobileShared;
+using RadioButtonOption = MineVik.MobileShared.Views.RadioButtonOption;
 
 namespace MineVik.MineVik 
 {

@@ -187,13 +187,13 @@ namespace MineVik.MineVik
                             vm.SetSharedPresentations();
                             this.PopupLayout.EnableBackgroundGesture = true;
                             this.PopupLayout.DismissLayout();
-                            this.HamburgerMenu.mdp.IsPresented = true;
+                            HamburgerMenu.mdp.IsPresented = true;
                         };
                         confirm_popup.SelectionCancelled += (s, args) =>
                         {
                             this.PopupLayout.EnableBackgroundGesture = true;
                             this.PopupLayout.DismissLayout();
-                            this.HamburgerMenu.mdp.IsPresented = true;
+                            HamburgerMenu.mdp.IsPresented = true;
                         };
                         Device.BeginInvokeOnMainThread(() =>
                         {
@@ -205,7 +205,7 @@ namespace MineVik.MineVik
                     } 
                     else
                     {
-                        this.HamburgerMenu.mdp.IsPresented = true;
+                        HamburgerMenu.mdp.IsPresented = true;
                     }
 
                 };
@@ -237,7 +237,7 @@ namespace MineVik.MineVik
             vm.AppearingCommand.Execute (null);
 
             App.Current.SetStatusbarColor(Color.FromHex(MineVik.Resources.Colors.aquarium_primary_dark));
-            this.HamburgerMenu.mdp.IsGestureEnabled = false;
+            HamburgerMenu.mdp.IsGestureEnabled = false;
 
             // Returning to the patient tab with an item shared before any patient was chosen: once
             // loading has finished and there is still no patient, the share is undone. Otherwise
@@ -268,7 +268,7 @@ namespace MineVik.MineVik
                 base.OnDisappearing();
 				vm.CachePageCommand.Execute(null);
                 App.Current.SetStatusbarColor(Color.FromHex(MineVik.Resources.Colors.primary_dark));
-                this.HamburgerMenu.mdp.IsGestureEnabled = true;
+                HamburgerMenu.mdp.IsGestureEnabled = true;
             }     
         }
 

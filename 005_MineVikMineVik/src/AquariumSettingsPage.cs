@@ -251,19 +251,19 @@ namespace MineVik.MineVik
             // SvgAssemblyType.
             string watermark_position_icon = typeof (global::MineVik.MineVik.Resources.SVG.ResourceLoader).Namespace + ".fill_color.svg";
             switch (position) {
-            case global::MineVik.DataModel.ScreenPosition.OFF:
+            case global::MineVik.DataModel.ScreenPosition.Off:
                 watermark_position_icon = typeof (global::MineVik.MineVik.Resources.SVG.ResourceLoader).Namespace + ".fill_color.svg";
                 break;
-            case global::MineVik.DataModel.ScreenPosition.CENTER:
+            case global::MineVik.DataModel.ScreenPosition.Center:
                 watermark_position_icon = typeof (global::MineVik.MineVik.Resources.SVG.ResourceLoader).Namespace + ".grid.svg";
                 break;
-            case global::MineVik.DataModel.ScreenPosition.TOP_LEFT:
-            case global::MineVik.DataModel.ScreenPosition.TOP_CENTER:
-            case global::MineVik.DataModel.ScreenPosition.TOP_RIGHT:
-            case global::MineVik.DataModel.ScreenPosition.CENTER_RIGHT:
-            case global::MineVik.DataModel.ScreenPosition.BOTTOM_RIGHT:
-            case global::MineVik.DataModel.ScreenPosition.BOTTOM_CENTER:
-            case global::MineVik.DataModel.ScreenPosition.BOTTOM_LEFT:
+            case global::MineVik.DataModel.ScreenPosition.TopLeft:
+            case global::MineVik.DataModel.ScreenPosition.TopCenter:
+            case global::MineVik.DataModel.ScreenPosition.TopRight:
+            case global::MineVik.DataModel.ScreenPosition.CenterRight:
+            case global::MineVik.DataModel.ScreenPosition.BottomRight:
+            case global::MineVik.DataModel.ScreenPosition.BottomCenter:
+            case global::MineVik.DataModel.ScreenPosition.BottomLeft:
                 break;
             default:
                 watermark_position_icon = typeof (global::MineVik.MineVik.Resources.SVG.ResourceLoader).Namespace + ".grid.svg";

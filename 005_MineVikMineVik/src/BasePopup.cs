@@ -41,12 +41,12 @@ namespace MineVik.MineVik
         double _width, _height, width_request;
 
         /// <summary>
-        /// Meant for a page's SizeChanged event. The sender must be a ContentPage or the cast
-        /// throws.
+        /// Meant for the SizeChanged event of the page or of the popup layout that shows this
+        /// popup.
         /// </summary>
         public void PageSizeChanged(object sender, EventArgs e)
         {
-            var page = (ContentPage)sender;
+            var page = (VisualElement)sender;
             WidthRequest = width_request;
             MinimumWidthRequest = width_request;
             // Margins are redone only when the size really changes. The width stays at the value

@@ -39,7 +39,7 @@ namespace MineVik.MineVik
 
 					// Each group has its own entity list, so the index is looked up in the list
 					// matching the item's group; a missing ID gives -1.
-					if (selected.GroupType == (int)BillingPartyReferralViewModel.ReferralItemGroupType.BILLING_PARTY)
+					if (selected.GroupType == (int)BillingPartiesAndRelsViewModel.ReferralItemGroupType.BILLING_PARTY)
 					{
 						index = _vm.BillingPartyEntityList.FindIndex (x => x.ID == selected.EntityID);
 
@@ -47,17 +47,17 @@ namespace MineVik.MineVik
 							this.Navigation, 
 							_vm.BillingPartyEntityList,
 							index,
-							(global::MineVik.MobileShared.EntityType)selected.EntityType, 
+							(DataModel.Core.enumEntityType)selected.EntityType, 
 							ChangedDefault);
 					} 
-					else if (selected.GroupType == (int)BillingPartyReferralViewModel.ReferralItemGroupType.RELATIONSHIP)
+					else if (selected.GroupType == (int)BillingPartiesAndRelsViewModel.ReferralItemGroupType.RELATIONSHIP)
 					{
 						index = _vm.RelationshipEntityList.FindIndex (x => x.ID == selected.EntityID);
 						ProfileNavigator.NavigateToEntity(
 							this.Navigation, 
 							_vm.RelationshipEntityList, 
 							index, 
-							(global::MineVik.MobileShared.EntityType)selected.EntityType, 
+							(DataModel.Core.enumEntityType)selected.EntityType, 
 							ChangedDefault);
 					}
 						

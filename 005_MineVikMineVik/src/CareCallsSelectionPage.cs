@@ -65,7 +65,7 @@ namespace MineVik.MineVik
                     Name = vm.PatientName
                 });
 
-                ProfileNavigator.NavigateToEntity (Navigation, entityItems, 0);
+                ProfileNavigator.NavigateToEntity (Navigation, entityItems, 0, DataModel.Core.enumEntityType.Patient);
             };
 
 

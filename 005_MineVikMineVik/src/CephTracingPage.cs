@@ -7,6 +7,7 @@ using NControl.Controls;
 using MineVik.MobileShared.Views;
 using MineVik.MineVik.Resources;
 using System.Threading.Tasks;
+using MineVik.MobileShared.Converters;
 
 namespace MineVik.MineVik
 {

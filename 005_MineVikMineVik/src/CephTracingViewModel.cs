@@ -348,21 +348,21 @@ namespace MineVik.MineVik
                     decimal width = text_bounds.X;
 
                     //vertical align
-                    if (measurements[i].VerticalAlign == MeasurementAlignment.MIDDLE)
+                    if (measurements[i].VerticalAlign == MeasurementAlignment.Center)
                     {
                         text_pos.Y -= (height / 2);
                     }
-                    else if (measurements[i].VerticalAlign == MeasurementAlignment.TOP)
+                    else if (measurements[i].VerticalAlign == MeasurementAlignment.Top)
                     {
                         text_pos.Y -= height;
                     }
 
                     //horizontal align
-                    if (measurements[i].HorizontalAlign == MeasurementAlignment.RIGHT)
+                    if (measurements[i].HorizontalAlign == MeasurementAlignment.Right)
                     {
                         text_pos.X -= width;
                     }
-                    else if (measurements[i].HorizontalAlign == MeasurementAlignment.CENTER)
+                    else if (measurements[i].HorizontalAlign == MeasurementAlignment.Center)
                     {
                         text_pos.X -= width / 2;
                     }

@@ -2,10 +2,11 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using MineVik.DataModel.CareCalls;
-using static MineVik.MineVik.Constants;
+using static MineVik.MobileShared.Constants;
 using MineVik.MineVik.Resources;
 using MineVik.MineVik.ViewTemplates;
 using MineVik.MobileShared.Views;
+using MineVik.MobileShared.Models;
 using Xamarin.Forms;
 namespace MineVik.MineVik
 {

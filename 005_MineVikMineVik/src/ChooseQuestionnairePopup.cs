@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using MineVik.MobileShared.Models;
 
 using Xamarin.Forms;
 
@@ -46,7 +47,7 @@ namespace MineVik.MineVik
                 RowHeight = 45,
                 IsGroupingEnabled = true,
                 GroupDisplayBinding = new Binding("Key"),
-                GroupHeaderTemplate = new DataTemplate(typeof(QuestionnaireHeaderCell)),
+                GroupHeaderTemplate = new DataTemplate(typeof(ViewTemplates.CareCallsHeaderCell)),
                 HasUnevenRows = true,
                 ItemTemplate = new DataTemplate(typeof(TextCell))
                 {

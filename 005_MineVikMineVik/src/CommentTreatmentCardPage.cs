@@ -15,9 +15,9 @@ namespace MineVik.MineVik
     {
         public event EventHandler<EventArgs> Closed;
 
-        TreatmentCardModel vm;
+        TreatmentCardViewModel vm;
 
-        public CommentTreatmentCardPage(TreatmentCardModel view_model)
+        public CommentTreatmentCardPage(TreatmentCardViewModel view_model)
         {
             Title = MineVik.Resources.Strings.title_treatment_comment;
             vm = view_model;
@@ -82,7 +82,7 @@ namespace MineVik.MineVik
                     {
                         Title = MineVik.Resources.Strings.btn_select + " " + field.Description,
                         ItemCount = items.Count,
-                        OptionList = items,
+                        OptionList = (System.Collections.IList)items,
                         OptionSelected = drop_btn.Text == MineVik.Resources.Strings.btn_select ? "" : drop_btn.Text
                     };
 

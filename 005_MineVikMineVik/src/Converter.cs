@@ -15,7 +15,7 @@ namespace MineVik.MineVik
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{
 			bool state = false;
-			if ((AquariumShareStatus)value != AquariumShareStatus.NONE) 
+			if ((AquariumShareStatus)value != AquariumShareStatus.None) 
 			{
 				state = true;
 			}

@@ -179,6 +179,11 @@ namespace MineVik.MineVik
 		}
 		#endregion
 
+		/// <summary>
+		/// Raised after each change of Date.
+		/// </summary>
+		public event EventHandler<EventArgs> DateChanged;
+
 		static void OnDateChanged(BindableObject obj, object oldValue, object newValue)
 		{
 			var dateentry = obj as DateEntry;
@@ -193,6 +198,9 @@ namespace MineVik.MineVik
 			dateentry.date_popup.Date = (DateTime)newValue;
 
 			dateentry.FormatDateTime();
+
+			if (dateentry.DateChanged != null)
+				dateentry.DateChanged(dateentry, EventArgs.Empty);
 		}
 
 		/// <summary>

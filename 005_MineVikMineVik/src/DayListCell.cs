@@ -3,6 +3,7 @@ using System;
 using ImageCircle.Forms.Plugin.Abstractions;
 
 using Xamarin.Forms;
+using MineVik.MobileShared.Converters;
 
 namespace MineVik.MineVik
 {

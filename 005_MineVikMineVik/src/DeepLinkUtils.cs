@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 using Xamarin.Essentials;
-using MineVik.MobileShared.PushNotifications;
+using MineVik.MineVik.Models;
 using Xamarin.Forms;
 
 namespace MineVik.MineVik

@@ -18,9 +18,9 @@ namespace MineVik.MineVik
     {        
         Slider slider;
         Label header_label;
-        TreatmentCardModel _vm;
+        TreatmentCardViewModel _vm;
 
-        public EditColumnWidthPage(TreatmentCardModel vm)
+        public EditColumnWidthPage(TreatmentCardViewModel vm)
         {
             Title = MineVik.Resources.Strings.title_edit_width;
 

@@ -291,7 +291,7 @@ namespace MineVik.MineVik
 
         void type_drop_Clicked(object sender, EventArgs e)
 		{
-			var listPopup = new ListPopup()
+			var listPopup = new BaseListPopup()
             {
 				ItemTemplate = new DataTemplate(typeof(RadioCell))
 
@@ -311,7 +311,7 @@ namespace MineVik.MineVik
 
         void bp_ins_Clicked(object sender, EventArgs e)
         {
-            var listPopup = new ListPopup()
+            var listPopup = new BaseListPopup()
             {
                 ItemTemplate = new DataTemplate(typeof(RadioCell))
             };
@@ -330,7 +330,7 @@ namespace MineVik.MineVik
 
         void pat_specialty_Clicked(object sender, EventArgs e)
         {
-            var listPopup = new ListPopup()
+            var listPopup = new BaseListPopup()
             {
                 ItemTemplate = new DataTemplate(typeof(RadioCell))
             };

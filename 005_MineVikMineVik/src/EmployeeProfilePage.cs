@@ -119,7 +119,7 @@ namespace MineVik.MineVik
 				vwProfileMugshot.MugshotTapped += async (object sender, EventArgs e) =>
 				{
 					// Without both camera and storage permission the tap does nothing.
-					if(await Xamarin.Forms.Application.Current.CheckCameraExternalStoragePermissions())
+					if(await App.Current.CheckCameraExternalStoragePermissions())
 					{
 						DependencyService.Get<Interfaces.ICamera>().TakePhotoAsync
 						(

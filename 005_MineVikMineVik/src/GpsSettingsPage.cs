@@ -9,7 +9,7 @@ namespace MineVik.MineVik
 {
 	public class GpsSettingsPage : BaseContentPage
 	{
-		SettingsPage vm;
+		ViewModels.GpsSettingsViewModel vm;
 
 		public event EventHandler<EventArgs> Saved;
 		public event EventHandler<EventArgs> Cancelled;
@@ -19,7 +19,7 @@ namespace MineVik.MineVik
 			// The page title is not shown to the user.
 			Title = "Not Visible";
 
-			vm = new SettingsPage();
+			vm = new ViewModels.GpsSettingsViewModel();
 			BindingContext = vm;
 
 			SetupLayout();

@@ -119,10 +119,10 @@ namespace MineVik.MineVik
 			});
 
 			// Local IP details are only shown for sessions that do not go through the server and
-			// that support LocalConnect.
+			// that support DirectConnectApi.
 			if (Program.GetOcean().IsOceanServerSession() == false)
 			{
-				if (Program.GetOcean().FeatureSupported(OceanFeature.LocalConnect))
+				if (Program.GetOcean().FeatureSupported(OceanFeature.DirectConnectApi))
 				{
 					DisplayIPInfo = true;
 

@@ -101,11 +101,11 @@ namespace MineVik.MineVik
                 HeightRequest = 25,
                 WidthRequest = 25
             });
-            // The settings icon opens ConfigPage modally. Both Saved and Cancelled close it, and
+            // The settings icon opens ConfigHomePage modally. Both Saved and Cancelled close it, and
             // nothing on this page is refreshed afterwards.
             NavBarItemClicked += async (object sender, EventArgs e) =>
             {
-                ConfigPage page = new ConfigPage();
+                ConfigHomePage page = new ConfigHomePage();
                 page.Saved += (s, args) => {
                     Navigation.PopModalAsync();
                 };

@@ -5,6 +5,7 @@ using Xamarin.Forms;
 
 using MineVik.MineVik.Resources.SVG;
 using MineVik.MobileShared.Views;
+using NControl.Controls;
 
 namespace MineVik.MineVik
 {

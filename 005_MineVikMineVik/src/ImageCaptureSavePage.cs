@@ -12,6 +12,7 @@ using MineVik.MobileShared.Popups;
 using MineVik.Utility;
 using MineVik.MobileShared;
 using SVG = MineVik.MineVik.Resources.SVG;
+using MineVik.MobileShared.Converters;
 
 namespace MineVik.MineVik
 {

@@ -2,6 +2,7 @@ using Xamarin.Forms;
 using MineVik.MobileShared.Resources;
 using NControl.Controls;
 using MineVik.MobileShared.Views;
+using MineVik.MobileShared.Converters;
 
 namespace MineVik.MineVik
 {

@@ -2,6 +2,7 @@ using System;
 using MineVik.MobileShared;
 using MineVik.MobileShared.Views;
 using Xamarin.Forms;
+using RadioButtonOption = MineVik.MobileShared.Views.RadioButtonOption;
 
 namespace MineVik.MineVik
 {

@@ -211,7 +211,7 @@ namespace MineVik.MineVik {
                     }
                 }
 
-                var _popup = new ListPopup {
+                var _popup = new BaseListPopup {
                     ItemsSource = popup_items,
                     ItemTemplate = new DataTemplate(typeof(TextOnlyCell)),
                 };

@@ -3,6 +3,7 @@ using ImageCircle.Forms.Plugin.Abstractions;
 
 using MineVik.MineVik.ViewModels;
 using MineVik.MineVik.Resources;
+using MineVik.MobileShared.Converters;
 
 namespace MineVik.MineVik
 {

@@ -76,6 +76,12 @@ namespace MineVik.MineVik
             }
         }
 
+        /// <summary>Fits the card to the current page before it is shown.</summary>
+        public void SetSize()
+        {
+            AdjustDimensions();
+        }
+
         public void AdjustDimensions()
         {
             // Orientation is judged from App.PageWidth and App.PageHeight, not from this card's

@@ -5,6 +5,7 @@ using MineVik.MobileShared;
 using MineVik.DataModel.Core.Entities;
 using MineVik.MineVik.Resources;
 using Xamarin.Forms;
+using RadioButtonOption = MineVik.MobileShared.Views.RadioButtonOption;
 
 #endregion
 

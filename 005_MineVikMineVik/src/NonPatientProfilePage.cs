@@ -46,7 +46,7 @@ namespace MineVik.MineVik
 
             // The mugshot only takes taps when the server supports entity images and the device
             // has a camera; otherwise it stays as the base page set it.
-            if (Program.FeatureSupported(global::MineVik.DataModel.Core.enumAppFeature.EntityImages) &&
+            if (Program.FeatureSupported(enumAppFeature.EntityImages) &&
                 DependencyService.Get<IDeviceHelper>().HasCameraSupport())
             {
                 vwProfileMugshot.IsEnabled = true;

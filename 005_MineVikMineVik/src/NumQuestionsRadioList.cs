@@ -4,6 +4,7 @@ using System;
 using MineVik.MobileShared;
 using MineVik.DataModel.Core.Entities;
 using Xamarin.Forms;
+using RadioButtonOption = MineVik.MobileShared.Views.RadioButtonOption;
 
 #endregion
 

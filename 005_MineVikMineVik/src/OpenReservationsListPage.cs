@@ -159,7 +159,7 @@ namespace MineVik.MineVik
 				VerticalOptions = LayoutOptions.Center
 			};
 
-			activityLoading.SetBinding(ActivityIndicator.IsVisibleProperty, "ActivityVis");
+			activityLoading.SetBinding(VisualElement.IsVisibleProperty, "ActivityVis");
 
 			Label lblEmpty = new Label () { Text = Strings.no_results, FontSize = 24, Opacity=0.5, FontAttributes = FontAttributes.Bold, HorizontalTextAlignment = TextAlignment.Center, HorizontalOptions = LayoutOptions.FillAndExpand, VerticalTextAlignment = TextAlignment.Center, VerticalOptions = LayoutOptions.FillAndExpand };
 			lblEmpty.SetBinding (Label.IsVisibleProperty, "NoResults");

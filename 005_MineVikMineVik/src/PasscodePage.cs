@@ -108,7 +108,7 @@ namespace MineVik.MineVik
                                   // parent passed in.
                                   return (Width - toast.Width) / 2;
                                 }),
-                                Constraint.Constant((Height - toast.Height) / 4 + Device.OnPlatform<int>(45, 20) ));  
+                                Constraint.Constant((Height - toast.Height) / 4 + Device.OnPlatform<int>(45, 20, 0) ));  
         });
       };
 
@@ -453,7 +453,7 @@ namespace MineVik.MineVik
         WidthRequest = 24,
         HeightRequest = 24,
         Source = "ic_help.png",
-        Margin = new Thickness(0, Device.OnPlatform<int>(20, 10), 10, 0),
+        Margin = new Thickness(0, Device.OnPlatform<int>(20, 10, 0), 10, 0),
         VerticalOptions = LayoutOptions.Start,
         HorizontalOptions = LayoutOptions.End
       };

@@ -54,7 +54,7 @@ namespace MineVik.MineVik
 			bpIns_button.SetBinding(DropDownButton.TextProperty, "BpInsSelection");
 			bpIns_button.Clicked += (sender, e) =>
 			{
-				var popup = new ListPopup
+				var popup = new BaseListPopup
 				{
 					ItemTemplate = new DataTemplate(typeof(RadioCell))
 				};
@@ -87,7 +87,7 @@ namespace MineVik.MineVik
 			patSpec_button.SetBinding(DropDownButton.IsVisibleProperty, "MultiSpecVisible");
 			patSpec_button.Clicked += (sender, e) =>
 			{
-				var popup = new ListPopup
+				var popup = new BaseListPopup
 				{
 					ItemTemplate = new DataTemplate(typeof(RadioCell))
 				};

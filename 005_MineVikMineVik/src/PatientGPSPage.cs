@@ -15,6 +15,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using ResourceLoader = MineVik.MineVik.Resources.SVG.ResourceLoader;
+using Tab = MineVik.MobileShared.Views.Tab;
 
 namespace MineVik.MineVik
 {
@@ -155,7 +156,7 @@ namespace MineVik.MineVik
                     box_items.Add(new SelectableIdItem { Title = Strings.popup_update_lightbar });
                 }
 
-                var optionsPopup = new ListPopup
+                var optionsPopup = new BaseListPopup
                 {
                     ItemsSource = box_items,
                     ItemTemplate = new DataTemplate(typeof(TextOnlyCell))
@@ -171,7 +172,7 @@ namespace MineVik.MineVik
                         // The profile navigator receives the patient ID in "B" format, the braced
                         // form such as {xxxxxxxx-...}.
                         list.Add(new EntityListItem { ID = pat_id.ToString("B"), Name = pat_name });
-                        ProfileNavigator.NavigateToEntity(Navigation, list);
+                        ProfileNavigator.NavigateToEntity(Navigation, list, 0, enumEntityType.Patient);
                     }
                     else if (answer.Title == Strings.popup_update_gps)
                     {
@@ -306,14 +307,15 @@ namespace MineVik.MineVik
             // syncs the view model. TotalWidth is used as the tab's left offset within the strip.
             tabs.TabSelected += (sender, e) =>
             {
-                var tab = e.Content as TabEvent;
-                carousel_view.Position = tab.Pos;
+                // TabContainer sends the tapped tab's index and has already selected it.
+                carousel_view.Position = (int)e.Content;
+                var tab_x = tabs.GetSelectedTabXLocation();
 
                 //scroll it into view if needed 
                 var scroll_x = tab_scroll.ScrollX;
-                if (tab.TotalWidth < scroll_x || ((tab.TotalWidth + tab.Width) > (scroll_x + App.PageWidth)))
+                if (tab_x < scroll_x || ((tab_x + tabs.GetTabWidth()) > (scroll_x + App.PageWidth)))
                 {
-                    tab_scroll.ScrollToAsync(tab.TotalWidth, 0, true);
+                    tab_scroll.ScrollToAsync(tab_x, 0, true);
                 }
             };
 

@@ -7,6 +7,7 @@ using MineVik.MineVik.Models;
 using MineVik.MineVik.Views;
 using MineVik.MobileShared.Effects;
 using MineVik.MobileShared.Views;
+using MineVik.MobileShared.Converters;
 
 namespace MineVik.MineVik
 {

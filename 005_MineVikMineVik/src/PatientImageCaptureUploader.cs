@@ -42,8 +42,8 @@ namespace MineVik.MineVik
                 var result = new OceanAsyncResult<string>(guid);
                 // Size and quality are read once, so every image in the batch uses the same
                 // settings.
-                float image_size = Program.GetImageCaptureSizeSetting().Size.ScaleForSize();
-                float image_qual = Program.GetImageCaptureQualitySetting().Quality.CompressionForQuality();
+                float image_size = ImageCaptureSize.ScaleForSize(Program.GetImageCaptureSizeSetting().Size);
+                float image_qual = ImageCaptureQuality.CompressionForQuality(Program.GetImageCaptureQualitySetting().Quality);
                 try
                 {
                     foreach (var item in items)

@@ -8,6 +8,7 @@ using Xamarin.Forms.Xaml;
 using MineVik.Data.Core;
 using MineVik.MobileShared.Views;
 using Xamarin.Forms.Internals;
+using MineVik.MobileShared.Converters;
 
 namespace MineVik.MineVik
 {

@@ -17,6 +17,7 @@ using MineVik.MobileShared.Interfaces;
 using MineVik.MineVik.ViewModels;
 using MineVik.MineVik.Views.Popups;
 using Color = Xamarin.Forms.Color;
+using MineVik.MobileShared.Converters;
 
 namespace MineVik.MineVik
 {
@@ -578,14 +579,14 @@ namespace MineVik.MineVik
 			DependencyService.Get<IDeviceHelper>().KeepScreenOn(true);
 			// Swiping open the hamburger menu is turned off while this page shows and restored in
 			// OnDisappearing.
-			MobileShared.Views.HamburgerMenu.mdp.IsGestureEnabled = false;
+			HamburgerMenu.mdp.IsGestureEnabled = false;
 		}
 
 		protected override void OnDisappearing ()
 		{
 			base.OnDisappearing ();
 
-			MobileShared.Views.HamburgerMenu.mdp.IsGestureEnabled = true;
+			HamburgerMenu.mdp.IsGestureEnabled = true;
 		}
 
 		#region supplemental functions
@@ -596,7 +597,7 @@ namespace MineVik.MineVik
 		void ChangeAlgorithm ()
 		{
 			// set animation
-			var popup = new ListPopup{
+			var popup = new BaseListPopup{
 				ItemTemplate = new DataTemplate (typeof(RadioCell))
 			};
 			popup.SetBinding (BaseListPopup.ItemsSourceProperty, "FaceAlgorithms");

@@ -1,5 +1,6 @@
 using ImageCircle.Forms.Plugin.Abstractions;
 using Xamarin.Forms;
+using MineVik.MobileShared.Converters;
 
 namespace MineVik.MineVik
 {

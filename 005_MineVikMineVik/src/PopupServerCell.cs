@@ -25,7 +25,7 @@ namespace MineVik.MineVik
 
             // The star marker and the edit button appear only for real servers, and the add sign
             // only for the "Add" row, so exactly one of these states is visible.
-            list_indicator.SetBinding(IsVisibleProperty, new Binding("ActivationKey", converter: new ServerExistsConverter()));
+            list_indicator.SetBinding(VisualElement.IsVisibleProperty, new Binding("ActivationKey", converter: new ServerExistsConverter()));
 
             Image add_image = new Image 
             {
@@ -34,7 +34,7 @@ namespace MineVik.MineVik
                 HeightRequest = 30
             };
 
-            add_image.SetBinding(IsVisibleProperty, new Binding("ActivationKey", converter: new ServerDoesntExistConverter()));
+            add_image.SetBinding(VisualElement.IsVisibleProperty, new Binding("ActivationKey", converter: new ServerDoesntExistConverter()));
 
             Label name = new Label
             {
@@ -57,7 +57,7 @@ namespace MineVik.MineVik
                 VerticalOptions = LayoutOptions.Center
             };
 
-            edit_image.SetBinding(IsVisibleProperty, new Binding("ActivationKey", converter: new ServerExistsConverter()));
+            edit_image.SetBinding(VisualElement.IsVisibleProperty, new Binding("ActivationKey", converter: new ServerExistsConverter()));
             // Passes the whole row's Server to the click handler through CommandParameter.
             edit_image.SetBinding(Button.CommandParameterProperty, ".");
             edit_image.Clicked += async (sender, args) => 

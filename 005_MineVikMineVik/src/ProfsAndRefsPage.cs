@@ -49,22 +49,22 @@ namespace MineVik.MineVik
                     int listIndex = 0;
                     // Each group has its own entity list, so the profile navigator can step only
                     // through the people in the selected row's group.
-                    if (selected.GroupType == PatientReferralItem.enumGroupType.Professionals)
+                    if (selected.GroupType == (int)PatientReferralItem.enumGroupType.Professionals)
                     {
                         listIndex = _vm.ProfEntityList.FindIndex(x => x.ID == selected.EntityID);
                         // ChangedDefault reloads the view model when the profile screen reports a
                         // change.
                         ProfileNavigator.NavigateToEntity(Navigation, _vm.ProfEntityList, listIndex, selected.EntityType, ChangedDefault);
-                    } else if (selected.GroupType == PatientReferralItem.enumGroupType.YouReferBy)
+                    } else if (selected.GroupType == (int)PatientReferralItem.enumGroupType.YouReferBy)
                     {
                         listIndex = _vm.RefByEntityList.FindIndex(x => x.ID == selected.EntityID);
                         ProfileNavigator.NavigateToEntity(Navigation, _vm.RefByEntityList, listIndex, selected.EntityType, ChangedDefault);
                     }
-                    else if (selected.GroupType == PatientReferralItem.enumGroupType.Weref)
+                    else if (selected.GroupType == (int)PatientReferralItem.enumGroupType.Weref)
                     {
                         listIndex = _vm.WeRefEntityList.FindIndex(x => x.ID == selected.EntityID);
                         ProfileNavigator.NavigateToEntity(Navigation, _vm.WeRefEntityList, listIndex, selected.EntityType, ChangedDefault);
-                    } else if (selected.GroupType == PatientReferralItem.enumGroupType.RefUs)
+                    } else if (selected.GroupType == (int)PatientReferralItem.enumGroupType.RefUs)
                     {
                         listIndex = _vm.RefUsEntityList.FindIndex(x => x.ID == selected.EntityID);
                         ProfileNavigator.NavigateToEntity(Navigation, _vm.RefUsEntityList, listIndex, selected.EntityType, ChangedDefault);

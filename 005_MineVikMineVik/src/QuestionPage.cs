@@ -191,7 +191,7 @@ namespace MineVik.MineVik
                     }
 
                     // create new questions based off of q.ControlType
-                    if (q.ControlType == eQuestionnaireControlType.LABEL)
+                    if (q.ControlType == eQuestionnaireControlType.Label)
                     {
                         TextAlignment txt_align = TextAlignment.Start;
                         // Any justification other than CENTER or RIGHT, compared
@@ -222,7 +222,7 @@ namespace MineVik.MineVik
                             question_layout.Children.Add(Label);
                         });
                     }
-                    else if (q.ControlType == eQuestionnaireControlType.TEXT_LINE_INPUT)
+                    else if (q.ControlType == eQuestionnaireControlType.TextBox)
                     {
                         LabelTextBox Control = new LabelTextBox(q, vm.Disable)
                         {
@@ -249,7 +249,7 @@ namespace MineVik.MineVik
                             question_layout.Children.Add(Control);
                         });
                     }
-                    else if (q.ControlType == eQuestionnaireControlType.RADIO_LIST)
+                    else if (q.ControlType == eQuestionnaireControlType.RadioButton)
                     {
                         LabelSingleSelectList Control = new LabelSingleSelectList(q, LanguageStyleID)
                         {
@@ -272,7 +272,7 @@ namespace MineVik.MineVik
                             question_layout.Children.Add(Control);
                         });
                     }
-                    else if (q.ControlType == eQuestionnaireControlType.CHECKBOX_LIST)
+                    else if (q.ControlType == eQuestionnaireControlType.CheckedListBox)
                     {
                         LabelMultiSelectList Control = new LabelMultiSelectList(q, LanguageStyleID)
                         {
@@ -296,7 +296,7 @@ namespace MineVik.MineVik
                         });
 
                     }
-                    else if (q.ControlType == eQuestionnaireControlType.COMBOBOX)
+                    else if (q.ControlType == eQuestionnaireControlType.ComboBox)
                     {
                         LabelDropDown Control = new LabelDropDown(q, LanguageStyleID)
                         {
@@ -322,8 +322,8 @@ namespace MineVik.MineVik
                             question_layout.Children.Add(Control);
                         });
                     }
-                    else if (q.ControlType == eQuestionnaireControlType.CALENDAR_WITH_FUTURE_DATES ||
-                             q.ControlType == eQuestionnaireControlType.CALENDAR_WITH_PAST_DATES)
+                    else if (q.ControlType == eQuestionnaireControlType.DateValueCalendarControl ||
+                             q.ControlType == eQuestionnaireControlType.DateValueTextBox)
                     {
                         LabelCalendarField Control = new LabelCalendarField(q)
                         {
@@ -347,7 +347,7 @@ namespace MineVik.MineVik
                             question_layout.Children.Add(Control);
                         });
                     }
-                    else if (q.ControlType == eQuestionnaireControlType.TOOTH_WIDGET)
+                    else if (q.ControlType == eQuestionnaireControlType.ToothPicker)
                     {
                         LabelToothPicker Control = new LabelToothPicker(q)
                         {
@@ -762,7 +762,7 @@ namespace MineVik.MineVik
 			{ 
 				Command = new Command(()=>
 				{
-					NavigateModalToPage(typeof(HelpPage), new object[0]);
+					NavigateModalToPage(typeof(HamburgerHelpPage), new object[0]);
 				})
 			});
 

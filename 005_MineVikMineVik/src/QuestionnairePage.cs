@@ -194,7 +194,7 @@ namespace MineVik.MineVik
 				};
 			patient_search.SetBinding( BorderedSearchBar.TextProperty, "PatientName", BindingMode.TwoWay );
 
-			patient_search.Focused += async ( object s, EventArgs e ) =>
+			patient_search.Focused += async ( object s, FocusEventArgs e ) =>
 			{
 				// Focusing the search box returns to the previous page to pick a patient;
 				// patient_changed makes this happen once, so repeated focus events do not pop

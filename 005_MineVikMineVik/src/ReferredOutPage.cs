@@ -40,7 +40,7 @@ namespace MineVik.MineVik
                     // Items are matched by ID into RefEntityList; if no entry matches, FindIndex
                     // returns -1 and that index is passed on unchanged.
                     var index = _vm.RefEntityList.FindIndex(x => x.ID == selected.EntityID);
-                    ProfileNavigator.NavigateToEntity(this.Navigation, _vm.RefEntityList, index);
+                    ProfileNavigator.NavigateToEntity(this.Navigation, _vm.RefEntityList, index, selected.EntityType);
                     // Clearing the selection lets the same row be tapped again after returning,
                     // since ItemSelected only fires when the selection changes.
                     peopleList.SelectedItem = null;

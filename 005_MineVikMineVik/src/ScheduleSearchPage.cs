@@ -88,8 +88,8 @@ namespace MineVik.MineVik
             {
                 // A fresh popup is built on every click and bound to LocationList, so it always
                 // shows the view model's current locations.
-                var dlp = new ListPopup { ItemTemplate = new DataTemplate(typeof(RadioCell)) };
-                dlp.SetBinding(ListPopup.ItemsSourceProperty, "LocationList");
+                var dlp = new BaseListPopup { ItemTemplate = new DataTemplate(typeof(RadioCell)) };
+                dlp.SetBinding(BaseListPopup.ItemsSourceProperty, "LocationList");
                 dlp.ItemSelected += (sender2, e2) => 
                 {
                     // The popup is dismissed only after the view model records the choice, so
@@ -110,8 +110,8 @@ namespace MineVik.MineVik
             provider_picker.SetBinding(DropDownButton.TextProperty, "ProviderSelection");
             provider_picker.Clicked += (sender, e) =>
             {
-                var dlp = new ListPopup { ItemTemplate = new DataTemplate(typeof(RadioCell)) };
-                dlp.SetBinding(ListPopup.ItemsSourceProperty, "ProviderList");
+                var dlp = new BaseListPopup { ItemTemplate = new DataTemplate(typeof(RadioCell)) };
+                dlp.SetBinding(BaseListPopup.ItemsSourceProperty, "ProviderList");
                 dlp.ItemSelected += (sender2, e2) =>
                 {
                     // The same order as the location popup: record the provider first, then close

@@ -85,7 +85,7 @@ namespace MineVik.MineVik
             searchBar.SetBinding(BaseSearchBar.PlaceholderProperty, new Binding("Placeholder"));
             // Fires on every keystroke, but the view model is told only when the box becomes empty
             // or whitespace, so it can switch back out of the results view.
-            searchBar.TextChanged += (object sender, EventArgs e) => EmptyText(searchBar.Text);
+            searchBar.TextChanged += (object sender, TextChangedEventArgs e) => EmptyText(searchBar.Text);
             // Searches run only on submit, not while typing.
             searchBar.Completed += (object sender, EventArgs e) => FilterSearch(searchBar.Text);
 

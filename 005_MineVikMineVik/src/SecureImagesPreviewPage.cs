@@ -92,7 +92,7 @@ namespace MineVik.MineVik
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.Center
             };
-            one_ai.SetBinding(ActivityIndicator.IsVisibleProperty, "PreviewImageOneLoading");
+            one_ai.SetBinding(VisualElement.IsVisibleProperty, "PreviewImageOneLoading");
 
             image_two = new Image()
             {
@@ -108,7 +108,7 @@ namespace MineVik.MineVik
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.Center
             };
-            two_ai.SetBinding(ActivityIndicator.IsVisibleProperty, "PreviewImageTwoLoading");
+            two_ai.SetBinding(VisualElement.IsVisibleProperty, "PreviewImageTwoLoading");
 
             image_three = new Image()
             {
@@ -125,7 +125,7 @@ namespace MineVik.MineVik
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.Center
             };
-            three_ai.SetBinding(ActivityIndicator.IsVisibleProperty, "PreviewImageThreeLoading");
+            three_ai.SetBinding(VisualElement.IsVisibleProperty, "PreviewImageThreeLoading");
 
             image_layer = new AbsoluteLayout()
             {

@@ -249,7 +249,7 @@ namespace MineVik.MineVik
 						{
 							options.Add(new SelectableIdItem() { Title = MineVik.Resources.Strings.lbl_copy_to_clipboard });
 						}
-						var popup = new ListPopup()
+						var popup = new BaseListPopup()
 						{
 							ItemsSource = options,
 							ItemTemplate = new DataTemplate(typeof(TextOnlyCell))
@@ -1087,7 +1087,7 @@ namespace MineVik.MineVik
 			{
 				Device.BeginInvokeOnMainThread(() =>
 				{
-					var popup = new ListPopup
+					var popup = new BaseListPopup
 					{
 						Padding = new Thickness(0, 20, 0, 20),
 						ItemTemplate = new DataTemplate(typeof(SelectableTitleSubTitleCell)),
@@ -1220,7 +1220,7 @@ namespace MineVik.MineVik
 			{
 				Device.BeginInvokeOnMainThread(() =>
 				{
-					var popup = new ListPopup
+					var popup = new BaseListPopup
 					{
 						Padding = new Thickness(0, 20, 0, 20),
 						ItemTemplate = new DataTemplate(typeof(RadioColorCell)),
@@ -1290,7 +1290,7 @@ namespace MineVik.MineVik
 				{
 					// Tapping the photo opens a profile only for non-phone contacts, and never
 					// from a modal page.
-					if (vm.EntityTypeStr.ToLower() != "phone" && !IsModal)
+					if (vm.EntityTypeStr.ToLower() != "phone" && !is_modal)
 					{
 						var myEntities = new List<DataModel.EntityListItem>();
 						var disp_name = vm.EntityName;

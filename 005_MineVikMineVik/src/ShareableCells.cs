@@ -1,6 +1,7 @@
 using Xamarin.Forms;
 using MineVik.MobileShared.Views;
 using ImageButton = MineVik.MobileShared.Views.ImageButton;
+using MineVik.MobileShared.Converters;
 
 namespace MineVik.MineVik
 {
@@ -22,7 +23,7 @@ namespace MineVik.MineVik
         {
             // Binds to the cell's BindingContext, and with TwoWay mode a toggle from the buttons
             // flows back to the item's IsShared.
-            SetBinding (IsSharedProperty, "IsShared");
+            this.SetBinding (IsSharedProperty, "IsShared");
 
             var aquarium_image = new Image {
                 WidthRequest = 69,

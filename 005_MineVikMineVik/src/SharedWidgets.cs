@@ -123,7 +123,7 @@ namespace MineVik.MineVik
                     popup_layout.DismissLayout();
                 };
 
-                datePopup.SelectionChanged += (object s, ContentEventArgs args) =>
+                datePopup.SelectionChanged += (object s, MobileShared.ContentEventArgs args) =>
                 {
                     Program.DemoDate = (DateTime)args.Content;
                     // demo_date_label is assigned further down the constructor, but this handler

@@ -1,6 +1,7 @@
 using Xamarin.Forms;
 using MineVik.MobileShared.Views;
 using MineVik.DataModel.Core.Images;
+using MineVik.MobileShared.Converters;
 
 namespace MineVik.MineVik
 {

@@ -3,6 +3,7 @@ using System;
 using MineVik.MobileShared;
 
 using Xamarin.Forms;
+using RadioButtonOption = MineVik.MobileShared.Views.RadioButtonOption;
 
 namespace MineVik.MineVik
 {

@@ -90,7 +90,7 @@ namespace MineVik.MineVik
                 {
                     // The animation is started on the whole stack, icon and caption together,
                     // before Clicked is raised.
-                    Animation.ClickAnimation(layout);
+                    ClickAnimation(layout);
                     OnClicked();
                 }),
             });
@@ -134,6 +134,13 @@ namespace MineVik.MineVik
             {
                 svg.desc.TextColor = (Color)newValue;
             }
+        }
+
+        /// <summary>The brief shrink ViewButton plays on a tap.</summary>
+        static async void ClickAnimation(View view)
+        {
+            await view.ScaleTo(0.9, 50);
+            await view.ScaleTo(1, 50);
         }
 
         private void OnClicked()

@@ -55,6 +55,12 @@ namespace MineVik.MineVik
 
         public int TopPadding { get; set; }
 
+        /// <summary>True while a toast is showing (added and not yet faded out).</summary>
+        public bool IsToastActive
+        {
+            get { return _toast != null && _toast.Opacity > 0; }
+        }
+
         public int BottomPadding { get; set; }
         
         #endregion

@@ -16,7 +16,7 @@ namespace MineVik.MineVik
 	public class TreatmentCardPage: BaseContentPage
 	{
 		TreatmentCardTable treatment_table;
-		TreatmentCardModel vm;
+		TreatmentCardViewModel vm;
 		bool adding_comment;
 
 		public TreatmentCardPage(string entity_id, string entity_name)
@@ -41,7 +41,7 @@ namespace MineVik.MineVik
 			// fire, after the constructor has finished.
 			SetupLayout(entity_name);
 
-			vm = new TreatmentCardModel(entity_id);
+			vm = new TreatmentCardViewModel(entity_id);
 			BindingContext = vm;
 			vm.Refresh += (sender, e) =>
 			{
@@ -99,7 +99,7 @@ namespace MineVik.MineVik
 			LayoutNameButton.Clicked += (sender, e) =>
 			{
 				// This local shadows the vm field and reads the current BindingContext.
-				var vm = (TreatmentCardModel)BindingContext;
+				var vm = (TreatmentCardViewModel)BindingContext;
 
 				var cm = new ChooseTreatmentLayout();
 				cm.BindingContext = vm;
@@ -136,7 +136,7 @@ namespace MineVik.MineVik
 					return;
 
 				adding_comment = true;
-				var p = await BuildPage<CommentTreatmentCardPage>((TreatmentCardModel)BindingContext);
+				var p = await BuildPage<CommentTreatmentCardPage>((TreatmentCardViewModel)BindingContext);
 				p.Closed += (s, args) =>
 				{
 					adding_comment = false;

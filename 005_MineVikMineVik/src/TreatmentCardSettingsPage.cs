@@ -13,9 +13,9 @@ namespace MineVik.MineVik
     /// </summary>
     public class TreatmentCardSettingsPage : BaseContentPage
     {
-        TreatmentCardModel _vm;
+        TreatmentCardViewModel _vm;
 
-        public TreatmentCardSettingsPage(TreatmentCardModel vm)
+        public TreatmentCardSettingsPage(TreatmentCardViewModel vm)
         {
             Title = MineVik.Resources.Strings.title_settings;
 

@@ -45,6 +45,8 @@ namespace MineVik.MineVik
         PatientSignInFacialRecognition,
         DirectConnectWebApi,
         DIDocumentOrganizer,
-        ChangeEmployeePasswordUnprotected
+        ChangeEmployeePasswordUnprotected,
+        PatientGPS,
+        TxNotes
     }
 }

@@ -227,5 +227,78 @@ namespace MineVik.Data.Ocean
             return retval;
         }
         #endregion
+
+        #region Groups, SMS and read state
+        // Paths follow the /dapi/SecureMessages routes above; ids go in "B" format where the
+        // caller passes a Guid.
+
+        T Get<T>(string path)
+        {
+            string item = Ocean.GetResponseString(new Uri(Ocean.BaseURL + path));
+            return String.IsNullOrEmpty(item) ? default(T) : JsonConvert.DeserializeObject<T>(item);
+        }
+
+        T Post<T>(string path, object body)
+        {
+            string item = Ocean.GetResponseString(new Uri(Ocean.BaseURL + path), JsonConvert.SerializeObject(body));
+            return String.IsNullOrEmpty(item) ? default(T) : JsonConvert.DeserializeObject<T>(item);
+        }
+
+        /// <summary>The inbox groups the employee sees, in no set order.</summary>
+        public List<SecureMessageGroup> GetSecureMessagingGroups(string employeeId)
+        {
+            return Get<List<SecureMessageGroup>>(ReplaceValue("/dapi/SecureMessageGroups/{employeeId}", "employeeId", employeeId));
+        }
+
+        /// <summary>The entities (threads) of one group, tagged with the group id asked for.</summary>
+        public SecureMessageGroupResult GetSecureMessagingGroupEntities(string employeeId, string groupId)
+        {
+            string path = ReplaceValue("/dapi/SecureMessageGroups/{employeeId}/{groupId}/Entities", "employeeId", employeeId);
+            return Get<SecureMessageGroupResult>(ReplaceValue(path, "groupId", groupId));
+        }
+
+        public int GetTotalUnreadMessageCount(string employeeId)
+        {
+            return Get<int>(ReplaceValue("/dapi/SecureMessages/UnreadCount/{employeeId}", "employeeId", employeeId));
+        }
+
+        /// <summary>Name, age, phone numbers, specialties and next appointments of a thread's entity.</summary>
+        public EntityThreadInfo GetEntityThreadInfo(Guid entityId, string entityTypeCode)
+        {
+            string path = ReplaceValue("/dapi/SecureMessages/{entityTypeCode}/{entityId}/ThreadInfo", "entityTypeCode", entityTypeCode);
+            return Get<EntityThreadInfo>(ReplaceValue(path, "entityId", entityId.ToString("B")));
+        }
+
+        /// <summary>Null filters are left out of the query.</summary>
+        public List<SMSTemplate> GetSMSTemplates(string search, int? page, int? pageSize, bool? activeOnly)
+        {
+            var query = new List<string>();
+            if (!String.IsNullOrEmpty(search)) query.Add("search=" + Uri.EscapeDataString(search));
+            if (page != null) query.Add("page=" + page);
+            if (pageSize != null) query.Add("pageSize=" + pageSize);
+            if (activeOnly != null) query.Add("activeOnly=" + activeOnly);
+            return Get<List<SMSTemplate>>("/dapi/SMSTemplates" + (query.Count > 0 ? "?" + string.Join("&", query) : ""));
+        }
+
+        /// <summary>The template's text with the entity's merge fields filled in.</summary>
+        public string GetSMSTemplateMergedText(Guid entityId, string entityTypeCode, Guid templateId)
+        {
+            string path = ReplaceValue("/dapi/SMSTemplates/{templateId}/MergedText/{entityTypeCode}/{entityId}", "templateId", templateId.ToString("B"));
+            path = ReplaceValue(path, "entityTypeCode", entityTypeCode);
+            return Get<string>(ReplaceValue(path, "entityId", entityId.ToString("B")));
+        }
+
+        /// <summary>Sends a text (SMS) message; like PostSecureMessage, returns the stored id or Guid.Empty.</summary>
+        public Guid PostSMSSecureMessage(SecureMessageSMSPost smsMessage)
+        {
+            return Post<Guid>("/dapi/SecureMessages/SMS", smsMessage);
+        }
+
+        /// <summary>Marks the dto's messages read (unread = false) or unread again (unread = true).</summary>
+        public SecureMessageReadUnread PostSecureMessageReadUnread(ReadUnreadDto dto, bool unread)
+        {
+            return Post<SecureMessageReadUnread>(unread ? "/dapi/SecureMessages/Unread" : "/dapi/SecureMessages/Read", dto);
+        }
+        #endregion
     }
 }

@@ -71,5 +71,13 @@ namespace MineVik.Data.Ocean
 
             return result;
         }
+
+        /// <summary>The patient's treatment notes; the id goes into the path in "B" format.</summary>
+        public string GetPatientTreatmentNotes(Guid patientId)
+        {
+            string path = ReplaceValue("/dapi/PatientTreatmentNotes/{patientId}", "patientId", patientId.ToString("B"));
+            string body = Ocean.GetResponseString(new Uri(Ocean.BaseURL + path));
+            return string.IsNullOrEmpty(body) ? null : JsonConvert.DeserializeObject<string>(body);
+        }
     }
 }

@@ -483,6 +483,86 @@ namespace MineVik.Data.SecureMessage
             return test;
         }
 
+        #region Groups, SMS and read state
+
+        /// <summary>
+        /// Runs work on a pool thread and hands its result to the callback there; a failure is
+        /// passed to the exception handler and the callback gets a null result.
+        /// </summary>
+        static void Run<T>(Func<T> work, OceanAsyncCallback<T> callback)
+        {
+            ThreadPool.QueueUserWorkItem(delegate
+            {
+                OceanAsyncResult<T> result = null;
+                try
+                {
+                    result = new OceanAsyncResult<T>(work());
+                }
+                catch (Exception ex)
+                {
+                    ExceptionHandler.HandleException(ex, true);
+                }
+                callback?.Invoke(result);
+            });
+        }
+
+        /// <summary>Success is false when the server gave no id; Message is the post itself, so the
+        /// caller finds it by the id it set.</summary>
+        static SecureMessageResult Sent(Guid id, SecureMessageBase post)
+        {
+            return new SecureMessageResult { Success = id != Guid.Empty, Message = post };
+        }
+
+        public static void GetSecureMessagingGroupsAsync(OceanBase ocean, string employeeId, OceanAsyncCallback<List<SecureMessageGroup>> callback)
+        {
+            Run(() => new SecureMessageProxy(ocean).GetSecureMessagingGroups(employeeId), callback);
+        }
+
+        public static void GetSecureMessagingGroupEntitiesAsync(OceanBase ocean, string employeeId, string groupId, OceanAsyncCallback<SecureMessageGroupResult> callback)
+        {
+            Run(() => new SecureMessageProxy(ocean).GetSecureMessagingGroupEntities(employeeId, groupId), callback);
+        }
+
+        public static void GetTotalUnreadMessageCountAsync(OceanBase ocean, string employeeId, OceanAsyncCallback<int> callback)
+        {
+            Run(() => new SecureMessageProxy(ocean).GetTotalUnreadMessageCount(employeeId), callback);
+        }
+
+        public static void GetEntityThreadInfoAsync(OceanBase ocean, Guid entityId, string entityTypeCode, OceanAsyncCallback<EntityThreadInfo> callback)
+        {
+            Run(() => new SecureMessageProxy(ocean).GetEntityThreadInfo(entityId, entityTypeCode), callback);
+        }
+
+        public static void GetSMSTemplatesAsync(OceanBase ocean, string search, int? page, int? pageSize, bool? activeOnly, OceanAsyncCallback<List<SMSTemplate>> callback)
+        {
+            Run(() => new SecureMessageProxy(ocean).GetSMSTemplates(search, page, pageSize, activeOnly), callback);
+        }
+
+        public static void GetSMSTemplateMergedTextAsync(OceanBase ocean, Guid entityId, string entityTypeCode, Guid templateId, OceanAsyncCallback<string> callback)
+        {
+            Run(() => new SecureMessageProxy(ocean).GetSMSTemplateMergedText(entityId, entityTypeCode, templateId), callback);
+        }
+
+        public static void PostSecureMessageAsync(OceanBase ocean, SecureMessagePost secureMessage, OceanAsyncCallback<SecureMessageResult> callback)
+        {
+            Run(() => Sent(new SecureMessageProxy(ocean).PostSecureMessage(secureMessage), secureMessage), callback);
+        }
+
+        public static void PostSMSSecureMessageAsync(OceanBase ocean, SecureMessageSMSPost smsMessage, OceanAsyncCallback<SecureMessageResult> callback)
+        {
+            Run(() => Sent(new SecureMessageProxy(ocean).PostSMSSecureMessage(smsMessage), smsMessage), callback);
+        }
+
+        public static void PostSecureMessageReadAsync(OceanBase ocean, ReadUnreadDto messages, OceanAsyncCallback<SecureMessageReadUnread> callback)
+        {
+            Run(() => new SecureMessageProxy(ocean).PostSecureMessageReadUnread(messages, false), callback);
+        }
+
+        public static void PostSecureMessageUnreadAsync(OceanBase ocean, ReadUnreadDto messages, OceanAsyncCallback<SecureMessageReadUnread> callback)
+        {
+            Run(() => new SecureMessageProxy(ocean).PostSecureMessageReadUnread(messages, true), callback);
+        }
+        #endregion
     }
 
 }

@@ -697,6 +697,27 @@ namespace MineVik.Data.TreatmentCard
             return retVal;
         }
 
+        /// <summary>
+        /// The patient's treatment notes as one text (plain or RTF); the callback gets null when
+        /// the call fails.
+        /// </summary>
+        public static void GetPatientTreatmentNotesAsync(OceanBase ocean, Guid patientId, OceanAsyncCallback<string> callback)
+        {
+            ThreadPool.QueueUserWorkItem(() =>
+            {
+                string notes = null;
+                try
+                {
+                    notes = new TreatmentCardProxy(ocean).GetPatientTreatmentNotes(patientId);
+                }
+                catch (Exception ex)
+                {
+                    ExceptionHandler.HandleException(ex, true);
+                }
+                callback?.Invoke(new OceanAsyncResult<string>(notes));
+            });
+        }
+
         public static void GetToothChartViewAsync(OceanBase ocean, OceanAsyncCallback<List<ToothChartView>> callback)
         {
             ThreadPool.QueueUserWorkItem(() =>

@@ -158,6 +158,9 @@ namespace MineVik.DataModel.AppRights
             arEditScheduledJobs = 131,
             arExecuteScheduledJobs = 132,
             arEditBlockNotes = 133,
+            /// <summary>The names the app's schedule search and treatment card check rights by.</summary>
+            Schedule_Chairside_CanChangeApptLength = arOverrideApptMinutes,
+            AddTxCardNote = arSaveTreatmentCardEntry,
 
             // Enum rights
             EnumCapture = 10001,

@@ -17,6 +17,8 @@ namespace MineVik.DataModel.Employees
         //Employee
         public Guid? EmployeeTypeId { get; set; }
         public int? SpecialtyTypeId { get; set; }
+        /// <summary>Every specialty the employee works in; the schedule search filters providers by it.</summary>
+        public int[] SpecialtyTypeIds { get; set; }
 
         //Relation
         public virtual EmployeeType EmployeeType { get; set; }

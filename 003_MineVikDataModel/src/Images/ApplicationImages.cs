@@ -11,7 +11,8 @@ namespace MineVik.DataModel.Images
         Right = 1,
         Center = 2,
         Bottom = 3,
-        Baseline = 4
+        Baseline = 4,
+        Top = 5
     }
 
     /// <summary>
@@ -23,5 +24,7 @@ namespace MineVik.DataModel.Images
         Eigen = 1,
         Fisher = 2,
         LBPH = 3,
+        // Name the patient sign-in page uses.
+        Fischer = Fisher,
     }
 }

@@ -21,6 +21,8 @@ namespace MineVik.DataModel.Schedule
         public Guid? AssistantId { get; set; }
         public bool? IsEmergency { get; set; }
         public int? Minutes { get; set; }
+        /// <summary>True when Minutes was typed in and replaces the appointment type's length.</summary>
+        public bool? OverrideMinutes { get; set; }
         public string Note { get; set; }
     }
 }

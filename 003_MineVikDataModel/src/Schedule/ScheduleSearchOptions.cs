@@ -11,6 +11,8 @@ namespace MineVik.DataModel.Schedule
     {
         public Guid LocationId { get; set; }
         public Guid? ProviderId { get; set; }
+        public Guid[] LocationIds { get; set; }
+        public Guid[] ProviderIds { get; set; }
         public int? Minutes { get; set; }
         public bool? IncludeAllPossibleTimes { get; set; }
         public DateTime StartDate { get; set; }

@@ -10,6 +10,8 @@ namespace MineVik.DataModel.SecureMessage
     {
         public bool? IsActive { get; set; }
         public bool? IsSecureMessage { get; set; }
+        /// <summary>True when a user marked the received message unread again.</summary>
+        public bool IsMarkedUnread { get; set; }
         public DateTime? Sent { get; set; }
         public List<SecureMessageAttachment> Attachments { get; set; }
     }

@@ -8,6 +8,7 @@ namespace MineVik.DataModel.SecureMessage
     /// </summary>
     public abstract class SecureMessageBase
     {
+        public Guid? Id { get; set; }
         public Guid? RecipientId { get; set; }
         public string RecipientTypeCode { get; set; }
         public Guid? SenderId { get; set; }

@@ -8,7 +8,6 @@ namespace MineVik.DataModel.SecureMessage
     /// </summary>
     public class SecureMessagePost : SecureMessageBase
     {
-        public Guid? Id { get; set; }
         public List<SecureMessageAttachmentPost> Attachments { get; set; }
     }
 }

@@ -7,7 +7,7 @@ namespace MineVik.DataModel.SecureMessage
     /// </summary>
     public class SecureMessageUpdate : SecureMessageBase
     {
-        public Guid Id { get; set; }
+        public new Guid Id { get; set; }
         public DateTime? Received { get; set; }
         public DateTime? Read { get; set; }
     }

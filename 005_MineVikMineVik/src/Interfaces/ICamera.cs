@@ -12,6 +12,12 @@ namespace MineVik.MineVik.Interfaces
         void TakePhotoAsync(OceanAsyncCallback<Byte[]> callback, eImageCaptureSize size,
             eImageCaptureQuality quality);
         /// <summary>
+        /// The photo scaled and compressed by the given fractions, with a thumbnail of the given
+        /// size (-1 for none); null when cancelled.
+        /// </summary>
+        System.Threading.Tasks.Task<MobileShared.Models.DeviceImage> TakePhotoAsync(float scale, float compression,
+            int thumbnail_width, int thumbnail_height);
+        /// <summary>
         /// Closes the capture screen if it is open, for example before navigating away.
         /// </summary>
         void DismissCameraIfShowing();

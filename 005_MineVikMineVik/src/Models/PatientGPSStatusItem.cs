@@ -18,5 +18,9 @@ namespace MineVik.MineVik.Models
         public Color BackgroundColor { get; set; }
         public Color ForegroundColor { get; set; }
         public int StrokeWidth { get; set; }
+        /// <summary>
+        /// Tab caption: the status and how many appointments are in it.
+        /// </summary>
+        public string Title { get { return Description + " (" + Count + ")"; } }
     }
 }

@@ -11,6 +11,12 @@ namespace MineVik.MineVik.Models
 		Appointment,
 		Questionnaire,
 		SecureDocuments,
-		Aquarium
+		Aquarium,
+		Chat,
+		FileOpen,
+		// Names the deep links use for the members above.
+		Appointments = Appointment,
+		Questionnaires = Questionnaire,
+		SharedDocs = SecureDocuments
 	}
 }

@@ -80,7 +80,7 @@ namespace MineVik.MineVik.ViewModels
         {
             IsContentBusy = true;
             ContentIndicatorMessage = Resources.Strings.ai_loading;
-            global::MineVik.Data.Schedule.DataFactory.GetPatientAppointmentsAsync(Program.GetOcean(), entity_id, LoadAppointmentsCallback);
+            global::MineVik.Data.Schedule.DataFactory.GetPatientAppointmentsAsync(Program.GetOcean(), entity_id, LoadAppointmentsCallback, null);
         }
 
         /// <summary>

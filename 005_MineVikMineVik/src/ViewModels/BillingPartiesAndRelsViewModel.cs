@@ -30,6 +30,8 @@ namespace MineVik.MineVik.ViewModels
 	/// </summary>
 	public class BillingPartiesAndRelsViewModel:BaseViewModel
 	{
+		public enum ReferralItemGroupType { BILLING_PARTY = 0, RELATIONSHIP = 1 }
+
 		private string EntityID;
 		List<BillingPartyReferralItem> billing_party_list;
 		List<BillingPartyReferralItem> other_items_list;

@@ -7,6 +7,7 @@ using MineVik.DataModel.CareCalls;
 using MineVik.DataModel.Core.CareCalls;
 using MineVik.MobileShared;
 using MineVik.MobileShared.Interfaces;
+using MineVik.MobileShared.Models;
 using MineVik.DataModel.Core;
 using MineVik.DataModel.Core.TreatmentCard;
 using MineVik.Utility;

@@ -754,7 +754,7 @@ namespace MineVik.MineVik.ViewModels
                     // exclusive ends of the presets.
                     Data.CareCalls.DataFactory.GetCareCallsAsync(Program.GetOcean(), CustomStartDate.Date.ToUniversalTime(),
                     CustomEndDate.AddDays(1).Date.ToUniversalTime(), StatusSelection.Status, eRecType.Regular,
-                    EmployeeSelection.ID, new OceanAsyncCallback<List<CareCallInfo>>(GetCareCallInfosCallback));
+                    EmployeeSelection.ID, new OceanAsyncCallback<List<CareCallInfo>>(GetCareCallInfosCallback), null);
                 }
                 else
                 {
@@ -768,7 +768,7 @@ namespace MineVik.MineVik.ViewModels
                 // Preset ends are already exclusive, so no day is added here.
                 Data.CareCalls.DataFactory.GetCareCallsAsync(Program.GetOcean(), DateRangeSelection.StartDate.Date.ToUniversalTime(),
                 DateRangeSelection.EndDate.Date.ToUniversalTime(), StatusSelection.Status, eRecType.Regular,
-                EmployeeSelection.ID, new OceanAsyncCallback<List<CareCallInfo>>(GetCareCallInfosCallback));
+                EmployeeSelection.ID, new OceanAsyncCallback<List<CareCallInfo>>(GetCareCallInfosCallback), null);
             }
         }
 

@@ -51,9 +51,9 @@ namespace MineVik.MineVik.ViewModels
 			IsPageBusy = true;
 			PageIndicatorMessage = Strings.ai_signing_in;
 
-			// Servers that report ChangeEmployeePassword_NP get the unprotected call. Both calls
+			// Servers that support ChangeEmployeePasswordUnprotected get the unprotected call. Both calls
 			// report to the same callback.
-			if (Program.GetOcean().FeatureSupported(OceanFeature.ChangeEmployeePassword_NP))
+			if (Program.GetOcean().FeatureSupported(OceanFeature.ChangeEmployeePasswordUnprotected))
 			{
 				DataFactory.ChangeEmployeePasswordUnprotectedAsync(Program.GetOcean(), _UserName, old_password_entry, new_password_entry, ChangePasswordCallback);
 			}

@@ -78,7 +78,7 @@ namespace MineVik.MineVik.ViewModels
             }
             catch (Exception e)
             {
-                ExceptionHandler.HandleException(e, show_err_msg: true);
+                ExceptionHandler.HandleException(e, true);
             }
             finally
             {

@@ -81,7 +81,7 @@ namespace MineVik.MineVik.ViewModels
             }
             catch(Exception e)
             {
-                ExceptionHandler.HandleException(e, show_err_msg: true);
+                ExceptionHandler.HandleException(e, true);
             }
             // Runs after the catch as well, so a failed load still clears the busy indicator.
             IsContentBusy = false; 

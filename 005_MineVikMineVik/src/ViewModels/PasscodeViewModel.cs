@@ -336,12 +336,12 @@ namespace MineVik.MineVik.ViewModels
                             {
                                 // Passed or PasswordExpiring is raised before the direct-connect
                                 // attempt is requested. Server sessions and web APIs without
-                                // GetInfo never try it.
+                                // DirectConnectApi never try it.
                                 OnPassed();
                             }
 
                             //security for ocean connections
-                            if (!Program.GetOcean().IsOceanServerSession() && Program.GetOcean().FeatureSupported(OceanFeature.GetInfo))
+                            if (!Program.GetOcean().IsOceanServerSession() && Program.GetOcean().FeatureSupported(OceanFeature.DirectConnectApi))
                             {
                                 ((OceanWebApi)Program.GetOcean()).ConvertToDirectConnect(SecureOceanServer);
                             }
@@ -432,7 +432,7 @@ namespace MineVik.MineVik.ViewModels
                 }
 
                 //security for ocean connections
-                if (!Program.GetOcean().IsOceanServerSession() && Program.GetOcean().FeatureSupported(OceanFeature.GetInfo))
+                if (!Program.GetOcean().IsOceanServerSession() && Program.GetOcean().FeatureSupported(OceanFeature.DirectConnectApi))
                 {
                     ((OceanWebApi)Program.GetOcean()).ConvertToDirectConnect(SecureOceanServer);
                 }

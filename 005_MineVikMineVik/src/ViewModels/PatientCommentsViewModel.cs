@@ -372,7 +372,7 @@ namespace MineVik.MineVik.ViewModels
                     }   
                 }
 
-                Data.Patients.DataFactory.GetPatientCommentsByPatIdAsync(Program.GetOcean(), patient_id, PatientCommentsCallback);
+                Data.Patients.DataFactory.GetPatientCommentsByPatIdAsync(Program.GetOcean(), patient_id, PatientCommentsCallback, null);
             }
             catch (Exception e)
             {
@@ -836,7 +836,7 @@ namespace MineVik.MineVik.ViewModels
                 {
                     // A successful save or delete reloads all comments, so the filters and lists
                     // match the server again.
-                    Data.Patients.DataFactory.GetPatientCommentsByPatIdAsync(Program.GetOcean(), patient_id, PatientCommentsCallback);
+                    Data.Patients.DataFactory.GetPatientCommentsByPatIdAsync(Program.GetOcean(), patient_id, PatientCommentsCallback, null);
                 }
                 else
                 {

@@ -248,7 +248,7 @@ namespace MineVik.MineVik.ViewModels
                 cached_data.Locations = ar.Result;
                 Program.GetCache().SetData(FileCache.CacheScope.DataFactoryUser, "ScheduleSearchCachedOptions", cached_data);
             }
-            DataFactory.GetAppointmentTypesAsync(Program.GetOcean(), appointment_class_id: null, callback: AppointmentTypesLoaded);
+            DataFactory.GetAppointmentTypesAsync(Program.GetOcean(), appointmentClassId: null, callback: AppointmentTypesLoaded);
         }
 
         private void AppointmentTypesLoaded(IOceanAsyncResult<List<AppointmentType>> ar)
@@ -258,7 +258,7 @@ namespace MineVik.MineVik.ViewModels
                 cached_data.Types = ar.Result;
                 Program.GetCache().SetData(FileCache.CacheScope.DataFactoryUser, "ScheduleSearchCachedOptions", cached_data);
             }
-            DataFactory.GetAppointmentClassesAsync(Program.GetOcean(), enabled: true, callback: AppointmentClassesLoaded);
+            DataFactory.GetAppointmentClassesAsync(Program.GetOcean(), includeAppointmentTypes: true, callback: AppointmentClassesLoaded);
         }
 
         private void AppointmentClassesLoaded(IOceanAsyncResult<List<AppointmentClass>> ar)
@@ -270,7 +270,7 @@ namespace MineVik.MineVik.ViewModels
                 cached_data.Classes = ar.Result.Where(x => x.AppointmentTypes != null && x.AppointmentTypes.Count > 0).ToList();
                 Program.GetCache().SetData(FileCache.CacheScope.DataFactoryUser, "ScheduleSearchCachedOptions", cached_data);
             }
-            Data.Employees.DataFactory.GetEmployeesAsync(Program.GetOcean(), isProvider: true, callback: ProvidersLoaded);
+            Data.Employees.DataFactory.GetEmployeesAsync(Program.GetOcean(), null, null, isProvider: true, isAssistant: null, callback: ProvidersLoaded);
         }
 
         private void ProvidersLoaded(IOceanAsyncResult<List<DapiEmployee>> ar)
@@ -280,7 +280,7 @@ namespace MineVik.MineVik.ViewModels
                 cached_data.Providers = ar.Result;
                 Program.GetCache().SetData(FileCache.CacheScope.DataFactoryUser, "ScheduleSearchCachedOptions", cached_data);
             }
-            Data.Employees.DataFactory.GetEmployeesAsync(Program.GetOcean(), isAssistant: true, callback: AssistantsLoaded);
+            Data.Employees.DataFactory.GetEmployeesAsync(Program.GetOcean(), null, null, isProvider: null, isAssistant: true, callback: AssistantsLoaded);
         }
 
         /// <summary>
@@ -378,7 +378,7 @@ namespace MineVik.MineVik.ViewModels
             this.LocationSelection = selected.Title;
 
             Data.Schedule.DataFactory.GetChairsAsync(Program.GetOcean(),
-                location_id: this.selected_location.ToString("B"), date: null, callback: ChairsLoadeed);
+                locationId: this.selected_location.ToString("B"), scheduleDate: null, callback: ChairsLoadeed);
         }
 
         private void ChairsLoadeed(IOceanAsyncResult<List<Chair>> result)

@@ -16,6 +16,8 @@ namespace MineVik.MineVik.ViewModels
     public enum SearchType
     {
         TypeClass = 0,
+        // Name the schedule search uses for TypeClass.
+        AppointmentTypeClass = TypeClass,
         TypesFromClass = 1,
         Provider = 2,
         Assistant = 3,

@@ -350,7 +350,7 @@ namespace MineVik.MineVik.ViewModels
 
             this.rules = Program.GetOceanCache().GetEncryptedData<SecureMessageRules>(CacheScope.Share, "SecureMessageBusinessRules");
 
-            RecordPageLoad(DoMoPageView.View, this.GetType().Name);
+            RecordPageLoad(DoMoPageView.MessageCenter, this.GetType().Name);
         }
 
         public void MessagingCenterEntityInit(Guid entity_id, string entity_type, string entity_name)

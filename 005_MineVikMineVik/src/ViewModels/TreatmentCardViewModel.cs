@@ -133,7 +133,7 @@ namespace MineVik.MineVik.ViewModels
         public System.Windows.Input.ICommand EditColumnChangeSliderCommand { get; protected set; }
         public void EnteredTxNotes()
         {
-            RecordPageLoad(DoMoPageView.treatment_notes, GetType().Name);
+            RecordPageLoad(DoMoPageView.TxNotes, GetType().Name);
         }
 
         void LoadEntries()

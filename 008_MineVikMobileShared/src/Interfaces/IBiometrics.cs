@@ -19,7 +19,19 @@ namespace MineVik.MobileShared.Interfaces
 		ErrorTimeout = 3,
 		ErrorNoSpace = 4,
 		ErrorCanceled = 5,
-		ErrorLockout = 7
+		ErrorLockout = 7,
+		// Names the app uses for the members above.
+		Success = AcquiredGood,
+		Partial = AcquiredPartial,
+		CouldntRead = AcquiredInsufficient,
+		CleanSensor = AcquiredImagerDirty,
+		TooSlow = AcquiredTooSlow,
+		TooFast = AcquiredTooFast,
+		HwUnavailable = ErrorHwUnavailable,
+		UnableToProcess = ErrorUnableToProcess,
+		Timeout = ErrorTimeout,
+		Failed = ErrorCanceled,
+		LockedOut = ErrorLockout
 	}
 
 	public interface IBiometrics

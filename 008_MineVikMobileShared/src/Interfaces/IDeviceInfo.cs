@@ -25,7 +25,17 @@ namespace MineVik.MobileShared.Interfaces
 		FillBGColor,
 		CropRotate,
 		Enhance,
-		Effects
+		Effects,
+		// Keys of the patient image capture editor's history.
+		Adjust,
+		Backup,
+		Crop,
+		Final,
+		FlipHorizontal,
+		FlipVertical,
+		Render,
+		Undo_Crop,
+		Undo_Rotate
 	};
 
 	/// <summary>
@@ -49,6 +59,10 @@ namespace MineVik.MobileShared.Interfaces
 		BGColor,
 		RotateAngle,
 		RotateRect,
-		RotateBGColor
+		RotateBGColor,
+		// Values the patient image capture editor keeps in its history.
+		BgColor,
+		CropStart,
+		Rotation
 	};
 }

@@ -32,7 +32,9 @@ namespace MineVik.MobileShared.Interfaces
 		Alert		= 1,
 		Sound		= 256,
 		Badge		= 512,
-		Ongoing		= 1024
+		Ongoing		= 1024,
+		// A file being downloaded: an ongoing notification.
+		FileDownload	= Ongoing
 	}
 
 	public enum NotificationPriority {

@@ -31,6 +31,7 @@ namespace MineVik.MobileShared.SecureMessage
         VerticalTextAlignment = TextAlignment.Center
       };
       msgLbl.SetBinding(Label.TextProperty, "Message");
+      msgLbl.SetBinding(Label.TextColorProperty, "TextColor");
 
       var frame = new Frame {
         Padding = 5,
@@ -66,7 +67,7 @@ namespace MineVik.MobileShared.SecureMessage
 
 
       };
-      statusLbl.SetBinding(Label.TextProperty, "Status");
+      statusLbl.SetBinding(Label.FormattedTextProperty, "Status");
       // Child order is attachments, text, status, time; Spacing 0 keeps them stacked tightly under
       // one bubble.
       var layout = new StackLayout {

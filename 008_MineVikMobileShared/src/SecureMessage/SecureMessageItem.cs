@@ -7,12 +7,14 @@ using MineVik.MobileShared.Models;
 namespace MineVik.MobileShared.SecureMessage
 {
   /// <summary>
-  /// Row model for one message. Only Status raises change notification; other properties must be
-  /// set before binding to show up.
+  /// Row model for one message. Status, IsSendingMessage and MessageNotSend raise change
+  /// notification; other properties must be set before binding to show up.
   /// </summary>
   public class SecureMessageItem : BaseModel
   {
-    private string status;
+    private FormattedString status;
+    private bool is_sending;
+    private bool not_sent;
 
     public Guid MessageId { get; set; }
 
@@ -26,9 +28,28 @@ namespace MineVik.MobileShared.SecureMessage
 
     public string FrameColor { get; set; }
 
+    public Color TextColor { get; set; }
+
+    /// <summary>False for a text (SMS) message.</summary>
+    public bool IsSecureMessage { get; set; }
+
+    public bool IsSendingMessage
+    {
+      get { return is_sending; }
+      set { if (is_sending != value) { is_sending = value; OnPropertyChanged("IsSendingMessage"); } }
+    }
+
+    /// <summary>True when sending failed, so the message can be sent again.</summary>
+    public bool MessageNotSend
+    {
+      get { return not_sent; }
+      set { if (not_sent != value) { not_sent = value; OnPropertyChanged("MessageNotSend"); } }
+    }
+
     public System.Windows.Input.ICommand AttachmentSelected { get; set; }
 
-    public string Status
+    /// <summary>Plain text converts implicitly; the view model also sets styled text.</summary>
+    public FormattedString Status
     {
       get { return status; }
       set

@@ -29,6 +29,7 @@ namespace MineVik.MobileShared.SecureMessage
         VerticalTextAlignment = TextAlignment.Center
       };
       msgLbl.SetBinding(Label.TextProperty, "Message");
+      msgLbl.SetBinding(Label.TextColorProperty, "TextColor");
 
       // Margin leaves 60 units on the left so outgoing bubbles never span the full width.
       var frame = new Frame {
@@ -66,7 +67,7 @@ namespace MineVik.MobileShared.SecureMessage
 
 
       };
-      statusLbl.SetBinding(Label.TextProperty, "Status");
+      statusLbl.SetBinding(Label.FormattedTextProperty, "Status");
       // Right margin of 10 mirrors the incoming cell's left margin of 10.
       var layout = new StackLayout {
         Margin = new Thickness(0, 5, 10, 0),

@@ -111,6 +111,30 @@ namespace MineVik.MobileShared.Views
             get { return (Color)GetValue(TextColorProperty); }
             set { SetValue(TextColorProperty, value); }
         }
+
+        /// <summary>Background behind the text only, as opposed to the whole button.</summary>
+        public static readonly BindableProperty TextBGColorProperty =
+            BindableProperty.Create(nameof(TextBGColor), typeof(Color), typeof(DropDownButton), Color.Default,
+                propertyChanged: (obj, o, n) => ((DropDownButton)obj).label.BackgroundColor = (Color)n);
+
+        public Color TextBGColor
+        {
+            get { return (Color)GetValue(TextBGColorProperty); }
+            set { SetValue(TextBGColorProperty, value); }
+        }
+
+        /// <summary>Styled text shown instead of Text.</summary>
+        public FormattedString FormattedText
+        {
+            get { return label.FormattedText; }
+            set { label.FormattedText = value; }
+        }
+
+        public LineBreakMode TextLineBreakMode
+        {
+            get { return label.LineBreakMode; }
+            set { label.LineBreakMode = value; }
+        }
         #endregion
 
         #region Callbacks

@@ -72,25 +72,25 @@ namespace MineVik.MobileShared.Views
         }
 
         /// <summary>
-        /// Title bindable property
+        /// Text bindable property
         /// </summary>
-        public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(RadioButtonOption), "NOTSET", BindingMode.TwoWay, null,
+        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(RadioButtonOption), "NOTSET", BindingMode.TwoWay, null,
             (bindable, oldValue, newValue) => { ((RadioButtonOption)bindable).rb_label.Text = (string)newValue; }, null, null, null);
 
         /// <summary>
-        /// What to show as this control's Title.
+        /// What to show as this control's Text.
         /// </summary>
-        public string Title
+        public string Text
         {
-            get => (string)GetValue(TitleProperty);
-            set => SetValue(TitleProperty, value);
+            get => (string)GetValue(TextProperty);
+            set => SetValue(TextProperty, value);
         }
 
         /// <summary>
-        /// Selected is not bindable. Its setter also recolours the button, so set RadioButtonColor
-        /// before setting Selected.
+        /// IsSelected is not bindable. Its setter also recolours the button, so set RadioButtonColor
+        /// before setting IsSelected.
         /// </summary>
-        public bool Selected
+        public bool IsSelected
         {
             get => this.rbtn.Selected;
             set
@@ -102,7 +102,7 @@ namespace MineVik.MobileShared.Views
         
         #endregion
 
-        public event EventHandler<ContentEventArgs> RadioSelected;
+        public event EventHandler<ContentEventArgs> Selected;
 
         /// <summary>
         /// Constructor
@@ -135,17 +135,17 @@ namespace MineVik.MobileShared.Views
             };
             
             // A tap does not change the selection. It only reports the current state, and the
-            // owner decides whether to set Selected.
+            // owner decides whether to set IsSelected.
             stack.GestureRecognizers.Add(new TapGestureRecognizer
             {
                 Command = new Command(() =>
                 {
                     // With no subscribers, a tap does nothing.
-                    if (this.RadioSelected != null)
+                    if (this.Selected != null)
                     {
                         // Content is the state before the tap, because nothing here toggles it
                         // first.
-                        this.RadioSelected(this, new ContentEventArgs
+                        this.Selected(this, new ContentEventArgs
                         {
                             Content = this.rbtn.Selected
                         });

@@ -26,7 +26,7 @@ namespace MineVik.Utility
             return date;
         }
 
-        public static string DateToString(DateTime date, string format)
+        public static string DateToString(this DateTime date, string format)
         {
             string output = string.Empty;
 

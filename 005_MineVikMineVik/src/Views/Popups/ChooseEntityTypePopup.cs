@@ -6,7 +6,7 @@ using MineVik.MobileShared.Models;
 namespace MineVik.MineVik.Views.Popups
 {
     /// <summary>
-    /// Lists entity types with EntityTypeViewCell rows. A picked row is passed to the base class's
+    /// Lists entity types with RadioCell rows. A picked row is passed to the base class's
     /// OnItemSelected.
     /// </summary>
     public class ChooseEntityTypePopup : ListBasePopup
@@ -44,7 +44,7 @@ namespace MineVik.MineVik.Views.Popups
             {
                 RowHeight = 40,
                 ItemsSource = entities,
-                ItemTemplate = new DataTemplate(typeof(EntityTypeViewCell)),
+                ItemTemplate = new DataTemplate(typeof(RadioCell)),
                 SeparatorVisibility = SeparatorVisibility.None,
                 WidthRequest = 300
             };
