@@ -25,6 +25,7 @@ using System.Threading.Tasks;
 using AsyncTask = System.Threading.Tasks.Task;
 using Orientation = Android.Media.Orientation;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MineVik.MineVik.Droid.Camera))]
 namespace MineVik.MineVik.Droid
 {
     /// <summary>

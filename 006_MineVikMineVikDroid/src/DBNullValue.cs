@@ -1,10 +1,12 @@
 using System;
+
+[assembly: Xamarin.Forms.Dependency(typeof(MineVik.MineVik.Droid.DBNullValue))]
 namespace MineVik.MineVik.Droid
 {
     /// <summary>
     /// Android side of the shared data layer's null marker.
     /// </summary>
-    public class DBNullValue : MineVik.Utility.IDBNullValue
+    public class DBNullValue : global::MineVik.Utility.IDBNullValue
     {
         public object Value()
         {

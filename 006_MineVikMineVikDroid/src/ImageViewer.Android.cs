@@ -6,7 +6,9 @@ using MineVik.Utility;
 using Xamarin.Forms;
 using MineVik.DataModel.Core.Images;
 using MineVik.MineVik.Interfaces;
+using MineVik.MobileShared.Android;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MineVik.MineVik.Droid.ImageViewer))]
 namespace MineVik.MineVik.Droid
 {
     public class ImageViewer : IImageViewer
@@ -16,7 +18,7 @@ namespace MineVik.MineVik.Droid
         /// ActivityData, then starts it. Exceptions are passed to ExceptionHandler rather than
         /// thrown to the caller.
         /// </summary>
-        public void ShowPatientImage(string baseCacheStr, IPatientTimepointImage image, List<IPatientTimepointImage> images, bool addHistory)
+        public void ShowPatientImage(IPatientTimepointImage image, List<IPatientTimepointImage> images, bool addHistory)
         {
             try
             {

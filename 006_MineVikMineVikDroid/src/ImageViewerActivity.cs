@@ -17,10 +17,11 @@ using MineVik.Data.Core.Ocean;
 using MineVik.Data.Images;
 using MineVik.Data.Ocean;
 using MineVik.DataModel.Core.Images;
-using MineVik.MineVik.Helper;
+using MineVik.MobileShared.Android;
 using MineVik.Utility;
 
 using Debug = MineVik.Utility.Debug;
+using Activity = Android.App.Activity;
 
 namespace MineVik.MineVik.Droid
 {

@@ -3,21 +3,16 @@
 using Android;
 using Android.App;
 using Android.Content;
-using Android.Gestures;
 using Android.Hardware;
 using Android.Media;
 using Android.OS;
 using Android.Provider;
 using Android.Runtime;
-using Android.Telephony;
-using Android.Text.Style;
 using Android.Views.Accessibility;
 using Android.Views.InputMethods;
-using Android.Views.TextService;
 using Android.Webkit;
 using Android.Widget;
 using CarouselView.FormsPlugin.Droid;
-using MineVik.Data.Client;
 using MineVik.MineVik.Interfaces;
 using MineVik.MobileShared.Android;
 using MineVik.MobileShared.Android.Utils;
@@ -36,6 +31,9 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
 using ZXing.Mobile;
+
+using IMediaPicker = MineVik.MineVik.Interfaces.IMediaPicker;
+using ThreadPool = System.Threading.ThreadPool;
 
 #endregion Usings
 
@@ -79,7 +77,7 @@ namespace MineVik.MineVik.Droid
                         return true;
                     }
 
-                    String certHost = String.Format("{0}-{1}", "MisarioMessagingServerSelfHost", MineVik.MessagingServer.Models.Settings.MessagingServerCertUri);
+                    String certHost = String.Format("{0}-{1}", "MisarioMessagingServerSelfHost", global::MineVik.MessagingServer.Models.Settings.MessagingServerCertUri);
 
                     issuer = "CN=" + certHost + "-CA";
 

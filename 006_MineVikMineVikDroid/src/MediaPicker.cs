@@ -13,6 +13,7 @@ using System.Collections.Generic;
 
 using Uri = Android.Net.Uri;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MineVik.MineVik.Droid.MediaPicker))]
 namespace MineVik.MineVik.Droid
 {
     /// <summary>

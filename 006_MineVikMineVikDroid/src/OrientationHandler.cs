@@ -3,6 +3,7 @@ using Android.Content.PM;
 using MineVik.MineVik.Interfaces;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MineVik.MineVik.Droid.OrientationHandler))]
 namespace MineVik.MineVik.Droid
 {
     public class OrientationHandler : IOrientationHandler

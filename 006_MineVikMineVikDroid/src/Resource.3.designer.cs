@@ -6,7 +6,6 @@ namespace MineVik.MineVik.Droid {
 	/// <summary>
 	///  Resource declarations from your application's Context
 	/// </summary>
-	[System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.1.111")]
 	public partial class Resource {
 		
 		public partial class Xml {

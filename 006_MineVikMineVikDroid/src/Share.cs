@@ -11,6 +11,7 @@ using System.IO;
 
 using AndroidUri = Android.Net.Uri;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MineVik.MineVik.Droid.Share))]
 namespace MineVik.MineVik.Droid
 {
     public class Share : IShare

@@ -11,6 +11,7 @@ using MineVik.MineVik.Interfaces;
 using System.IO.Compression;
 using MineVik.Utility;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MineVik.MineVik.Droid.SharedMedia))]
 namespace MineVik.MineVik.Droid
 {
     /// <summary>

@@ -11,6 +11,7 @@ using Android.Widget;
 using MineVik.Data.Core.Ocean;
 using MineVik.Data.Images;
 using MineVik.Utility;
+using MineVik.MobileShared.Android;
 
 namespace MineVik.MineVik.Droid
 {

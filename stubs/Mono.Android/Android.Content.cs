@@ -1,7 +1,9 @@
 // Stand-in for Android.Content (+ .PM, .Res), Android.Database, Android.Net, Android.Provider and
 // Android.Preferences of Mono.Android: contexts with real folders, shared preferences kept in XML
 // files as Android keeps them, intents, a content resolver over the media store folder and
-// file-provider URIs, resources read from the apps' designer classes and embedded resource files.
+// file-provider URIs, resources read from the apps' designer classes and embedded resource files,
+// package versions read from the apps' embedded manifests. The device is a phone with no SIM card
+// and no vibrator, and grants the app every permission (as stubs/FormsPlugins answers).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,6 +29,8 @@ namespace Android.Content
 		public const string ClipboardService = "clipboard";
 		public const string LayoutInflaterService = "layout_inflater";
 		public const string NotificationService = "notification";
+		public const string TelephonyService = "phone";
+		public const string VibratorService = "vibrator";
 		public const string WindowService = "window";
 
 		static readonly Dictionary<string, object> s_services = new Dictionary<string, object>();
@@ -75,6 +79,8 @@ namespace Android.Content
 						case ClipboardService: service = new ClipboardManager(); break;
 						case LayoutInflaterService: service = new Android.Views.LayoutInflater(this); break;
 						case WindowService: service = new Android.Views.WindowManager(); break;
+						case TelephonyService: service = new Android.Telephony.TelephonyManager(); break;
+						case VibratorService: service = new Android.OS.Vibrator(); break;
 						default: return null;
 					}
 					s_services[name] = service;
@@ -88,6 +94,8 @@ namespace Android.Content
 		public Android.Graphics.Drawables.Drawable GetDrawable(int id) => Resources.GetDrawable(id);
 
 		public Android.Content.Res.TypedArray ObtainStyledAttributes(int[] attrs) => new Android.Content.Res.TypedArray();
+
+		public Android.Content.PM.Permission CheckSelfPermission(string permission) => Android.Content.PM.Permission.Granted;
 	}
 
 	public class ContextWrapper : Context { }
@@ -230,6 +238,8 @@ namespace Android.Content
 		public const string ActionSendMultiple = "android.intent.action.SEND_MULTIPLE";
 		public const string ActionView = "android.intent.action.VIEW";
 		public const string ActionChooser = "android.intent.action.CHOOSER";
+		public const string ActionDial = "android.intent.action.DIAL";
+		public const string ActionSendto = "android.intent.action.SENDTO";
 		public const string CategoryOpenable = "android.intent.category.OPENABLE";
 		public const string ExtraAllowMultiple = "android.intent.extra.ALLOW_MULTIPLE";
 		public const string ExtraBcc = "android.intent.extra.BCC";
@@ -420,8 +430,38 @@ namespace Android.Content.PM
 
 	public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1, Sensor = 4, ReverseLandscape = 8, ReversePortrait = 9 }
 
+	public enum PackageInfoFlags { }
+
+	public class PackageInfo : Java.Lang.Object
+	{
+		public string VersionName { get; set; }
+		public long LongVersionCode { get; set; }
+	}
+
 	public class PackageManager : Java.Lang.Object
 	{
+		public const string FeatureTelephony = "android.hardware.telephony";
+
+		public bool HasSystemFeature(string name) => name == FeatureTelephony;
+
+		/// <summary>The version the app's manifest (embedded Resources/AndroidManifest.xml of that package) gives.</summary>
+		public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
+		{
+			System.Xml.Linq.XNamespace android = "http://schemas.android.com/apk/res/android";
+			foreach (var asm in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic))
+			{
+				var manifest = Android.Content.Res.ResourceTable.File(asm, "AndroidManifest.xml")?.Root;
+				if ((string)manifest?.Attribute("package") == packageName)
+					return new PackageInfo { VersionName = (string)manifest.Attribute(android + "versionName"), LongVersionCode = (long?)manifest.Attribute(android + "versionCode") ?? 0 };
+			}
+			throw new NameNotFoundException(packageName);
+		}
+
+		public class NameNotFoundException : Exception
+		{
+			public NameNotFoundException(string name) : base(name) { }
+		}
+
 		/// <summary>The app's own launcher intent: it opens the main activity again.</summary>
 		public Intent GetLaunchIntentForPackage(string packageName) =>
 			Android.App.Activity.MainActivityType != null ? new Intent(null, Android.App.Activity.MainActivityType) : new Intent(Intent.ActionView);
@@ -469,7 +509,15 @@ namespace Android.Content.Res
 			return value?.Value ?? found.Value.Name;
 		}
 
-		public Android.Graphics.Drawables.Drawable GetDrawable(int id) => new Android.Graphics.Drawables.Drawable { ResourceId = id };
+		/// <summary>A drawable that is a picture (drawable/NAME.png) comes as a bitmap drawable, as on Android.</summary>
+		public Android.Graphics.Drawables.Drawable GetDrawable(int id)
+		{
+			var found = ResourceTable.Find(id, "Drawable");
+			string resource = found?.Assembly.GetManifestResourceNames().FirstOrDefault(n => n.Replace('\\', '/').EndsWith("Resources/drawable/" + found.Value.Name + ".png"));
+			if (resource == null) return new Android.Graphics.Drawables.Drawable { ResourceId = id };
+			using (var stream = found.Value.Assembly.GetManifestResourceStream(resource))
+				return new Android.Graphics.Drawables.BitmapDrawable(Android.Graphics.BitmapFactory.DecodeStream(stream)) { ResourceId = id };
+		}
 
 		public int GetIdentifier(string name, string defType, string defPackage) => defPackage == "android" ? 0 : ResourceTable.FindId(name, defType);
 
@@ -678,6 +726,28 @@ namespace Android.Preferences
 	{
 		public static Android.Content.ISharedPreferences GetDefaultSharedPreferences(Android.Content.Context context) =>
 			context.GetSharedPreferences(context.PackageName + "_preferences", Android.Content.FileCreationMode.Private);
+	}
+}
+
+namespace Android
+{
+	public static class Manifest
+	{
+		public static class Permission
+		{
+			public const string Camera = "android.permission.CAMERA";
+		}
+	}
+}
+
+namespace Android.Telephony
+{
+	/// <summary>No SIM card and no mobile network: operator and SIM fields are empty, as Android gives them then.</summary>
+	public class TelephonyManager : Java.Lang.Object
+	{
+		public string NetworkOperator => string.Empty;
+		public string NetworkOperatorName => string.Empty;
+		public string SimCountryIso => string.Empty;
 	}
 }
 

@@ -1,6 +1,7 @@
 // Stand-in for Android.Runtime and Android.OS of Mono.Android: JNI handle types (no JVM here, so
-// handles are plain numbers), build information, bundles, the external storage folders, and the
-// main thread: a queue run on one dedicated thread, as Android's main looper is.
+// handles are plain numbers), build information, bundles, the external storage folders, a
+// vibrator that is not there, and the main thread: a queue run on one dedicated thread, as
+// Android's main looper is.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -34,11 +35,21 @@ namespace Android.OS
 
 	public static class Build
 	{
+		/// <summary>This machine: its host name stands for the model; the maker is unknown, as Android reports it then.</summary>
+		public static string Manufacturer => "unknown";
+		public static string Model => System.Environment.MachineName;
+
 		public static class VERSION
 		{
 			public static BuildVersionCodes SdkInt => BuildVersionCodes.Tiramisu;
 			public static string Release => "13";
 		}
+	}
+
+	/// <summary>No vibration motor here: vibrating does nothing, as on a device without one.</summary>
+	public class Vibrator : Java.Lang.Object
+	{
+		public void Vibrate(long milliseconds) { }
 	}
 
 	public class BaseBundle : Java.Lang.Object

@@ -19,7 +19,7 @@ namespace Android.Views
 	public enum SurfaceOrientation { Rotation0 = 0, Rotation90 = 1, Rotation180 = 2, Rotation270 = 3 }
 	public enum WindowFeatures { NoTitle = 1 }
 	[Flags] public enum SoftInput { StateUnspecified = 0, StateHidden = 2, StateAlwaysHidden = 3, AdjustResize = 16 }
-	[Flags] public enum WindowManagerFlags { Fullscreen = 1024, TranslucentStatus = 67108864, DrawsSystemBarBackgrounds = int.MinValue }
+	[Flags] public enum WindowManagerFlags { KeepScreenOn = 128, Fullscreen = 1024, TranslucentStatus = 67108864, DrawsSystemBarBackgrounds = int.MinValue }
 	[Flags] public enum GravityFlags { NoGravity = 0, Top = 48, Bottom = 80, Left = 3, Right = 5, CenterVertical = 16, CenterHorizontal = 1, Center = 17 }
 	public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3, PointerDown = 5, PointerUp = 6, Mask = 255 }
 	public enum Keycode { Back = 4, VolumeUp = 24, VolumeDown = 25, Enter = 66 }
@@ -164,6 +164,20 @@ namespace Android.Views
 		protected virtual void OnDraw(Canvas canvas) { }
 		protected virtual void DispatchDraw(Canvas canvas) { }
 		protected virtual void OnAttachedToWindow() { }
+		protected virtual void OnAnimationStart() { }
+		protected virtual void OnAnimationEnd() { }
+
+		Android.Views.Animations.Animation _animation;
+
+		/// <summary>Nothing is drawn: the animation starts now and ends after its duration, on the main thread.</summary>
+		public void StartAnimation(Android.Views.Animations.Animation animation)
+		{
+			_animation = animation;
+			OnAnimationStart();
+			new Android.OS.Handler(Android.OS.Looper.MainLooper).PostDelayed(() => { if (_animation == animation) { _animation = null; OnAnimationEnd(); } }, animation.Duration);
+		}
+
+		public void ClearAnimation() => _animation = null;
 		protected virtual void OnWindowVisibilityChanged(ViewStates visibility) { }
 		public virtual void OnPopulateAccessibilityEvent(Android.Views.Accessibility.AccessibilityEvent e) { }
 

@@ -151,8 +151,6 @@ namespace Android.Widget
 		public void SetImageDrawable(Drawable drawable) => Drawable = drawable;
 		public void SetScaleType(ScaleType scaleType) => Scale = scaleType;
 		public void SetAdjustViewBounds(bool adjustViewBounds) => AdjustViewBounds = adjustViewBounds;
-		protected virtual void OnAnimationStart() { }
-		protected virtual void OnAnimationEnd() { }
 	}
 
 	public class ProgressBar : View

@@ -1,7 +1,8 @@
 // Stand-in for the AndroidX libraries (Core, AppCompat, WebKit, RecyclerView) and the old
 // Android.Support.V4 library: notifications go to the notification manager, file providers give
 // content URIs the content resolver maps back to their files, the switch and drawables hold
-// their state.
+// their state. This machine has no fingerprint sensor: an authentication ends with the
+// hardware-unavailable error, as Android ends it then.
 using System;
 using System.Linq;
 using Android.App;
@@ -45,6 +46,42 @@ namespace AndroidX.Core.App
 
 		public void Notify(int id, Notification notification) => _manager.Notify(id, notification);
 		public void Cancel(int id) => _manager.Cancel(id);
+	}
+}
+
+namespace AndroidX.Core.OS
+{
+	public class CancellationSignal : Java.Lang.Object
+	{
+		/// <summary>No sensor listens here, so there is nothing to stop.</summary>
+		public void Cancel() { }
+	}
+}
+
+namespace AndroidX.Core.Hardware.Fingerprint
+{
+	public class FingerprintManagerCompat : Java.Lang.Object
+	{
+		const int FingerprintErrorHwUnavailable = 1;
+
+		public static FingerprintManagerCompat From(Context context) => new FingerprintManagerCompat();
+
+		public bool IsHardwareDetected => false;
+		public bool HasEnrolledFingerprints => false;
+
+		public void Authenticate(CryptoObject crypto, int flags, AndroidX.Core.OS.CancellationSignal cancel, AuthenticationCallback callback, Android.OS.Handler handler) =>
+			(handler ?? new Android.OS.Handler(Android.OS.Looper.MainLooper)).Post(() =>
+				callback.OnAuthenticationError(FingerprintErrorHwUnavailable, new Java.Lang.String("Fingerprint hardware not available.")));
+
+		public class CryptoObject : Java.Lang.Object { }
+
+		public class AuthenticationResult : Java.Lang.Object { }
+
+		public abstract class AuthenticationCallback : Java.Lang.Object
+		{
+			public virtual void OnAuthenticationError(int errMsgId, Java.Lang.ICharSequence errString) { }
+			public virtual void OnAuthenticationSucceeded(AuthenticationResult result) { }
+		}
 	}
 }
 

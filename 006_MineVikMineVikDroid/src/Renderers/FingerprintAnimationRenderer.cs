@@ -2,6 +2,7 @@ using Android.Graphics.Drawables;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(MineVik.MineVik.FingerprintAnimation), typeof(MineVik.MineVik.Droid.Renderers.FingerprintAnimationRenderer))]
 namespace MineVik.MineVik.Droid.Renderers
 {
     /// <summary>

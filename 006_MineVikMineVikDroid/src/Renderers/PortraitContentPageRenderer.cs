@@ -5,6 +5,7 @@ using Android.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(MineVik.MineVik.PortraitContentPage), typeof(MineVik.MineVik.Droid.Renderers.PortraitContentPageRenderer))]
 namespace MineVik.MineVik.Droid.Renderers
 {
     /// <summary>

@@ -1,6 +1,7 @@
 using System.Security.Cryptography;
 using System.Text;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MineVik.Utility.Droid.Crypto))]
 namespace MineVik.Utility.Droid
 {
 	/// <summary>

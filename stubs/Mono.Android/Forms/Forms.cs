@@ -50,16 +50,20 @@ namespace Xamarin.Forms
 			IsInitialized = true;
 		}
 
-		/// <summary>Loads the app's referenced assemblies, as an Android app has them all loaded.</summary>
+		/// <summary>
+		/// Loads the app's referenced assemblies (not the runtime's own), as an Android app has them
+		/// all loaded.
+		/// </summary>
 		static void LoadReferences(Assembly root)
 		{
 			if (root == null) return;
+			string runtime = Path.GetDirectoryName(typeof(object).Assembly.Location);
 			var seen = new HashSet<string>(AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetName().Name));
 			var pending = new Queue<Assembly>(new[] { root });
 			while (pending.Count > 0)
 				foreach (var name in pending.Dequeue().GetReferencedAssemblies())
 				{
-					if (name.Name.StartsWith("System") || name.Name.StartsWith("Microsoft") || !seen.Add(name.Name)) continue;
+					if (File.Exists(Path.Combine(runtime, name.Name + ".dll")) || !seen.Add(name.Name)) continue;
 					try { pending.Enqueue(Assembly.Load(name)); } catch (IOException) { }
 				}
 		}

@@ -1,0 +1,44 @@
+// Resource ids of the files in this folder (layout/, drawable/, anim/, values/), as the Android build
+// generates them for the app; Toolbar and Tabbar keep the values they had (014's designer).
+namespace MineVik.MineVik.Droid
+{
+	public partial class Resource
+	{
+		public partial class Animation
+		{
+			public const int enter_left = 2130771968;
+			public const int enter_right = 2130771969;
+			public const int exit_left = 2130771970;
+			public const int exit_right = 2130771971;
+		}
+
+		public partial class Drawable
+		{
+			public const int ImageLoading = 2131165186;
+			public const int fingerprint_anim = 2131165187;
+			public const int no_image = 2131165188;
+		}
+
+		public partial class Id
+		{
+			public const int imgImageViewer = 2131231054;
+			public const int imgImageViewer2 = 2131231055;
+			public const int imgToothChart = 2131231056;
+		}
+
+		public partial class Layout
+		{
+			public const int PatientImageViewer = 2131427449;
+			public const int Tabbar = 2131427431;
+			public const int Toolbar = 2131427446;
+			public const int ToothChartViewerActivity = 2131427450;
+		}
+
+		public partial class String
+		{
+			public const int PatientImageViewer = 2131623936;
+			public const int ToothChartImageViewer = 2131623937;
+			public const int app_name = 2131623938;
+		}
+	}
+}
