@@ -16,8 +16,10 @@ namespace MineVik.Data.Core
         {
             Shared = 0,
             Server = 1,
-            Application,
-            User,
+            // The cache for all servers (the "shared" folder) is Shared here and Application in the
+            // app's file cache: one scope under two names.
+            Application = Shared,
+            User = 3,
             Assets,
             // Names the app uses for what it keeps per server (stored with Server) or for all
             // servers (stored with Application); the other scopes are not stored.

@@ -24,14 +24,14 @@ namespace MineVik.DataModel.Core
         ClientNotKnown,
         [EnumMember(Value = "5")]
         AzureNotAuthorized,
-        [EnumMember(Value = "6")]
-        Fail,
         [EnumMember(Value = "7")]
-        SessionError,
+        SessionError = 7,
         [EnumMember(Value = "8")]
         SessionExpired,
 
-        // Names the app uses for the members above: a session that began is ready for the login.
+        // Names the app uses for the members above: a session that began is ready for the login;
+        // a reply that names no result (none came) is a failed one.
+        Fail = Unknown,
         Complete = ReadyToAuthenticate,
         SuccessPINLogin = ReadyToAuthenticate,
         SuccessUsernamePasswordLogin = ReadyToAuthenticate,

@@ -493,8 +493,43 @@ namespace MineVik.MineVik
       		});
 		}
 
+        /// <summary>
+        /// Opens, on the signed-in home stack, the page a push's deep link (the query
+        /// DeepLinkUtils.Build makes) points to, behind the same feature checks as the page's own
+        /// entry. Links to what this app has no page for from the link alone (news, media,
+        /// questionnaires, which need the patient's name) open nothing.
+        /// </summary>
         public void HandleUrl(string url)
         {
+            var menu = MainPage as HamburgerMenu;
+            if (menu == null || string.IsNullOrEmpty(url))
+                return;
+
+            var args = url.TrimStart('?').Split('&').Select(p => p.Split(new[] { '=' }, 2)).Where(p => p.Length == 2).GroupBy(p => p[0]).ToDictionary(g => g.Key, g => g.First()[1]);
+            string cmd, page_id, pid, path;
+            args.TryGetValue("cmd", out cmd);
+            args.TryGetValue("pageid", out page_id);
+            args.TryGetValue("pid", out pid);
+            args.TryGetValue("path", out path);
+            if (cmd != "dl")
+                return;
+
+            INavigation navigation = menu.Detail.Navigation;
+            if (page_id == "appts" && Program.FeatureSupported(enumAppFeature.DMBase))
+                BaseContentPage.NavigateToPage(navigation, typeof(AppointmentsPage), pid);
+            else if (page_id == "sedocs" && (Program.FeatureSupported(enumAppFeature.DMBase) || Program.FeatureSupported(enumAppFeature.DIDocumentOrganizer)))
+                BaseContentPage.NavigateToPage(navigation, typeof(DocumentsPage), pid, global::MineVik.DataModel.Core.enumEntityType.Patient);
+            else if (page_id == "aquarium" && Program.FeatureSupported(enumAppFeature.Aquarium))
+                BaseContentPage.NavigateToPage(navigation, typeof(AquariumPage), pid);
+            else if (page_id == "chat" && Program.FeatureSupported(enumAppFeature.SecureMessage))
+            {
+                // The thread with the person the link names (rid, rtype); the chat fills in the name.
+                var chat = new ViewModels.SecureMessageViewModel();
+                chat.MessagingCenterEntityInit(Guid.Parse(args["rid"]), args["rtype"], string.Empty);
+                navigation.PushModalAsync(new SecureMessageChatPage(chat, true));
+            }
+            else if (page_id == "fopen")
+                BaseContentPage.NavigateToPage(navigation, typeof(FilePreviewerPage), path);
         }
 
 		public void HandleQRCode(string code)

@@ -9,8 +9,8 @@ using MineVik.MobileShared.Popups;
 namespace MineVik.MineVik
 {
     /// <summary>
-    /// Popup base that sizes its ListView to exactly fit its rows. Subclasses must create list
-    /// before ItemsSource is set.
+    /// Popup that lists ItemsSource with ItemTemplate, its ListView sized to exactly fit its rows;
+    /// a picked row is passed on through ItemSelected.
     /// </summary>
     public class BaseListPopup : BasePopup
     {
@@ -51,6 +51,15 @@ namespace MineVik.MineVik
 
 
         public event EventHandler<MobileShared.ContentEventArgs> ItemSelected;
+
+
+        public BaseListPopup()
+        {
+            list = new ListView { SeparatorVisibility = SeparatorVisibility.None };
+            list.SetBinding(ListView.ItemTemplateProperty, new Binding(nameof(ItemTemplate), source: this));
+            list.ItemSelected += (sender, e) => OnItemSelected(e.SelectedItem);
+            Content = list;
+        }
 
 
         static void OnRowHeightChanged(BindableObject obj, object oldValue, object newValue)

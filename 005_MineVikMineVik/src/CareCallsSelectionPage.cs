@@ -192,7 +192,7 @@ namespace MineVik.MineVik
                 NavigateToPage (Navigation, typeof(TreatmentCardPage), vm.PatientID, vm.PatientName);
             };
 
-            btnTreatmentCard.SetBinding (Button.IsVisibleProperty, "TxCardVisible");
+            btnTreatmentCard.SetBinding (Button.IsVisibleProperty, "TXCardVisible");
 
             var btnLastVisit = new ExtendedButton {
                 Text = Strings.btn_last_visit,
@@ -253,8 +253,8 @@ namespace MineVik.MineVik
                 WidthRequest = 50,
                 HeightRequest = 50
             };
-            // One number dials straight away. With any other count a chooser popup is shown, and
-            // the call starts only after a number is picked.
+            // One group of numbers dials its first number straight away. With any other count a
+            // chooser popup is shown, and the call starts only after a number is picked.
             callButton.GestureRecognizers.Add (new TapGestureRecognizer {
                 Command = new Command (() => {
                     CareCallsSelectionViewModel vm = (CareCallsSelectionViewModel) BindingContext;
@@ -262,7 +262,7 @@ namespace MineVik.MineVik
                     {
                         // The number has to be selected before CallCommand runs, because the call
                         // command takes no argument of its own.
-                        vm.NumberSelectedCommand.Execute (vm.PhoneNumbers[0]);
+                        vm.NumberSelectedCommand.Execute (vm.PhoneNumbers[0][0]);
                         vm.CallCommand.Execute (null);
                     }
                     else 
@@ -294,7 +294,7 @@ namespace MineVik.MineVik
             smsButton.GestureRecognizers.Add (new TapGestureRecognizer {
                 Command = new Command (() => {
                     CareCallsSelectionViewModel vm = (CareCallsSelectionViewModel) BindingContext;
-                    vm.NumberSelectedCommand.Execute (vm.PhoneNumbers[0]);
+                    vm.NumberSelectedCommand.Execute (vm.PhoneNumbers[0][0]);
                     vm.SMSCommand.Execute (null);
                 })
             });

@@ -65,8 +65,8 @@ namespace MineVik.MineVik
 			};
 			stkRelationships.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() =>
             {
-                // Relationships and Documents also pass an entity type of Team, while Referred
-                // In/Out, History and Contacts pass only the ID.
+                // Relationships and Documents also pass an entity type, while Referred In/Out,
+                // History and Contacts pass only the ID.
                 BaseContentPage.NavigateToPage(this.Navigation, typeof(RelationshipsPage), new object[] { _vm.EntityID, global::MineVik.DataModel.Core.enumEntityType.Team });
             }) });
 
@@ -84,7 +84,7 @@ namespace MineVik.MineVik
 			stkDocuments.SetBinding(StackLayout.IsVisibleProperty, "DocumentsLicense");
 			stkDocuments.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() =>
             {
-                BaseContentPage.NavigateToPage(this.Navigation, typeof(DocumentsPage), new object[] { _vm.EntityID, global::MineVik.DataModel.Core.enumEntityType.Team });
+                BaseContentPage.NavigateToPage(this.Navigation, typeof(DocumentsPage), new object[] { _vm.EntityID, global::MineVik.DataModel.Core.enumEntityType.Doctor });
             }) });
 
 			var lblHistory = new Label { Text = "History", Style = labelStyle };

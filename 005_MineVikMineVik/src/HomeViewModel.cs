@@ -259,8 +259,8 @@ namespace MineVik.MineVik
                 #endregion
             }
 
-            // Saved back every time so added entries and refreshed Supported flags persist;
-            // user-level scope keeps each user's choices separate.
+            // Saved back every time so added entries and refreshed Supported flags persist, in the
+            // permanent scope ConfigHomePage's SettingsViewModel reads and writes.
             oceanFileCacheService.SetEncryptedTempData(CacheScope.Permanent, "HomePageItems", cachedOptions);
 
 

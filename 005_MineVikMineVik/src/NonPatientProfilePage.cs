@@ -183,6 +183,7 @@ namespace MineVik.MineVik
             base.OnDisappearing();
 
             _vm.OnDisappearing();
+            contact_info.OnDisappearing();
         }
     }
 }

@@ -119,7 +119,7 @@ namespace MineVik.MineVik
                 BackgroundColor = Color.FromHex(MineVik.Resources.Colors.primary),
                 HorizontalOptions = LayoutOptions.FillAndExpand
             };
-            button.SetBinding(Button.TextProperty, text);
+            button.SetBinding(DropDownButton.TextProperty, text);
             button.SetBinding(IsVisibleProperty, visible);
             return button;
         }

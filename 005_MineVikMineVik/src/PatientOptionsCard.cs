@@ -339,9 +339,8 @@ namespace MineVik.MineVik
 
 		void OnBalanceSummaryTapped()
 		{
-			// Balance summary and documents also pass the entity type Comp along with the entity
-			// ID.
-			BaseContentPage.NavigateToPage(Navigation, typeof(BalanceSummaryPage), _vm.EntityID, DataModel.Core.enumEntityType.Comp);
+			// Balance summary and documents also pass an entity type along with the entity ID.
+			BaseContentPage.NavigateToPage(Navigation, typeof(BalanceSummaryPage), _vm.EntityID, DataModel.Core.enumEntityType.Patient);
 		}
 
 		void OnTreatmentCardTapped()
@@ -359,7 +358,7 @@ namespace MineVik.MineVik
 
 		void OnDocumentsTapped()
 		{
-			BaseContentPage.NavigateToPage(Navigation, typeof(DocumentsPage), _vm.EntityID, DataModel.Core.enumEntityType.Comp);
+			BaseContentPage.NavigateToPage(Navigation, typeof(DocumentsPage), _vm.EntityID, DataModel.Core.enumEntityType.Patient);
 		}
 
 		void OnQuestionnaireTapped()

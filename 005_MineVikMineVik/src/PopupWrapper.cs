@@ -224,6 +224,7 @@ namespace MineVik.MineVik
 		{
 			try
 			{
+				View popup = _popup;
 				if (_popup != null)
 				{
 					if (EnableAnimation)
@@ -238,12 +239,12 @@ namespace MineVik.MineVik
 						Background.Opacity = 0;
 						_popup.Opacity = 0;
 					}
-					_layout.Children.Remove(Background);
 
-					// The popup is checked again because it can be switched or cleared during the
-					// awaited fade.
-					if (_popup != null)
-						_layout.Children.Remove(_popup);
+					// A popup shown (or a dismiss finished) during the awaited fade keeps the layer.
+					if (_popup != popup)
+						return;
+					_layout.Children.Remove(Background);
+					_layout.Children.Remove(popup);
 				}
 
 				_popup = null;

@@ -45,7 +45,7 @@ namespace MineVik.MineVik
                     break;
                 case enumEntityType.NonPatient:
                 // Both non-patient kinds share a single profile page.
-                case enumEntityType.NonPatient_ER:
+                case enumEntityType.Person:
                     rtnPage = new NonPatientProfilePage(list, index);
                     rtnPage.ChangedDefaultImage += callback;
                     break;

@@ -212,6 +212,7 @@ namespace MineVik.MineVik
 				case enumAppFeature.DirectConnectWebApi: return OceanFeature.DirectConnectApi;
 				case enumAppFeature.ChangeEmployeePasswordUnprotected: return OceanFeature.ChangeEmployeePasswordUnprotected;
 				case enumAppFeature.PatientGPS: return OceanFeature.LightBarChair;
+				case enumAppFeature.SecureMessage: return OceanFeature.SecureMessage;
 				default: return OceanFeature.MineVik_Android;
 			}
 		}
@@ -253,6 +254,7 @@ namespace MineVik.MineVik
 				case enumAppFeature.SigningDocuments:
 				case enumAppFeature.UploadingDocuments: return HasLicense(enumMisarioLicensePoint.DM_Main) || HasLicense(enumMisarioLicensePoint.DI_DOCUMENTORGANIZER);
 				case enumAppFeature.PatientGPS: return HasLicense(enumMisarioLicensePoint.DM_LightBar);
+				case enumAppFeature.SecureMessage: return HasLicense(enumMisarioLicensePoint.DM_SecureMessaging) || HasLicense(enumMisarioLicensePoint.DM_2WaySms);
 				case enumAppFeature.ChangePassword:
 				case enumAppFeature.UpdateDeviceInfo:
 				case enumAppFeature.DirectConnectWebApi:
@@ -449,7 +451,11 @@ namespace MineVik.MineVik
 			set { SettingsStore.SetSetting("PatientImageCaptureFlashEnabled", value); }
 		}
 
-		public static bool LoggingEnabled { get; set; }
+		public static bool LoggingEnabled
+		{
+			get { return SettingsStore.GetSetting("LoggingEnabled", false); }
+			set { SettingsStore.SetSetting("LoggingEnabled", value); }
+		}
 
 		public static bool LoggingVisible { get; set; }
 

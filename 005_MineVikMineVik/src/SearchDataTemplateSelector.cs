@@ -21,7 +21,7 @@ namespace MineVik.MineVik
 
         /// <summary>
         /// Picks one of four cells from two flags: whether the entry is history and whether it is a
-        /// General entity. A history General entity gets RecentEntityDetailCell; a non-history
+        /// patient. A history patient gets RecentEntityDetailCell; a non-history
         /// other type gets EntityCell.
         /// </summary>
         protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
@@ -32,14 +32,14 @@ namespace MineVik.MineVik
 
             if (ty.IsHistory)
             {
-                if (ty.EntityType == enumEntityType.General)
+                if (ty.EntityType == enumEntityType.Patient)
                     return RecentPatientSearchTemplate;
 
                 return RecentSearchTemplate;
             }
             else
             {
-                if (ty.EntityType == enumEntityType.General)
+                if (ty.EntityType == enumEntityType.Patient)
                     return PatientSearchTemplate;
 
                 return SearchTemplate;

@@ -258,13 +258,14 @@ namespace MineVik.MineVik
             {
                 if (_toast != null)
                 {
+                    var toast = _toast;
                     Device.BeginInvokeOnMainThread(() =>
                         {
                             // Cancelling stops a running fade before the view leaves the layout.
-                            _toast.CancelAnimations();
-                            _layout.Children.Remove(_toast);
-                            _toast = null;
+                            toast.CancelAnimations();
+                            _layout.Children.Remove(toast);
                         });
+                    _toast = null;
                 }
             }
             catch (Exception ex)

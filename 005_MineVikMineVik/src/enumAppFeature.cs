@@ -47,6 +47,7 @@ namespace MineVik.MineVik
         DIDocumentOrganizer,
         ChangeEmployeePasswordUnprotected,
         PatientGPS,
-        TxNotes
+        TxNotes,
+        SecureMessage
     }
 }

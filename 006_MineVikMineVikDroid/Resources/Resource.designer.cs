@@ -24,6 +24,12 @@ namespace MineVik.MineVik.Droid
 			public const int imgImageViewer = 2131231054;
 			public const int imgImageViewer2 = 2131231055;
 			public const int imgToothChart = 2131231056;
+			public const int ivImage = 2131231057;
+			public const int mainLayout = 2131231058;
+			public const int tvDescription = 2131231059;
+			public const int videoPlayer = 2131231060;
+			public const int watermarkLayout = 2131231061;
+			public const int watermarkName = 2131231062;
 		}
 
 		public partial class Layout
@@ -32,6 +38,7 @@ namespace MineVik.MineVik.Droid
 			public const int Tabbar = 2131427431;
 			public const int Toolbar = 2131427446;
 			public const int ToothChartViewerActivity = 2131427450;
+			public const int AquariumPlayerActivity = 2131427451;
 		}
 
 		public partial class String
@@ -39,6 +46,11 @@ namespace MineVik.MineVik.Droid
 			public const int PatientImageViewer = 2131623936;
 			public const int ToothChartImageViewer = 2131623937;
 			public const int app_name = 2131623938;
+			public const int Aquarium = 2131623939;
+			public const int Downloading = 2131623940;
+			public const int DownloadingPresentation = 2131623941;
+			public const int DownloadingPresentationTimeRemaining = 2131623942;
+			public const int WatermarkPresenter = 2131623943;
 		}
 	}
 }

@@ -26,6 +26,7 @@ using MineVik.Data.Ocean;
 using OceanCore = MineVik.Data.Core.Ocean;
 using MineVik.Utility;
 using MineVik.DataModel.Core.Aquarium;
+using MineVik.MobileShared.Android;
 
 namespace MineVik.MineVik.Droid
 {
@@ -366,27 +367,27 @@ namespace MineVik.MineVik.Droid
 
                 switch (source.SourceType)
                 {
-                    case enumMediaFileSourceType.Web:
+                    case (int)enumFileSourceType.EncryptedFile:
 
                         OceanFileCache cache = Program.GetOceanCache();
 
                         if (!_CurrentPresentation.IsCustomContent)
                         {
-                            MineVik.Data.Core.Aquarium.DataFactory.GetMediaFileAsync(cache, source, MediaFileGotten, DownloadProgress);    
+                            global::MineVik.Data.Core.Aquarium.DataFactory.GetMediaFileAsync(cache, source, MediaFileGotten, DownloadProgress);    
                         }
                         else
                         {
                             // Custom content passes no progress callback, so no progress dialog
                             // appears for it and it cannot be cancelled through one.
-                            MineVik.Data.Aquarium.DataFactory.GetCustomMediaFileAsync(Program.GetOcean(), cache, _CurrentPresentation, MediaFileGotten, null);    
+                            global::MineVik.Data.Aquarium.DataFactory.GetCustomMediaFileAsync(Program.GetOcean(), cache, _CurrentPresentation, MediaFileGotten, null);    
                         }
 
                         break;
-                    // Local sources are played only when they are videos; a local picture shows
-                    // nothing.
-                    case enumMediaFileSourceType.Local:
+                    // Streamed sources are played from their URL, and only when they are videos;
+                    // a streamed picture shows nothing.
+                    case (int)enumFileSourceType.Streaming:
 
-                        if (_CurrentPresentation.MediaType == enumPresentationMediaType.Video)
+                        if (_CurrentPresentation.MediaType == enumPresentationMediaType.Movie)
                         {
                             PlayVideo(source.URL);
                         }
@@ -449,7 +450,7 @@ namespace MineVik.MineVik.Droid
                 _WatermarkName.Gravity = GravityFlags.Left;
             }
 
-            if (position == ScreenPosition.MiddleLeft)
+            if (position == ScreenPosition.CenterLeft)
             {
                 _WatermarkLayout.SetVerticalGravity(GravityFlags.Center);
                 _WatermarkName.Gravity = GravityFlags.Left;
@@ -467,7 +468,7 @@ namespace MineVik.MineVik.Droid
                 _WatermarkName.Gravity = GravityFlags.Center;
             }
 
-            if (position == ScreenPosition.MiddleCenter)
+            if (position == ScreenPosition.Center)
             {
                 _WatermarkLayout.SetVerticalGravity(GravityFlags.Center);
                 _WatermarkName.Gravity = GravityFlags.Center;
@@ -485,7 +486,7 @@ namespace MineVik.MineVik.Droid
                 _WatermarkName.Gravity = GravityFlags.Right;
             }
 
-            if (position == ScreenPosition.MiddleRight)
+            if (position == ScreenPosition.CenterRight)
             {
                 _WatermarkLayout.SetVerticalGravity(GravityFlags.Center);
                 _WatermarkName.Gravity = GravityFlags.Right;
@@ -605,12 +606,12 @@ namespace MineVik.MineVik.Droid
                         // delivered through this callback.
                         if (!string.IsNullOrEmpty(_PatientID))
                         {
-                            MineVik.Data.Aquarium.DataFactory.PatientViewedSharedPresentationAsync(Program.GetOcean(), _PatientID, _CurrentPresentation.ID, null, null);
+                            global::MineVik.Data.Aquarium.DataFactory.PatientViewedSharedPresentationAsync(Program.GetOcean(), _PatientID, _CurrentPresentation.ID, null, null);
                         }
 
                         switch (_CurrentPresentation.MediaType)
                         {
-                            case enumPresentationMediaType.Video:
+                            case enumPresentationMediaType.Movie:
                                 PlayVideo(_TempMediaPath);
                                 break;
                             case enumPresentationMediaType.Image:

@@ -14,7 +14,7 @@ using Android.OS;
 using Android;
 using AndroidX.Core.App;
 using Firebase.Messaging;
-using MineVik.MobileShared.PushNotifications;
+using MineVik.MineVik.Models;
 using MineVik.MobileShared.Android.Utils;
 
 namespace MineVik.MineVik.Droid

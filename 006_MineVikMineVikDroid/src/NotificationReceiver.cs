@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Android.App;
 using Android.Content;
 using Android.OS;
-using Android.Support.V4.App;
 using Android.Support.V4.Content;
 
 using MineVik.Utility;
@@ -28,7 +27,7 @@ namespace MineVik.MineVik.Droid
                     return;
 
                 string action = intent.Action;
-                var preferenceNotification = context.GetSharedPreferences(typeof(MineVik.MineVik.Droid.MainActivity).Name, FileCreationMode.Private);
+                var preferenceNotification = context.GetSharedPreferences(typeof(global::MineVik.MineVik.Droid.MainActivity).Name, FileCreationMode.Private);
                 if (preferenceNotification != null)
                 {
                     var editor = preferenceNotification.Edit();
@@ -46,7 +45,7 @@ namespace MineVik.MineVik.Droid
                         var notificationManager = context.GetSystemService(Context.NotificationService) as NotificationManager;
                         // The app starts from the splash screen, with DeepLinkParams passed along
                         // for it to route on.
-                        var newIntent = new Intent(context, typeof(MineVik.MineVik.Droid.SplashActivity));
+                        var newIntent = new Intent(context, typeof(global::MineVik.MineVik.Droid.SplashActivity));
                         newIntent.AddFlags(ActivityFlags.NewTask);
                         newIntent.PutExtra("DeepLinkParams", intent.Extras.GetString("DeepLinkParams"));
 

@@ -1,11 +1,16 @@
 // Stand-in for Android.App of Mono.Android: the application context, activities with their
 // lifecycle run on the main thread (an explicit intent creates the activity and runs OnCreate and
-// OnResume; other intents have no app to answer them here, so a request for a result comes back
-// canceled), windows, dialogs and notifications kept in memory. Each started activity, intent and
+// OnResume, but a single-task activity that runs already only comes back; the camera app answers an
+// image capture with a picture from a folder, the file chooser (Android.Picker.cs) a request for
+// content; other intents have no app to answer them here, so a request for a result comes back
+// canceled), broadcasts to the app's own
+// receivers, windows, dialogs and notifications kept in memory. Each started activity, intent and
 // notification prints one line so a run can be followed. As on Android, activities start and
 // results arrive later, through the main thread's queue.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using Android.Content;
 using Android.OS;
 using Android.Views;
@@ -33,6 +38,7 @@ namespace Android.App
 
 		/// <summary>The first activity started: the app's launcher activity.</summary>
 		internal static Type MainActivityType { get; private set; }
+		static readonly Dictionary<Type, Activity> s_singleTasks = new Dictionary<Type, Activity>();
 
 		public Intent Intent { get; set; }
 		public Application Application => (Application)Application.Context;
@@ -50,7 +56,10 @@ namespace Android.App
 			{
 				main.Post(() =>
 				{
+					var launch = (ActivityAttribute)Attribute.GetCustomAttribute(intent.ComponentType, typeof(ActivityAttribute));
+					if (s_singleTasks.TryGetValue(intent.ComponentType, out var running) && !running.IsFinishing) return;
 					var activity = (Activity)Activator.CreateInstance(intent.ComponentType);
+					if (launch?.LaunchMode == Android.Content.PM.LaunchMode.SingleTask) s_singleTasks[intent.ComponentType] = activity;
 					if (MainActivityType == null) MainActivityType = intent.ComponentType;
 					activity.Intent = intent;
 					activity._caller = caller;
@@ -63,7 +72,26 @@ namespace Android.App
 			}
 			Console.WriteLine("INTENT " + intent);
 			if (requestCode >= 0 && caller != null)
-				main.Post(() => caller.OnActivityResult(requestCode, Result.Canceled, null));
+			{
+				Intent picked = Picker.Answer(intent);
+				Result result = picked != null || intent.Action == Android.Provider.MediaStore.ActionImageCapture && TakePicture(intent) ? Result.Ok : Result.Canceled;
+				main.Post(() => caller.OnActivityResult(requestCode, result, picked));
+			}
+		}
+
+		/// <summary>
+		/// The camera app: the picture taken is the oldest one in the camera's folder (see
+		/// ZXing.Mobile.MobileBarcodeScanner.CameraDir), moved to the file the intent asks for
+		/// (MediaStore.ExtraOutput); with none there the user has cancelled.
+		/// </summary>
+		static bool TakePicture(Intent intent)
+		{
+			string output = ContentResolver.FilePath(intent.GetExtra(Android.Provider.MediaStore.ExtraOutput) as Android.Net.Uri);
+			string dir = ZXing.Mobile.MobileBarcodeScanner.CameraDir;
+			string picture = output == null || !Directory.Exists(dir) ? null : Directory.GetFiles(dir).OrderBy(File.GetLastWriteTimeUtc).FirstOrDefault();
+			if (picture == null) return false;
+			File.Move(picture, output, true);
+			return true;
 		}
 
 		internal static void RunOnMain(Action action)
@@ -196,7 +224,9 @@ namespace Android.App
 	{
 		internal string ChannelId, Title, Text;
 		internal bool Ongoing, AutoCancel;
-		internal PendingIntent ContentIntent;
+		public PendingIntent ContentIntent;
+		internal PendingIntent DeleteIntent;
+		internal int Number;
 	}
 
 	/// <summary>Keeps the channels and the notifications shown.</summary>
@@ -217,6 +247,11 @@ namespace Android.App
 		}
 
 		public void Cancel(int id) { lock (Active) Active.Remove(id); }
+
+		public Android.Service.Notification.StatusBarNotification[] GetActiveNotifications()
+		{
+			lock (Active) return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(Active, n => new Android.Service.Notification.StatusBarNotification(n.Key, n.Value)));
+		}
 	}
 
 	[Flags]
@@ -229,9 +264,26 @@ namespace Android.App
 		internal Intent Intent { get; }
 
 		public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(context, intent);
+		public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(context, intent);
 
-		/// <summary>What tapping the notification does: starts the intent.</summary>
-		public void Send() => Activity.Start(Context, Intent, -1);
+		/// <summary>What tapping the notification does: starts the intent, or has the receiver it names hear it.</summary>
+		public void Send()
+		{
+			if (Intent.ComponentType != null && typeof(BroadcastReceiver).IsAssignableFrom(Intent.ComponentType))
+				Activity.RunOnMain(() => ((BroadcastReceiver)Activator.CreateInstance(Intent.ComponentType)).OnReceive(Context, Intent));
+			else
+				Activity.Start(Context, Intent, -1);
+		}
+	}
+}
+
+namespace Android.Service.Notification
+{
+	public class StatusBarNotification : Java.Lang.Object
+	{
+		internal StatusBarNotification(int id, Android.App.Notification notification) { Id = id; Notification = notification; }
+		public int Id { get; }
+		public Android.App.Notification Notification { get; }
 	}
 }
 

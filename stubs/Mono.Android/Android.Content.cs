@@ -297,8 +297,9 @@ namespace Android.Content
 			return chooser;
 		}
 
+		/// <summary>The action, data and type, then the stream sent and what a chooser offers.</summary>
 		public override string ToString() =>
-			ComponentType != null ? ComponentType.Name : string.Join(" ", new[] { Action, Data?.ToString(), Type }.Where(x => !string.IsNullOrEmpty(x)));
+			ComponentType != null ? ComponentType.Name : string.Join(" ", new[] { Action, Data?.ToString(), Type, (Extras.Get(ExtraStream) as Android.Net.Uri)?.ToString(), Extras.Get(ExtraIntent)?.ToString() }.Where(x => !string.IsNullOrEmpty(x)));
 	}
 
 	public class ClipData : Java.Lang.Object

@@ -1,7 +1,9 @@
 // Stand-in for Android.Hardware.Camera (the legacy camera API) of Mono.Android, Google Play
 // services' barcode detector (Android.Gms.Vision) and Firebase messaging. This machine has no
-// camera: Camera.Open fails as it does on a device whose camera cannot be reached. The barcode
-// detector decodes QR codes for real with ZXing.Net. No Play services run here, so there is no
+// camera; the camera sees the folder of pictures the ZXing scanner stand-in reads
+// (MobileBarcodeScanner.CameraDir): while it holds no picture Camera.Open fails as it does on a device
+// whose camera cannot be reached, else a picture taken is its oldest picture, as JPEG. The
+// barcode detector decodes QR codes for real with ZXing.Net. No Play services run here, so there is no
 // push token; a message can still be handed to a messaging service.
 using System;
 using System.Collections.Generic;
@@ -13,16 +15,35 @@ namespace Android.Hardware
 
 	public class Camera : Java.Lang.Object
 	{
-		Camera() { }
+		readonly string _picture;
+		readonly Parameters _parameters = new Parameters();
 
-		public static int NumberOfCameras => 0;
+		Camera(string picture)
+		{
+			_picture = picture;
+			using (var codec = SkiaSharp.SKCodec.Create(picture))
+				_parameters.Sizes.Add(new Size(codec.Info.Width, codec.Info.Height));
+		}
 
-		public static Camera Open(int cameraId) => throw new Java.Lang.RuntimeException("Fail to connect to camera service");
+		static string Picture()
+		{
+			string folder = ZXing.Mobile.MobileBarcodeScanner.CameraDir;
+			if (!System.IO.Directory.Exists(folder)) return null;
+			foreach (var file in System.Linq.Enumerable.OrderBy(System.IO.Directory.GetFiles(folder), System.IO.File.GetLastWriteTimeUtc))
+				using (var codec = SkiaSharp.SKCodec.Create(file))
+					if (codec != null) return file;
+			return null;
+		}
+
+		public static int NumberOfCameras => Picture() == null ? 0 : 1;
+
+		public static Camera Open(int cameraId) =>
+			Picture() is string picture ? new Camera(picture) : throw new Java.Lang.RuntimeException("Fail to connect to camera service");
 
 		public void AutoFocus(IAutoFocusCallback cb) { }
 		public void CancelAutoFocus() { }
 		public bool EnableShutterSound(bool enabled) => false;
-		public Parameters GetParameters() => new Parameters();
+		public Parameters GetParameters() => _parameters;
 		public void SetParameters(Parameters parameters) { }
 		public void Release() { }
 		public void SetDisplayOrientation(int degrees) { }
@@ -34,7 +55,13 @@ namespace Android.Hardware
 		public void StopFaceDetection() { }
 		public void StartPreview() { }
 		public void StopPreview() { }
-		public void TakePicture(IShutterCallback shutter, IPictureCallback raw, IPictureCallback jpeg) { }
+		public void TakePicture(IShutterCallback shutter, IPictureCallback raw, IPictureCallback jpeg)
+		{
+			shutter?.OnShutter();
+			using (var bitmap = SkiaSharp.SKBitmap.Decode(Picture() ?? _picture))
+			using (var data = bitmap.Encode(SkiaSharp.SKEncodedImageFormat.Jpeg, 95))
+				jpeg?.OnPictureTaken(data.ToArray(), this);
+		}
 
 		public interface IAutoFocusCallback { void OnAutoFocus(bool success, Camera camera); }
 		public interface IFaceDetectionListener { void OnFaceDetection(Face[] faces, Camera camera); }
@@ -83,8 +110,9 @@ namespace Android.Hardware
 			public Size PictureSize { get; private set; } = new Size(0, 0);
 			public IList<string> SupportedFlashModes => new List<string>();
 			public IList<string> SupportedFocusModes => new List<string>();
-			public IList<Size> SupportedPictureSizes => new List<Size>();
-			public IList<Size> SupportedPreviewSizes => new List<Size>();
+			internal readonly List<Size> Sizes = new List<Size>();
+			public IList<Size> SupportedPictureSizes => Sizes;
+			public IList<Size> SupportedPreviewSizes => Sizes;
 			public void SetPictureSize(int width, int height) => PictureSize = new Size(width, height);
 			public void SetPreviewSize(int width, int height) => PreviewSize = new Size(width, height);
 		}

@@ -1,6 +1,6 @@
 // Stand-in for Android.Runtime and Android.OS of Mono.Android: JNI handle types (no JVM here, so
 // handles are plain numbers), build information, bundles, the external storage folders, a
-// vibrator that is not there, and the main thread: a queue run on one dedicated thread, as
+// vibrator that is not there, count-down timers, and the main thread: a queue run on one dedicated thread, as
 // Android's main looper is.
 using System;
 using System.Collections.Concurrent;
@@ -114,6 +114,30 @@ namespace Android.OS
 				try { action(); }
 				catch (Exception ex) { Console.Error.WriteLine("FATAL EXCEPTION: main\n" + ex); }
 			}
+		}
+	}
+
+	/// <summary>Counts down on the main thread: OnTick each interval, OnFinish when the time is up; Cancel or a new Start drops the running count.</summary>
+	public abstract class CountDownTimer : Java.Lang.Object
+	{
+		readonly long _millis, _interval;
+		int _run;
+		protected CountDownTimer(long millisInFuture, long countDownInterval) { _millis = millisInFuture; _interval = countDownInterval; }
+		public abstract void OnTick(long millisUntilFinished);
+		public abstract void OnFinish();
+		public void Cancel() => _run++;
+
+		public CountDownTimer Start()
+		{
+			int run = ++_run;
+			var handler = new Handler(Looper.MainLooper);
+			for (long gone = 0; gone < _millis; gone += Math.Max(_interval, 1))
+			{
+				long left = _millis - gone;
+				handler.PostDelayed(() => { if (run == _run) OnTick(left); }, gone);
+			}
+			handler.PostDelayed(() => { if (run == _run) OnFinish(); }, _millis);
+			return this;
 		}
 	}
 

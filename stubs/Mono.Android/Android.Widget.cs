@@ -1,7 +1,7 @@
 // Stand-in for Android.Widget, Android.Text, Android.Util and Android.Media (players and sounds)
 // of Mono.Android: widgets hold their text, state, listeners and adapters and raise their events;
-// nothing is drawn. There is no video decoder here: a video is prepared at once and ends when
-// started.
+// nothing is drawn. There is no video decoder here: a video is prepared at once and, once started,
+// plays (one VIDEO line) until paused or stopped; a picture shown from a URI prints one IMAGE line.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -149,6 +149,12 @@ namespace Android.Widget
 		public virtual void SetImageBitmap(Bitmap bm) => Drawable = bm == null ? null : new BitmapDrawable(bm);
 		public void SetImageResource(int resId) => Drawable = Resources.GetDrawable(resId);
 		public void SetImageDrawable(Drawable drawable) => Drawable = drawable;
+
+		public void SetImageURI(Android.Net.Uri uri)
+		{
+			Console.WriteLine("IMAGE " + uri);
+			SetImageBitmap(BitmapFactory.DecodeFile(uri?.Path ?? uri?.ToString()));
+		}
 		public void SetScaleType(ScaleType scaleType) => Scale = scaleType;
 		public void SetAdjustViewBounds(bool adjustViewBounds) => AdjustViewBounds = adjustViewBounds;
 	}
@@ -329,8 +335,8 @@ namespace Android.Widget
 
 		public void Start()
 		{
+			Console.WriteLine("VIDEO " + VideoUri);
 			IsPlaying = true;
-			Post(() => { IsPlaying = false; Completion?.Invoke(new Android.Media.MediaPlayer(), EventArgs.Empty); });
 		}
 
 		public void Pause() => IsPlaying = false;

@@ -25,6 +25,8 @@ namespace AndroidX.Core.App
 			public Builder SetContentTitle(string title) { _notification.Title = title; return this; }
 			public Builder SetContentText(string text) { _notification.Text = text; return this; }
 			public Builder SetContentIntent(PendingIntent intent) { _notification.ContentIntent = intent; return this; }
+			public Builder SetDeleteIntent(PendingIntent intent) { _notification.DeleteIntent = intent; return this; }
+			public Builder SetNumber(int number) { _notification.Number = number; return this; }
 			public Builder SetAutoCancel(bool autoCancel) { _notification.AutoCancel = autoCancel; return this; }
 			public Builder SetOngoing(bool ongoing) { _notification.Ongoing = ongoing; return this; }
 			public Builder SetOnlyAlertOnce(bool onlyAlertOnce) => this;
@@ -44,7 +46,8 @@ namespace AndroidX.Core.App
 		public static NotificationManagerCompat From(Context context) =>
 			new NotificationManagerCompat((NotificationManager)context.GetSystemService(Context.NotificationService));
 
-		public void Notify(int id, Notification notification) => _manager.Notify(id, notification);
+		public bool AreNotificationsEnabled() => _manager.AreNotificationsEnabled();
+		public void Notify(int notificationId, Notification notification) => _manager.Notify(notificationId, notification);
 		public void Cancel(int id) => _manager.Cancel(id);
 	}
 }

@@ -316,10 +316,10 @@ namespace OceanServer
             return s.Rows("Treatments").FirstOrDefault(t => t.Is("PatientID", patient.S("PersonID"))) ?? new JsonObject();
         }
 
-        /// <summary>Who a person is related to: billing party links and the Relationships rows.</summary>
+        /// <summary>Who the person of that record type is related to: billing party links and the Relationships rows.</summary>
         static PclTable Relationships(Store s, string id, string recordType)
         {
-            JsonObject me = People(s, id).Where(x => string.IsNullOrEmpty(recordType) || x.Code == recordType.ToLower()).Select(x => x.Row).FirstOrDefault();
+            JsonObject me = People(s, id).Where(x => x.Code == (recordType ?? string.Empty).ToLower()).Select(x => x.Row).FirstOrDefault();
             var links = new List<(string ID, string Description)>();
             if (me != null)
             {

@@ -1,8 +1,9 @@
 // Stands in for the server's Documents area (notes/server.md §2.6): an entity's document files are
 // rows of the "Documents" table (owner RecordID/RecordType, Path "Folder\Name", DocShareID when the
 // file is shared, Content in Base64). A file is read back encrypted for the session; uploads (the
-// body and, for a not-shared document, its path encrypted) are written there, so the entity's
-// document list and GetDocument return them; a file signed for a share goes beside the shared one.
+// body and, for a not-shared document, its path encrypted) are written there under the table code
+// the client names, so the entity's document list (asked for with its record type) and GetDocument
+// return them; a file signed for a share goes beside the shared one.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,9 +18,6 @@ namespace OceanServer
 {
     public static class Documents
     {
-        /// <summary>The record type of each entity table, as the client's GetRecordType names it.</summary>
-        static readonly Dictionary<string, string> RecordTypes = new Dictionary<string, string> { ["Patients"] = "PAT", ["BillingParties"] = "BP", ["Employees"] = "EMP" };
-
         public static void Map(IEndpointRouteBuilder app)
         {
             app.MapGet("/Documents/GetDocument", (HttpContext c, Store store) =>
@@ -36,7 +34,7 @@ namespace OceanServer
                 return Images.Xml(new XElement("ArrayOfDocumentInfo", client == null ? null : Images.Rows(store, "Documents")
                     .Where(d => !string.IsNullOrEmpty((string)d["DocShareID"]) && Images.SameID(d["SharedToID"] ?? d["RecordID"], sharedTo)).Select(d =>
                     {
-                        JsonObject owner = Entity(store, (string)d["RecordID"]).Row;
+                        JsonObject owner = Entity(store, (string)d["RecordID"]);
                         return new XElement("DocumentInfo", new XAttribute("DocumentID", (string)d["DocumentID"] ?? (string)d["DocShareID"]), new XAttribute("DocumentShareID", (string)d["DocShareID"]),
                             new XAttribute("DateShared", (string)d["DateShared"] ?? string.Empty), new XAttribute("FileDate", (string)d["DateCreated"] ?? string.Empty),
                             new XAttribute("FileName", SessionCrypto.Encrypt(client, Name(d))), new XAttribute("WebPath", (string)d["Path"]),
@@ -47,8 +45,7 @@ namespace OceanServer
                     })));
             });
 
-            // entityType is the client's table code; the file is filed under the entity's own
-            // record type, so the entity's document list shows it.
+            // entityType is the client's table code: the file is filed under it.
             app.MapPost("/Documents/UploadNotSharedEntityDocument", async (HttpContext c, Store store) =>
             {
                 Client client = store.Client(c);
@@ -56,9 +53,7 @@ namespace OceanServer
                 byte[] file = await Images.Decrypted(c, store);
                 if (string.IsNullOrEmpty(path) || file == null)
                     return Reply(false, "The file could not be read.");
-                string entityId = Wire.Query(c, "entityId");
-                (_, string recordType) = Entity(store, entityId);
-                return Save(store, entityId, recordType ?? Wire.Query(c, "entityType"), path, null, file, Wire.Query(c, "overWriteFile"));
+                return Save(store, Wire.Query(c, "entityId"), Wire.Query(c, "entityType"), path, null, file, Wire.Query(c, "overWriteFile"));
             });
 
             app.MapPost("/MyOrtho/UploadEntityDocument", async (HttpContext c, Store store) =>
@@ -111,16 +106,11 @@ namespace OceanServer
                 && string.Equals(((string)d["Path"]).TrimStart('\\'), path, StringComparison.OrdinalIgnoreCase) && d["Content"] != null);
         }
 
-        /// <summary>The entity's row and record type; both null when no table holds it.</summary>
-        static (JsonObject Row, string RecordType) Entity(Store store, string id)
+        /// <summary>The entity's row, or null when no table holds it.</summary>
+        static JsonObject Entity(Store store, string id)
         {
-            foreach (string table in RecordTypes.Keys.Append("Doctors"))
-            {
-                JsonObject row = Images.Rows(store, table).FirstOrDefault(r => Images.SameID(r["PersonID"], id));
-                if (row != null)
-                    return (row, RecordTypes.GetValueOrDefault(table, string.Empty));
-            }
-            return (null, null);
+            return new[] { "Patients", "BillingParties", "Employees", "Doctors" }
+                .Select(table => Images.Rows(store, table).FirstOrDefault(r => Images.SameID(r["PersonID"], id))).FirstOrDefault(r => r != null);
         }
     }
 }

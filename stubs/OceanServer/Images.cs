@@ -198,9 +198,12 @@ namespace OceanServer
                 List<FaceModel> models = _Models.GetValue(store, s => new List<FaceModel>());
                 lock (models)
                     models.Add(model);
+                // A job run in the background is answered as started, however soon it ends.
+                ResponseMessage started = Status(model);
                 Task training = Task.Run(() => Train(store, model, from, to));
-                if (!bool.TryParse(Wire.Query(c, "runBackgoundThread"), out bool background) || !background)
-                    training.Wait();
+                if (bool.TryParse(Wire.Query(c, "runBackgoundThread"), out bool background) && background)
+                    return Wire.Json(started);
+                training.Wait();
                 return Wire.Json(Status(model));
             });
 

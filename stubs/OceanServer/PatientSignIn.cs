@@ -58,7 +58,8 @@ namespace OceanServer
             });
 
             // A name (as written, "Last, First" or the name the patient is called by) of a patient
-            // with an appointment here today; the birthday is asked for, then checked.
+            // with an appointment here today; the birthday is asked for, then checked by month and
+            // day (the kiosk's birthday popup picks no year).
             app.MapGet("/PatientSignIn/SignInPatientFromKeyboard", (HttpContext c, Store store) =>
             {
                 string name = (Wire.Query(c, "patientName") ?? string.Empty).Trim();
@@ -71,7 +72,7 @@ namespace OceanServer
                         return Wire.Json(Reply(false, "We could not find an appointment for " + name + " today. Please see the front desk."));
                     if (birthday.Year <= 1)
                         return Wire.Json(Reply(false, "PROMPTBD"));
-                    JsonObject patient = patients.FirstOrDefault(p => Rows.Date(p["BirthDate"]).Date == birthday);
+                    JsonObject patient = patients.FirstOrDefault(p => Rows.Date(p["BirthDate"]) is DateTime born && born.Month == birthday.Month && born.Day == birthday.Day);
                     return Wire.Json(patient == null ? Reply(false, "WRONGBIRTHDAY") : SignIn(store, patient, Wire.Query(c, "locationId"), null));
                 }
             });

@@ -64,6 +64,8 @@ namespace OceanServer
             CareCalls.Map(ocean);
             EntityContacts.Map(ocean);
             PatientSignIn.Map(ocean);
+            Dapi.Map(ocean);
+            UserGuide.Map(app);
 
             // What a practice admin reads off the server: the activation code issued for a
             // ClientID, or the last one issued.

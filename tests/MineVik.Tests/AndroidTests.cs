@@ -18,12 +18,6 @@ namespace MineVik.Tests
     /// <summary>What the Android library (009 with 014's classes) and 015 do for the app's jobs.</summary>
     public class AndroidTests
     {
-        static AndroidTests()
-        {
-            Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", Path.Combine(Path.GetTempPath(), "minevik-android-tests-" + Guid.NewGuid().ToString("N")));
-            Xamarin.Forms.Forms.Init(new Android.App.Activity(), null);
-        }
-
         static byte[] Jpeg(int width, int height)
         {
             using (var bitmap = new SKBitmap(width, height))

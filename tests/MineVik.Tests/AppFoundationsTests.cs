@@ -8,30 +8,19 @@ using MineVik.DataModel.Licensing;
 using MineVik.DataModel.Settings;
 using MineVik.MineVik;
 using MineVik.MobileShared.Interfaces;
+using MineVik.Tests.Harness;
 using Xamarin.Forms;
 using Xunit;
 
 namespace MineVik.Tests
 {
     /// <summary>
-    /// The shared settings store and Program's statics are process-wide, so these run on their own.
-    /// </summary>
-    [CollectionDefinition(nameof(AppFoundationsTests), DisableParallelization = true)]
-    public class AppFoundationsCollection { }
-
-    /// <summary>
     /// The app's facade (Program) over the Android settings store of 009/015, as the app runs it.
     /// </summary>
-    [Collection(nameof(AppFoundationsTests))]
+    /// <remarks>The shared settings store and Program's statics are process-wide: these run with the app's tests.</remarks>
+    [Collection(AppCollection.Name)]
     public class AppFoundationsTests
     {
-        static AppFoundationsTests()
-        {
-            Forms.Init(new Android.App.Activity(), null);
-            // The app finds 009's IProgram through its [assembly: Dependency]; this process may not have loaded 009 yet.
-            DependencyService.Register<IProgram, global::MineVik.MobileShared.Android.Program>();
-        }
-
         static Server ActivateLocalServer()
         {
             var server = new Server

@@ -62,8 +62,8 @@ namespace MineVik.Data.Documents
                 String strEntityType = DataFactory.GetRecordType(item.EntityType);
                 Byte[] imageData = proxy.GetDocument(strEntityType, item.EntityID, item.Path, progressCallback);
 
-                // Downloads go into a "Temp" folder under the user-scoped cache directory.
-                String tmpDir = Path.Combine(cache.GetCacheDir(Core.FileCache.CacheScope.User), "Temp");
+                // Downloads go into a "Temp" folder under this server's cache directory.
+                String tmpDir = Path.Combine(cache.GetCacheDir(Core.FileCache.CacheScope.Server), "Temp");
                 if (!Directory.Exists(tmpDir)) Directory.CreateDirectory(tmpDir);
                 // Every file already in the temp folder is deleted before the new one is written,
                 // so only the most recent download stays there. A path returned by an earlier call
@@ -105,10 +105,10 @@ namespace MineVik.Data.Documents
                 case enumEntityType.Patient:
                     entityTypeCode = "PAT";
                     break;
-                case enumEntityType.Branch:
+                case enumEntityType.BillingParty:
                     entityTypeCode = "BP";
                     break;
-                case enumEntityType.Document:
+                case enumEntityType.Doctor:
                     entityTypeCode = "DOC";
                     break;
                 case enumEntityType.Employee:
@@ -123,7 +123,7 @@ namespace MineVik.Data.Documents
                 case enumEntityType.NonUser:
                     entityTypeCode = "LOC";
                     break;
-                case enumEntityType.Personel:
+                case enumEntityType.Person:
                     entityTypeCode = "PERS";
                     break;
                 case enumEntityType.School:

@@ -51,7 +51,7 @@ namespace MineVik.MineVik.ViewModels
 					
 					AppointmentList.Clear();
 					
-					if(sorted){
+					if(!sorted){
 					app_list.Sort(delegate(AppointmentItem x, AppointmentItem y){
 						return DateTime.Compare(x.DateTime, y.DateTime);
 					});
@@ -111,6 +111,7 @@ namespace MineVik.MineVik.ViewModels
                         // lines with CRLF.
                         AppointmentItem item = new AppointmentItem()
                         {
+                            DateTime = appointment.StartDateTime,
                             DateText = appointment.Date.ToString(App.Locale.DateTimeFormat.ShortDatePattern) + "\r\n" + appointment.TimeFormatted,
                             Mins = appointment.Minutes.ToString(),
                             Type = appointment.Type.Code,

@@ -7,6 +7,7 @@ using MineVik.Data.Core;
 using MineVik.DataModel.Aquarium;
 using MineVik.DataModel.Core.Aquarium;
 using MineVik.DataModel.Core.Patients;
+using MineVik.MineVik.Interfaces;
 using MineVik.MineVik.Resources;
 using MineVik.MobileShared;
 using MineVik.MobileShared.Models;
@@ -166,6 +167,8 @@ namespace MineVik.MineVik.ViewModels
                             LoadPlaylist(first);
                         }
                         ApplyFilters();
+                        // The patient's shared list may have come before the presentations it names.
+                        BuildShareItems();
                         IsContentBusy = false;
                     });
                 }
@@ -298,9 +301,16 @@ namespace MineVik.MineVik.ViewModels
                 cache.SetData(FileCache.CacheScope.Server, PlayedKey, played);
 
                 PlayingSharedVideos = shared;
-                ShowingAquariumPlayer = true;
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    // Android plays in its own activity, which records each shared presentation the
+                    // patient views; elsewhere the page shows AquariumPlayerPage over this one.
+                    if (Device.RuntimePlatform == Device.Android)
+                    {
+                        DependencyService.Get<IAquariumPlayer>().PlayVideo(list, shared ? Patient.ID : null);
+                        return;
+                    }
+                    ShowingAquariumPlayer = true;
                     if (MediaDownloaded != null) MediaDownloaded(this, new ContentEventArgs { Content = list });
                 });
             });

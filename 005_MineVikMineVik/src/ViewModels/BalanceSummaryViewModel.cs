@@ -31,11 +31,11 @@ namespace MineVik.MineVik.ViewModels
 
 		void SetupBalanceSummary(string entity_id, enumEntityType type) {
 
-			// Only Patient and Subscriber start a load. Any other type leaves the view busy with
+			// Only Patient and BillingParty start a load. Any other type leaves the view busy with
 			// an empty list.
 			if (type == enumEntityType.Patient) {
 				DataFactory.GetBalanceSummaryForPatientAsync (Program.GetOcean(), entity_id, new OceanAsyncCallback<List<IBalanceSummaryLine>>(LoadBalanceSummaryCallback));
-			} else if (type == enumEntityType.Subscriber) {
+			} else if (type == enumEntityType.BillingParty) {
 				DataFactory.GetBalanceSummaryForBillingPartyAsync (Program.GetOcean(), entity_id, new OceanAsyncCallback<List<IBalanceSummaryLine>>(LoadBalanceSummaryCallback));
 			}
 		}

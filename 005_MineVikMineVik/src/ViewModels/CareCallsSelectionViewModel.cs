@@ -271,7 +271,7 @@ namespace MineVik.MineVik.ViewModels
 			_CareCall.EnteredByEmpID = _LoadedCareCall.EnteredByEmpID;
 
 			_CareCall.DateUpdated = Program.DateNow;
-			_CareCall.UpdatedByEmpID = "C3268356-F905-456D-AFE8-58671A4C1981";
+			_CareCall.UpdatedByEmpID = global::MineVik.Data.Security.DataFactory.AuthenticatedEmpID;
 
 			// Goes through the Closed setter so the copy gets Active or Inactive from the loaded
 			// call.

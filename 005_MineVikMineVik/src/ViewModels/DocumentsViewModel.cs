@@ -536,7 +536,9 @@ namespace MineVik.MineVik.ViewModels
                     signatures.Add(new Signature
                     {
                         SignatureData = pending_sig_list[i].Image,
+                        Page = this.all_required_signatures[i].Page,
                         Index = this.all_required_signatures[i].Index,
+                        GlobalIndex = this.all_required_signatures[i].GlobalIndex,
                         SignerRole = this.all_required_signatures[i].SignerRole,
                         SignatureType = this.all_required_signatures[i].SignatureType
                     });
@@ -571,14 +573,14 @@ namespace MineVik.MineVik.ViewModels
             }
             else
             {
-                // "PAT" stays in place for any entity type other than Quote or Patient.
+                // "PAT" stays in place for any entity type other than BillingParty or Doctor.
                 string table = "PAT";
 
-                if (_type == enumEntityType.Quote)
+                if (_type == enumEntityType.BillingParty)
                 {
                     table = "BP";
                 }
-                else if (_type == enumEntityType.Patient)
+                else if (_type == enumEntityType.Doctor)
                 {
                     table = "DOC";
                 }
@@ -666,7 +668,9 @@ namespace MineVik.MineVik.ViewModels
                     signatures.Add(new Signature
                         {
                         SignatureData = pending_sig_list[i].Image,
+                        Page = this.all_required_signatures[i].Page,
                         Index = this.all_required_signatures[i].Index,
+                        GlobalIndex = this.all_required_signatures[i].GlobalIndex,
                         SignerRole = this.all_required_signatures[i].SignerRole,
                         SignatureType = this.all_required_signatures[i].SignatureType
                         }
@@ -716,7 +720,9 @@ namespace MineVik.MineVik.ViewModels
                     signatures.Add(new Signature
                     {
                         SignatureData = pending_sig_list[i].Image,
+                        Page = this.all_required_signatures[i].Page,
                         Index = this.all_required_signatures[i].Index,
+                        GlobalIndex = this.all_required_signatures[i].GlobalIndex,
                         SignerRole = this.all_required_signatures[i].SignerRole,
                         SignatureType = this.all_required_signatures[i].SignatureType
                     });

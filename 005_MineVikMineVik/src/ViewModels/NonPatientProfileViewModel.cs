@@ -95,7 +95,7 @@ namespace MineVik.MineVik.ViewModels
             // The person and the relationships are requested in parallel and may complete in
             // either order. Neither callback here calls PopulateData.
             global::MineVik.Data.Persons.DataFactory.GetPersonAsync(Program.GetOcean(), EntityID, EntityLoadedCallback);
-            global::MineVik.Data.Entities.DataFactory.GetEntityRelationshipsAsync(Program.GetOcean(), EntityID, enumEntityType.NonPatient, LoadRelationshipsCallback);
+            global::MineVik.Data.Entities.DataFactory.GetEntityRelationshipsAsync(Program.GetOcean(), EntityID, enumEntityType.Person, LoadRelationshipsCallback);
 
 
             base.FindEntity();
@@ -110,7 +110,7 @@ namespace MineVik.MineVik.ViewModels
 
             ProfileMugshot.Name = _current_profile.Name;
             EntityID = _current_profile.ID;
-            EntityType = enumEntityType.NonPatient;
+            EntityType = enumEntityType.Person;
             var fc = Program.GetOceanCache();
             // Same hint flag scheme as doctors, but keyed by the NonPatient type, so it is tracked
             // separately for each user.
@@ -168,7 +168,7 @@ namespace MineVik.MineVik.ViewModels
         /// <returns></returns>
         protected override DataModel.Core.enumEntityType GetEntityType()
         {
-            return enumEntityType.NonPatient;
+            return enumEntityType.Person;
         }
 
         #endregion
@@ -216,7 +216,7 @@ namespace MineVik.MineVik.ViewModels
                                 case enumEntityType.Employee:
                                     item.Description = Resources.Strings.et_employee;
                                     break;
-                                case enumEntityType.NonPatient:
+                                case enumEntityType.Person:
                                     item.Description = Resources.Strings.et_person;
                                     break;
 

@@ -53,7 +53,7 @@ namespace MineVik.MineVik.ViewModels
             PersonSelection = Strings.btn_select;
             SetMode(mode);
 
-            NextQuestionCommand = new Command<Answers>(a => { Apply(a); if (page < PageCount - 1) page++; ShowPage(); });
+            NextQuestionCommand = new Command<Answers>(a => { Apply(a); page = NextPage(); ShowPage(); });
             PrevQuestionCommand = new Command<Answers>(a => { Apply(a); if (page > 0) page--; ShowPage(); });
             ReqNextQuestionCommand = new Command<Answers>(a => { Apply(a); MoveToRequired(1); });
             ReqPrevQuestionCommand = new Command<Answers>(a => { Apply(a); MoveToRequired(-1); });
@@ -86,13 +86,16 @@ namespace MineVik.MineVik.ViewModels
 
         int PageCount { get { return Math.Max(1, (questions.Count + page_size - 1) / page_size); } }
 
+        /// <summary>
+        /// The first page; its progress is left to the binding, as the page has no bar yet.
+        /// </summary>
         public void ShowFirstQuestions()
         {
             page = 0;
-            ShowPage();
+            ShowQuestions();
         }
 
-        void ShowPage()
+        void ShowQuestions()
         {
             OnPropertyChanged("PrevVisible");
             OnPropertyChanged("NextVisible");
@@ -101,6 +104,11 @@ namespace MineVik.MineVik.ViewModels
             if (AddQuestions != null)
                 AddQuestions(this, new ContentEventArgs { Content = questions.Skip(page * page_size).Take(page_size).ToList() });
             OnPropertyChanged("ProgressRatio");
+        }
+
+        void ShowPage()
+        {
+            ShowQuestions();
             if (UpdateProgress != null)
                 UpdateProgress(this, new ContentEventArgs { Content = ProgressRatio });
         }
@@ -121,10 +129,27 @@ namespace MineVik.MineVik.ViewModels
 
         int RequiredPage(int step)
         {
+            return FindPage(step, q => q.Required && !IsAnswered(q));
+        }
+
+        int FindPage(int step, Func<Question, bool> match)
+        {
             for (int p = page + step; p >= 0 && p < PageCount; p += step)
-                if (questions.Skip(p * page_size).Take(page_size).Any(q => q.Required && !IsAnswered(q)))
+                if (questions.Skip(p * page_size).Take(page_size).Any(match))
                     return p;
             return -1;
+        }
+
+        /// <summary>
+        /// The next page; with the skip-to-unanswered setting on, the next page holding a question
+        /// still unanswered (the last page when none is).
+        /// </summary>
+        int NextPage()
+        {
+            if (page >= PageCount - 1 || !Program.GetQuestionnaireSkipToUnansweredSetting())
+                return Math.Min(page + 1, PageCount - 1);
+            int p = FindPage(1, q => q.ControlType != eQuestionnaireControlType.Label && !IsAnswered(q));
+            return p >= 0 ? p : PageCount - 1;
         }
 
         void MoveToRequired(int step)

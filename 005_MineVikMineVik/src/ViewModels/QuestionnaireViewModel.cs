@@ -155,12 +155,9 @@ namespace MineVik.MineVik.ViewModels
                     IsContentBusy = true;
                     this.ContentIndicatorMessage = Resources.Strings.ai_loading_questionnaire;
 
-                    // Only existing records take the chosen timepoint here. For a new one,
-                    // timepoint is not copied onto PatientQuestionnaire in this method.
-                    if (selected_questionnaire.Type != QuestionnaireType.NewQuestionnaires)
-                    {
-                        this.PatientQuestionnaire.TimePointID = timepoint.ID;
-                    }
+                    // The chosen timepoint goes onto the record; an existing record's picker is
+                    // locked on its own timepoint.
+                    this.PatientQuestionnaire.TimePointID = timepoint.ID;
 
                     // This needs a questionnaire to be selected and PatientQuestionnaire to be set
                     // already by GetQuestionnaireDataCallback. DateCreated is passed along with
@@ -457,7 +454,7 @@ namespace MineVik.MineVik.ViewModels
                     ExistsInDatabase = false,
                     ID = "{" + Guid.NewGuid().ToString() + "}",
                     QuestionnaireID = selected_questionnaire.QuestionnaireID,
-                    PatientID = "{" + patient_id + "}",
+                    PatientID = DataHelpers.InsertGUID(patient_id),
                     OnlineStatus = "None",
                     Deleted = false,
                     Dirty = true,

@@ -364,9 +364,15 @@ namespace MineVik.MineVik.ViewModels
 
             if (this.rules.MimeTypes == null || this.rules.MimeTypes.Count == 0)
             {
+                // Rules not cached yet: they are fetched as the inbox fetches them, and the thread
+                // then opens as it does with cached rules.
                 Data.SecureMessage.DataFactory.GetSecureMessageBusinessRulesAsync(
                     Program.GetOcean(),
-                    GetSecureMessageBusinessRulesCallback);
+                    result =>
+                    {
+                        GetSecureMessageBusinessRulesCallback(result);
+                        Data.SecureMessage.DataFactory.GetSMSTemplatesAsync(Program.GetOcean(), string.Empty, 1, null, null, GetSMSTemplatesEntityCallback);
+                    });
             }
             else
             {

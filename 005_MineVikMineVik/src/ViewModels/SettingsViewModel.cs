@@ -62,9 +62,11 @@ namespace MineVik.MineVik.ViewModels
                 // example, with cached [Doctor, Patient] and rows [Patient, Doctor, Schedule],
                 // step 0 moves Doctor to 0, giving [Doctor, Patient, Schedule]. Step 1 then finds
                 // Patient already at 1.
-                while (new_index < cached_items.Count)
+                // Cached types the server does not support have no row and are passed over.
+                var shown_items = cached_items.Where(c => _HomeItems.Any(x => x.Type == c.Type)).ToList();
+                while (new_index < shown_items.Count)
                 {
-                    old_index = _HomeItems.IndexOf(_HomeItems.Single(x => x.Type == cached_items[new_index].Type));
+                    old_index = _HomeItems.IndexOf(_HomeItems.Single(x => x.Type == shown_items[new_index].Type));
                     _HomeItems.Move(old_index, new_index);
                     new_index++;
                 }

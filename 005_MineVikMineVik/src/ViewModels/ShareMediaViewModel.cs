@@ -59,18 +59,18 @@ namespace MineVik.MineVik.ViewModels
             ThreadPool.QueueUserWorkItem(() =>
             {
                 var shared = DependencyService.Get<ISharedMedia>();
-                foreach (var file in files)
+                for (int i = 0; i < files.Count && !cancel; i++)
                 {
-                    if (cancel)
-                        break;
                     var response = DocumentsData.UploadDocumentFile(Program.GetOcean(), Guid.Parse(entity_id).ToString("B"), DocumentsData.GetRecordType(entity_type),
-                        path + "\\" + System.IO.Path.GetFileName(file), false, shared.GetSharedFile(file));
+                        path + "\\" + System.IO.Path.GetFileName(files[i]), false, shared.GetSharedFile(files[i]));
                     if (response == null || !response.Result)
                     {
                         Raise(ShowErrorUploadingMedia);
                         return;
                     }
-                    Raise(UpdateSharingCount);
+                    // The popup counts the file being sent: it moves on when another follows.
+                    if (i + 1 < files.Count)
+                        Raise(UpdateSharingCount);
                 }
                 ClearSharedDirectory();
                 Raise(DoneSharingMedia);

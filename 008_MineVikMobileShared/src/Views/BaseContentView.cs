@@ -45,9 +45,7 @@ namespace MineVik.MobileShared.Views
 
 			if (layout != null)
 			{
-				// Writing back the same value raises no further change, so this does not loop.
-				// SetBaseContent then hands the view to ContentView for display.
-				layout.Content = (View)newValue;
+				// SetBaseContent hands the view to ContentView for display.
 				layout.SetBaseContent((View)newValue);
 			}
 		}

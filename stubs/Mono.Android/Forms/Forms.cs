@@ -58,7 +58,7 @@ namespace Xamarin.Forms
 		{
 			if (root == null) return;
 			string runtime = Path.GetDirectoryName(typeof(object).Assembly.Location);
-			var seen = new HashSet<string>(AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetName().Name));
+			var seen = new HashSet<string> { root.GetName().Name };
 			var pending = new Queue<Assembly>(new[] { root });
 			while (pending.Count > 0)
 				foreach (var name in pending.Dequeue().GetReferencedAssemblies())

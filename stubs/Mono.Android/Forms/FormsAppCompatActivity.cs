@@ -110,9 +110,14 @@ namespace Xamarin.Forms.Platform.Android
 			if (page == null) return;
 			Hook(page);
 			page.SendAppearing();
+			if (page is FlyoutPage flyout) { Show(flyout.Flyout); Show(flyout.Detail); }
 		}
 
-		internal static void Hide(Page page) => page?.SendDisappearing();
+		internal static void Hide(Page page)
+		{
+			page?.SendDisappearing();
+			if (page is FlyoutPage flyout) { Hide(flyout.Flyout); Hide(flyout.Detail); }
+		}
 
 		/// <summary>Follows a container's own page changes, as its renderer would.</summary>
 		static void Hook(Page page)

@@ -1,7 +1,8 @@
 // Stand-in for Xfinium.Pdf as 009's PDFUtility calls it, done with PdfPig: a document is read from
-// a stream, its pages' text is searched (regular expressions over the page's letters, each match
-// giving the corners of its line fragments), and what is drawn on a page (text, rectangles, JPEG
-// or PNG images) is written into the pages when the document is saved. Coordinates are Xfinium's:
+// a stream (all of it, wherever the stream stands, as a PDF reader seeks in it), its pages' text
+// is searched (regular expressions over the page's letters, each match giving the corners of its
+// line fragments), and what is drawn on a page (text, rectangles, JPEG or PNG images) is written
+// into the pages when the document is saved. Coordinates are Xfinium's:
 // origin at the page's top left, y downwards, text drawn on its baseline. PdfPig writes no
 // transparency: a fill alpha of 0 draws nothing (text is written invisible), any other alpha
 // draws opaque.
@@ -28,6 +29,7 @@ namespace Xfinium.Pdf
 		{
 			using (var ms = new MemoryStream())
 			{
+				if (stream.CanSeek) stream.Position = 0;
 				stream.CopyTo(ms);
 				_document = PdfDocument.Open(ms.ToArray());
 			}

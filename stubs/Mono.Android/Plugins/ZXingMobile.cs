@@ -45,7 +45,7 @@ namespace ZXing.Mobile
 
 		public static void Initialize(Android.App.Application app) { }
 
-		static string CameraDir =>
+		internal static string CameraDir =>
 			Environment.GetEnvironmentVariable("ANDROID_CAMERA_DIR")
 				?? Path.Combine(Android.OS.Environment.ExternalStorageDirectory.Path, "DCIM", "Camera");
 
