@@ -67,7 +67,7 @@ namespace MineVik.MineVik
             {
                 // Relationships and Documents also pass an entity type, while Referred In/Out,
                 // History and Contacts pass only the ID.
-                BaseContentPage.NavigateToPage(this.Navigation, typeof(RelationshipsPage), new object[] { _vm.EntityID, global::MineVik.DataModel.Core.enumEntityType.Team });
+                BaseContentPage.NavigateToPage(this.Navigation, typeof(RelationshipsPage), new object[] { _vm.EntityID, global::MineVik.DataModel.Core.enumEntityType.Doctor });
             }) });
 
 			var lblDocuments = new Label { Text = global::MineVik.MineVik.Resources.Strings.op_documents, Style = labelStyle };

@@ -176,6 +176,7 @@ namespace MineVik.MineVik
             base.OnAppearing();
 
             _vm.OnAppearing();
+            contact_info.OnAppearing();
         }
 
         protected override void OnDisappearing()

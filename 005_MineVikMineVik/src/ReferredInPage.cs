@@ -41,7 +41,7 @@ namespace MineVik.MineVik
 					var listIndex = _vm.RefEntityList.FindIndex(x => x.ID == selected.EntityID);
 
 					// Use that to view the person profile
-					ProfileNavigator.NavigateToEntity(Navigation, _vm.RefEntityList, listIndex, enumEntityType.Person);
+					ProfileNavigator.NavigateToEntity(Navigation, _vm.RefEntityList, listIndex, selected.EntityType);
 					// Clears the selection so the same row can be tapped again; the null check
 					// above ignores the event this raises.
 					peopleList.SelectedItem = null;

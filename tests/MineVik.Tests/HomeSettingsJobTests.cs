@@ -160,6 +160,7 @@ namespace MineVik.Tests
         public void A_push_is_registered_shown_and_its_tap_opens_what_it_points_to_behind_the_licence_check()
         {
             HomePage home = _app.ReachHome();
+            ClearNotifications();
             Assert.True(UI.Run(() => DependencyService.Get<IAppSettings>().GetSetting<bool>("RegisteredForPush")));
             string registered = null;
             MessagingCenter.Subscribe<string, AndroidPNRegistration>(this, "PushNotificationRegistration", (s, r) => registered = r.DeviceId);
@@ -209,6 +210,7 @@ namespace MineVik.Tests
             Assert.Equal(Strings.pu_message_error_download_guide, UI.Run(() => failed.Message));
 
             // A data-only push, one with no data and one with no text show nothing.
+            ClearNotifications();
             Receive(new Dictionary<string, string> { { "type", "1" }, { "message", "News" } }, body: null);
             Receive(new Dictionary<string, string>());
             Receive(new Dictionary<string, string> { { "type", "1" } }, body: "");
@@ -264,6 +266,13 @@ namespace MineVik.Tests
 
         static Android.Service.Notification.StatusBarNotification[] Notifications() =>
             ((NotificationManager)Application.Context.GetSystemService(Android.Content.Context.NotificationService)).GetActiveNotifications();
+
+        // Other tests' uploads leave their own notifications behind.
+        static void ClearNotifications()
+        {
+            var manager = (NotificationManager)Application.Context.GetSystemService(Android.Content.Context.NotificationService);
+            foreach (var shown in manager.GetActiveNotifications()) manager.Cancel(shown.Id);
+        }
 
         /// <summary>The user taps the notification; returns when what it started has run.</summary>
         static void Tap(Android.Service.Notification.StatusBarNotification shown)

@@ -1,0 +1,226 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Acr.XamForms.SignaturePad;
+using MineVik.Data.Core.Ocean;
+using MineVik.DataModel.CareCalls;
+using MineVik.DataModel.Core.CareCalls;
+using MineVik.DataModel.Core.TreatmentCard;
+using MineVik.DataModel.Locations;
+using MineVik.DataModel.TreatmentCard;
+using MineVik.MineVik;
+using MineVik.MineVik.Resources;
+using MineVik.MineVik.ViewModels;
+using MineVik.MineVik.Views.Popups;
+using MineVik.MobileShared.Views;
+using MineVik.Tests.Harness;
+using SkiaSharp;
+using Xamarin.Forms;
+using Xunit;
+using MenuItem = MineVik.MineVik.Models.MenuItem;
+
+namespace MineVik.Tests
+{
+    /// <summary>
+    /// The treatment-card jobs, after a real log-in. The server grants no licence, so the profile's
+    /// Treatment card row, the add-comment button, the last-visit button and the home cards for
+    /// card images and signatures are hidden: each job starts from what the hidden row, button, card
+    /// or menu item opens, tapped as the shown one would be.
+    /// </summary>
+    [Collection(AppCollection.Name)]
+    public class TreatmentCardJobTests
+    {
+        const string Anna = "{A0000000-0000-0000-0000-000000000001}", Alice = "{E0000000-0000-0000-0000-000000000001}";
+        readonly AppFixture _app;
+        public TreatmentCardJobTests(AppFixture app) { _app = app; }
+
+        [Fact]
+        public void The_card_shows_the_patients_entries_of_the_chosen_layout_with_their_field_values()
+        {
+            TreatmentCardPage page = OpenCard();
+            Assert.Equal("Orthodontic Treatment", UI.Run(() => UI.Find<DropDownButton>(page).Text));
+            Assert.Equal(new[]
+            {
+                At(-20, 15, 0) + " C Lost a bracket tie, called in ",
+                At(-28, 9, 20) + " V Adjusted upper wire APP=Brackets upper WIRE=016 NiTi NOTE=Adjusted upper wire, good hygiene NEXT=4 weeks",
+                At(-56, 9, 10) + " V Bonded lower arch APP=Brackets lower WIRE=014 NiTi"
+            }, Entries(page).TakeLast(3));
+
+            UI.Tap(UI.Find<DropDownButton>(page));
+            var popup = UI.WaitFind<ChooseTreatmentLayout>(page);
+            UI.Select<ITreatmentCardLayout>(popup, l => l.Description == "Hygiene");
+            UI.WaitFor(() => UI.Find<DropDownButton>(page).Text == "Hygiene" && !Vm(page).IsContentBusy, "the hygiene layout");
+            Assert.Equal(new[] { At(-28, 9, 40) + " V Hygiene check PLQ=Light" }, Entries(page));
+        }
+
+        [Fact]
+        public void The_last_visit_popup_of_a_care_call_lists_the_fields_of_the_patients_latest_visit()
+        {
+            HomePage home = _app.ReachHome();
+            // Yesterday's open call, as the care-call list (last 90 days, all employees) has it.
+            CareCallInfo call = UI.Run(() => global::MineVik.Data.CareCalls.DataFactory.GetCareCalls(Program.GetOcean(), DateTime.Today.AddDays(-90), DateTime.Today.AddDays(1),
+                eCareCallStatus.Open, eRecType.Regular, Strings.op_all, null).Single(c => c.RecID == Anna));
+            UI.Run(() => BaseContentPage.NavigateToPage(home.Navigation, typeof(CareCallsSelectionPage), call));
+            CareCallsSelectionPage page = UI.WaitForPage<CareCallsSelectionPage>();
+            var vm = (CareCallsSelectionViewModel)page.BindingContext;
+            Assert.False(UI.Run(() => UI.Find<Button>(page, b => b.Text == Strings.btn_treament_card).IsVisible));
+
+            // What the TreatmentCardLastVisit licence adds to the call's loading: the patient's
+            // layouts, handed to the view model's own callback.
+            var loaded = (OceanAsyncCallback<List<ITreatmentCardLayout>>)Delegate.CreateDelegate(typeof(OceanAsyncCallback<List<ITreatmentCardLayout>>), vm, "LoadLayoutsCallback");
+            UI.Run(() => global::MineVik.Data.TreatmentCard.DataFactory.GetTreatmentCardLayoutsAsync(Program.GetOcean(), vm.PatientID, loaded));
+            UI.Run(() => UI.Find<Button>(page, b => b.Text == Strings.btn_last_visit).SendClicked());
+            var popup = UI.WaitFind<LastVisitPopup>(page);
+            UI.WaitFor(() => UI.Texts(popup).Count > 1, "the last visit's rows");
+            Assert.Equal(new[] { Strings.btn_last_visit, "APP", "Brackets upper", "WIRE", "016 NiTi", "NOTE", "Adjusted upper wire, good hygiene", "NEXT", "4 weeks" }, UI.Texts(popup));
+        }
+
+        [Fact]
+        public void A_comment_entry_with_a_lookup_value_is_saved_on_the_server_and_shown_on_the_card()
+        {
+            TreatmentCardPage card = OpenCard();
+            CommentTreatmentCardPage page = AddComment(card);
+            UI.Tap(UI.Find<DropDownButton>(page, b => b.Text == Strings.btn_select));
+            var lookup = UI.WaitFind<TemplateRadioButtonListPopup>(page);
+            UI.Select<global::MineVik.MobileShared.RadioButtonItem>(lookup, i => i.Title == "Expander");
+            UI.Run(() => UI.Find<BorderedEditor>(page).Text = "Expander turned twice");
+            UI.Click(page, Strings.btn_save);
+
+            UI.WaitForPage<TreatmentCardPage>();
+            UI.WaitFor(() => Entries(card).Any(e => e.Contains("Expander turned twice")), "the comment on the card");
+            Assert.Equal(" C Expander turned twice APP=Expander WIRE= ELAS=", Entries(card).First().Substring(At(0, 0, 0).Length));
+            JsonObject stored = _app.Store.Rows("TxCardEntries").Last();
+            Assert.Equal(new[] { Anna, Alice, "C" }, new[] { (string)stored["PatientID"], (string)stored["EmployeeID"], (string)stored["EntryType"] });
+        }
+
+        [Fact]
+        public void An_entrys_tooth_chart_is_drawn_by_the_server_and_redrawn_for_a_chosen_chart_view()
+        {
+            TreatmentCardPage card = OpenCard();
+            string entry = UI.Run(() => Vm(card).TreatmentCardEntries.Last().ID);
+            UI.Run(() => UI.Find<TreatmentCardTable>(card).OnToothChartTapped(entry));
+            ToothChartPage page = UI.WaitForPage<ToothChartPage>();
+            var vm = (ToothChartViewModel)page.BindingContext;
+            byte[] chart = UI.WaitFor(() => Bytes(vm.ViewImage), "the tooth chart");
+            using (SKBitmap bitmap = SKBitmap.Decode(chart))
+                Assert.Equal((64, 32), (bitmap.Width, bitmap.Height));
+
+            // A view chosen from the list the ToothChartViewList licence shows.
+            ToothChartView primary = UI.Run(() => global::MineVik.Data.TreatmentCard.DataFactory.GetToothChartViews(Program.GetOcean()).First(v => v.Name == "Primary"));
+            UI.Execute(vm.ToothChartViewImageSelectedCommand, primary);
+            UI.WaitFor(() => Bytes(vm.ViewImage) is byte[] b && !b.SequenceEqual(chart) ? b : null, "the primary chart");
+            Assert.Equal("Primary", UI.Run(() => vm.ViewName));
+        }
+
+        [Fact]
+        public void A_card_photo_is_uploaded_for_the_chosen_location_and_the_camera_reopens_until_cancelled()
+        {
+            _app.ReachHome();
+            Camera.Clear();
+            using (var bitmap = new SKBitmap(400, 300))
+            {
+                bitmap.Erase(SKColors.Blue);
+                File.WriteAllBytes(Path.Combine(Environment.GetEnvironmentVariable("ANDROID_CAMERA_DIR"), "card.jpg"), bitmap.Encode(SKEncodedImageFormat.Jpeg, 90).ToArray());
+            }
+            int before = _app.Store.Rows("TxCardImages").Count;
+
+            UI.Run(() => HamburgerMenu.mdp.NavigateTo(new MenuItem { TargetType = typeof(TreatmentCardImageCapturePage) }));
+            var page = UI.WaitForPage<TreatmentCardImageCapturePage>();
+            UI.Select<Location>(UI.WaitFind<ChooseLocationPopup>(page), l => l.Name == "Westside Office");
+            UI.WaitFor(() => UI.Current is HomePage, "the home page after the camera was cancelled");
+
+            JsonObject stored = _app.Store.Rows("TxCardImages").Skip(before).Single();
+            Assert.Equal(new[] { "{C0000000-0000-0000-0000-000000000002}", Alice }, new[] { (string)stored["LocationID"], (string)stored["EmployeeID"] });
+            using SKBitmap photo = SKBitmap.Decode(stored["Bytes"].GetValue<byte[]>());
+            SKColor middle = photo.GetPixel(photo.Width / 2, photo.Height / 2);
+            Assert.True(middle.Blue > 200 && middle.Red < 50 && middle.Green < 50, middle.ToString());
+        }
+
+        [Fact]
+        public void A_signature_drawn_on_the_pad_is_uploaded_on_a_white_600_by_250_canvas()
+        {
+            HomePage home = _app.ReachHome();
+            UI.Run(() => BaseContentPage.NavigateToPage(home.Navigation, typeof(CaptureSignaturePage)));
+            var page = UI.WaitForPage<CaptureSignaturePage>();
+            int before = _app.Store.Rows("Signatures").Count;
+            UI.Run(() => UI.Find<SignaturePadView>(page).LoadDrawPoints(new[] { new DrawPoint(20, 40), new DrawPoint(200, 40), DrawPoint.Empty, new DrawPoint(100, 10), new DrawPoint(100, 80) }));
+            UI.Click(page, Strings.btn_submit);
+            UI.WaitFor(() => _app.Store.Rows("Signatures").Count > before && !((CaptureSignatureViewModel)page.BindingContext).IsContentBusy, "the signature saved");
+
+            JsonObject stored = _app.Store.Rows("Signatures").Last();
+            Assert.Equal(Alice, (string)stored["EmployeeID"]);
+            using SKBitmap signature = SKBitmap.Decode(stored["Bytes"].GetValue<byte[]>());
+            Assert.Equal((600, 250), (signature.Width, signature.Height));
+            Assert.Equal(new[] { true, true, false, false }, new[] { (150, 40), (100, 70), (150, 70), (500, 200) }.Select(p => signature.GetPixel(p.Item1, p.Item2).Red < 100));
+        }
+
+        [Fact]
+        public void The_checks_on_input_an_empty_comment_is_not_saved_and_an_unknown_entry_has_no_tooth_chart()
+        {
+            TreatmentCardPage card = OpenCard();
+            int before = _app.Store.Rows("TxCardEntries").Count;
+            CommentTreatmentCardPage page = AddComment(card);
+            UI.Click(page, Strings.btn_save);
+            UI.WaitForToast(page, Strings.textb_comment_error);
+            Assert.Same(page, UI.Current);
+            Assert.Equal(before, _app.Store.Rows("TxCardEntries").Count);
+            UI.Click(page, Strings.btn_cancel);
+            UI.WaitForPage<TreatmentCardPage>();
+
+            UI.Run(() => UI.Find<TreatmentCardTable>(card).OnToothChartTapped("{3E000000-0000-0000-0000-0000000000FF}"));
+            var vm = (ToothChartViewModel)UI.WaitForPage<ToothChartPage>().BindingContext;
+            UI.WaitFor(() => !vm.IsContentBusy, "the chart loaded");
+            Assert.Null(UI.Run(() => vm.ViewImage));
+        }
+
+        // --- the way in: the patient's profile, then its Treatment card row ---
+
+        TreatmentCardPage OpenCard()
+        {
+            HomePage home = _app.ReachHome();
+            UI.Run(() => BaseContentPage.NavigateToPage(home.Navigation, typeof(SearchPatientsPage)));
+            SearchPatientsPage search = UI.WaitForPage<SearchPatientsPage>();
+            var found = (PatientSearchViewModel)search.BindingContext;
+            UI.Run(() => { var bar = UI.Find<BaseSearchBar>(search); bar.Text = "Berg, Anna"; bar.OnSearchButtonPressed(); });
+            UI.WaitFor(() => found.ItemsSource.Any(i => !i.IsHistory), "search results");
+            UI.Run(() => UI.Find<ListView>(search).SelectedItem = found.ItemsSource.First(i => !i.IsHistory));
+            PatientProfilePage profile = UI.WaitForPage<PatientProfilePage>();
+            UI.WaitFor(() => ((PatientProfileViewModel)profile.BindingContext).ProfileMugshot?.Name != null, "the profile filled in");
+            UI.Tap(UI.Run(() => (View)UI.Find<Label>(UI.Find<PatientOptionsCard>(profile), l => l.Text == Strings.op_treatment_card).Parent));
+            TreatmentCardPage page = UI.WaitForPage<TreatmentCardPage>();
+            UI.WaitFor(() => !Vm(page).IsContentBusy && Vm(page).TreatmentCardEntries.Count > 0, "the card's entries");
+            return page;
+        }
+
+        /// <summary>The comment page the card's add-comment button opens (once the lookups are in).</summary>
+        static CommentTreatmentCardPage AddComment(TreatmentCardPage card)
+        {
+            UI.WaitFor(() => Vm(card).LookUpItems.Count == 3, "the lookup fields");
+            UI.Run(() => UI.Find<ExtendedButton>(card, b => b.Text == Strings.title_add_comment).SendClicked());
+            return UI.WaitForPage<CommentTreatmentCardPage>();
+        }
+
+        static TreatmentCardViewModel Vm(TreatmentCardPage page) => (TreatmentCardViewModel)page.BindingContext;
+
+        /// <summary>What the card's table holds, entry by entry: time, type code, text and the field values by column code.</summary>
+        static string[] Entries(TreatmentCardPage page) => UI.Run(() =>
+        {
+            var table = UI.Find<TreatmentCardTable>(page);
+            return table.TreatmentCardEntries.Select(e => $"{e.DateTime:s} {e.EntryTypeCode} {e.Text} " + string.Join(" ",
+                table.TreatmentCardLayout.Fields.Where(f => e.Fields.ContainsKey(f.ID)).Select(f => f.Code + "=" + e.Fields[f.ID].ValueText))).ToArray();
+        });
+
+        static string At(int day, int hour, int minute) => $"{DateTime.Today.AddDays(day).AddHours(hour).AddMinutes(minute):s}";
+
+        static byte[] Bytes(ImageSource source)
+        {
+            if (source is not StreamImageSource stream)
+                return null;
+            using var copy = new MemoryStream();
+            stream.Stream(System.Threading.CancellationToken.None).Result.CopyTo(copy);
+            return copy.ToArray();
+        }
+    }
+}
