@@ -10,7 +10,14 @@ namespace MineVik.MineVik
     /// </summary>
     public class AquariumCell : ViewCell
     {
-        public AquariumCell()
+        public AquariumCell() : this(ShareBox())
+        {
+        }
+
+        /// <summary>
+        /// The row with the given view at its end.
+        /// </summary>
+        protected AquariumCell(View end)
         {
             var image = new Image { WidthRequest = 69, HeightRequest = 48, VerticalOptions = LayoutOptions.Center };
             image.SetBinding(Image.SourceProperty, new Binding("ImageSource", converter: new ByteToImageFieldConverter("aquarium_no_thumbnail.png")));
@@ -25,17 +32,21 @@ namespace MineVik.MineVik
             };
             title.SetBinding(Label.TextProperty, "Title");
 
-            var share = new CheckBox { WidthRequest = 25, HeightRequest = 25, VerticalOptions = LayoutOptions.Center };
-            share.SetBinding(CheckBox.IsSelectedProperty, "IsShared", BindingMode.TwoWay);
-            share.SetBinding(VisualElement.IsVisibleProperty, new Binding("Status", converter: new AquariumPresentationStatusConverter()));
-
             View = new StackLayout
             {
                 Padding = new Thickness(15, 5, 10, 5),
                 Spacing = 10,
                 Orientation = StackOrientation.Horizontal,
-                Children = { image, title, share }
+                Children = { image, title, end }
             };
+        }
+
+        static View ShareBox()
+        {
+            var share = new CheckBox { WidthRequest = 25, HeightRequest = 25, VerticalOptions = LayoutOptions.Center };
+            share.SetBinding(CheckBox.IsSelectedProperty, "IsShared", BindingMode.TwoWay);
+            share.SetBinding(VisualElement.IsVisibleProperty, new Binding("Status", converter: new AquariumPresentationStatusConverter()));
+            return share;
         }
     }
 }

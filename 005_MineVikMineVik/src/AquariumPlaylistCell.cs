@@ -1,4 +1,3 @@
-using MineVik.MobileShared.Converters;
 using Xamarin.Forms;
 
 namespace MineVik.MineVik
@@ -7,34 +6,18 @@ namespace MineVik.MineVik
     /// Playlist row: thumbnail, title and a check mark on the rows queued for "play selected"
     /// (IsShared is the row's check flag).
     /// </summary>
-    public class AquariumPlaylistCell : ViewCell
+    public class AquariumPlaylistCell : AquariumCell
     {
-        public AquariumPlaylistCell()
+        public AquariumPlaylistCell() : base(CheckMark())
         {
-            var image = new Image { WidthRequest = 69, HeightRequest = 48, VerticalOptions = LayoutOptions.Center };
-            image.SetBinding(Image.SourceProperty, new Binding("ImageSource", converter: new ByteToImageFieldConverter("aquarium_no_thumbnail.png")));
+            View.BackgroundColor = Color.White;
+        }
 
-            var title = new Label
-            {
-                FontSize = 16,
-                TextColor = Color.Black,
-                FontAttributes = FontAttributes.Bold,
-                VerticalTextAlignment = TextAlignment.Center,
-                HorizontalOptions = LayoutOptions.FillAndExpand
-            };
-            title.SetBinding(Label.TextProperty, "Title");
-
+        static View CheckMark()
+        {
             var check = new Image { Source = "play_arrow_check.png", WidthRequest = 25, HeightRequest = 25, VerticalOptions = LayoutOptions.Center };
             check.SetBinding(VisualElement.IsVisibleProperty, "IsShared");
-
-            View = new StackLayout
-            {
-                Padding = new Thickness(15, 5, 10, 5),
-                Spacing = 10,
-                Orientation = StackOrientation.Horizontal,
-                BackgroundColor = Color.White,
-                Children = { image, title, check }
-            };
+            return check;
         }
     }
 }

@@ -3,7 +3,7 @@ using Xamarin.Forms;
 using System.IO;
 using System.Globalization;
 
-namespace MineVik.MineVik
+namespace MineVik.MobileShared.Converters
 {
   /// <summary>
   /// Turns a byte array into an ImageSource. It falls back to the file named at construction when

@@ -18,8 +18,8 @@ namespace MineVik.MineVik
             ((PatientSearchViewModel)BindingContext).ItemSelected += async (sender, e) =>
             {
                 var patient = (RecentEntity)e.Content;
+                // Once the files are sent, the documents page closes the modal this page is in.
                 documents_page = new ShareMediaDocumentsPage(DataModel.Core.enumEntityType.Patient, patient.ID, string.Empty);
-                documents_page.DoneSharing += async (s, args) => await Navigation.PopModalAsync();
                 await Navigation.PushAsync(documents_page);
             };
         }
