@@ -157,15 +157,7 @@ namespace MineVik.Tests
 
         DocumentsPage OpenDocuments(string patient, HomePage home = null)
         {
-            home = home ?? _app.ReachHome();
-            UI.Run(() => BaseContentPage.NavigateToPage(home.Navigation, typeof(SearchPatientsPage)));
-            SearchPatientsPage search = UI.WaitForPage<SearchPatientsPage>();
-            var found = (PatientSearchViewModel)search.BindingContext;
-            var bar = UI.Find<BaseSearchBar>(search);
-            UI.Run(() => { bar.Text = patient; bar.OnSearchButtonPressed(); });
-            UI.WaitFor(() => found.ItemsSource.Any(i => !i.IsHistory), "search results");
-            UI.Run(() => UI.Find<ListView>(search).SelectedItem = found.ItemsSource[0]);
-            PatientProfilePage profile = UI.WaitForPage<PatientProfilePage>();
+            PatientProfilePage profile = _app.OpenPatientProfile(patient, home);
             UI.Tap(UI.WaitFor(() => (View)UI.Find<Label>(UI.Find<PatientOptionsCard>(profile), l => l.Text == Strings.op_documents)?.Parent, "the Documents row"));
             DocumentsPage page = UI.WaitForPage<DocumentsPage>();
             Loaded(page);

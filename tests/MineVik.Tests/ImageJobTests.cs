@@ -35,7 +35,7 @@ namespace MineVik.Tests
         [Fact]
         public void The_gallery_shows_a_timepoints_images_by_layout_and_a_tapped_image_opens_in_the_viewer()
         {
-            PatientImagesPage page = OpenGallery(OpenProfile("Berg, Anna"));
+            PatientImagesPage page = OpenGallery(_app.OpenPatientProfile("Berg, Anna"));
             var vm = (PatientImagesViewModel)page.BindingContext;
             Assert.Equal(new[] { Date(2024, 1, 20) + " - Initial Records", "<" + Strings.btn_all_images + ">" }, UI.Run(() => UI.Tree(page).OfType<DropDownButton>().Select(d => d.Text).ToArray()));
             Assert.Equal(StoredTypes(AnnaInitial), Types(vm));
@@ -65,7 +65,7 @@ namespace MineVik.Tests
         [Fact]
         public void Capture_is_refused_a_licence_seat_and_behind_it_a_photo_goes_to_a_new_timepoint_and_into_the_gallery()
         {
-            PatientProfilePage profile = OpenProfile("Diaz, Clara");
+            PatientProfilePage profile = _app.OpenPatientProfile("Diaz, Clara");
             PatientImagesPage gallery = OpenGallery(profile);
             Assert.Null(UI.Find<Image>(gallery, i => (i.Source as FileImageSource)?.File == "ic_camera_white.png"));
             // What the gallery's camera button (shown with the capture licence) opens.
@@ -140,7 +140,7 @@ namespace MineVik.Tests
         [Fact]
         public void Ceph_tracing_shows_the_servers_tracing_and_measurements_for_each_analysis()
         {
-            PatientImagesPage gallery = OpenGallery(OpenProfile("Berg, Anna"));
+            PatientImagesPage gallery = OpenGallery(_app.OpenPatientProfile("Berg, Anna"));
             IPatientTimepointImage xray = UI.Run(() => ((PatientImagesViewModel)gallery.BindingContext).ImagesItemsSource.First(i => i.ImageInfo.ImageType == 31));
             UI.Run(() => BaseContentPage.NavigateToPage(gallery.Navigation, typeof(CephTracingPage), xray));
             var page = UI.WaitForPage<CephTracingPage>();
@@ -222,19 +222,6 @@ namespace MineVik.Tests
 
         // --- the way in ---
 
-        PatientProfilePage OpenProfile(string name)
-        {
-            HomePage home = _app.ReachHome();
-            UI.Run(() => BaseContentPage.NavigateToPage(home.Navigation, typeof(SearchPatientsPage)));
-            SearchPatientsPage search = UI.WaitForPage<SearchPatientsPage>();
-            var vm = (PatientSearchViewModel)search.BindingContext;
-            var bar = UI.Find<BaseSearchBar>(search);
-            UI.Run(() => { bar.Text = name; bar.OnSearchButtonPressed(); });
-            UI.WaitFor(() => vm.ItemsSource.Any(i => !i.IsHistory), "search results");
-            UI.Run(() => UI.Find<ListView>(search).SelectedItem = vm.ItemsSource.First(i => !i.IsHistory));
-            return UI.WaitForPage<PatientProfilePage>();
-        }
-
         /// <summary>Taps the profile picture.</summary>
         static PatientImagesPage OpenGallery(PatientProfilePage profile)
         {
@@ -247,7 +234,7 @@ namespace MineVik.Tests
 
         SuperImposePage OpenSuperImpose(string name)
         {
-            PatientProfilePage profile = OpenProfile(name);
+            PatientProfilePage profile = _app.OpenPatientProfile(name);
             UI.Tap(UI.Run(() => (View)UI.Find<Label>(UI.Find<PatientOptionsCard>(profile), l => l.Text == Strings.title_super_impose).Parent));
             SuperImposePage page = UI.WaitForPage<SuperImposePage>();
             var vm = (SideBySideViewModel)page.BindingContext;

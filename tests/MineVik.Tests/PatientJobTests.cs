@@ -30,7 +30,7 @@ namespace MineVik.Tests
         [Fact]
         public void Searching_by_name_lists_the_matching_patients_with_their_birth_dates()
         {
-            SearchPatientsPage page = Search("berg");
+            SearchPatientsPage page = _app.SearchPatients("berg");
             ListView list = UI.Find<ListView>(page);
             var vm = (PatientSearchViewModel)page.BindingContext;
             Assert.Equal(new[] { "Berg, Anna", "Berg, Ben" }, UI.Run(() => vm.ItemsSource.Select(i => i.IndexName).ToArray()));
@@ -40,7 +40,7 @@ namespace MineVik.Tests
         [Fact]
         public void The_checks_on_input_empty_search_nothing_found_and_a_comment_without_a_type()
         {
-            SearchPatientsPage page = Search("zzz");
+            SearchPatientsPage page = _app.SearchPatients("zzz");
             var vm = (PatientSearchViewModel)page.BindingContext;
             Assert.Equal(new[] { Strings.no_results }, UI.Run(() => UI.Tree(page).OfType<Label>().Where(Shown).Select(l => l.Text).ToArray()));
             Assert.False(UI.Run(() => Shown(UI.Find<ListView>(page))));
@@ -196,23 +196,9 @@ namespace MineVik.Tests
 
         // --- the way in: the search page the Patients card pushes, then a result's profile ---
 
-        SearchPatientsPage Search(string name)
-        {
-            HomePage home = _app.ReachHome();
-            UI.Run(() => BaseContentPage.NavigateToPage(home.Navigation, typeof(SearchPatientsPage)));
-            SearchPatientsPage page = UI.WaitForPage<SearchPatientsPage>();
-            var vm = (PatientSearchViewModel)page.BindingContext;
-            var bar = UI.Find<BaseSearchBar>(page);
-            UI.Run(() => { bar.Text = name; bar.OnSearchButtonPressed(); });
-            UI.WaitFor(() => vm.NoResults || vm.ItemsSource.Any(i => !i.IsHistory), "search results");
-            return page;
-        }
-
         PatientProfilePage OpenProfile()
         {
-            SearchPatientsPage search = Search("Berg, Anna");
-            UI.Run(() => UI.Find<ListView>(search).SelectedItem = ((PatientSearchViewModel)search.BindingContext).ItemsSource[0]);
-            PatientProfilePage page = UI.WaitForPage<PatientProfilePage>();
+            PatientProfilePage page = _app.OpenPatientProfile("Berg, Anna");
             UI.WaitFor(() => ShownTexts(page).Contains("555-0310"), "the profile filled in");
             return page;
         }

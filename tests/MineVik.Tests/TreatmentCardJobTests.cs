@@ -179,14 +179,7 @@ namespace MineVik.Tests
 
         TreatmentCardPage OpenCard()
         {
-            HomePage home = _app.ReachHome();
-            UI.Run(() => BaseContentPage.NavigateToPage(home.Navigation, typeof(SearchPatientsPage)));
-            SearchPatientsPage search = UI.WaitForPage<SearchPatientsPage>();
-            var found = (PatientSearchViewModel)search.BindingContext;
-            UI.Run(() => { var bar = UI.Find<BaseSearchBar>(search); bar.Text = "Berg, Anna"; bar.OnSearchButtonPressed(); });
-            UI.WaitFor(() => found.ItemsSource.Any(i => !i.IsHistory), "search results");
-            UI.Run(() => UI.Find<ListView>(search).SelectedItem = found.ItemsSource.First(i => !i.IsHistory));
-            PatientProfilePage profile = UI.WaitForPage<PatientProfilePage>();
+            PatientProfilePage profile = _app.OpenPatientProfile("Berg, Anna");
             UI.WaitFor(() => ((PatientProfileViewModel)profile.BindingContext).ProfileMugshot?.Name != null, "the profile filled in");
             UI.Tap(UI.Run(() => (View)UI.Find<Label>(UI.Find<PatientOptionsCard>(profile), l => l.Text == Strings.op_treatment_card).Parent));
             TreatmentCardPage page = UI.WaitForPage<TreatmentCardPage>();

@@ -30,6 +30,9 @@
 //   ReachLogin()                from any state: our server set up and activated (fresh install if
 //                               the active server is not), logged out -> LoginPage
 //   ReachHome(user, password)   ReachLogin, log in, set a passcode if the user has none -> HomePage
+//   SearchPatients(name, home)  the SearchPatientsPage the Patients card pushes, the name searched
+//                               for (home: ReachHome unless given), waited for results or none
+//   OpenPatientProfile(name, home)  that search's first patient found -> PatientProfilePage
 // UI (UI.cs): Run (main thread), Current (page shown), WaitFor / WaitForPage<T> / WaitFind<T>,
 //   Tree / Find<T>, Button / Click, Type / Complete (Entry), Tap (TapGestureRecognizer), Select<T>
 //   (a ListView row) / Cell (its cell), Execute (ICommand), Toasts / WaitForToast, Texts (labels).
@@ -43,7 +46,9 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using MineVik.MineVik;
 using MineVik.MineVik.Resources;
+using MineVik.MineVik.ViewModels;
 using MineVik.MobileShared.Popups;
+using MineVik.MobileShared.Views;
 using Xamarin.Forms;
 using Xunit;
 using Settings = MineVik.DataModel.Settings.Settings;
@@ -197,6 +202,26 @@ namespace MineVik.Tests.Harness
             LogIn(user, password);
             UI.WaitFor(() => UI.Current is HomePage || UI.Find<NotificationPopup>(UI.Current) != null, "home page or passcode notice");
             return UI.Current is HomePage home ? home : SetPasscode(passcode);
+        }
+
+        public SearchPatientsPage SearchPatients(string name, HomePage home = null)
+        {
+            home = home ?? ReachHome();
+            UI.Run(() => BaseContentPage.NavigateToPage(home.Navigation, typeof(SearchPatientsPage)));
+            SearchPatientsPage page = UI.WaitForPage<SearchPatientsPage>();
+            var vm = (PatientSearchViewModel)page.BindingContext;
+            var bar = UI.Find<BaseSearchBar>(page);
+            UI.Run(() => { bar.Text = name; bar.OnSearchButtonPressed(); });
+            UI.WaitFor(() => vm.NoResults || vm.ItemsSource.Any(i => !i.IsHistory), "search results");
+            return page;
+        }
+
+        public PatientProfilePage OpenPatientProfile(string name, HomePage home = null)
+        {
+            SearchPatientsPage search = SearchPatients(name, home);
+            var vm = (PatientSearchViewModel)search.BindingContext;
+            UI.Run(() => UI.Find<ListView>(search).SelectedItem = vm.ItemsSource.First(i => !i.IsHistory));
+            return UI.WaitForPage<PatientProfilePage>();
         }
 
         public void Dispose()
