@@ -170,6 +170,8 @@ namespace MineVik.MineVik
                 {
                     _balance_summ_lines = ar.Result;
                 }
+                // The billing party may have come first: its PopulateData found no lines yet.
+                ShowBalances();
             }
             catch (Exception gEx)
             {
@@ -251,6 +253,18 @@ namespace MineVik.MineVik
             }
         }
 
+        private void ShowBalances()
+        {
+            // Lines are matched by exact Description text, and the first match wins. If a line is
+            // absent, or the summary load left the list empty, ?. turns the property into null
+            // rather than " ". "C" formats with the current culture, so 12.5 shows as "$12.50"
+            // under en-US.
+            TotalDue = _balance_summ_lines.FirstOrDefault(line => line.Description == "Total Due")?.PatientBalance.ToString("C");
+            TotalCurDue = _balance_summ_lines.FirstOrDefault(line => line.Description == "Current w/ Credits")?.PatientBalance.ToString("C");
+            TotalPastDue = _balance_summ_lines.FirstOrDefault(line => line.Description == "Total Past Due")?.PatientBalance.ToString("C");
+            AccountBalance = _balance_summ_lines.FirstOrDefault(line => line.Description == "Account Balance")?.PatientBalance.ToString("C");
+        }
+
         private void RefreshProfileImages()
         {
             // Loads thumbnails for whatever relationships ItemsSource holds at this moment.
@@ -304,14 +318,7 @@ namespace MineVik.MineVik
             }
             ShowAddressInDrawer = !EmptyAddress(_billing_party.Address);
 
-            // Lines are matched by exact Description text, and the first match wins. If a line is
-            // absent, or the summary load left the list empty, ?. turns the property into null
-            // rather than " ". "C" formats with the current culture, so 12.5 shows as "$12.50"
-            // under en-US.
-            TotalDue = _balance_summ_lines.FirstOrDefault(line => line.Description == "Total Due")?.PatientBalance.ToString("C");
-            TotalCurDue = _balance_summ_lines.FirstOrDefault(line => line.Description == "Current w/ Credits")?.PatientBalance.ToString("C");
-            TotalPastDue = _balance_summ_lines.FirstOrDefault(line => line.Description == "Total Past Due")?.PatientBalance.ToString("C");
-            AccountBalance = _balance_summ_lines.FirstOrDefault(line => line.Description == "Account Balance")?.PatientBalance.ToString("C");
+            ShowBalances();
 
             // this actually adds phone number in the Drawer view component
             // this only updates the bindable

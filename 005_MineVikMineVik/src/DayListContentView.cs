@@ -33,7 +33,7 @@ namespace MineVik.MineVik
                 // Finds the patient by ID so the profile pager opens on that patient. If the
                 // patient is not in ApptEntityList, FindIndex returns -1.
                 var index = vm.ApptEntityList.FindIndex(x => x.ID == item.PatientID);
-                ProfileNavigator.NavigateToEntity(Navigation, vm.ApptEntityList, index, enumEntityType.General);
+                ProfileNavigator.NavigateToEntity(Navigation, vm.ApptEntityList, index, enumEntityType.Patient);
 
                 ((ListView)sender).SelectedItem = null;
             };

@@ -53,7 +53,7 @@ namespace MineVik.MineVik
 
 			prefix_entry = new BorderedEntry()
 			{
-				Text = Program.GetPhoneCallPrefixSetting(),
+				Text = Program.GetStoredPhoneCallPrefix(),
 				FontSize = 18,
 				WidthRequest = 100,
 				HorizontalOptions = LayoutOptions.Center

@@ -343,7 +343,15 @@ namespace MineVik.MineVik
 		/// </summary>
 		public static string GetPhoneCallPrefixSetting()
 		{
-			return GetPhoneCallPrefixEnabledSetting() ? SettingsStore.GetSetting("PhoneCallPrefix", string.Empty) : string.Empty;
+			return GetPhoneCallPrefixEnabledSetting() ? GetStoredPhoneCallPrefix() : string.Empty;
+		}
+
+		/// <summary>
+		/// The prefix as stored, switched on or off: what the settings cell shows and edits.
+		/// </summary>
+		public static string GetStoredPhoneCallPrefix()
+		{
+			return SettingsStore.GetSetting("PhoneCallPrefix", string.Empty);
 		}
 
 		public static void SetPhoneCallPrefixSetting(string prefix)

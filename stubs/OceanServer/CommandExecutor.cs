@@ -9,7 +9,8 @@
 //   Patients, BillingParties, Doctors, Employees, Persons: entity columns (PersonID, Name, IndexName,
 //     Called, BirthDate, Gender, Street, City, State, PostalCode, Country, DefaultEmail,
 //     DefaultPhoneNumber, PracticeName, Spouse, Notes, Website); Patients.ReferredByID names whoever
-//     referred the patient (a doctor, a patient, ...).
+//     referred the patient (a doctor, a patient, ...); Patients.PatAmount/InsAmount are due now, of
+//     which PatPastDue/InsPastDue are past due.
 //   PhoneNumbers {PersonID, Description, Number, UseForSMS}; Emails {PersonID, EMailAddress}
 //   Relationships {PersonID, RelatedID, Description}: RelatedID is PersonID's <Description>; billing
 //     parties and their patients are related through BillingPartyIDs/PatientIDs too.
@@ -175,9 +176,9 @@ namespace OceanServer
                         .SelectMany(r => Find(s, "Patients", r.S("PatientID"))));
                 case C.ListDoctorStatistics: return DoctorStatistics(s, p("DoctorID"));
 
-                case C.Financial_BalanceSummaryByPatientID: return Balances(Find(s, "Patients", p("PatientID")), false);
+                case C.Financial_BalanceSummaryByPatientID: return Balances(Find(s, "Patients", p("PatientID")));
                 case C.Financial_BalanceSummaryByBillingPartyID:
-                    return Balances(s.Rows("Patients").Where(r => r.Ids("BillingPartyIDs").Any(id => Same(id, p("BillingID")))), true);
+                    return AccountBalances(s, s.Rows("Patients").Where(r => r.Ids("BillingPartyIDs").Any(id => Same(id, p("BillingID")))));
 
                 case C.Select_GetPTPimageTimepointList:
                     return Table(s.Rows("Timepoints").Where(r => r.Is("PatientID", p("PatientID"))).OrderBy(r => r.D("DateTime")).Select(r => new
@@ -368,12 +369,36 @@ namespace OceanServer
             }.Select(x => new { Description = x.Item1, Amount = x.Item2 }));
         }
 
-        /// <summary>One line per patient, and for a billing party a Total line after them.</summary>
-        static PclTable Balances(IEnumerable<JsonObject> patients, bool total)
+        /// <summary>One line per patient: what is due.</summary>
+        static PclTable Balances(IEnumerable<JsonObject> patients)
         {
-            var lines = patients.OrderBy(r => r.S("IndexName")).Select(r => (Description: r.S("Name"), Pat: r.M("PatAmount"), Ins: r.M("InsAmount"))).ToList();
-            if (total)
-                lines.Add(("Total", lines.Sum(l => l.Pat), lines.Sum(l => l.Ins)));
+            return BalanceLines(patients.OrderBy(r => r.S("IndexName")).Select(r => (r.S("Name"), r.M("PatAmount"), r.M("InsAmount"))));
+        }
+
+        /// <summary>
+        /// A billing party's account over its patients, in the lines its profile reads: what is due,
+        /// the part of it not yet past due, the part past due (PatPastDue, InsPastDue), and the account
+        /// balance: what is due and the contract still to be charged (less the benefit still to be billed,
+        /// which the insurance owes).
+        /// </summary>
+        static PclTable AccountBalances(Store s, IEnumerable<JsonObject> patients)
+        {
+            var all = patients.Select(r => (Patient: r, Tx: Treatment(s, r))).ToList();
+            decimal Sum(Func<JsonObject, JsonObject, decimal> amount) => all.Sum(x => amount(x.Patient, x.Tx));
+            decimal pat = Sum((r, t) => r.M("PatAmount")), ins = Sum((r, t) => r.M("InsAmount"));
+            decimal patPast = Sum((r, t) => r.M("PatPastDue")), insPast = Sum((r, t) => r.M("InsPastDue"));
+            decimal unbilled = Sum((r, t) => t.M("InsBenefit") - t.M("InsBilled"));
+            return BalanceLines(new[]
+            {
+                ("Total Due", pat, ins),
+                ("Current w/ Credits", pat - patPast, ins - insPast),
+                ("Total Past Due", patPast, insPast),
+                ("Account Balance", pat + Sum((r, t) => t.M("ContractFee") - t.M("Charged")) - unbilled, ins + unbilled)
+            });
+        }
+
+        static PclTable BalanceLines(IEnumerable<(string Description, decimal Pat, decimal Ins)> lines)
+        {
             return Table(lines.Select(l => new { l.Description, PatAmount = l.Pat, InsAmount = l.Ins, TotalAmount = l.Pat + l.Ins }));
         }
 

@@ -58,6 +58,9 @@ namespace MineVik.Tests
             Assert.Contains("ACTIVITY AquariumPlayerActivity", printed);
             var video = Android.Graphics.BitmapFactory.DecodeFile(printed.Single(l => l.StartsWith("VIDEO ")).Substring(6));
             Assert.Equal(((int)App.PageWidth, (int)App.PageHeight), (video.Width, video.Height));
+            // The recently played library lists what this device played, the latest first.
+            Library(page, Strings.lt_recently_played);
+            Assert.Equal(Brushing, Shown(media).First());
             Library(page, Strings.lt_everything);
         }
 

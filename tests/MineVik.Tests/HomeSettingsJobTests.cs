@@ -97,6 +97,11 @@ namespace MineVik.Tests
                 Assert.Equal("9", UI.Run(() => UI.Find<Entry>(Cell<PhoneCallCell>(settings).View).Text));
                 Assert.True(UI.Run(() => UI.Find<Switch>(Cell<ServerToggleCell>(settings).View).IsToggled));
                 Assert.False(PushCell(settings).Toggle);
+                // Switched off and on again, the entry shows the stored prefix that calls dial.
+                UI.Run(() => UI.Find<Switch>(Cell<PhoneCallCell>(settings).View).IsToggled = false);
+                settings = Open<SettingsPage>(Strings.label_settings);
+                UI.Run(() => UI.Find<Switch>(Cell<PhoneCallCell>(settings).View).IsToggled = true);
+                Assert.Equal(("9", "9"), UI.Run(() => (UI.Find<Entry>(Cell<PhoneCallCell>(settings).View).Text, Program.GetPhoneCallPrefixSetting())));
                 Assert.True(UI.Run(() => UI.Find<Switch>(new FingerprintCell().View).IsToggled));
                 Assert.Equal(new[] { Strings.op_image_size_large, Strings.op_image_quality_best },
                     UI.Run(() => new[] { UI.Texts(new ImageSizeCell().View)[1], UI.Texts(new ImageQualityCell().View)[1] }));

@@ -103,7 +103,7 @@ namespace MineVik.Tests
         }
 
         [Fact]
-        public void The_balance_summary_shows_the_patients_balance_and_the_billing_partys_per_patient_and_total()
+        public void The_balance_summary_shows_the_patients_balance_and_the_billing_partys_account_on_its_card_and_page()
         {
             PatientProfilePage profile = OpenProfile();
             Assert.Equal(new[] { "Anna Berg|120|300|420" }, Balances(OpenOption<BalanceSummaryPage>(profile, Strings.op_patient_balance_summary)));
@@ -111,8 +111,12 @@ namespace MineVik.Tests
             UI.Run(() => profile.Navigation.PopAsync());
             BillingPartyProfilePage bp = OpenBillingParty(UI.WaitForPage<PatientProfilePage>());
             var card = UI.WaitFind<BillingPartyBalanceSummaryCard>(bp);
+            var bvm = (BillingPartyProfileViewModel)bp.BindingContext;
+            Assert.Equal(new[] { "120", "80", "40", "2320" }, UI.WaitFor(() => string.IsNullOrWhiteSpace(bvm.AccountBalance) ? null
+                : new[] { bvm.TotalDue, bvm.TotalCurDue, bvm.TotalPastDue, bvm.AccountBalance }.Select(Amount).ToArray(), "the card's figures"));
             UI.Tap(UI.Find<StackLayout>(card, s => s.GestureRecognizers.Count > 0));
-            Assert.Equal(new[] { "Anna Berg|120|300|420", "Ben Berg|0|0|0", "Total|120|300|420" }, Balances(UI.WaitForPage<BalanceSummaryPage>()));
+            Assert.Equal(new[] { "Total Due|120|300|420", "Current w/ Credits|80|300|380", "Total Past Due|40|0|40", "Account Balance|2320|900|3220" },
+                Balances(UI.WaitForPage<BalanceSummaryPage>()));
         }
 
         [Fact]

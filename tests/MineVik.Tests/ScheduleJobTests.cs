@@ -28,7 +28,7 @@ namespace MineVik.Tests
     [Collection(AppCollection.Name)]
     public class ScheduleJobTests
     {
-        const string MainStreet = "{C0000000-0000-0000-0000-000000000001}";
+        const string MainStreet = "{C0000000-0000-0000-0000-000000000001}", Ben = "{A0000000-0000-0000-0000-000000000002}";
         readonly AppFixture _app;
         public ScheduleJobTests(AppFixture app) { _app = app; }
 
@@ -48,6 +48,11 @@ namespace MineVik.Tests
             Assert.Equal(new[] { "ADJ|Adjustment|1", "OBS|Observation|1" }, Rows<DaySummaryContentView>(day));
             Assert.Equal(new[] { Time(today, 12, 13) + "|Staff meeting over lunch" }, Rows<DayNotesContentView>(day));
             Assert.Contains(Strings.sch_total_patients + "2", UI.Texts(day));
+            // An appointment's row opens its patient's profile.
+            UI.Select<Appointment>(UI.Find<DayListContentView>(day), a => a.PatientID == Ben);
+            Assert.Equal(Ben, UI.WaitForPage<PatientProfilePage>().EntityID);
+            UI.Run(() => day.Navigation.PopAsync());
+            UI.WaitForPage<DayPage>();
 
             var note = new DayNote { LocationID = MainStreet, EmployeeID = Security.AuthenticatedEmpID, Date = noted, StartTime = noted.AddHours(13), EndTime = noted.AddHours(14), Text = "Fire drill" };
             Assert.True(new ScheduleProxy(Program.GetOcean()).AddDayNote(note));

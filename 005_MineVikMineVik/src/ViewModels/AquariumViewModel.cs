@@ -221,7 +221,7 @@ namespace MineVik.MineVik.ViewModels
                 case "RECENTLYADDED": list = list.OrderByDescending(p => p.DateAdded); break;
                 case "RECENTLYPLAYED":
                     var played = Program.GetOceanCache().GetData<List<string>>(FileCache.CacheScope.Server, PlayedKey);
-                    list = played.Select(id => list.FirstOrDefault(p => p.ID == id)).Where(p => p != null);
+                    list = played.Join(list, id => id, p => p.ID, (id, p) => p);
                     break;
                 default:
                     var ids = library_presentations.Where(x => x.LibraryID == library_id).Select(x => x.PresentationID).ToList();
