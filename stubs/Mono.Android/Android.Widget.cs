@@ -202,6 +202,7 @@ namespace Android.Widget
 		public LinearLayout(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { }
 		public GravityFlags Gravity { get; private set; }
 		public void SetVerticalGravity(GravityFlags verticalGravity) => Gravity = verticalGravity;
+		public Orientation Orientation { get; set; }
 	}
 
 	public class RelativeLayout : ViewGroup
@@ -342,6 +343,13 @@ namespace Android.Widget
 		public void Pause() => IsPlaying = false;
 		public void SeekTo(int msec) => CurrentPosition = msec;
 		public void StopPlayback() { IsPlaying = false; VideoUri = null; }
+	}
+
+	public enum Orientation { Horizontal = 0, Vertical = 1 }
+
+	public class HorizontalScrollView : FrameLayout
+	{
+		public HorizontalScrollView(Context context) : base(context) { }
 	}
 }
 
