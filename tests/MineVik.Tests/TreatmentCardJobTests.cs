@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -45,7 +46,7 @@ namespace MineVik.Tests
             {
                 At(-20, 15, 0) + " C Lost a bracket tie, called in ",
                 At(-28, 9, 20) + " V Adjusted upper wire APP=Brackets upper WIRE=016 NiTi NOTE=Adjusted upper wire, good hygiene NEXT=4 weeks",
-                At(-56, 9, 10) + " V Bonded lower arch APP=Brackets lower WIRE=014 NiTi"
+                At(-56, 9, 10) + " V Bonded lower arch APP=Brackets lower WIRE=014 NiTi CHART=Charted"
             }, Entries(page).TakeLast(3));
 
             UI.Tap(UI.Find<DropDownButton>(page));
@@ -53,6 +54,31 @@ namespace MineVik.Tests
             UI.Select<ITreatmentCardLayout>(popup, l => l.Description == "Hygiene");
             UI.WaitFor(() => UI.Find<DropDownButton>(page).Text == "Hygiene" && !Vm(page).IsContentBusy, "the hygiene layout");
             Assert.Equal(new[] { At(-28, 9, 40) + " V Hygiene check PLQ=Light" }, Entries(page));
+        }
+
+        [Fact]
+        public void The_cards_table_is_drawn_with_the_entries_of_the_chosen_layout_and_a_tooth_chart_cell_opens_the_chart()
+        {
+            TreatmentCardPage card = OpenCard();
+            var table = UI.Run(() => Xamarin.Forms.Platform.Android.Platform.CreateRendererWithContext(UI.Find<TreatmentCardTable>(card), Forms.Context));
+            Assert.Equal("Date|Type|APP|WIRE|NOTE|CHART", Rows(table).First());
+            Assert.Equal(new[]
+            {
+                Shown(-20, 15, 0) + "|C|||||Lost a bracket tie, called in",
+                Shown(-28, 9, 20) + "|V|Brackets upper|016 NiTi|Adjusted upper wire, good hygiene||Adjusted upper wire",
+                Shown(-56, 9, 10) + "|V|Brackets lower|014 NiTi||Charted|Bonded lower arch"
+            }, Rows(table).TakeLast(3));
+
+            UI.Run(() => Views(table.View).OfType<Android.Widget.TextView>().Single(c => c.Text == "Charted").PerformClick());
+            ToothChartPage page = UI.WaitForPage<ToothChartPage>();
+            UI.WaitFor(() => Bytes(((ToothChartViewModel)page.BindingContext).ViewImage), "the entry's tooth chart");
+            UI.Run(() => page.Navigation.PopAsync());
+
+            UI.WaitForPage<TreatmentCardPage>();
+            UI.Tap(UI.Find<DropDownButton>(card));
+            UI.Select<ITreatmentCardLayout>(UI.WaitFind<ChooseTreatmentLayout>(card), l => l.Description == "Hygiene");
+            UI.WaitFor(() => Rows(table).Last().EndsWith("|Hygiene check"), "the hygiene layout's table");
+            Assert.Equal(new[] { "Date|Type", Shown(-28, 9, 40) + "|V|Hygiene check" }, Rows(table));
         }
 
         [Fact]
@@ -204,6 +230,17 @@ namespace MineVik.Tests
             return table.TreatmentCardEntries.Select(e => $"{e.DateTime:s} {e.EntryTypeCode} {e.Text} " + string.Join(" ",
                 table.TreatmentCardLayout.Fields.Where(f => e.Fields.ContainsKey(f.ID)).Select(f => f.Code + "=" + e.Fields[f.ID].ValueText))).ToArray();
         });
+
+        /// <summary>What the table's renderer draws, row by row: the texts of its cells.</summary>
+        static string[] Rows(Xamarin.Forms.Platform.Android.IVisualElementRenderer table) => UI.Run(() =>
+            Views(table.View).OfType<Android.Widget.LinearLayout>().Where(r => r.GetChildAt(0) is Android.Widget.TextView)
+                .Select(r => string.Join("|", Views(r).OfType<Android.Widget.TextView>().Select(c => c.Text))).ToArray());
+
+        static IEnumerable<Android.Views.View> Views(Android.Views.View view) => new[] { view }.Concat(view is Android.Views.ViewGroup group
+            ? Enumerable.Range(0, group.ChildCount).SelectMany(i => Views(group.GetChildAt(i))) : Enumerable.Empty<Android.Views.View>());
+
+        /// <summary>A seeded entry's time as the server formats it.</summary>
+        static string Shown(int day, int hour, int minute) => DateTime.Today.AddDays(day).AddHours(hour).AddMinutes(minute).ToString("g", CultureInfo.GetCultureInfo("en-US"));
 
         static string At(int day, int hour, int minute) => $"{DateTime.Today.AddDays(day).AddHours(hour).AddMinutes(minute):s}";
 
