@@ -25,7 +25,7 @@ namespace MineVik.Data.Core
             // servers (stored with Application); the other scopes are not stored.
             Share = Server, Global = Server, GLOBAL = Server, LOCAL = Server, Private = Server, Process = Server,
             Consultant = Server, Permanent = Server, Temporary = Server, AppUser = Server, CurrentUser = Server,
-            UserLevel = Server, DataFactoryUser = Server, UniversalProfileMetaData = Server,
+            UserLevel = Server, DataFactoryUser = Server, UniversalProfileMetaData = Server, Session = Server,
             Setting = Application, BothCaches = Application
         }
         

@@ -13,6 +13,12 @@ namespace MineVik.MineVik
     {
         public IPatientTimepointImage image { get; protected set; }
         public List<IPatientTimepointImage> images { get; protected set; }
+        /// <summary>
+        /// The cache key of this gallery's captured images, less the image type: the viewer shows a
+        /// capture kept under it (CacheScope.Session) instead of downloading the image. Nothing sets
+        /// it, so the viewer downloads.
+        /// </summary>
+        public string base_cache_str { get; set; }
 
         public PatientImageGalleryPage (IPatientTimepointImage image, List<IPatientTimepointImage> images)
 	    {

@@ -10,6 +10,10 @@ namespace MineVik.MineVik.Droid
 			public const int enter_right = 2130771969;
 			public const int exit_left = 2130771970;
 			public const int exit_right = 2130771971;
+			public const int push_left_in = 2130771972;
+			public const int push_left_out = 2130771973;
+			public const int push_right_in = 2130771974;
+			public const int push_right_out = 2130771975;
 		}
 
 		public partial class Drawable
@@ -17,6 +21,7 @@ namespace MineVik.MineVik.Droid
 			public const int ImageLoading = 2131165186;
 			public const int fingerprint_anim = 2131165187;
 			public const int no_image = 2131165188;
+			public const int empty_picture = 2131165189;
 		}
 
 		public partial class Id
@@ -30,6 +35,7 @@ namespace MineVik.MineVik.Droid
 			public const int videoPlayer = 2131231060;
 			public const int watermarkLayout = 2131231061;
 			public const int watermarkName = 2131231062;
+			public const int imgImageViewer_Secondary = 2131231063;
 		}
 
 		public partial class Layout
@@ -39,6 +45,7 @@ namespace MineVik.MineVik.Droid
 			public const int Toolbar = 2131427446;
 			public const int ToothChartViewerActivity = 2131427450;
 			public const int AquariumPlayerActivity = 2131427451;
+			public const int PatientImageGalleryPage = 2131427452;
 		}
 
 		public partial class String

@@ -147,13 +147,8 @@ namespace Android.Graphics
 		public bool IsRecycled => SK == null;
 		public Config GetConfig() => _config;
 
+		/// <summary>Frees the pixels. Disposing lets go of this handle only: a view given the bitmap keeps it, as on Android.</summary>
 		public void Recycle() { SK?.Dispose(); SK = null; }
-
-		protected override void Dispose(bool disposing)
-		{
-			if (disposing) Recycle();
-			base.Dispose(disposing);
-		}
 
 		public static Bitmap CreateBitmap(int width, int height, Config config) =>
 			new Bitmap(new SKBitmap(new SKImageInfo(width, height, config.ColorType, SKAlphaType.Premul)), config);

@@ -352,8 +352,22 @@ namespace Android.Views
 		readonly IOnGestureListener _listener;
 		public GestureDetector(Context context, IOnGestureListener listener) { _listener = listener; }
 
-		/// <summary>No input device delivers touches here; a caller may feed them through DispatchTouchEvent.</summary>
-		public bool OnTouchEvent(MotionEvent e) => e.Action == MotionEventActions.Down && _listener.OnDown(e);
+		MotionEvent _down;
+		long _downAt;
+
+		/// <summary>
+		/// No input device delivers touches here; a caller may feed them through DispatchTouchEvent.
+		/// An Up after a Down is a fling, at the speed the two arrived.
+		/// </summary>
+		public bool OnTouchEvent(MotionEvent e)
+		{
+			if (e.Action == MotionEventActions.Down) { _down = e; _downAt = System.Diagnostics.Stopwatch.GetTimestamp(); return _listener.OnDown(e); }
+			if (e.Action != MotionEventActions.Up || _down == null) return false;
+			MotionEvent down = _down;
+			_down = null;
+			float seconds = Math.Max((float)System.Diagnostics.Stopwatch.GetElapsedTime(_downAt).TotalSeconds, 0.001f);
+			return _listener.OnFling(down, e, (e.GetX() - down.GetX()) / seconds, (e.GetY() - down.GetY()) / seconds);
+		}
 
 		public interface IOnGestureListener
 		{

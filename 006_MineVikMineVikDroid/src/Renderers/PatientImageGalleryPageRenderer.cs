@@ -10,13 +10,14 @@ using MineVik.DataModel.Core.Images;
 using MineVik.Data.Core.Ocean;
 using MineVik.Data.Images;
 using MineVik.Data.Ocean;
-using MineVik.DataModel.Core.Objects;
 using MineVik.Utility;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms;
 using MineVik.Utilitys;
 using MineVik.MobileShared.Interfaces;
+using MineVik.MobileShared.Android;
 
+[assembly: ExportRenderer(typeof(MineVik.MineVik.PatientImageGalleryPage), typeof(MineVik.MineVik.Droid.Renderers.PatientImageGalleryPageRenderer))]
 namespace MineVik.MineVik.Droid.Renderers
 {
 	public class PatientImageGalleryPageRenderer : PageRenderer
@@ -218,12 +219,12 @@ namespace MineVik.MineVik.Droid.Renderers
                     // stored edit history is replayed onto the raw bytes so the user sees the
                     // edited result.
                     string cache_key = page.base_cache_str + info.ImageType.ToString();
-                    var cached = Program.GetOceanCache().GetEncryptedTempData<MineVik.Models.CaptureImageInfo>(MineVik.Data.Core.FileCache.CacheScope.Session, cache_key);
+                    var cached = Program.GetOceanCache().GetEncryptedTempData<MineVik.Models.CaptureImageInfo>(global::MineVik.Data.Core.FileCache.CacheScope.Session, cache_key);
                     if (cached != null && cached.ImageData != null && cached.ImageData.Length > 0)
                     {
                         if (!string.IsNullOrEmpty(cached.EditHistory))
                         {
-                            var history = Newtonsoft.Json.JsonConvert.DeserializeObject<IndexedDictionary<MineVik.MobileShared.Interfaces.HistoryType, IndexedDictionary<MineVik.MobileShared.Interfaces.ImageFilter, string>>>(cached.EditHistory);
+                            var history = Newtonsoft.Json.JsonConvert.DeserializeObject<IndexedDictionary<global::MineVik.MobileShared.Interfaces.HistoryType, IndexedDictionary<global::MineVik.MobileShared.Interfaces.ImageFilter, string>>>(cached.EditHistory);
                             cached.ImageData = DependencyService.Get<IImageEditing>().ApplyAdjustments(cached.ImageData, history);
                         }
 
@@ -262,12 +263,12 @@ namespace MineVik.MineVik.Droid.Renderers
                     _IndexLoading = _Index - 1;
 
                     string cache_key = page.base_cache_str + info.ImageType.ToString();
-                    var cached = Program.GetOceanCache().GetEncryptedTempData<MineVik.Models.CaptureImageInfo>(MineVik.Data.Core.FileCache.CacheScope.Session, cache_key);
+                    var cached = Program.GetOceanCache().GetEncryptedTempData<MineVik.Models.CaptureImageInfo>(global::MineVik.Data.Core.FileCache.CacheScope.Session, cache_key);
                     if (cached != null && cached.ImageData != null && cached.ImageData.Length > 0)
                     {
                         if (!string.IsNullOrEmpty(cached.EditHistory))
                         {
-                            var history = Newtonsoft.Json.JsonConvert.DeserializeObject<IndexedDictionary<MineVik.MobileShared.Interfaces.HistoryType, IndexedDictionary<MineVik.MobileShared.Interfaces.ImageFilter, string>>>(cached.EditHistory);
+                            var history = Newtonsoft.Json.JsonConvert.DeserializeObject<IndexedDictionary<global::MineVik.MobileShared.Interfaces.HistoryType, IndexedDictionary<global::MineVik.MobileShared.Interfaces.ImageFilter, string>>>(cached.EditHistory);
                             cached.ImageData = DependencyService.Get<IImageEditing>().ApplyAdjustments(cached.ImageData, history);
                         }
 
@@ -304,12 +305,12 @@ namespace MineVik.MineVik.Droid.Renderers
                     _IndexLoading = _Index + 1;
 
                     string cache_key = page.base_cache_str + info.ImageType.ToString();
-                    var cached = Program.GetOceanCache().GetEncryptedTempData<MineVik.Models.CaptureImageInfo>(MineVik.Data.Core.FileCache.CacheScope.Session, cache_key);
+                    var cached = Program.GetOceanCache().GetEncryptedTempData<MineVik.Models.CaptureImageInfo>(global::MineVik.Data.Core.FileCache.CacheScope.Session, cache_key);
                     if (cached != null && cached.ImageData != null && cached.ImageData.Length > 0)
                     {
                         if (!string.IsNullOrEmpty(cached.EditHistory))
                         {
-                            var history = Newtonsoft.Json.JsonConvert.DeserializeObject<IndexedDictionary<MineVik.MobileShared.Interfaces.HistoryType, IndexedDictionary<MineVik.MobileShared.Interfaces.ImageFilter, string>>>(cached.EditHistory);
+                            var history = Newtonsoft.Json.JsonConvert.DeserializeObject<IndexedDictionary<global::MineVik.MobileShared.Interfaces.HistoryType, IndexedDictionary<global::MineVik.MobileShared.Interfaces.ImageFilter, string>>>(cached.EditHistory);
                             cached.ImageData = DependencyService.Get<IImageEditing>().ApplyAdjustments(cached.ImageData, history);
                         }
 
