@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Android.Graphics.Drawables;
 using MineVik.DataModel.Core.Images;
 using MineVik.MineVik;
 using MineVik.MineVik.Resources;
 using MineVik.MineVik.ViewModels;
+using MineVik.MobileShared.Android;
 using MineVik.MobileShared.Models;
 using MineVik.MobileShared.Popups;
 using MineVik.MobileShared.Views;
@@ -16,6 +18,7 @@ using SkiaSharp;
 using Xamarin.Forms;
 using Xunit;
 using Ok = MineVik.MobileShared.Resources.Strings;
+using Resource = MineVik.MineVik.Droid.Resource;
 
 namespace MineVik.Tests
 {
@@ -60,6 +63,29 @@ namespace MineVik.Tests
             Assert.Equal(new[] { "21@1,1" }, Slots(page, vm));
             Assert.Equal(new[] { Date(2025, 3, 12) + " - Progress", "Intraoral" }, UI.Run(() => UI.Tree(page).OfType<DropDownButton>().Select(d => d.Text).ToArray()));
             Assert.Equal(new[] { 10, 21 }, Types(vm));
+        }
+
+        [Fact]
+        public void The_viewer_shows_the_servers_picture_of_the_tapped_image_and_a_swipe_the_next_one()
+        {
+            PatientImagesPage gallery = OpenGallery(_app.OpenPatientProfile("Berg, Anna"));
+            IPatientTimepointImage[] images = UI.Run(() => ((PatientImagesViewModel)gallery.BindingContext).ImagesItemsSource.ToArray());
+            UI.Tap(UI.Run(() => UI.Tree(gallery).OfType<View>().First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any(t => t.CommandParameter == images[2]))));
+            var page = UI.WaitForPage<PatientImageGalleryPage>();
+
+            // The platform makes the page's renderer, the full-size viewer: it downloads the tapped image.
+            Android.Views.View viewer = UI.Run(() => Xamarin.Forms.Platform.Android.Platform.CreateRendererWithContext(page, Forms.Context).View);
+            TouchImageView first = UI.Run(() => viewer.FindViewById<TouchImageView>(Resource.Id.imgImageViewer));
+            TouchImageView second = UI.Run(() => viewer.FindViewById<TouchImageView>(Resource.Id.imgImageViewer_Secondary));
+            UI.WaitFor(() => Shows(first, images[2]), "the tapped image");
+
+            // A swipe to the left brings in the next image.
+            UI.Run(() =>
+            {
+                first.DispatchTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Down, new[] { 900f }, new[] { 1200f }));
+                first.DispatchTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Up, new[] { 100f }, new[] { 1200f }));
+            });
+            UI.WaitFor(() => Shows(second, images[3]) && first.Visibility == Android.Views.ViewStates.Gone, "the next image");
         }
 
         [Fact]
@@ -287,6 +313,18 @@ namespace MineVik.Tests
         {
             using SKBitmap bitmap = SKBitmap.Decode(picture);
             return bitmap.GetPixel(bitmap.Width / 2, bitmap.Height / 2);
+        }
+
+        /// <summary>Whether the view holds the server's picture of the image: its colour, at its shape.</summary>
+        static bool Shows(TouchImageView view, IPatientTimepointImage image)
+        {
+            Android.Graphics.Bitmap shown = (view.Drawable as BitmapDrawable)?.Bitmap;
+            if (shown == null || shown.Width * 480 != shown.Height * 640)
+                return false;
+            using var png = new MemoryStream();
+            shown.Compress(Android.Graphics.Bitmap.CompressFormat.Png, 100, png);
+            SKColor have = Centre(png.ToArray()), want = Centre(OceanServer.Images.Placeholder(640, 480, image.ImageInfo.ImageType));
+            return Math.Abs(have.Red - want.Red) + Math.Abs(have.Green - want.Green) + Math.Abs(have.Blue - want.Blue) < 6;
         }
 
         /// <summary>The capture page's footer arrow: next step, or the capture itself.</summary>
