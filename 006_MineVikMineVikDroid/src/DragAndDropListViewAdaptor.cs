@@ -8,6 +8,7 @@ using Android.Views;
 using Android.Widget;
 
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
 using AView = Android.Views.View;
 namespace MineVik.MineVik.Droid
@@ -84,13 +85,13 @@ namespace MineVik.MineVik.Droid
             var item = (this.GetItem(position) as JavaObjectWrapper<object>).Obj;
             
 
-            TappableViewCell _cell;
+            ViewCell _cell;
            
                 // convertView is never reused: every call builds a new cell and renderer from the
-                // template.
-                _cell = _list_view.ItemTemplate.CreateContent() as TappableViewCell;
-                // A template that does not produce a TappableViewCell leaves cell as convertView,
-                // which may be null.
+                // template (or the one a template selector picks for the item).
+                _cell = _list_view.ItemTemplate.CreateContent(item, _list_view) as ViewCell;
+                // A template that does not produce a ViewCell leaves cell as convertView, which may
+                // be null.
                 if (_cell != null)
                 {
                     _cell.BindingContext = item;

@@ -17,13 +17,13 @@ namespace MineVik.MineVik.Droid
         // Cell renderer
         readonly Xamarin.Forms.Platform.Android.IVisualElementRenderer _renderer;
         // Hosted cell
-        TappableViewCell _cell;
+        Xamarin.Forms.ViewCell _cell;
         /// <summary>
         /// Supplies HasUnevenRows and RowHeight for measuring.
         /// </summary>
         private readonly DragAndDropListView _list_view;
 
-        public TappableViewCell Cell
+        public Xamarin.Forms.ViewCell Cell
         {
             get
             {
@@ -38,7 +38,7 @@ namespace MineVik.MineVik.Droid
         }
 
         public TappableViewCellContainer(Context context,
-            TappableViewCell cell, Xamarin.Forms.Platform.Android.IVisualElementRenderer renderer, DragAndDropListView list_view)
+            Xamarin.Forms.ViewCell cell, Xamarin.Forms.Platform.Android.IVisualElementRenderer renderer, DragAndDropListView list_view)
             : base(context)
         {
 
@@ -103,7 +103,7 @@ namespace MineVik.MineVik.Droid
         // Handles tapped events, passes them to Forms
         public void Tapped()
         {
-            Cell.TappedItem();
+            ((TappableViewCell)Cell).TappedItem();
         }
     }
 }

@@ -135,7 +135,8 @@ namespace Android.Views
 		protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec) =>
 			SetMeasuredDimension(GetDefaultSize(SuggestedMinimumWidth, widthMeasureSpec), GetDefaultSize(SuggestedMinimumHeight, heightMeasureSpec));
 
-		protected void SetMeasuredDimension(int measuredWidth, int measuredHeight) { MeasuredWidth = measuredWidth; MeasuredHeight = measuredHeight; }
+		/// <summary>The measured sizes are read without the state bits (MEASURED_SIZE_MASK), as Android reads them.</summary>
+		protected void SetMeasuredDimension(int measuredWidth, int measuredHeight) { MeasuredWidth = measuredWidth & 0x00FFFFFF; MeasuredHeight = measuredHeight & 0x00FFFFFF; }
 
 		public static int GetDefaultSize(int size, int measureSpec) =>
 			MeasureSpec.GetMode(measureSpec) == MeasureSpecMode.Unspecified ? size : MeasureSpec.GetSize(measureSpec);

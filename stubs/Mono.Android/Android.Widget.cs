@@ -229,6 +229,7 @@ namespace Android.Widget
 	public interface IListAdapter
 	{
 		int Count { get; }
+		View GetView(int position, View convertView, ViewGroup parent);
 	}
 
 	public abstract class BaseAdapter : Java.Lang.Object, IListAdapter
@@ -264,6 +265,21 @@ namespace Android.Widget
 			public int Position { get; }
 			public long Id { get; }
 		}
+
+		public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
+
+		/// <summary>What a long press on an item does.</summary>
+		public bool PerformItemLongClick(int position)
+		{
+			ItemLongClick?.Invoke(this, new ItemLongClickEventArgs(position));
+			return ItemLongClick != null;
+		}
+
+		public class ItemLongClickEventArgs : EventArgs
+		{
+			public ItemLongClickEventArgs(int position) { Position = position; }
+			public int Position { get; }
+		}
 	}
 
 	public enum ScrollState { Idle = 0, TouchScroll = 1, Fling = 2 }
@@ -286,6 +302,25 @@ namespace Android.Widget
 			void OnScroll(AbsListView view, int firstVisibleItem, int visibleItemCount, int totalItemCount);
 			void OnScrollStateChanged(AbsListView view, [GeneratedEnum] ScrollState scrollState);
 		}
+
+		/// <summary>The position of the visible row under the point, or -1 (the rows laid out are the children, from position 0).</summary>
+		public int PointToPosition(int x, int y)
+		{
+			for (int i = 0; i < ChildCount; i++)
+			{
+				View row = GetChildAt(i);
+				if (row.Visibility == ViewStates.Visible && x >= row.Left && x < row.Right && y >= row.Top && y < row.Bottom) return i;
+			}
+			return -1;
+		}
+
+		/// <summary>What a finger scrolling the list does: the listener hears the touch scroll, the rows it then shows, and its end.</summary>
+		public void TouchScroll(int firstVisibleItem, int visibleItemCount, int totalItemCount)
+		{
+			ScrollListener?.OnScrollStateChanged(this, ScrollState.TouchScroll);
+			ScrollListener?.OnScroll(this, firstVisibleItem, visibleItemCount, totalItemCount);
+			ScrollListener?.OnScrollStateChanged(this, ScrollState.Idle);
+		}
 	}
 
 	public class ListView : AbsListView
@@ -293,6 +328,20 @@ namespace Android.Widget
 		public ListView(Context context) : base(context) { }
 		public ListView(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { }
 		public IListAdapter Adapter { get; set; }
+
+		/// <summary>Lays its adapter's rows out as its children, one under the other from the top, at its width (nothing scrolls here).</summary>
+		protected override void OnLayout(bool changed, int l, int t, int r, int b)
+		{
+			RemoveAllViews();
+			for (int i = 0, top = 0; Adapter != null && i < Adapter.Count; i++)
+			{
+				View row = Adapter.GetView(i, null, this);
+				row.Measure(MeasureSpec.MakeMeasureSpec(r - l, MeasureSpecMode.Exactly), MeasureSpec.MakeMeasureSpec(0, MeasureSpecMode.Unspecified));
+				AddView(row);
+				row.Layout(0, top, r - l, top + row.MeasuredHeight);
+				top += row.MeasuredHeight;
+			}
+		}
 	}
 
 	public class GridView : AbsListView

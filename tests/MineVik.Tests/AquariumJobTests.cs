@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
+using Android.Views;
 using MineVik.MineVik;
 using MineVik.MineVik.Resources;
 using MineVik.MineVik.ViewModels;
@@ -10,6 +11,7 @@ using MineVik.MobileShared.Popups;
 using MineVik.MobileShared.Views;
 using MineVik.Tests.Harness;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 using ImageButton = MineVik.MobileShared.Views.ImageButton;
 
@@ -24,7 +26,7 @@ namespace MineVik.Tests
     public class AquariumJobTests
     {
         const string Brushing = "Brushing with braces", Foods = "Foods to avoid", Bands = "Wearing rubber bands", Retainer = "Caring for your retainer";
-        const string Anna = "{A0000000-0000-0000-0000-000000000001}";
+        const string Anna = "{A0000000-0000-0000-0000-000000000001}", Ben = "{A0000000-0000-0000-0000-000000000002}";
         readonly AppFixture _app;
         public AquariumJobTests(AppFixture app) { _app = app; }
 
@@ -106,6 +108,44 @@ namespace MineVik.Tests
             Assert.Contains(printed, l => l.StartsWith("GET /MineVikWebServices/Aquarium/Media/foods_to_avoid_with_braces_"));
             UI.WaitFor(() => Shared().Any(s => s["Viewed"] != null), "the viewing recorded");
             Assert.Equal(new[] { Foods }, Shared().Where(s => s["Viewed"] != null).Select(s => Title((string)s["PresentationID"])));
+        }
+
+        [Fact]
+        public void Shared_presentations_are_put_in_a_new_order_by_a_row_dragged_on_the_android_list()
+        {
+            AquariumPage page = OpenAquarium(Ben);
+            var vm = (AquariumViewModel)page.BindingContext;
+            UI.WaitFor(() => vm.IsPatientSet && !vm.IsLoadingSharedPresentations, "Ben chosen");
+            UI.Tap(UI.Find<Label>(page, l => l.Text == Strings.aq_playlist_tab));
+            UI.Tap(PlayButton(UI.Find<AquariumPlaylistPage>(page), "share_wht.png"));
+            UI.Click(UI.WaitFind<ConfirmPopup>(page), Strings.yes);
+            UI.WaitFor(() => vm.PatientShareItemsSource.Count == 3 && !vm.IsContentBusy, "the playlist shared");
+
+            // The patient tab, as the carousel holds it with the sharing licence; its edit button.
+            var tab = UI.Run(() => new AquariumPatientPage { BindingContext = new AquariumPageItem { PageTitle = Strings.aq_patient_tab, PopupLayout = page.PopupLayout, VM = vm } });
+            UI.Run(() => UI.Find<global::MineVik.MineVik.CarouselView>(page).Children.Add(tab));
+            UI.Tap(UI.Find<ImageButton>(tab, b => (b.Image as FileImageSource)?.File == "ic_mode_edit.png"));
+            Assert.Equal(new[] { Foods, Brushing, Bands }, UI.Run(() => vm.PatientShareItemsSource.Select(i => i.Title)));
+
+            // The platform makes the list's renderer and lays its rows out; a long press picks up the
+            // first row, a drag over the third moves it there, and lifting the finger drops it.
+            var list = UI.Find<DragAndDropListView>(tab);
+            int dropped = 0;
+            UI.Run(() =>
+            {
+                list.ItemMoved += (s, e) => dropped++;
+                list.Layout(new Rectangle(0, 0, App.PageWidth, App.PageHeight));
+                var renderer = (ListViewRenderer)Xamarin.Forms.Platform.Android.Platform.CreateRendererWithContext(list, Forms.Context);
+                renderer.UpdateLayout();
+                var rows = renderer.Control;
+                var third = rows.GetChildAt(2);
+                float[] x = { third.Left + 1 }, y = { (third.Top + third.Bottom) / 2f };
+                rows.PerformItemLongClick(0);
+                rows.DispatchTouchEvent(new MotionEvent(MotionEventActions.Move, x, y));
+                rows.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, x, y));
+            });
+            Assert.Equal(new[] { Brushing, Bands, Foods }, UI.Run(() => vm.PatientShareItemsSource.Select(i => i.Title)));
+            Assert.Equal(1, dropped);
         }
 
         [Fact]
