@@ -40,8 +40,8 @@ namespace MineVik.MineVik
         public Func<int?> GetLastVisibleItemIndex { get; set; }
 
         /// <summary>
-        /// Returns true when the list is scrolled beyond its last item. It is checked only on iOS,
-        /// on each Scrolled event.
+        /// Returns true when the list is scrolled beyond its last item. It is checked on iOS on each
+        /// Scrolled event, and by the Android renderer on each touch scroll.
         /// </summary>
         public Func<bool?> ScrolledPastBottom { get; set; }
 

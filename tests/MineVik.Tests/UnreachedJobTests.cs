@@ -8,6 +8,7 @@ using MineVik.MobileShared.Views;
 using MineVik.Tests.Harness;
 using NControl.Controls;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace MineVik.Tests
@@ -59,6 +60,24 @@ namespace MineVik.Tests
             UI.Click(popup, global::MineVik.MobileShared.Resources.Strings.ok);
             UI.WaitFor(() => UI.Current == home, "the chat closed");
             UI.Run(() => chat.OnExit());
+        }
+
+        [Fact]
+        public void A_chat_pulled_past_its_newest_message_on_the_android_list_asks_the_server_for_the_latest_messages()
+        {
+            HomePage home = _app.ReachHome();
+            SecureMessageChatPage chat = OpenChat(home, Anna);
+            var vm = (SecureMessageViewModel)chat.BindingContext;
+            UI.WaitFor(() => vm.Messages.Count >= 2 && !vm.IsContentBusy, "Anna's thread");
+
+            // The platform makes the list's renderer; a finger scrolls the list to its newest message.
+            // The page lets the first such pull pass; the next one fetches.
+            var rows = UI.Run(() => ((ListViewRenderer)Xamarin.Forms.Platform.Android.Platform.CreateRendererWithContext(UI.Find<ChatStream>(chat), Forms.Context)).Control);
+            int count = UI.Run(() => vm.Messages.Count);
+            UI.Run(() => rows.TouchScroll(0, count, count));
+            Output.Printed(() => UI.Run(() => rows.TouchScroll(0, count, count)), "GET /MineVikWebServices/dapi/SecureMessages/emp/");
+            UI.WaitFor(() => !vm.GettingLatestMessages(), "the latest messages");
+            Close(chat);
         }
 
         /// <summary>What App.HandleUrl does with a chat link once the licence lets it.</summary>
