@@ -12,6 +12,7 @@ using Path = MineVik.Utility.IO.Path;
 using File = MineVik.Utility.IO.File;
 using Java.Interop;
 
+[assembly: ExportRenderer(typeof(WebViewFilePreviewer), typeof(MineVik.MobileShared.Android.WebViewFilePreviewerRenderer))]
 namespace MineVik.MobileShared.Android
 {
     /// <summary>

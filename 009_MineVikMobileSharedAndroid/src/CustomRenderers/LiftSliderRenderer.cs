@@ -4,6 +4,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Android.Content;
 
+[assembly: ExportRenderer(typeof(LiftSlider), typeof(MineVik.MobileShared.Android.CustomRenderers.LiftSliderRenderer))]
 namespace MineVik.MobileShared.Android.CustomRenderers
 {
     /// <summary>

@@ -7,6 +7,7 @@ using Xamarin.Forms.Platform.Android;
 using MineVik.MobileShared.Android.Renderers;
 using MineVik.MobileShared.Views;
 
+[assembly: ExportRenderer(typeof(GradientView), typeof(GradientViewRenderer))]
 namespace MineVik.MobileShared.Android.Renderers
 {
 	/// <summary>
