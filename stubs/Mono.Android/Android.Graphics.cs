@@ -336,10 +336,23 @@ namespace Android.Graphics
 		public bool StrikeThruText { get; set; }
 		public bool UnderlineText { get; set; }
 
+		public float StrokeWidth { get => SK.StrokeWidth; set => SK.StrokeWidth = value; }
+
+		public enum Style { Fill = 0, Stroke = 1 }
+
 		public void SetARGB(int a, int r, int g, int b) => Color = new Color(r, g, b, a);
+		public void SetStyle(Style style) => SK.Style = style == Style.Stroke ? SKPaintStyle.Stroke : SKPaintStyle.Fill;
 		public Shader SetShader(Shader shader) { SK.Shader = shader?.SK; return shader; }
 		public Typeface SetTypeface(Typeface typeface) { SK.Typeface = typeface?.SK; return typeface; }
 		public Xfermode SetXfermode(Xfermode xfermode) { SK.BlendMode = xfermode?.Blend ?? SKBlendMode.SrcOver; return xfermode; }
+	}
+
+	public class Path : Java.Lang.Object
+	{
+		internal readonly SKPath SK = new SKPath();
+		public void MoveTo(float x, float y) => SK.MoveTo(x, y);
+		public void LineTo(float x, float y) => SK.LineTo(x, y);
+		public void Close() => SK.Close();
 	}
 
 	public class Canvas : Java.Lang.Object
@@ -353,6 +366,7 @@ namespace Android.Graphics
 		public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint) => _canvas.DrawBitmap(bitmap.SK, left, top, paint?.SK);
 		public void DrawBitmap(Bitmap bitmap, Rect src, Rect dst, Paint paint) => _canvas.DrawBitmap(bitmap.SK, src?.ToSK() ?? bitmap.SK.Info.Rect, dst.ToSK(), paint?.SK);
 		public void DrawOval(RectF oval, Paint paint) => _canvas.DrawOval(oval.ToSK(), paint.SK);
+		public void DrawPath(Path path, Paint paint) => _canvas.DrawPath(path.SK, paint.SK);
 		public void DrawRoundRect(RectF rect, float rx, float ry, Paint paint) => _canvas.DrawRoundRect(rect.ToSK(), rx, ry, paint.SK);
 
 		public void DrawText(string text, float x, float y, Paint paint)
