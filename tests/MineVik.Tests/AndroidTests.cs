@@ -3,14 +3,20 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using MineVik.MobileShared.Android;
+using MineVik.MobileShared.Android.CustomRenderers;
+using MineVik.MobileShared.Android.Renderers;
 using MineVik.MobileShared.Android.Utils;
+using MineVik.MobileShared.Droid.Renderers;
 using MineVik.MobileShared.Interfaces;
+using MineVik.MobileShared.Views;
 using MineVik.Utility;
 using MineVik.Utilitys;
 using SkiaSharp;
 using UglyToad.PdfPig.Core;
 using UglyToad.PdfPig.Fonts.Standard14Fonts;
 using UglyToad.PdfPig.Writer;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace MineVik.Tests
@@ -116,6 +122,32 @@ namespace MineVik.Tests
             byte[] signed = pdf.GetSignedPDF(new MemoryStream(covered), new List<Signature> { signature }, new DateTime(2026, 1, 2), "MM/dd/yyyy").ToArray();
             var left = pdf.GetRequiredSignatures(new MemoryStream(signed), SignerRole.Provider);
             Assert.Equal(SignerRole.Staff, Assert.Single(left).SignerRole);
+        }
+
+        [Fact]
+        public void The_platform_makes_the_registered_renderer_of_the_preview_gradient_lift_slider_and_shape()
+        {
+            IVisualElementRenderer Make(VisualElement view) => Platform.CreateRendererWithContext(view, Forms.Context);
+
+            // The document preview as its page has it: laid out, then given the downloaded file;
+            // the signature placement reads the content size back.
+            var previewer = new WebViewFilePreviewer();
+            previewer.Layout(new Rectangle(0, 0, 360, 640));
+            var preview = Assert.IsType<WebViewFilePreviewerRenderer>(Make(previewer));
+            preview.UpdateLayout();
+            previewer.Path = "/data/files/consent.pdf";
+            Assert.EndsWith("viewer.html?file=/data/files/consent.pdf", preview.Control.Url);
+            Assert.True(previewer.ContentWidth > 0 && previewer.ContentHeight > 0);
+
+            Assert.IsType<GradientViewRenderer>(Make(new GradientView { StartColor = Color.Transparent, EndColor = Color.White }));
+
+            // The brightness slider takes its value when the finger lifts.
+            var slider = new LiftSlider { Minimum = -1, Maximum = 1 };
+            ((LiftSliderRenderer)Make(slider)).Control.Drag(750);
+            Assert.Equal(0.5, slider.Value, 3);
+
+            var star = new ShapeView { ShapeType = ShapeType.Star, Color = Color.Gold, StrokeColor = Color.Blue };
+            Assert.Same(star, Assert.IsType<ShapeRenderer>(Make(star)).Control.ShapeView);
         }
     }
 }
