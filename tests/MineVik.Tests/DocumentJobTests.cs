@@ -90,7 +90,7 @@ namespace MineVik.Tests
             // Picked, then the app is left before sending: the files are offered after unlocking,
             // for a patient to pick, into whose top folder they go.
             FileChooser.Pick("xray.png", photo);
-            try { UI.Tap(Button(page, "add.svg")); }
+            try { Output.Printed(() => UI.Tap(Button(page, "add.svg")), "INTENT"); }
             finally { FileChooser.Clear(); }
             Offered(1);
             UI.Run(() => _app.App.SendStart());
@@ -132,7 +132,7 @@ namespace MineVik.Tests
             UI.Run(() => 0);
             Assert.IsType<DocumentsPage>(UI.Current);
             FileChooser.Pick("scan.png", Photo());
-            try { UI.Tap(Button(page, "add.svg")); }
+            try { Output.Printed(() => UI.Tap(Button(page, "add.svg")), "INTENT"); }
             finally { FileChooser.Clear(); }
             ShareMediaDocumentsPage share = Offered(1);
             UI.Select<global::MineVik.MobileShared.Models.SelectableItem>(share, i => i.IsSelected);
