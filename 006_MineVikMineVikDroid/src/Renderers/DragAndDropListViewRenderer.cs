@@ -16,10 +16,9 @@ namespace MineVik.MineVik.Droid.Renderers
     /// </summary>
     public class DragAndDropListViewRenderer : ListViewRenderer
     {
+        // Its mMobileCellPosition is the row being dragged (the one it hides); negative while no row
+        // is picked up.
         private IDraggableListAdapter _adapter;
-
-        // The position of the row being dragged; -1 while no row is picked up.
-        private int _drag_position = -1;
 
         public DragAndDropListViewRenderer(Context context) : base(context)
         {
@@ -41,7 +40,6 @@ namespace MineVik.MineVik.Droid.Renderers
 
         private void OnItemLongClick(object sender, AdapterView.ItemLongClickEventArgs e)
         {
-            _drag_position = e.Position;
             _adapter.mMobileCellPosition = e.Position;
             _adapter.NotifyDataSetChanged();
         }
@@ -49,7 +47,7 @@ namespace MineVik.MineVik.Droid.Renderers
         private void OnTouch(object sender, TouchEventArgs e)
         {
             // Without a picked-up row the touch is left to the list (scrolling, taps).
-            if (_drag_position < 0)
+            if (_adapter.mMobileCellPosition < 0)
             {
                 e.Handled = false;
                 return;
@@ -59,15 +57,13 @@ namespace MineVik.MineVik.Droid.Renderers
             {
                 // Over another row the dragged item takes that row's place.
                 int position = Control.PointToPosition((int)e.Event.GetX(), (int)e.Event.GetY());
-                if (position >= 0 && position != _drag_position)
+                if (position >= 0 && position != _adapter.mMobileCellPosition)
                 {
-                    _adapter.SwapItems(_drag_position, position);
-                    _drag_position = position;
+                    _adapter.SwapItems(_adapter.mMobileCellPosition, position);
                 }
             }
             else if (e.Event.Action == MotionEventActions.Up)
             {
-                _drag_position = -1;
                 _adapter.mMobileCellPosition = Int32.MinValue;
                 _adapter.NotifyDataSetChanged();
                 ((DragAndDropListView)Element).ItemDropped();
