@@ -27,7 +27,7 @@ namespace MineVik.Tests
         [Fact]
         public void A_billing_partys_profile_shows_the_servers_info_and_the_patients_it_pays_for()
         {
-            var search = Search<SearchBillingPartiesPage>("berg");
+            var search = _app.Search<SearchBillingPartiesPage>("berg");
             var found = (BaseSearchViewModel)search.BindingContext;
             Assert.Equal(new[] { "Berg, Mark" }, UI.Run(() => found.ItemsSource.SelectMany(i => Row(UI.Find<ListView>(search), i)).ToArray()));
 
@@ -44,7 +44,7 @@ namespace MineVik.Tests
         [Fact]
         public void A_doctors_profile_shows_the_servers_info_and_the_statistics_over_the_patients_referred()
         {
-            var search = Search<SearchDoctorsPage>("hill");
+            var search = _app.Search<SearchDoctorsPage>("hill");
             var found = (BaseSearchViewModel)search.BindingContext;
             Assert.Equal(new[] { "Hill, Grace" }, UI.Run(() => found.ItemsSource.SelectMany(i => Row(UI.Find<ListView>(search), i)).ToArray()));
 
@@ -62,7 +62,7 @@ namespace MineVik.Tests
         [Fact]
         public void A_doctor_lists_the_patients_referred_in_and_out_and_a_referred_in_row_opens_the_patients_profile()
         {
-            DoctorProfilePage doctor = OpenDoctor(Search<SearchDoctorsPage>("jones"));
+            DoctorProfilePage doctor = OpenDoctor(_app.Search<SearchDoctorsPage>("jones"));
             var outPage = Option<ReferredOutPage>(doctor, Strings.op_referred_out);
             var outVm = (ReferredOutViewModel)outPage.BindingContext;
             UI.WaitFor(() => !outVm.IsContentBusy, "referred out");
@@ -80,7 +80,7 @@ namespace MineVik.Tests
         [Fact]
         public void A_doctors_relationships_and_history_newest_first()
         {
-            DoctorProfilePage doctor = OpenDoctor(Search<SearchDoctorsPage>("hill"));
+            DoctorProfilePage doctor = OpenDoctor(_app.Search<SearchDoctorsPage>("hill"));
             var rels = Relationships(doctor);
             Assert.Equal(new[] { "Quinn, Nora|Aunt" }, Rows(rels, ((RelationshipsViewModel)rels.BindingContext).ItemsSource));
 
@@ -110,7 +110,7 @@ namespace MineVik.Tests
         [Fact]
         public void A_non_patients_profile_opened_from_a_relationship_shows_the_persons_info_phones_and_relations()
         {
-            var rels = Relationships(OpenDoctor(Search<SearchDoctorsPage>("hill")));
+            var rels = Relationships(OpenDoctor(_app.Search<SearchDoctorsPage>("hill")));
             UI.Run(() => UI.Find<ListView>(rels).SelectedItem = ((RelationshipsViewModel)rels.BindingContext).ItemsSource[0]);
             var page = UI.WaitForPage<NonPatientProfilePage>();
             var vm = (NonPatientProfileViewModel)page.BindingContext;
@@ -139,18 +139,6 @@ namespace MineVik.Tests
 
         // --- the way in: the search page the home card pushes, then a result's profile ---
 
-        T Search<T>(string name) where T : SearchPage
-        {
-            HomePage home = _app.ReachHome();
-            UI.Run(() => BaseContentPage.NavigateToPage(home.Navigation, typeof(T)));
-            T page = UI.WaitForPage<T>();
-            var vm = (BaseSearchViewModel)page.BindingContext;
-            var bar = UI.Find<BaseSearchBar>(page);
-            UI.Run(() => { bar.Text = name; bar.OnSearchButtonPressed(); });
-            UI.WaitFor(() => vm.NoResults || vm.ItemsSource.Any(i => !i.IsHistory), "search results");
-            return page;
-        }
-
         static DoctorProfilePage OpenDoctor(SearchDoctorsPage search)
         {
             UI.Run(() => UI.Find<ListView>(search).SelectedItem = ((BaseSearchViewModel)search.BindingContext).ItemsSource[0]);
@@ -175,7 +163,7 @@ namespace MineVik.Tests
 
         ContactsPage Contacts()
         {
-            var page = Option<ContactsPage>(OpenDoctor(Search<SearchDoctorsPage>("hill")), "Contacts");
+            var page = Option<ContactsPage>(OpenDoctor(_app.Search<SearchDoctorsPage>("hill")), "Contacts");
             UI.WaitFor(() => !((ContactsViewModel)page.BindingContext).IsContentBusy, "contacts");
             return page;
         }

@@ -30,7 +30,7 @@ namespace MineVik.Tests
         [Fact]
         public void Searching_by_name_lists_the_matching_patients_with_their_birth_dates()
         {
-            SearchPatientsPage page = _app.SearchPatients("berg");
+            SearchPatientsPage page = _app.Search<SearchPatientsPage>("berg");
             ListView list = UI.Find<ListView>(page);
             var vm = (PatientSearchViewModel)page.BindingContext;
             Assert.Equal(new[] { "Berg, Anna", "Berg, Ben" }, UI.Run(() => vm.ItemsSource.Select(i => i.IndexName).ToArray()));
@@ -40,7 +40,7 @@ namespace MineVik.Tests
         [Fact]
         public void The_checks_on_input_empty_search_nothing_found_and_a_comment_without_a_type()
         {
-            SearchPatientsPage page = _app.SearchPatients("zzz");
+            SearchPatientsPage page = _app.Search<SearchPatientsPage>("zzz");
             var vm = (PatientSearchViewModel)page.BindingContext;
             Assert.Equal(new[] { Strings.no_results }, UI.Run(() => UI.Tree(page).OfType<Label>().Where(Shown).Select(l => l.Text).ToArray()));
             Assert.False(UI.Run(() => Shown(UI.Find<ListView>(page))));

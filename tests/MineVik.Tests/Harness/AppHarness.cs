@@ -30,7 +30,8 @@
 //   ReachLogin()                from any state: our server set up and activated (fresh install if
 //                               the active server is not), logged out -> LoginPage
 //   ReachHome(user, password)   ReachLogin, log in, set a passcode if the user has none -> HomePage
-//   SearchPatients(name, home)  the SearchPatientsPage the Patients card pushes, the name searched
+//   Search<T>(name, home)       the search page T a home card pushes (patients, doctors, billing
+//                               parties), the name searched
 //                               for (home: ReachHome unless given), waited for results or none
 //   OpenPatientProfile(name, home)  that search's first patient found -> PatientProfilePage
 // UI (UI.cs): Run (main thread), Current (page shown), WaitFor / WaitForPage<T> / WaitFind<T>,
@@ -204,12 +205,12 @@ namespace MineVik.Tests.Harness
             return UI.Current is HomePage home ? home : SetPasscode(passcode);
         }
 
-        public SearchPatientsPage SearchPatients(string name, HomePage home = null)
+        public T Search<T>(string name, HomePage home = null) where T : SearchPage
         {
             home = home ?? ReachHome();
-            UI.Run(() => BaseContentPage.NavigateToPage(home.Navigation, typeof(SearchPatientsPage)));
-            SearchPatientsPage page = UI.WaitForPage<SearchPatientsPage>();
-            var vm = (PatientSearchViewModel)page.BindingContext;
+            UI.Run(() => BaseContentPage.NavigateToPage(home.Navigation, typeof(T)));
+            T page = UI.WaitForPage<T>();
+            var vm = (BaseSearchViewModel)page.BindingContext;
             var bar = UI.Find<BaseSearchBar>(page);
             UI.Run(() => { bar.Text = name; bar.OnSearchButtonPressed(); });
             UI.WaitFor(() => vm.NoResults || vm.ItemsSource.Any(i => !i.IsHistory), "search results");
@@ -218,7 +219,7 @@ namespace MineVik.Tests.Harness
 
         public PatientProfilePage OpenPatientProfile(string name, HomePage home = null)
         {
-            SearchPatientsPage search = SearchPatients(name, home);
+            SearchPatientsPage search = Search<SearchPatientsPage>(name, home);
             var vm = (PatientSearchViewModel)search.BindingContext;
             UI.Run(() => UI.Find<ListView>(search).SelectedItem = vm.ItemsSource.First(i => !i.IsHistory));
             return UI.WaitForPage<PatientProfilePage>();
