@@ -72,12 +72,12 @@ namespace MineVik.Tests
             try
             {
                 SettingsPage settings = Open<SettingsPage>(Strings.label_settings);
-                UI.Run(() => UI.Find<Editor>(Cell<PasscodeGracePeriodCell>(settings).View).Text = "45");
-                UI.Run(() => UI.Find<Switch>(Cell<PhoneCallCell>(settings).View).IsToggled = true);
-                UI.Type(UI.Find<Entry>(Cell<PhoneCallCell>(settings).View), "9");
-                UI.Run(() => UI.Find<Switch>(Cell<ServerToggleCell>(settings).View).IsToggled = true);
+                UI.Run(() => UI.Find<Editor>(UI.Cell<PasscodeGracePeriodCell>(settings).View).Text = "45");
+                UI.Run(() => UI.Find<Switch>(UI.Cell<PhoneCallCell>(settings).View).IsToggled = true);
+                UI.Type(UI.Find<Entry>(UI.Cell<PhoneCallCell>(settings).View), "9");
+                UI.Run(() => UI.Find<Switch>(UI.Cell<ServerToggleCell>(settings).View).IsToggled = true);
                 Assert.True(PushCell(settings).Toggle);
-                TapCell(settings, PushCell(settings));
+                UI.TapCell(settings, PushCell(settings));
                 // Shown only with a fingerprint sensor, images only with an image licence,
                 // questionnaire options only from a licensed questionnaire: the cells themselves.
                 UI.Run(() => UI.Find<Switch>(new FingerprintCell().View).IsToggled = true);
@@ -85,23 +85,23 @@ namespace MineVik.Tests
                 UI.Run(() => UI.Find<Slider>(new ImageQualityCell().View).Value = 100);
                 var questionnaire = UI.Run(() => new QuestionnaireSettingsPage(new QuestionnaireViewModel("P1", "Anna Berg")));
                 foreach (var cell in UI.Run(() => UI.Find<TableView>(questionnaire).Root.SelectMany(s => s).ToArray()))
-                    TapCell(questionnaire, cell);
+                    UI.TapCell(questionnaire, cell);
                 HamburgerHelpPage help = Open<HamburgerHelpPage>(Strings.label_help);
                 ShowLogging(help);
                 UI.Click(help, "Logging: Off");
 
                 RestartAndUnlock();
                 settings = Open<SettingsPage>(Strings.label_settings);
-                Assert.Equal("45", UI.Run(() => UI.Find<Editor>(Cell<PasscodeGracePeriodCell>(settings).View).Text));
-                Assert.True(UI.Run(() => UI.Find<Switch>(Cell<PhoneCallCell>(settings).View).IsToggled));
-                Assert.Equal("9", UI.Run(() => UI.Find<Entry>(Cell<PhoneCallCell>(settings).View).Text));
-                Assert.True(UI.Run(() => UI.Find<Switch>(Cell<ServerToggleCell>(settings).View).IsToggled));
+                Assert.Equal("45", UI.Run(() => UI.Find<Editor>(UI.Cell<PasscodeGracePeriodCell>(settings).View).Text));
+                Assert.True(UI.Run(() => UI.Find<Switch>(UI.Cell<PhoneCallCell>(settings).View).IsToggled));
+                Assert.Equal("9", UI.Run(() => UI.Find<Entry>(UI.Cell<PhoneCallCell>(settings).View).Text));
+                Assert.True(UI.Run(() => UI.Find<Switch>(UI.Cell<ServerToggleCell>(settings).View).IsToggled));
                 Assert.False(PushCell(settings).Toggle);
                 // Switched off and on again, the entry shows the stored prefix that calls dial.
-                UI.Run(() => UI.Find<Switch>(Cell<PhoneCallCell>(settings).View).IsToggled = false);
+                UI.Run(() => UI.Find<Switch>(UI.Cell<PhoneCallCell>(settings).View).IsToggled = false);
                 settings = Open<SettingsPage>(Strings.label_settings);
-                UI.Run(() => UI.Find<Switch>(Cell<PhoneCallCell>(settings).View).IsToggled = true);
-                Assert.Equal(("9", "9"), UI.Run(() => (UI.Find<Entry>(Cell<PhoneCallCell>(settings).View).Text, Program.GetPhoneCallPrefixSetting())));
+                UI.Run(() => UI.Find<Switch>(UI.Cell<PhoneCallCell>(settings).View).IsToggled = true);
+                Assert.Equal(("9", "9"), UI.Run(() => (UI.Find<Entry>(UI.Cell<PhoneCallCell>(settings).View).Text, Program.GetPhoneCallPrefixSetting())));
                 Assert.True(UI.Run(() => UI.Find<Switch>(new FingerprintCell().View).IsToggled));
                 Assert.Equal(new[] { Strings.op_image_size_large, Strings.op_image_quality_best },
                     UI.Run(() => new[] { UI.Texts(new ImageSizeCell().View)[1], UI.Texts(new ImageQualityCell().View)[1] }));
@@ -198,9 +198,9 @@ namespace MineVik.Tests
             try
             {
                 SettingsPage settings = Open<SettingsPage>(Strings.label_settings);
-                UI.Run(() => UI.Find<Editor>(Cell<PasscodeGracePeriodCell>(settings).View).Text = "12a");
+                UI.Run(() => UI.Find<Editor>(UI.Cell<PasscodeGracePeriodCell>(settings).View).Text = "12a");
                 settings = Open<SettingsPage>(Strings.label_settings);
-                Assert.Equal("120", UI.Run(() => UI.Find<Editor>(Cell<PasscodeGracePeriodCell>(settings).View).Text));
+                Assert.Equal("120", UI.Run(() => UI.Find<Editor>(UI.Cell<PasscodeGracePeriodCell>(settings).View).Text));
             }
             finally
             {
@@ -233,18 +233,12 @@ namespace MineVik.Tests
         static ConfigHomePage OpenConfigHome()
         {
             SettingsPage settings = Open<SettingsPage>(Strings.label_settings);
-            TapCell(settings, Cell<SettingsCell>(settings, c => c.Title == Strings.btn_customize_home));
+            UI.TapCell(settings, UI.Cell<SettingsCell>(settings, c => c.Title == Strings.btn_customize_home));
             return UI.WaitForPage<ConfigHomePage>();
         }
 
-        static T Cell<T>(Page page, Func<T, bool> match = null) where T : Cell =>
-            UI.Run(() => UI.Find<TableView>(page).Root.SelectMany(s => s).OfType<T>().First(c => match == null || match(c)));
-
         static DetailSettingsToggleTableCell PushCell(SettingsPage page) =>
-            Cell<DetailSettingsToggleTableCell>(page, c => c.Title == Strings.push_notifications_cell_title);
-
-        /// <summary>A tap on the table's row, as the platform reports it.</summary>
-        static void TapCell(Page page, Cell cell) => UI.Run(() => ((ITableViewController)UI.Find<TableView>(page)).Model.RowSelected(cell));
+            UI.Cell<DetailSettingsToggleTableCell>(page, c => c.Title == Strings.push_notifications_cell_title);
 
         /// <summary>The logging row shows after four quick taps on the icon.</summary>
         static void ShowLogging(HamburgerHelpPage help)

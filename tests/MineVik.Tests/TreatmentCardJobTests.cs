@@ -19,6 +19,7 @@ using MineVik.MobileShared.Views;
 using MineVik.Tests.Harness;
 using SkiaSharp;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 using MenuItem = MineVik.MineVik.Models.MenuItem;
 
@@ -73,8 +74,22 @@ namespace MineVik.Tests
             ToothChartPage page = UI.WaitForPage<ToothChartPage>();
             UI.WaitFor(() => Bytes(((ToothChartViewModel)page.BindingContext).ViewImage), "the entry's tooth chart");
             UI.Run(() => page.Navigation.PopAsync());
-
             UI.WaitForPage<TreatmentCardPage>();
+
+            // The gear, then Customize columns: the first column's (APP's) slider at 160 sets it
+            // 200 wide. Back on the card, its cells take that width and WIRE's keep its field's 90.
+            UI.Tap(UI.Run(() => (View)UI.Find<Image>(card, i => (i.Source as FileImageSource)?.File == "ic_settings_white.png").Parent));
+            var settings = UI.WaitForPage<TreatmentCardSettingsPage>();
+            UI.TapCell(settings, UI.Cell<SettingsCell>(settings, c => c.Title == Strings.btn_customize_columns));
+            var editor = UI.WaitForPage<EditColumnWidthPage>();
+            UI.Run(() => UI.Find<Slider>(editor).Value = 160);
+            UI.Run(() => editor.Navigation.PopAsync());
+            UI.Run(() => settings.Navigation.PopAsync());
+            UI.WaitForPage<TreatmentCardPage>();
+            int app = UI.Run(() => (int)Forms.Context.ToPixels(200)), wire = UI.Run(() => (int)Forms.Context.ToPixels(90));
+            UI.WaitFor(() => Widths(table, 2).All(w => w == app), "APP's cells drawn 200 wide");
+            Assert.All(Widths(table, 3), w => Assert.Equal(wire, w));
+
             UI.Tap(UI.Find<DropDownButton>(card));
             UI.Select<ITreatmentCardLayout>(UI.WaitFind<ChooseTreatmentLayout>(card), l => l.Description == "Hygiene");
             UI.WaitFor(() => Rows(table).Last().EndsWith("|Hygiene check"), "the hygiene layout's table");
@@ -235,6 +250,11 @@ namespace MineVik.Tests
         static string[] Rows(Xamarin.Forms.Platform.Android.IVisualElementRenderer table) => UI.Run(() =>
             Views(table.View).OfType<Android.Widget.LinearLayout>().Where(r => r.GetChildAt(0) is Android.Widget.TextView)
                 .Select(r => string.Join("|", Views(r).OfType<Android.Widget.TextView>().Select(c => c.Text))).ToArray());
+
+        /// <summary>The widths of a column's cells, the header's first, as the renderer lays them out.</summary>
+        static int[] Widths(Xamarin.Forms.Platform.Android.IVisualElementRenderer table, int column) => UI.Run(() =>
+            Views(table.View).OfType<Android.Widget.LinearLayout>().Where(r => r.GetChildAt(0) is Android.Widget.TextView)
+                .Select(r => r.GetChildAt(column).LayoutParameters.Width).ToArray());
 
         static IEnumerable<Android.Views.View> Views(Android.Views.View view) => new[] { view }.Concat(view is Android.Views.ViewGroup group
             ? Enumerable.Range(0, group.ChildCount).SelectMany(i => Views(group.GetChildAt(i))) : Enumerable.Empty<Android.Views.View>());

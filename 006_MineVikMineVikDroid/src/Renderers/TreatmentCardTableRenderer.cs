@@ -16,7 +16,8 @@ namespace MineVik.MineVik.Droid.Renderers
     /// <summary>
     /// Draws the treatment card table from the element's bound values when the element is set and
     /// on each Refresh: a header row, then one row per entry (date, type, the field values, the
-    /// entry's text). Only the columns shown on mobile are drawn, in the fields' widths. A
+    /// entry's text). Only the columns shown on mobile are drawn, each in the width set for it in
+    /// Customize columns, or in its field's own width where none is set. A
     /// tooth-chart cell's click raises ToothChartTapped with the uid of its entry.
     /// </summary>
     public class TreatmentCardTableRenderer : ViewRenderer<TreatmentCardTable, global::Android.Widget.ScrollView>
@@ -72,13 +73,20 @@ namespace MineVik.MineVik.Droid.Renderers
                 return;
 
             List<ITreatmentCardField> fields = layout.Fields.Where(f => f.ShowInDOMO).ToList();
+            // The editor caches a width per field; a cached 0 means the field's own width.
+            Data.Ocean.OceanFileCache cache = Program.GetOceanCache();
+            Dictionary<ITreatmentCardField, int> widths = fields.ToDictionary(f => f, f =>
+            {
+                int cached_width = cache.GetTreatmentCardData<int>("TreatmentCardField" + f.ID);
+                return (cached_width != 0) ? cached_width : f.Width;
+            });
 
             var header = new LinearLayout(Context);
             header.AddView(HeaderCell(Strings.date, DATE_WIDTH));
             header.AddView(HeaderCell(Strings.type, TYPE_WIDTH));
             foreach (ITreatmentCardField field in fields)
             {
-                header.AddView(HeaderCell(field.Code, field.Width));
+                header.AddView(HeaderCell(field.Code, widths[field]));
             }
             table.AddView(header);
 
@@ -102,7 +110,7 @@ namespace MineVik.MineVik.Droid.Renderers
                 {
                     ITreatmentCardEntryField value;
                     entry.Fields.TryGetValue(field.ID, out value);
-                    TextView cell = Cell(value?.ValueText, field.Width);
+                    TextView cell = Cell(value?.ValueText, widths[field]);
                     if (value != null)
                     {
                         // A colour of 0 is no colour of the field's own.

@@ -71,6 +71,13 @@ namespace MineVik.Tests.Harness
         public static T WaitFind<T>(Element root, Func<T, bool> match = null, TimeSpan? timeout = null) where T : Element =>
             WaitFor(() => Tree(root).OfType<T>().FirstOrDefault(e => match == null || match(e)), typeof(T).Name + " on " + root.GetType().Name, timeout);
 
+        /// <summary>A cell of the page's table view.</summary>
+        public static T Cell<T>(Page page, Func<T, bool> match = null) where T : Cell =>
+            Run(() => Find<TableView>(page).Root.SelectMany(s => s).OfType<T>().First(c => match == null || match(c)));
+
+        /// <summary>A tap on the table's row, as the platform reports it.</summary>
+        public static void TapCell(Page page, Cell cell) => Run(() => ((ITableViewController)Find<TableView>(page)).Model.RowSelected(cell));
+
         public static Button Button(Element root, string text) => WaitFind<Button>(root, b => b.Text == text && b.IsVisible);
 
         public static void Click(Button button) => Run(() => button.SendClicked());
