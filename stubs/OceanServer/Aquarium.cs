@@ -58,8 +58,8 @@ namespace OceanServer
                     return Wire.Json(Shared(store, Wire.Query(c, "patientId")).Select(s => (string)s["PresentationID"]).ToArray());
             });
 
-            // The patient's shared presentations become the ones sent; those kept keep when they
-            // were viewed.
+            // The patient's shared presentations become the ones sent, in the order sent; those
+            // kept keep when they were shared and viewed.
             app.MapPost("/Aquarium/SetSharedPresentationsForPatient", async (HttpContext c, Store store) =>
             {
                 string patientId = Wire.Query(c, "patientId");
@@ -70,9 +70,9 @@ namespace OceanServer
                         return Wire.Json(false);
                     List<JsonObject> shared = store.Rows("AquariumShared");
                     List<JsonObject> before = Shared(store, patientId);
-                    shared.RemoveAll(s => before.Contains(s) && !ids.Any(id => Rows.Same(s["PresentationID"], id)));
-                    shared.AddRange(ids.Where(id => !before.Any(s => Rows.Same(s["PresentationID"], id)))
-                        .Select(id => new JsonObject { ["PatientID"] = patientId, ["PresentationID"] = id, ["Shared"] = DateTime.Now.ToString("s") }));
+                    shared.RemoveAll(before.Contains);
+                    shared.AddRange(ids.Select(id => before.FirstOrDefault(s => Rows.Same(s["PresentationID"], id))
+                        ?? new JsonObject { ["PatientID"] = patientId, ["PresentationID"] = id, ["Shared"] = DateTime.Now.ToString("s") }));
                     return Wire.Json(true);
                 }
             });

@@ -149,6 +149,12 @@ namespace MineVik.Tests
             });
             Assert.Equal(new[] { Brushing, Bands, Foods }, UI.Run(() => vm.PatientShareItemsSource.Select(i => i.Title)));
             Assert.Equal(1, dropped);
+
+            // Save: the server keeps the new order, and the list re-read from it (out of edit mode) shows it.
+            UI.Click(tab, Strings.btn_save);
+            UI.WaitFor(() => UI.Run(() => !vm.IsInEditSharedMode && !vm.IsLoadingSharedPresentations), "the shared presentations re-read");
+            Assert.Equal(new[] { Brushing, Bands, Foods }, Shared(Ben).Select(s => Title((string)s["PresentationID"])));
+            Assert.Equal(new[] { Brushing, Bands, Foods }, UI.Run(() => vm.PatientShareItemsSource.Select(i => i.Title)));
         }
 
         [Fact]
@@ -206,10 +212,10 @@ namespace MineVik.Tests
             return page;
         }
 
-        List<JsonObject> Shared()
+        List<JsonObject> Shared(string patient = Anna)
         {
             lock (_app.Store.Sync)
-                return _app.Store.Rows("AquariumShared").Where(s => (string)s["PatientID"] == Anna).ToList();
+                return _app.Store.Rows("AquariumShared").Where(s => (string)s["PatientID"] == patient).ToList();
         }
 
         string Title(string presentation)
