@@ -137,6 +137,9 @@ namespace MineVik.Tests
             preview.UpdateLayout();
             previewer.Path = "/data/files/consent.pdf";
             Assert.EndsWith("viewer.html?file=/data/files/consent.pdf", preview.Control.Url);
+            // The viewer the URL names is among the app's assets, which the stand-in reads from the output's Assets/.
+            string asset = new Uri(preview.Control.Url).AbsolutePath.Substring("/android_asset/".Length);
+            Assert.True(File.Exists(Path.Combine(AppContext.BaseDirectory, "Assets", asset)), asset);
             Assert.True(previewer.ContentWidth > 0 && previewer.ContentHeight > 0);
 
             Assert.IsType<GradientViewRenderer>(Make(new GradientView { StartColor = Color.Transparent, EndColor = Color.White }));
