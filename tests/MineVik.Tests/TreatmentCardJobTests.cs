@@ -247,14 +247,15 @@ namespace MineVik.Tests
         });
 
         /// <summary>What the table's renderer draws, row by row: the texts of its cells.</summary>
-        static string[] Rows(Xamarin.Forms.Platform.Android.IVisualElementRenderer table) => UI.Run(() =>
-            Views(table.View).OfType<Android.Widget.LinearLayout>().Where(r => r.GetChildAt(0) is Android.Widget.TextView)
-                .Select(r => string.Join("|", Views(r).OfType<Android.Widget.TextView>().Select(c => c.Text))).ToArray());
+        static string[] Rows(IVisualElementRenderer table) => UI.Run(() =>
+            TableRows(table).Select(r => string.Join("|", Views(r).OfType<Android.Widget.TextView>().Select(c => c.Text))).ToArray());
 
         /// <summary>The widths of a column's cells, the header's first, as the renderer lays them out.</summary>
-        static int[] Widths(Xamarin.Forms.Platform.Android.IVisualElementRenderer table, int column) => UI.Run(() =>
-            Views(table.View).OfType<Android.Widget.LinearLayout>().Where(r => r.GetChildAt(0) is Android.Widget.TextView)
-                .Select(r => r.GetChildAt(column).LayoutParameters.Width).ToArray());
+        static int[] Widths(IVisualElementRenderer table, int column) => UI.Run(() =>
+            TableRows(table).Select(r => r.GetChildAt(column).LayoutParameters.Width).ToArray());
+
+        static IEnumerable<Android.Widget.LinearLayout> TableRows(IVisualElementRenderer table) =>
+            Views(table.View).OfType<Android.Widget.LinearLayout>().Where(r => r.GetChildAt(0) is Android.Widget.TextView);
 
         static IEnumerable<Android.Views.View> Views(Android.Views.View view) => new[] { view }.Concat(view is Android.Views.ViewGroup group
             ? Enumerable.Range(0, group.ChildCount).SelectMany(i => Views(group.GetChildAt(i))) : Enumerable.Empty<Android.Views.View>());
