@@ -103,11 +103,7 @@ namespace MineVik.MineVik.ViewModels
                 selected_column = field;
                 SelectedColumnText = selected_column.Description;
                 ColumnText = selected_column.Code;
-                // A cached width of 0 counts as "not cached", so the field's own width is used
-                // instead. The cache key is "TreatmentCardField" plus the field ID, for example
-                // "TreatmentCardField7".
-                int cached_width = edit_width_cache.GetTreatmentCardData<int>("TreatmentCardField" + selected_column.ID);
-                ColumnWidth = (cached_width != 0) ? cached_width : selected_column.Width;
+                ColumnWidth = CachedColumnWidth(edit_width_cache, selected_column);
             });
 
             EditColumnChangeSliderCommand = new Command<int>((width) => {
@@ -368,10 +364,18 @@ namespace MineVik.MineVik.ViewModels
                 SelectedColumnText = selected_column.Description;
             }
 
-            // The same fallback as the column-change command: a cached 0 means use the field's
-            // width.
-            int cached_width = edit_width_cache.GetTreatmentCardData<int>("TreatmentCardField" + selected_column.ID);
-            ColumnWidth = (cached_width != 0) ? cached_width : selected_column.Width;
+            ColumnWidth = CachedColumnWidth(edit_width_cache, selected_column);
+        }
+
+        /// <summary>
+        /// The width a column is edited and drawn in. A cached width of 0 counts as "not cached", so
+        /// the field's own width is used instead. The cache key is "TreatmentCardField" plus the
+        /// field ID, for example "TreatmentCardField7".
+        /// </summary>
+        public static int CachedColumnWidth(Data.Ocean.OceanFileCache cache, ITreatmentCardField field)
+        {
+            int cached_width = cache.GetTreatmentCardData<int>("TreatmentCardField" + field.ID);
+            return (cached_width != 0) ? cached_width : field.Width;
         }
 
         void SaveCommentEntry()

@@ -7,6 +7,7 @@ using Android.Widget;
 using MineVik.DataModel.Core.TreatmentCard;
 using MineVik.DataModel.TreatmentCard;
 using MineVik.MineVik.Resources;
+using MineVik.MineVik.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
@@ -73,13 +74,9 @@ namespace MineVik.MineVik.Droid.Renderers
                 return;
 
             List<ITreatmentCardField> fields = layout.Fields.Where(f => f.ShowInDOMO).ToList();
-            // The editor caches a width per field; a cached 0 means the field's own width.
+            // The widths set in the column-width editor, as the editor reads them.
             Data.Ocean.OceanFileCache cache = Program.GetOceanCache();
-            Dictionary<ITreatmentCardField, int> widths = fields.ToDictionary(f => f, f =>
-            {
-                int cached_width = cache.GetTreatmentCardData<int>("TreatmentCardField" + f.ID);
-                return (cached_width != 0) ? cached_width : f.Width;
-            });
+            Dictionary<ITreatmentCardField, int> widths = fields.ToDictionary(f => f, f => TreatmentCardViewModel.CachedColumnWidth(cache, f));
 
             var header = new LinearLayout(Context);
             header.AddView(HeaderCell(Strings.date, DATE_WIDTH));
