@@ -75,7 +75,7 @@ namespace MineVik.Data.Documents
 
                 // The file name joins a unique temp-file stem with the extension of the item's
                 // name, so the file keeps its type. For example, "scan.pdf" becomes "<stem>.pdf".
-                String filePath = Path.Combine(tmpDir, Path.GetFileNameWithoutExtension(Path.GetTempFileName()) + Path.GetExtension(item.Name));
+                String filePath = Path.Combine(tmpDir, Guid.NewGuid().ToString("N") + Path.GetExtension(item.Name));
                 // A zero-length or null download writes no file and leaves the return value empty.
                 if (imageData != null && imageData.Length > 0)
                 {
