@@ -164,6 +164,7 @@ namespace MineVik.Data.Financials
             catch (Exception exp)
             {
                 ExceptionHandler.HandleException(exp, true);
+                result = null;
             }
 
             return result;
