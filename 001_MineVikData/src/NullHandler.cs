@@ -93,7 +93,7 @@ namespace MineVik.Data
 
 		public static string ToString(Recordset.Field vField)
 		{
-			return FixNull(vField).ToString();
+			return Convert.ToString(FixNull(vField));
 		}
 
 		public static string ToString(object obj)
