@@ -872,7 +872,10 @@ namespace MineVik.Data.Ocean
                             // Key is filled by Base64-decoding KeyCode without decrypting it. If
                             // the bytes cannot be decoded, the catch below ends the whole call
                             // with the sources added so far.
-                            mediaFileSource.Key = Convert.FromBase64String(mediaFileSource.KeyCode);
+                            if (!string.IsNullOrEmpty(mediaFileSource.KeyCode))
+                            {
+                                mediaFileSource.Key = Convert.FromBase64String(mediaFileSource.KeyCode);
+                            }
                             mediaFileSources.Add(mediaFileSource);
                         }
                     }
