@@ -250,9 +250,11 @@ namespace MineVik.Data.Ocean
                 {
                     OceanCrypto crypto = new OceanCrypto(Ocean);
 
-                    // This overwrites Notes on the caller's object with ciphertext, so the passed
-                    // CareCall holds encrypted notes after the call. A null Notes is left
+                    // This briefly sets Notes on the caller's object to ciphertext for serialization,
+                    // and the plain notes are put back right after. A null Notes is left
                     // unencrypted, but an empty string is encrypted.
+                    string plainNotes = careCall.Notes;
+
                     if (careCall.Notes != null)
                     {
                         careCall.Notes = Convert.ToBase64String(crypto.EncryptData(System.Text.Encoding.UTF8.GetBytes(careCall.Notes)));
@@ -261,6 +263,8 @@ namespace MineVik.Data.Ocean
                     // This is serialized only after Notes is encrypted, so the server never
                     // receives plaintext notes in this mode.
                     string xmlData = SerializationHelpers.SerializeObjectToXmlString(careCall, null, "", "http://www.vendor.example", false);
+
+                    careCall.Notes = plainNotes;
 
                     // On this path the response is not checked for empty before parsing, so an
                     // empty reply ends in the catch with a null result.
