@@ -397,7 +397,7 @@ namespace MineVik.Data.Ocean
                     }
                     else
                     {
-                        lret = JsonConvert.DeserializeObject<List<IImageInfo2>>(strResponse);
+                        lret.AddRange(JsonConvert.DeserializeObject<ImageInfo2[]>(strResponse));
                     }
                 }
 
