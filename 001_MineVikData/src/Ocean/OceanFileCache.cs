@@ -887,8 +887,7 @@ namespace MineVik.Data.Ocean
           if ((ImageData != null) && (ImageData.Length > 0))
           {
             OceanCrypto oceanCrypto = new OceanCrypto(this._Ocean);
-            // If decryption throws, the handler runs and the still-encrypted bytes read from disk
-            // are returned.
+            // If decryption throws, the handler runs and null is returned.
             ImageData = oceanCrypto.DecryptData(ImageData);
           }
         }
@@ -896,6 +895,7 @@ namespace MineVik.Data.Ocean
       catch (Exception ex)
       {
         ExceptionHandler.HandleException(ex, true);
+        ImageData = null;
       }
 
       return ImageData;
