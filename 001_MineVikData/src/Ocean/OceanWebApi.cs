@@ -356,11 +356,14 @@ namespace MineVik.Data.Ocean
 		{
 			// Starts from AccessDenied, so an error code not matched below still fails closed.
 			AuthenticationResult2 output = new AuthenticationResult2 {AuthenticationError = enumAuthenticationError.AccessDenied};
-			WebApiAccessToken accessToken = Newtonsoft.Json.JsonConvert.DeserializeObject<WebApiAccessToken> (response);
+			WebApiAccessToken accessToken = response.TrimStart ().StartsWith ("{") ? Newtonsoft.Json.JsonConvert.DeserializeObject<WebApiAccessToken> (response) : null;
+			// A bare error word from a 400 or 401 answer is taken as the error code.
+			string error = accessToken != null ? accessToken.Error : response;
+			string errorDescription = accessToken != null ? accessToken.ErrorDescription : null;
 
 			// Success is only counted when the server reports neither an error nor an error
 			// description.
-			if (string.IsNullOrEmpty (accessToken.Error) && string.IsNullOrEmpty (accessToken.ErrorDescription))
+			if (string.IsNullOrEmpty (error) && string.IsNullOrEmpty (errorDescription))
 			{
 				_TokenState.ParseToken (accessToken);
 
@@ -371,15 +374,15 @@ namespace MineVik.Data.Ocean
 			}
 			else
 			{
-				if(string.Compare(accessToken.Error, "invalid_client") == 0)
+				if(string.Compare(error, "invalid_client") == 0)
 				{
 					output.AuthenticationError = enumAuthenticationError.ClientIDOrSecretKeyInvalid;
 				}
-				else if(string.Compare(accessToken.Error, "invalid_request") == 0)
+				else if(string.Compare(error, "invalid_request") == 0)
 				{
 					output.AuthenticationError = enumAuthenticationError.AccessDenied;
 				}
-				else if(string.Compare(accessToken.Error, "unauthorized_client") == 0)
+				else if(string.Compare(error, "unauthorized_client") == 0)
 				{
 					output.AuthenticationError = enumAuthenticationError.AccessRevoked;
 				}
@@ -595,10 +598,10 @@ namespace MineVik.Data.Ocean
 				_ExpirationUTC = DateTime.Parse (token.ExpiresDateTime).ToUniversalTime ();
 
 				string[] base64URLArray = _Token.Split (new char[] { '.' });
-				// JWT segments are base64url without padding. This pads to a multiple of 4: a
-				// length of 10 gets two '='. Segments that use '-' or '_' would still fail to
-				// decode.
-				byte[] base64Array = Convert.FromBase64String (base64URLArray [1].PadRight (base64URLArray [1].Length + (4 - base64URLArray [1].Length % 4) % 4, '='));
+				// JWT segments are base64url without padding. This maps '-' and '_' back to '+'
+				// and '/' and pads to a multiple of 4: a length of 10 gets two '='.
+				string payloadSegment = base64URLArray [1].Replace ('-', '+').Replace ('_', '/');
+				byte[] base64Array = Convert.FromBase64String (payloadSegment.PadRight (payloadSegment.Length + (4 - payloadSegment.Length % 4) % 4, '='));
 				string payloadJson = System.Text.Encoding.UTF8.GetString (base64Array, 0, base64Array.Length);
 
 				WebApiTokenPayload payload = new WebApiTokenPayload ();
