@@ -120,6 +120,7 @@ namespace MineVik.Data.Ocean
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex, true);
+                pq = null;
             }
 
             return pq;
