@@ -129,8 +129,8 @@ namespace OceanServer
                 }
             });
 
-            // A page of the thread's messages sent in (sinceDateTime, beforeDateTime) (UTC, as the
-            // client's culture writes them), newest page first, each page oldest first.
+            // A page of the thread's messages sent in (sinceDateTime, beforeDateTime) (UTC, in the
+            // invariant culture's format), newest page first, each page oldest first.
             app.MapGet("/dapi/SecureMessages/{type}/{id}", (HttpContext c, string id, Store store) =>
             {
                 DateTime? since = Utc(Wire.Query(c, "sinceDateTime")), before = Utc(Wire.Query(c, "beforeDateTime"));
@@ -266,10 +266,10 @@ namespace OceanServer
             return value == null ? (Guid?)null : Guid.Parse((string)value);
         }
 
-        /// <summary>A query date the client wrote in its culture from a UTC time.</summary>
+        /// <summary>A query date the client wrote in the invariant culture from a UTC time.</summary>
         static DateTime? Utc(string value)
         {
-            return DateTime.TryParse(value, CultureInfo.CurrentCulture, DateTimeStyles.None, out DateTime date) ? DateTime.SpecifyKind(date, DateTimeKind.Utc) : (DateTime?)null;
+            return DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime date) ? DateTime.SpecifyKind(date, DateTimeKind.Utc) : (DateTime?)null;
         }
 
         static int Int(HttpContext c, string name, int otherwise)

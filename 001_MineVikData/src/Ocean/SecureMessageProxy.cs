@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using MineVik.DataModel.SecureMessage;
 using Newtonsoft.Json;
 
@@ -68,13 +69,13 @@ namespace MineVik.Data.Ocean
 
             if (sinceDateTime != null)
             {
-                // Nullable DateTime.ToString uses the current culture's format and is not escaped
+                // The date is written in the invariant culture's format and is not escaped
                 // here. The server must be able to parse what the device produces.
-                lastUpdatePath = lastUpdatePath + "&sinceDateTime=" + sinceDateTime.ToString();
+                lastUpdatePath = lastUpdatePath + "&sinceDateTime=" + sinceDateTime.Value.ToString(CultureInfo.InvariantCulture);
             }
             if (beforeDateTime != null)
             {
-                lastUpdatePath = lastUpdatePath + "&beforeDateTime=" + beforeDateTime.ToString();
+                lastUpdatePath = lastUpdatePath + "&beforeDateTime=" + beforeDateTime.Value.ToString(CultureInfo.InvariantCulture);
             }
             if (unreadOnly != null)
             {
