@@ -207,7 +207,14 @@ namespace MineVik.Data.Ocean
 
                 if (!string.IsNullOrEmpty(responseString))
                 {
-                    result = SerializationHelpers.DeserializeObjectFromXmlString<AuthenticationResult2>(responseString);
+                    if (this.Ocean.IsOceanServerSession())
+                    {
+                        result = SerializationHelpers.DeserializeObjectFromXmlString<AuthenticationResult2>(responseString);
+                    }
+                    else
+                    {
+                        result = JsonConvert.DeserializeObject<AuthenticationResult2>(responseString);
+                    }
                 }
             }
             catch (Exception ex)
