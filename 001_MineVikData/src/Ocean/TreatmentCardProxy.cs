@@ -36,14 +36,14 @@ namespace MineVik.Data.Ocean
                 if (this.Ocean.IsOceanServerSession())
                 {
                     OceanCrypto ocnCrypto = new OceanCrypto(this.Ocean);
-                    entry.Comment = Convert.ToBase64String(ocnCrypto.EncryptData(UTF8Encoding.UTF8.GetBytes(entry.Comment)));
+                    entry.Comment = Convert.ToBase64String(ocnCrypto.EncryptData(UTF8Encoding.UTF8.GetBytes(entry.Comment ?? string.Empty)));
 
                     // encrypt TxFieldValues
                     if (entry.FieldValues != null)
                     {
                         foreach (TxCardFieldValue item in entry.FieldValues)
                         {
-                            item.Value = Convert.ToBase64String(ocnCrypto.EncryptData(UTF8Encoding.UTF8.GetBytes(item.Value)));
+                            item.Value = Convert.ToBase64String(ocnCrypto.EncryptData(UTF8Encoding.UTF8.GetBytes(item.Value ?? string.Empty)));
                         }
                     }
                 }
