@@ -279,7 +279,10 @@ namespace MineVik.Data
 				// Opens a recordset that was never given a table, using the one from the
 				// constructor.
 				_IsOpen = true;
-				MoveLast();
+				int nPos = -1;
+				for (int i = 0; i < _Table.DefaultView.Count; i++)
+					if (_Table.DefaultView[i].Row == row) { nPos = i; break; }
+				CurrentRecord = nPos;
 			}
 		}
 
@@ -665,6 +668,7 @@ namespace MineVik.Data
 		public class RecordsetEnumerator : IEnumerator
 		{
 			private Recordset _Recordset;
+			private bool _Started;
 
 			public RecordsetEnumerator(Recordset rs)
 			{
@@ -686,11 +690,19 @@ namespace MineVik.Data
 			public void Reset()
 			{
 				_Recordset.MoveFirst();
+				_Started = false;
 			}
 
 			public bool MoveNext()
 			{
-				_Recordset.MoveNext();
+				if (_Started)
+					_Recordset.MoveNext();
+				else
+				{
+					_Started = true;
+					if (_Recordset.BOF)
+						_Recordset.MoveFirst();
+				}
 				return !_Recordset.EOF;
 			}
 
