@@ -260,6 +260,10 @@ namespace MineVik.Data.SecureMessage
                     result = new OceanAsyncResult<AttachmentUploadResult>(
                         new AttachmentUploadResult() { MessageId = Guid.Parse(secureMessageId), AttachmentId = Guid.Parse(secureMessageAttachmentId), Result = success });
                 } 
+                catch (Exception ex)
+                {
+                    ExceptionHandler.HandleException(ex, true);
+                }
                 finally
                 {
                    if (callback != null )
@@ -429,7 +433,7 @@ namespace MineVik.Data.SecureMessage
                     // Same naming as the upload path, so thumbnails cached on upload are found
                     // here.
                     var path = Path.Combine(cache.GetSecureMessagesCacheDir, cache_filename);
-                    // A cache read failure throws out of the work item, leaving the callback with
+                    // A cache read failure is handled in the work item, leaving the callback with
                     // a null result.
                     if (File.Exists(path))
                     {
@@ -455,6 +459,10 @@ namespace MineVik.Data.SecureMessage
                     }
                     result = new OceanAsyncResult<AttachmentData>(
                         new AttachmentData() { MessageId = Guid.Parse(secureMessageId), AttachmentId = Guid.Parse(secureMessageAttachmentId), Data = data });
+                }
+                catch (Exception ex)
+                {
+                    ExceptionHandler.HandleException(ex, true);
                 }
                 finally
                 {
