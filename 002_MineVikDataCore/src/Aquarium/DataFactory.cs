@@ -56,7 +56,7 @@ namespace MineVik.Data.Core.Aquarium
                     if (!Directory.Exists(dir))
                         Directory.CreateDirectory(dir);
 
-                    string file = Path.Combine(dir, Path.GetFileName(Path.GetTempFileName()));
+                    string file = Path.Combine(dir, "tmp" + Guid.NewGuid().ToString("N") + ".tmp");
                     File.WriteAllBytes(file, cache.GetAquariumMediaFileDecrypted(source, progressCallback));
 
                     if (File.Exists(file))
