@@ -32,7 +32,7 @@ namespace MineVik.DataModel.Aquarium
 
         public override string ToString()
         {
-            return string.Format(this.Name);
+            return this.Name;
         }
 
         public XmlSchema GetSchema()
