@@ -28,7 +28,7 @@ namespace MineVik.DataModel.Aquarium
 
         public override string ToString()
         {
-            return string.Format(this.Name);
+            return string.Format("{0}", this.Name);
         }
 
         public XmlSchema GetSchema()
