@@ -32,8 +32,8 @@ namespace MineVik.DataModel.Aquarium
         }
 
         /// <summary>
-        /// Index relies on GetAttributeInt for missing or bad values; the reader is not moved past
-        /// the element.
+        /// Index relies on GetAttributeInt for missing or bad values; the reader is moved past
+        /// the element once the attributes are read.
         /// </summary>
         public void ReadXml(System.Xml.XmlReader reader)
         {
@@ -48,6 +48,8 @@ namespace MineVik.DataModel.Aquarium
             {
                 ExceptionHandler.HandleException(ex, true);
             }
+            reader.MoveToElement();
+            reader.Skip();
         }
 
         public void WriteXml(System.Xml.XmlWriter writer)
