@@ -241,9 +241,8 @@ namespace MineVik.DataModel.Aquarium
                 XElement elem = XNode.ReadFrom(reader) as XElement;
                 String thumbImageStr = null;
 
-                // WriteXml never emits a ThumbImage element, so after a round trip through this
-                // class ThumbImage is not restored. It comes back only from XML produced
-                // elsewhere.
+                // WriteXml emits a ThumbImage element only when ThumbImage is not null. When the
+                // element is absent, ThumbImage keeps its old value.
                 XElement thumbImageElem = elem.Element("ThumbImage");
                 if (thumbImageElem != null)
                 {
@@ -293,6 +292,8 @@ namespace MineVik.DataModel.Aquarium
                 writer.WriteAttributeString("HasSound", HasSound.ToString());
                 writer.WriteAttributeString("Index", Index.ToString());
                 writer.WriteAttributeString("DateAdded", DataHelpers.ToUTCTimeString(DateAdded));
+                if (ThumbImage != null)
+                    writer.WriteElementString("ThumbImage", Convert.ToBase64String(ThumbImage));
             }
             catch (Exception ex)
             {
