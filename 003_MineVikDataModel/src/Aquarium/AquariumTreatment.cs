@@ -91,6 +91,7 @@ namespace MineVik.DataModel.Aquarium
                 // past the end tag.
                 if (reader.Read() && reader.IsStartElement("PresentationIDs"))
                 {
+                    bool xListEmpty = reader.IsEmptyElement;
                     while (reader.Read() && reader.IsStartElement("string"))
                     {
                         // An empty "string" element has no text node, so it is skipped and adds
@@ -106,7 +107,7 @@ namespace MineVik.DataModel.Aquarium
 
                     // This closes PresentationIDs. The check below closes the treatment element
                     // itself so the caller's reader moves past it.
-                    if (!reader.IsEmptyElement)
+                    if (!xListEmpty)
                         reader.ReadEndElement();
                 }
 
