@@ -113,19 +113,40 @@ namespace MineVik.DataModel
         }
 
         /// <summary>
-        /// Reads child elements, not attributes, even though WriteXml writes attributes. For each
-        /// start element it steps onto the next node and, if that node has a value, hands it to
-        /// ReadElement with the element's name.
+        /// Reads the attributes that WriteXml writes, then any child elements up to this element's
+        /// own end tag. For each start element it steps onto the next node and, if that node has a
+        /// value, hands it to ReadElement with the element's name.
         /// </summary>
         public virtual void ReadXml(XmlReader reader)
         {
             try
             {
-                while (reader.Read())
+                reader.MoveToContent();
+                int startDepth = reader.Depth;
+                bool isEmpty = reader.IsEmptyElement;
+                if (reader.MoveToFirstAttribute())
+                {
+                    do
+                    {
+                        ReadElement(reader, reader.LocalName);
+                    } while (reader.MoveToNextAttribute());
+                    reader.MoveToElement();
+                }
+
+                if (isEmpty)
+                {
+                    reader.Read();
+                    return;
+                }
+
+                while (reader.Read() && reader.Depth > startDepth)
                 {
                     //// check for element
-                    if (reader.MoveToContent() == XmlNodeType.Element)
+                    if (reader.NodeType == XmlNodeType.Element)
                     {
+                        if (reader.IsEmptyElement)
+                            continue;
+
                         string elementName = reader.LocalName;
                         // Moves from the start tag to its text node, so reader.Value holds the
                         // element's content.
@@ -137,6 +158,9 @@ namespace MineVik.DataModel
                             ReadElement(reader, elementName);
                     }
                 }
+
+                if (reader.NodeType == XmlNodeType.EndElement && reader.Depth == startDepth)
+                    reader.Read();
             }
             catch (Exception exc)
             {
