@@ -63,10 +63,10 @@ namespace MineVik.DataModel
         }
 
         /// <summary>
-        /// This hides the base method rather than overriding it. A call made through an
-        /// AuthenticationResult reference runs only the base version and writes no expiration date.
+        /// This overrides the base method. A call made through an AuthenticationResult
+        /// reference runs this version and writes the expiration date after the base content.
         /// </summary>
-        public new void WriteXml(XmlWriter writer)
+        public override void WriteXml(XmlWriter writer)
         {
             // base class first
             base.WriteXml(writer);
