@@ -82,8 +82,8 @@ namespace MineVik.DataModel.CareCalls
             return null;
         }
         /// <summary>
-        /// Only attributes are read. Unlike DocumentInfo and CareCallInfo, the reader is not moved
-        /// past the element here.
+        /// Only attributes are read. As in DocumentInfo and CareCallInfo, the reader is then moved
+        /// past the element.
         /// </summary>
         public void ReadXml(XmlReader reader)
         {
@@ -105,6 +105,8 @@ namespace MineVik.DataModel.CareCalls
                 Deleted = SerializationHelpers.GetAttributeBool("Deleted", reader);
                 Dirty = SerializationHelpers.GetAttributeBool("Dirty", reader);
                 ExistsInDatabase = SerializationHelpers.GetAttributeBool("ExistsInDatabase", reader);
+                reader.MoveToElement();
+                reader.Skip();
             }
             catch (Exception ex)
             {
