@@ -66,8 +66,7 @@ namespace MineVik.DataModel.CareCalls
             return null;
         }
         /// <summary>
-        /// Only attributes are read. Unlike CareCallInfo, the reader is not moved past the element
-        /// here.
+        /// Only attributes are read. The reader is then moved past the element.
         /// </summary>
         public void ReadXml(XmlReader reader)
         {
@@ -85,6 +84,8 @@ namespace MineVik.DataModel.CareCalls
                 PhoneType = SerializationHelpers.GetAttributeStr("PhoneType", reader);
                 PhoneNumberNotes = SerializationHelpers.GetAttributeStr("PhoneNumberNotes", reader);
                 UseForSMS = SerializationHelpers.GetAttributeBool("UseForSMS", reader);
+                reader.MoveToElement();
+                reader.Skip();
             }
             catch (Exception ex)
             {
