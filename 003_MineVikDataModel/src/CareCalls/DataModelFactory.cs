@@ -44,12 +44,12 @@ namespace MineVik.DataModel.CareCalls
         }
 
         /// <summary>
-        /// Throws on a null argument because GetType is called before any null check. GetHashCode
+        /// Returns false for a null argument. GetHashCode
         /// is not overridden, so hashed collections do not follow this equality.
         /// </summary>
         public override bool Equals(object obj)
         {
-            if (obj.GetType() == typeof(CareCallStatus))
+            if (obj != null && obj.GetType() == typeof(CareCallStatus))
             {
                 return this.Status == ((CareCallStatus)obj).Status;
             }
