@@ -17,5 +17,10 @@ namespace MineVik.DataModel.Employees
             if (obj == null || obj.GetType() != typeof(Employee)) { return false; }
             return ((Employee)obj).ID == ID;
         }
+
+        public override int GetHashCode()
+        {
+            return ID == null ? 0 : ID.GetHashCode();
+        }
     }
 }
