@@ -10,7 +10,8 @@ namespace MineVik.DataModel.Entities
     using Core.Entities;
 
     /// <summary>
-    /// Each property is written as an XML attribute and as JSON. JsonProperty pins the JSON key, so
+    /// Each property is written as JSON and as an XML attribute, or as an XML element when it is
+    /// nullable. JsonProperty pins the JSON key, so
     /// renaming a property keeps the key unless the attribute string changes too.
     /// </summary>
     [DataContract]
@@ -34,13 +35,13 @@ namespace MineVik.DataModel.Entities
         public DateTime DateCreated { get; set; }
         [XmlAttribute, JsonProperty("CreatedByEmpID")]
         public string CreatedByEmpID { get; set; }
-        [XmlAttribute, JsonProperty("DateUpdated")]
+        [XmlElement, JsonProperty("DateUpdated")]
         public DateTime? DateUpdated { get; set; }
         [XmlAttribute, JsonProperty("UpdatedByEmpID")]
         public string UpdatedByEmpID { get; set; }
         [XmlAttribute, JsonProperty("SavedDocument")]
         public string SavedDocument { get; set; }
-        [XmlAttribute, JsonProperty("Datetime")]
+        [XmlElement, JsonProperty("Datetime")]
         public DateTime? Datetime { get; set; }
         [XmlAttribute, JsonProperty("Key")]
         public string Key { get; set; }
@@ -58,7 +59,7 @@ namespace MineVik.DataModel.Entities
         /// These keys keep their lowercase names exactly; changing the JsonProperty string changes
         /// what is read and written.
         /// </summary>
-        [XmlAttribute, JsonProperty("staManual")]
+        [XmlElement, JsonProperty("staManual")]
         public int? staManual { get; set; }
         [XmlAttribute, JsonProperty("billName")]
         public string billName { get; set; }
@@ -66,9 +67,9 @@ namespace MineVik.DataModel.Entities
         public string insName { get; set; }
         [XmlAttribute, JsonProperty("staPrintStatus")]
         public string staPrintStatus { get; set; }
-        [XmlAttribute, JsonProperty("staPrinted")]
+        [XmlElement, JsonProperty("staPrinted")]
         public int? staPrinted { get; set; }
-        [XmlAttribute, JsonProperty("staEmailed")]
+        [XmlElement, JsonProperty("staEmailed")]
         public int? staEmailed { get; set; }
         [XmlAttribute, JsonProperty("staEmailedTo")]
         public string staEmailedTo { get; set; }
@@ -156,17 +157,17 @@ namespace MineVik.DataModel.Entities
         public string HistoryTypeId { get; set; }
         [XmlAttribute, JsonProperty("IsEmail")]
         public bool IsEmail { get; set; }
-        [XmlAttribute, JsonProperty("DateCreated")]
+        [XmlElement, JsonProperty("DateCreated")]
         public DateTime? DateCreated { get; set; }
         [XmlAttribute, JsonProperty("CreatedByEmpID")]
         public string CreatedByEmpID { get; set; }
-        [XmlAttribute, JsonProperty("DateUpdated")]
+        [XmlElement, JsonProperty("DateUpdated")]
         public DateTime? DateUpdated { get; set; }
         [XmlAttribute, JsonProperty("UpdatedByEmpID")]
         public string UpdatedByEmpID { get; set; }
         [XmlAttribute, JsonProperty("SavedDocument")]
         public string SavedDocument { get; set; }
-        [XmlAttribute, JsonProperty("Datetime")]
+        [XmlElement, JsonProperty("Datetime")]
         public DateTime? Datetime { get; set; }
         [XmlAttribute, JsonProperty("Key")]
         public string Key { get; set; }
@@ -180,7 +181,7 @@ namespace MineVik.DataModel.Entities
         public string DocumentText { get; set; }
         [XmlAttribute, JsonProperty("Status")]
         public bool Status { get; set; }
-        [XmlAttribute, JsonProperty("staManual")]
+        [XmlElement, JsonProperty("staManual")]
         public int? staManual { get; set; }
         [XmlAttribute, JsonProperty("billName")]
         public string billName { get; set; }
@@ -188,9 +189,9 @@ namespace MineVik.DataModel.Entities
         public string insName { get; set; }
         [XmlAttribute, JsonProperty("staPrintStatus")]
         public string staPrintStatus { get; set; }
-        [XmlAttribute, JsonProperty("staPrinted")]
+        [XmlElement, JsonProperty("staPrinted")]
         public int? staPrinted { get; set; }
-        [XmlAttribute, JsonProperty("staEmailed")]
+        [XmlElement, JsonProperty("staEmailed")]
         public int? staEmailed { get; set; }
         [XmlAttribute, JsonProperty("staEmailedTo")]
         public string staEmailedTo { get; set; }
