@@ -23,23 +23,28 @@ namespace MineVik.DataModel
         }
 
         /// <summary>
-        /// Reads until the input ends, turning each node's value into a T through the serialization
-        /// helper.
+        /// Reads each item element inside the list's element, turning it into a T through the
+        /// serialization helper, and stops at the list's end element.
         /// </summary>
         public void ReadXml(XmlReader reader)
         {
             try
             {
-                while (reader.Read())
+                bool isEmpty = reader.IsEmptyElement;
+                reader.ReadStartElement();
+                if (isEmpty)
+                    return;
+
+                while (reader.MoveToContent() == XmlNodeType.Element)
                 {
-                    T item = SerializationHelpers.DeserializeObjectFromXmlString<T>(reader.Value);
+                    T item = SerializationHelpers.DeserializeObjectFromXmlString<T>(reader.ReadOuterXml());
 
                     // Items the helper cannot build come back null and are skipped.
                     if (item != null)
                         Add(item);
-
-                    reader.ReadEndElement();
                 }
+
+                reader.ReadEndElement();
             }
             catch (Exception exc)
             {
