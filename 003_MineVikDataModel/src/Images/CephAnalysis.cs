@@ -7,6 +7,7 @@ using System.Xml.Linq;
 using MineVik.Utility;
 using Newtonsoft.Json;
 using System.Runtime.Serialization;
+using System.Globalization;
 #endregion
 
 namespace MineVik.DataModel.Images
@@ -443,9 +444,9 @@ namespace MineVik.DataModel.Images
                     Measurement.Description = (String)MeasurementElement.Attribute("Description").Value;
                     Measurement.Text = (String)MeasurementElement.Attribute("Text").Value;
                     Measurement.ToolTip = (String)MeasurementElement.Attribute("ToolTip").Value;
-                    Measurement.NormValue = decimal.Parse((String)MeasurementElement.Attribute("NormValue").Value);
-                    Measurement.MeasurementValue = decimal.Parse((String)MeasurementElement.Attribute("MeasurementValue").Value);
-                    Measurement.StdDeviation = decimal.Parse((String)MeasurementElement.Attribute("StdDeviation").Value);
+                    Measurement.NormValue = decimal.Parse((String)MeasurementElement.Attribute("NormValue").Value, CultureInfo.InvariantCulture);
+                    Measurement.MeasurementValue = decimal.Parse((String)MeasurementElement.Attribute("MeasurementValue").Value, CultureInfo.InvariantCulture);
+                    Measurement.StdDeviation = decimal.Parse((String)MeasurementElement.Attribute("StdDeviation").Value, CultureInfo.InvariantCulture);
                     Measurement.IsSummaryMeasurement = Boolean.Parse((String)MeasurementElement.Attribute("IsSummaryMeasurement").Value);
                     Measurement.NextLineDown = Boolean.Parse((String)MeasurementElement.Attribute("NextLineDown").Value);
                     Measurement.ReverseWiggle = Boolean.Parse((String)MeasurementElement.Attribute("ReverseWiggle").Value);
