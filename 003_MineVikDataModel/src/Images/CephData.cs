@@ -102,8 +102,8 @@ namespace MineVik.DataModel.Images
         }
 
         /// <summary>
-        /// Measurements are never written here, so XML written by this class reads back with an
-        /// empty list.
+        /// Measurements are written as CephMeasurement elements inside a Measurements element,
+        /// matching what ReadXml expects.
         /// </summary>
         public void WriteXml(XmlWriter writer)
         {
@@ -117,15 +117,18 @@ namespace MineVik.DataModel.Images
                 writer.WriteAttributeString("ImageWidth", this.ImageWidth.ToString());
                 writer.WriteAttributeString("AnalysisName", this.AnalysisName);
 
-                writer.WriteStartElement("svg");
-                // The string goes through XmlSerializer, so it is wrapped in a string element and
-                // escaped inside svg rather than written as raw markup.
-                if (this.SvgData != null && this.SvgData.Length > 0)
+                writer.WriteStartElement("Measurements");
+                XmlSerializer cephMeasSerializer = new XmlSerializer(typeof(CephMeasurement));
+                foreach (var ms in this.Measurements)
                 {
-                    XmlSerializer measSerializer = new XmlSerializer(this.SvgData.GetType());
-                    measSerializer.Serialize(writer, this.SvgData, ns);
+                    cephMeasSerializer.Serialize(writer, ms, ns);
                 }
                 writer.WriteEndElement();
+
+                // SvgData holds the svg element's markup as ReadXml takes it, so it is written as
+                // it is.
+                if (this.SvgData != null && this.SvgData.Length > 0)
+                    writer.WriteRaw(this.SvgData);
             }
             catch (Exception ex)
             {
