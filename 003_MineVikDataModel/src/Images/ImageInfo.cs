@@ -96,27 +96,28 @@ namespace MineVik.DataModel.Images
 			{
 				ExceptionHandler.HandleException(ex, true);
 			}
+			reader.Skip();
 		}
 
 		/// <summary>
-		/// Each value becomes its own child element. Booleans and numbers use ToString, and both
+		/// Each value becomes an attribute of the current element. Booleans and numbers use ToString, and both
 		/// dates go through ToUTCTimeString.
 		/// </summary>
 		public void WriteXml(XmlWriter writer)
 		{
 			try
 			{
-				writer.WriteElementString("FileName", this.FileName);
-				writer.WriteElementString("FileExists", this.FileExists.ToString());
-				writer.WriteElementString("FileSize", this.FileSize.ToString());
-				writer.WriteElementString("CroppedImage", this.CroppedImage.ToString());
-				writer.WriteElementString("DateLastModified", DataHelpers.ToUTCTimeString(this.DateLastModified));
-				writer.WriteElementString("DateCreated", DataHelpers.ToUTCTimeString(this.DateCreated));
+				writer.WriteAttributeString("FileName", this.FileName);
+				writer.WriteAttributeString("FileExists", this.FileExists.ToString());
+				writer.WriteAttributeString("FileSize", this.FileSize.ToString());
+				writer.WriteAttributeString("CroppedImage", this.CroppedImage.ToString());
+				writer.WriteAttributeString("DateLastModified", DataHelpers.ToUTCTimeString(this.DateLastModified));
+				writer.WriteAttributeString("DateCreated", DataHelpers.ToUTCTimeString(this.DateCreated));
 			}
 			catch (Exception ex)
 			{
 				// Write failures are handed to ExceptionHandler and not rethrown, so the writer
-				// may be left with only some of the elements.
+				// may be left with only some of the attributes.
 				ExceptionHandler.HandleException(ex, true);
 			}
 		}
