@@ -65,7 +65,7 @@ namespace MineVik.DataModel.Images
         }
 
         /// <summary>
-        /// Reads attributes only and does not move past the element.
+        /// Reads attributes only, then moves past the element.
         /// </summary>
         public void ReadXml(XmlReader reader)
         {
@@ -77,6 +77,8 @@ namespace MineVik.DataModel.Images
                 this.Y = SerializationHelpers.GetAttributeInt("Y", reader);
                 this.Height = SerializationHelpers.GetAttributeInt("Height", reader);
                 this.Width = SerializationHelpers.GetAttributeInt("Width", reader);
+                reader.MoveToElement();
+                reader.Skip();
             }
             catch (Exception ex)
             {
