@@ -88,6 +88,7 @@ namespace MineVik.DataModel.Questionnaire
                 writer.WriteAttributeString("ValueStr", ValueStr);
                 // bool.ToString() gives "True"/"False". Lowercasing produces the "true"/"false"
                 // form that XML Schema booleans use.
+                writer.WriteAttributeString("Status", Status.ToString().ToLower());
                 writer.WriteAttributeString("ExistsInDatabase", ExistsInDatabase.ToString().ToLower());
                 writer.WriteAttributeString("Deleted", Deleted.ToString().ToLower());
                 writer.WriteAttributeString("Dirty", Dirty.ToString().ToLower());
