@@ -53,6 +53,9 @@ namespace MineVik.DataModel.Questionnaire
             {
                 ExceptionHandler.HandleException(ex, true);
             }
+
+            reader.MoveToElement();
+            reader.Skip();
         }
 
         public void WriteXml(System.Xml.XmlWriter writer)
