@@ -809,6 +809,7 @@ namespace MineVik.DataModel.Questionnaire
                 ID = SerializationHelpers.GetAttributeStr("ID", reader);
                 Name = SerializationHelpers.GetAttributeStr("Name", reader);
                 Description = SerializationHelpers.GetAttributeStr("Description", reader);
+                reader.Skip();
             }
             catch (Exception ex)
             {
