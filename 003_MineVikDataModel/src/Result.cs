@@ -83,6 +83,8 @@ namespace MineVik.DataModel
                     if (reader.MoveToContent() == XmlNodeType.Element)
                     {
                         string elementName = reader.LocalName;
+                        if (reader.IsEmptyElement)
+                            continue;
                         reader.Read();
 
                         // Elements with no text node leave the property as it was.
