@@ -50,8 +50,7 @@ namespace MineVik.DataModel.Schedule
             {
                 reader.MoveToContent(); //Moves reader to root node of this chunk
 
-                // Reads attributes only and does not move past the element, so the caller must
-                // advance the reader.
+                // Reads attributes only; the element is then skipped so the reader moves past it.
                 _EmployeeID = reader.GetAttribute("EmployeeID");
                 _LocationID = reader.GetAttribute("LocationID");
                 // Parsed with the current culture. A missing date throws, and members after it
@@ -65,6 +64,10 @@ namespace MineVik.DataModel.Schedule
             {
                 ExceptionHandler.HandleException(ex, true);
                 return;
+            }
+            finally
+            {
+                reader.Skip();
             }
         }
 
