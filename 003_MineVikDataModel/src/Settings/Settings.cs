@@ -47,12 +47,18 @@ namespace MineVik.DataModel.Settings
 
         public ObservableCollection<Server> Servers
         {
-            // Every read builds a new collection. Handlers attached to an earlier instance stop
-            // seeing changes. Distinct keeps the first of each duplicate.
+            // Every read removes duplicates from the same collection in place, so handlers stay
+            // attached. The first of each duplicate is kept.
             get
             {
                 //Dedupe here
-                _Servers = new ObservableCollection<Server>(_Servers.Distinct(new ServerCompare("Not Activated")));                
+                ServerCompare comparer = new ServerCompare("Not Activated");
+                for (int i = _Servers.Count - 1; i > 0; i--)
+                {
+                    Server current = _Servers[i];
+                    if (_Servers.Take(i).Any(s => comparer.Equals(s, current)))
+                        _Servers.RemoveAt(i);
+                }
                 return _Servers;
             }
             set { _Servers = value; }
