@@ -40,6 +40,7 @@ namespace MineVik.DataModel.TreatmentCard{
 		public void ReadXml(System.Xml.XmlReader reader){
 			try {	   
 				reader.MoveToContent();
+				bool isEmptyEntry				= reader.IsEmptyElement;
 
 				// EntryType must be present as an integer. If it is missing or not a number,
 				// int.Parse throws, and the catch leaves FieldValues and the later attributes
@@ -54,7 +55,8 @@ namespace MineVik.DataModel.TreatmentCard{
 				// Step past the entry's start tag to its first child.
 				reader.Read();
 
-				if ( reader.MoveToContent() == XmlNodeType.Element && reader.LocalName == "FieldValues" ){
+				if ( !isEmptyEntry && reader.MoveToContent() == XmlNodeType.Element && reader.LocalName == "FieldValues" ){
+					bool isEmptyFieldValues		= reader.IsEmptyElement;
 					reader.Read();
 
 					// TxCardFieldValue.ReadXml reads only attributes. The Read below is what moves
@@ -67,10 +69,16 @@ namespace MineVik.DataModel.TreatmentCard{
 						
 						reader.Read();
 					}//while...
+					if ( !isEmptyFieldValues ){
+						reader.ReadEndElement();
+					}//if...
 				}//if...
 				// With no FieldValues element, or an empty one, this is an empty array rather than
 				// null.
 				FieldValues						= elements.ToArray();
+				if ( !isEmptyEntry ){
+					reader.ReadEndElement();
+				}//if...
 			}catch ( Exception Excep ){
 				ExceptionHandler.HandleException( Excep, true );
 			}
