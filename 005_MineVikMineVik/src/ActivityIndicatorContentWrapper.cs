@@ -98,7 +98,7 @@ namespace MineVik.MineVik
                 // The background goes in before the card so the card draws above it. Both are
                 // added after the content, so they cover it.
                 _layout.Children.Add(_background, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
-                _layout.Children.Add(card, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
+                _layout.Children.Add(card, new Rectangle(0.5, 0.5, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize), AbsoluteLayoutFlags.PositionProportional);
             });
         }
 
