@@ -59,11 +59,12 @@ namespace MineVik.MineVik
 				Text = Strings.lbl_radio_opt_apt_type,
 				IsSelected = true
 			};
-			// A tap clears the other option and reports the choice through Clicked; SelectedNum is
-			// not set here, so it follows only when the host writes it back.
+			// A tap clears the other option, sets SelectedNum to the choice and reports it through
+			// Clicked.
 			Type.Selected += (sender, e) =>
 			{
 				Class.IsSelected = false;
+				SelectedNum = 1;
 				OnClicked(1);
 			};
 
@@ -74,6 +75,7 @@ namespace MineVik.MineVik
 			Class.Selected += (sender, e) =>
 			{
 				Type.IsSelected = false;
+				SelectedNum = 2;
 				OnClicked(2);
 			};
 
