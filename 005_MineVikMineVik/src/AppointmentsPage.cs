@@ -164,8 +164,8 @@ namespace MineVik.MineVik
             cellHeader.Children.Add(orthodontistTitle, 4, 0);
             cellHeader.Children.Add(assistantTitle, 5, 0);
             cellHeader.Children.Add(patientStatusTitle, 6, 0);
-            // The specialty header is shown only when the feature is supported. The cell always
-            // places its specialty label, which stays blank when PatSpecialty is empty.
+            // The specialty header is shown only when the feature is supported. The cell places
+            // its specialty label under the same condition, so both grids keep matching columns.
             if (Program.FeatureSupported(enumAppFeature.MultiSpecialty))
             {
                 cellHeader.Children.Add(patiSpecialty, 7, 0);
@@ -406,7 +406,10 @@ namespace MineVik.MineVik
             cell.Children.Add(orthodontist, 4, 0);
             cell.Children.Add(assistant, 5, 0);
             cell.Children.Add(statuses, 6, 0);
-            cell.Children.Add(specialty, 7, 0);
+            if (Program.FeatureSupported(enumAppFeature.MultiSpecialty))
+            {
+                cell.Children.Add(specialty, 7, 0);
+            }
 
             View = cell;
         }
