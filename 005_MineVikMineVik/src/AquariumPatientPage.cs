@@ -163,6 +163,8 @@ namespace MineVik.MineVik
 
             // The cast throws unless this page sits directly inside a CarouselView.
             parent = (CarouselView)Parent;
+            if (parent == null)
+                return;
             // Clears earlier handlers so that re-parenting does not attach TabFocused a second
             // time.
             parent.ClearEvents();
