@@ -73,6 +73,8 @@ namespace MineVik.MineVik
                 PopupLayout.ShowPopup (popup);
             };
 
+            general_section.Add (watermark_cell);
+
             SettingsCell refresh_cell = new SettingsCell {
                 Title = global::MineVik.MineVik.Resources.Strings.btn_refresh,
                 Description = global::MineVik.MineVik.Resources.Strings.desc_refresh
@@ -228,7 +230,7 @@ namespace MineVik.MineVik
         bool UpdateRadioBtns (AquariumSettingsRadioButtonCell selected)
         {
             // Same ID means no change, so the caller skips LibrarySelected.
-            if (_selected_radio_cell.ID == selected.ID) {
+            if (_selected_radio_cell != null && _selected_radio_cell.ID == selected.ID) {
                 return false;
             }
             // Every row is cleared before the new one is marked, so exactly one stays selected.
