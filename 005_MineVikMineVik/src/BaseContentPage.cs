@@ -514,12 +514,6 @@ namespace MineVik.MineVik
 			return page;
 		}
 
-		/// <summary>
-		/// This one static handle is shared by all BuildPage calls, so concurrent builds can wake
-		/// each other's waits.
-		/// </summary>
-		static EventWaitHandle wh = new AutoResetEvent(false);
-
 		public static async Task<T> BuildPage<T>(params object[] paramArray)
 		{
 			try
@@ -527,6 +521,7 @@ namespace MineVik.MineVik
 				return await Task.Run(() =>
 				{
 					T display_page = default(T);
+					var wh = new ManualResetEvent(false);
 
 					// On Android the page is constructed on the worker thread. Elsewhere
 					// construction is marshalled to the UI thread, and the worker blocks until it
@@ -540,8 +535,14 @@ namespace MineVik.MineVik
 					{
 						Device.BeginInvokeOnMainThread(() =>
 						{
-							display_page = (T)Activator.CreateInstance(typeof(T), paramArray);
-							wh.Set();
+							try
+							{
+								display_page = (T)Activator.CreateInstance(typeof(T), paramArray);
+							}
+							finally
+							{
+								wh.Set();
+							}
 						});
 
 					}
