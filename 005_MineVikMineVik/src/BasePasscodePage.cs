@@ -15,6 +15,7 @@ namespace MineVik.MineVik
         protected PinPad _pin_pad;
         protected PinDigits _pin_digits;
         protected StackLayout _layout;
+        volatile bool _fingerprint_loop;
 
         public BasePasscodePage () {
             _pin_pad = new PinPad ();
@@ -48,7 +49,8 @@ namespace MineVik.MineVik
                 // The conditions are checked again off the UI thread, and the scan is skipped
                 // while App.Sleeping is set.
                 Task.Run (() => {
-                    if (DependencyService.Get<IBiometrics> ().IsAvailable () && Program.GetFingerprintEnabledSetting () && !App.Sleeping) {
+                    if (DependencyService.Get<IBiometrics> ().IsAvailable () && Program.GetFingerprintEnabledSetting () && !App.Sleeping && !_fingerprint_loop) {
+                        _fingerprint_loop = true;
                         CheckFingerprint (vm);
                     }
                 });
@@ -63,6 +65,7 @@ namespace MineVik.MineVik
             await Task.Delay (1000);
             var status = await DependencyService.Get<IBiometrics> ().Evaluate ();
             if (status.Result) {
+                _fingerprint_loop = false;
                 // The scan completes off the main thread, so the command is marshalled back to it.
                 Device.BeginInvokeOnMainThread (() => {
                     vm.FingerprintCommand.Execute (null);
@@ -72,15 +75,21 @@ namespace MineVik.MineVik
                 // centred across the page and a quarter of the way down, plus 45 on iOS, 20 on
                 // Android, 0 elsewhere.
                 if (status.Status != global::MineVik.MobileShared.Interfaces.FingerprintStatus.CleanSensor) {
-                    var msg = StatusToMessage (status.Status);
-                    var toast = new TextToast (msg);
-                    ToastLayout.ShowToast (toast, Constraint.RelativeToParent (p => (this.Width - toast.Width) / 2),
-                        Constraint.Constant ((this.Height - toast.Height) / 4 + Device.OnPlatform<int> (45, 20, 0)), null, null);
+                    Device.BeginInvokeOnMainThread (() => {
+                        var msg = StatusToMessage (status.Status);
+                        var toast = new TextToast (msg);
+                        ToastLayout.ShowToast (toast, Constraint.RelativeToParent (p => (this.Width - toast.Width) / 2),
+                            Constraint.Constant ((this.Height - toast.Height) / 4 + Device.OnPlatform<int> (45, 20, 0)), null, null);
+                    });
                 }
                 // On Android a failed scan is retried until one succeeds, about two seconds apart
                 // (this delay plus the one at the start). On other platforms a failure ends the
                 // loop.
                 await Task.Delay (1000);
+                if (App.Sleeping) {
+                    _fingerprint_loop = false;
+                    return;
+                }
                 CheckFingerprint (vm);
             }
         }
