@@ -184,27 +184,14 @@ namespace MineVik.MineVik
 				Constraint.Constant(0)
 			);
 
-			// Handlers are attached at tap time because date_popup only exists after PopUpType is
-			// set.
+			// The default PopUpType never raises its change callback, so the default popup is made
+			// here. Handlers are attached once per popup instance.
+			date_popup = new CalendarPopup();
+			AttachPopupHandlers();
+
 			var gr = new TapGestureRecognizer();
 			gr.Tapped += (s, e) =>
 			{
-				date_popup.SelectionCancelled += (sender, args) =>
-				{
-					((BaseLayout)this.PopupLayout).DismissLayout();
-				};
-
-				date_popup.SelectionChanged += (sender, args) =>
-				{
-					// The picked value arrives as object in Content and must be a DateTime.
-					Date = (DateTime)args.Content;
-					// Set before FormatDateTime so the rewritten boxes don't jump focus.
-					pop_bool = true;
-					FormatDateTime();
-					date_end_entry.Unfocus();
-					((BaseLayout)this.PopupLayout).DismissLayout();
-				};
-
 				this.PopupLayout.ShowPopup(date_popup);
 			};
 
@@ -227,6 +214,26 @@ namespace MineVik.MineVik
 			stack.Children.Add(calendar);
 
 			this.Content = stack;
+		}
+
+		private void AttachPopupHandlers()
+		{
+			date_popup.SelectionCancelled += (sender, args) =>
+			{
+				((BaseLayout)this.PopupLayout).DismissLayout();
+			};
+
+			date_popup.SelectionChanged += (sender, args) =>
+			{
+				// Set before the boxes are rewritten so they don't jump focus.
+				pop_bool = true;
+				// The picked value arrives as object in Content and must be a DateTime.
+				Date = (DateTime)args.Content;
+				FormatDateTime();
+				pop_bool = false;
+				date_end_entry.Unfocus();
+				((BaseLayout)this.PopupLayout).DismissLayout();
+			};
 		}
 
 		/// <summary>
@@ -342,7 +349,7 @@ namespace MineVik.MineVik
 		}
 
 		/// <summary>
-		/// date_popup is dereferenced here, so PopUpType must be set before Date changes. Writing
+		/// date_popup is dereferenced here; the constructor creates a default one. Writing
 		/// Date back with the same value does not raise this callback again.
 		/// </summary>
 		private static void OnDateChanged(BindableObject obj, object oldValue, object newValue)
@@ -378,7 +385,7 @@ namespace MineVik.MineVik
 		}
 
 		/// <summary>
-		/// This is the only place date_popup is created. Noncalendar gets DatePopup, and every
+		/// Replaces the default date_popup made in the constructor. Noncalendar gets DatePopup, and every
 		/// other value, including None, gets CalendarPopup.
 		/// </summary>
 		private static void OnPopUpTypeChanged(BindableObject obj, object oldValue, object newValue)
@@ -397,6 +404,7 @@ namespace MineVik.MineVik
 				{
 					control.date_popup = new CalendarPopup();
 				}
+				control.AttachPopupHandlers();
 			}
 		}
 
