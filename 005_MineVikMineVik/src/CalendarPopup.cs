@@ -294,7 +294,13 @@ namespace MineVik.MineVik
 			calendarView.SetBinding(CalendarView.ItemsSourceProperty, "DaysSource");
 			calendarView.BindingContext = this;
 			calendarView.WidthRequest = 300;
-			calendarView.HeightRequest = 300 - titleView.Height - daysOfWeekView.Height;
+			EventHandler resizeCalendar = (s, ev) =>
+			{
+				if (titleView.Height >= 0 && daysOfWeekView.Height >= 0)
+					calendarView.HeightRequest = 300 - titleView.Height - daysOfWeekView.Height;
+			};
+			titleView.SizeChanged += resizeCalendar;
+			daysOfWeekView.SizeChanged += resizeCalendar;
 
 			StackLayout day = new StackLayout()
 			{
@@ -326,6 +332,7 @@ namespace MineVik.MineVik
 		/// </summary>
 		protected override void OnPropertyChanged(string propertyName)
 		{
+			base.OnPropertyChanged(propertyName);
 			if (PropertyChanged != null)
 				PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
 		}
