@@ -105,7 +105,7 @@ namespace MineVik.MineVik
         }
 
         /// <summary>
-        /// On a null or empty result nothing further loads and the busy indicator stays on.
+        /// On a null or empty result nothing further loads and the busy indicator is stopped.
         /// </summary>
         private void ImageLoadedCallback(IOceanAsyncResult<byte[]> result)
         {            
@@ -115,6 +115,10 @@ namespace MineVik.MineVik
 
                 //load the ceph data asyncronously
                 DataFactory.GetCephDataByImageInfo3Async(Program.GetOcean(), patient_image.ImageInfo, analysis_selected.Name, LoadCephDataCallback);
+            }
+            else
+            {
+                IsContentBusy = false;
             }
         }
 
