@@ -22,7 +22,8 @@ namespace MineVik.MineVik
         {           
             // A null new value passes. Restoring the old text raises TextChanged again, and that
             // shorter text passes the check.
-            if (e.NewTextValue != null && e.NewTextValue.Length > this.char_limit) {
+            if (e.NewTextValue != null && e.NewTextValue.Length > this.char_limit
+                && e.NewTextValue.Length > (e.OldTextValue?.Length ?? 0)) {
                 ((Entry)sender).Text = e.OldTextValue;
             }
         }
