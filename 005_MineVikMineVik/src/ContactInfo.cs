@@ -183,15 +183,15 @@ namespace MineVik.MineVik
                         Children = {
                             new HighlightedInitialView()
                             {
-                                // The badge shows the first character of Description; an empty
-                                // Description throws here.
+                                // The badge shows the first character of Description, or nothing
+                                // when Description is empty.
                                 HighlightColor= Color.Gray,
                                 TextColor = Color.White,
                                 MinimumHeightRequest= 25,
                                 HeightRequest = 25,
                                 MinimumWidthRequest = 25,
                                 WidthRequest= 25,
-                                Text =number.Description[0].ToString()
+                                Text = string.IsNullOrEmpty(number.Description) ? string.Empty : number.Description[0].ToString()
                             },
                             number_info,
                             text,
