@@ -65,6 +65,7 @@ namespace MineVik.MineVik
             staff.Selected += (sender, e) =>
             {
                 patient.IsSelected = false; 
+                SelectedNum = 1;
                 OnClicked(1);
             };
 
@@ -76,6 +77,7 @@ namespace MineVik.MineVik
             patient.Selected += (sender, e) =>
             {
                 staff.IsSelected = false; 
+                SelectedNum = 2;
                 OnClicked(2);
             };
 
