@@ -56,7 +56,7 @@ namespace MineVik.MineVik
 
                     // The slider is not bound to ColumnWidth, so it is synced by hand after the
                     // view model switches layout.
-                    slider.Value = _vm.ColumnWidth;
+                    slider.Value = _vm.ColumnWidth - 40;
 
                     PopupLayout.DismissLayout();
                 };
@@ -85,7 +85,7 @@ namespace MineVik.MineVik
 
                     // Same manual sync after the chosen column changes, so the slider shows the
                     // new column's width.
-                    slider.Value = _vm.ColumnWidth;
+                    slider.Value = _vm.ColumnWidth - 40;
 
                     PopupLayout.DismissLayout();
                 };
@@ -99,16 +99,15 @@ namespace MineVik.MineVik
             {
                 Minimum = 0,
                 Maximum = 680,
-                Value = _vm.ColumnWidth,
+                Value = _vm.ColumnWidth - 40,
                 Margin = new Thickness(0, 20, 0, 20)
             };
             slider.ValueChanged += (sender, e) =>
             {
                 // Skipping equal values stops the manual slider.Value assignments above from
                 // sending the width back as a change. The sent value is offset by 40, e.g. a
-                // slider value of 100 sends 140, while the check compares against the unoffset
-                // value.
-                if (e.NewValue != _vm.ColumnWidth)
+                // slider value of 100 sends 140, and the check compares the offset value too.
+                if (e.NewValue + 40 != _vm.ColumnWidth)
                     _vm.EditColumnChangeSliderCommand.Execute((int)e.NewValue + 40);
             };
 
