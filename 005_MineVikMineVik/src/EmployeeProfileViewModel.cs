@@ -107,9 +107,10 @@ namespace MineVik.MineVik
             if (!String.IsNullOrWhiteSpace(_employee.Called) && _employee.Called != String.Empty )
             {
                 // IndexName is expected as "Last,First"; "Doe,Jane" with Called "JJ" gives "Jane
-                // (JJ) Doe". A name without a comma throws IndexOutOfRangeException.
+                // (JJ) Doe". A name without a comma leaves the name as it is.
                 string[] nameParts = _employee.IndexName.Split(',');
-                ProfileMugshot.Name = nameParts[1] + " ("+ _employee.Called + ") " + nameParts[0]; 
+                if (nameParts.Length > 1)
+                    ProfileMugshot.Name = nameParts[1] + " ("+ _employee.Called + ") " + nameParts[0]; 
             }
 				
 			IndexName = _employee.IndexName;
