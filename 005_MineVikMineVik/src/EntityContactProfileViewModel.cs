@@ -222,10 +222,11 @@ namespace MineVik.MineVik
 
 			if(! String.IsNullOrWhiteSpace(_entity_contact.Called) && _entity_contact.Called !=String.Empty)
 			{
-				// Expects IndexName as "Last,First"; with no comma part[1] is out of range and
-				// this throws.
+				// Expects IndexName as "Last,First"; with no comma the displayed name is left as
+				// it is.
 				var part = _entity_contact.IndexName.Split (',');
-				ProfileMugshot.Name = part [1] + " (" + _entity_contact.Called + ") " + part [0];
+				if (part.Length > 1)
+					ProfileMugshot.Name = part [1] + " (" + _entity_contact.Called + ") " + part [0];
 			}
 
 			if(_emails.Count >0)
