@@ -680,8 +680,19 @@ namespace MineVik.MineVik
 						{
 							vm.SignModeChanged();
                             HamburgerMenu.mdp.IsGestureEnabled = false;
+
+                            List<DrawPoint> passed_points = vm.GetDrawPoints();
+                            if (passed_points == null || passed_points.Count == 0)
+                            {
+                                sig_pad.Clear();
+                            }
+                            else
+                            {
+                                sig_pad.LoadDrawPoints(passed_points);
+                            }
 						};
 						await Navigation.PushAsyncSingle(passcode_page);
+						return;
 					}
 					else
 					{
