@@ -26,10 +26,6 @@ namespace MineVik.MineVik
 
 			vm = m;
 			is_modal = ismodal;
-			// Removing before adding keeps a single subscription when the same view model is
-			// reused across pages.
-			vm.UpdatedChair -= UpdatedChair;
-			vm.UpdatedChair += UpdatedChair;
 			gps_item = item;
 			// The view model is set up from the appointment ID, not a chair ID, before it is
 			// bound.
@@ -37,6 +33,21 @@ namespace MineVik.MineVik
 			BindingContext = vm;
 
 			SetupLayout();
+		}
+
+		protected override void OnAppearing()
+		{
+			base.OnAppearing();
+			// Subscribed only while shown, so a shared view model does not keep closed pages
+			// listening; removing before adding keeps a single subscription.
+			vm.UpdatedChair -= UpdatedChair;
+			vm.UpdatedChair += UpdatedChair;
+		}
+
+		protected override void OnDisappearing()
+		{
+			vm.UpdatedChair -= UpdatedChair;
+			base.OnDisappearing();
 		}
 
 		void SetupLayout()
