@@ -92,9 +92,10 @@ namespace MineVik.MineVik
 
 			EmailCommand = new Command(() =>
 			{
-				// Subject and body go into the mailto URI unescaped; the newlines and spaces rely
-				// on how Uri and the mail app handle them.
-				Device.OpenUri(new Uri($"mailto:{Email}?subject={_subject}&body={_body}"));
+				// Subject and body go into the mailto URI unescaped but for the body's "#", which
+				// would start a fragment and cut the body; the newlines and spaces rely on how Uri
+				// and the mail app handle them.
+				Device.OpenUri(new Uri($"mailto:{Email}?subject={_subject}&body={_body.Replace("#", "%23")}"));
 			});
 
 			DownloadGuideCommand = new Command(() =>
