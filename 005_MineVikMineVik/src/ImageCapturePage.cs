@@ -140,6 +140,7 @@ namespace MineVik.MineVik
                 Device.BeginInvokeOnMainThread(async () =>
                 {
                     await App.Current.Navigation.PopModalAsync(); //Close Loading Page
+                    OnExit();
                     await Navigation.PopAsync(); //Close This Page
                 });
             };
@@ -163,7 +164,7 @@ namespace MineVik.MineVik
             {
                 if(camera_preview != null)
                 {
-                    if(!camera_preview.InputTransparent)
+                    if(!this.image_capture_view.InputTransparent)
                     {
                         camera_preview.StartPreview();
                         DependencyService.Get<Interfaces.IOrientationHandler>().SetPortrait();
@@ -1075,6 +1076,8 @@ namespace MineVik.MineVik
                         this.prev_img_btn.RotationY = this.swipe_rotation;
                         this.prev_img.RotationY = this.swipe_rotation;
                         this.HideImageCaptureView();
+                        vm.ResetImageCaptureVars();
+                        vm.ReleaseDICaptureSession();
                         this.PopupLayout.DismissLayout();
                     };
                     popUp.Cancelled += (object s, ContentEventArgs args) => { this.PopupLayout.DismissLayout(); };
@@ -1086,6 +1089,8 @@ namespace MineVik.MineVik
                     this.prev_img_btn.RotationY = this.swipe_rotation;
                     this.prev_img.RotationY = this.swipe_rotation;
                     this.HideImageCaptureView();
+                    vm.ResetImageCaptureVars();
+                    vm.ReleaseDICaptureSession();
                 }
                 return true;
             }
@@ -1560,6 +1565,8 @@ namespace MineVik.MineVik
             // the next one. Once every slot is filled, it offers to go to the save page.
             edit_image_ok_btn.Clicked += async (object sender, EventArgs e) =>
             {
+                if (this.capturing)
+                    return;
                 vm.SaveImage(this.image_data_original);
                 this.HideImageEditView();
                 if(vm.CurrentImageIndex != vm.CaptureCount-1)
