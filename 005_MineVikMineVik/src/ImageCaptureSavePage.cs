@@ -984,7 +984,7 @@ namespace MineVik.MineVik
 			}
 
 			// Back is consumed while such a popup is active, so the page stays.
-			if (PopupLayout.IsPopupActive && PopupLayout.EnableBackgroundGesture)
+			if (PopupLayout.IsPopupActive && !PopupLayout.EnableBackgroundGesture)
 			{
 				return true;
 			}
