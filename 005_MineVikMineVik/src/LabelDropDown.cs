@@ -150,11 +150,10 @@ namespace MineVik.MineVik
                                     saved_custom_answers = (List<string>)title.Extra;
                                 }
                             }
-                            for (var i = 0; i < saved_custom_answers.Count; i++)
+                            for (var i = 0; i < saved_custom_answers.Count && i < editors.Count; i++)
                             {
-                                // Relies on there being no more saved blank texts than "{}"
-                                // editors in the current answer text; extra saved entries would
-                                // run past the editors list.
+                                // Saved blank texts beyond the number of "{}" editors in the
+                                // current answer text are not shown.
                                 editors[i].Text = saved_custom_answers[i];
                             }
                             break;
