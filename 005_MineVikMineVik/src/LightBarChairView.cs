@@ -282,7 +282,8 @@ namespace MineVik.MineVik {
                 Width = new GridLength(1 - val, GridUnitType.Star)
             });
 
-            view.progress_bar.Children.Add(view.color_bar, 0, 0);
+            if (!view.progress_bar.Children.Contains(view.color_bar))
+                view.progress_bar.Children.Add(view.color_bar, 0, 0);
         }
 
         private static void ChairColorChanged(BindableObject obj, object oldValue, object newValue)
