@@ -63,6 +63,21 @@ namespace MineVik.MineVik
             SetupLayout();
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            // Subscribe again when the page is shown; the -= keeps a single subscription
+            vm.UpdatedGpsAppt -= UpdatedGPS;
+            vm.UpdatedGpsAppt += UpdatedGPS;
+        }
+
+        protected override void OnDisappearing()
+        {
+            // A page that is not shown must not react to status results
+            vm.UpdatedGpsAppt -= UpdatedGPS;
+            base.OnDisappearing();
+        }
+
         private void SetupLayout()
         {
             // *********************
