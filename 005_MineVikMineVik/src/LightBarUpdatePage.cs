@@ -17,8 +17,9 @@ namespace MineVik.MineVik
 			Title = MineVik.Resources.Strings.title_update;
 
 			vm = m;
-			// Removing before adding keeps a single subscription when the same view model is
-			// handed to a new page, so one result never runs the handler twice.
+			// Removing before adding keeps this page subscribed only once; the subscription is
+			// dropped when the page disappears and restored when it appears again, so a closed
+			// page never runs the handler.
 			vm.UpdatedChair -= UpdatedChair;
 			vm.UpdatedChair += UpdatedChair;
 			// The view model is prepared for this chair before it becomes the binding context, so
@@ -39,6 +40,19 @@ namespace MineVik.MineVik
 			};
 
 			SetupLayout();
+		}
+
+		protected override void OnAppearing()
+		{
+			base.OnAppearing();
+			vm.UpdatedChair -= UpdatedChair;
+			vm.UpdatedChair += UpdatedChair;
+		}
+
+		protected override void OnDisappearing()
+		{
+			base.OnDisappearing();
+			vm.UpdatedChair -= UpdatedChair;
 		}
 
 		void SetupLayout()
