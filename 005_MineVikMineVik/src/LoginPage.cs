@@ -127,6 +127,8 @@ namespace MineVik.MineVik
                                 // Cancelling the change for a password that is only expiring still
                                 // proceeds into the app, using the stored passcode state rather
                                 // than the value from the login event.
+                                PopupLayout.DismissLayout();
+                                Navigation.PopModalAsync();
                                 LoggedIn(Program.PasscodeExists());
                             };
                             page.PasswordChanged += (s2, args2) =>
