@@ -67,7 +67,7 @@ namespace MineVik.MineVik.Models
                 if (prev_image != value)
                 {
                     prev_image = value;
-                    OnPropertyChanged("PrevImage");
+                    OnPropertyChanged("PrevImageData");
                 }
             }
         }
