@@ -38,6 +38,22 @@ namespace MineVik.MineVik
 			SetupLayout ();
 		}
 
+		protected override void OnAppearing ()
+		{
+			base.OnAppearing ();
+			vm.ScheduledSuccess -= OnScheduledSuccess;
+			vm.ScheduledSuccess += OnScheduledSuccess;
+			vm.ScheduledFailure -= OnScheduledFailure;
+			vm.ScheduledFailure += OnScheduledFailure;
+		}
+
+		protected override void OnDisappearing ()
+		{
+			base.OnDisappearing ();
+			vm.ScheduledSuccess -= OnScheduledSuccess;
+			vm.ScheduledFailure -= OnScheduledFailure;
+		}
+
 		public void SetupLayout ()
 		{
 			BoxView headerColor = new BoxView () { Color = Color.FromHex (Colors.primary) };
@@ -91,6 +107,7 @@ namespace MineVik.MineVik
                     return;
                 }
                 var reservation_item = (OpenReservationItem)e.SelectedItem;
+                reservationsList.SelectedItem = null;
                 // The view model is prepared for this slot before the popup is built, so the form
                 // shows the slot's values when it opens.
                 vm.SetupAppointmentPopup(reservation_item);
