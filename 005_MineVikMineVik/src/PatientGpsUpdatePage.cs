@@ -24,9 +24,9 @@ namespace MineVik.MineVik
             Title = MineVik.Resources.Strings.title_update;
             vm = m;
             BindingContext = vm;
-            // Removing the handler before adding it keeps one subscription per handler even when
-            // the same view model is passed to this page more than once, so a single update never
-            // pops the page twice.
+            // Removing the handler before adding it keeps one subscription per handler; the page
+            // unsubscribes when it disappears and subscribes again when it appears, so a closed
+            // page never handles an update.
             vm.UpdatedGpsAppt -= UpdatedGPS;
             vm.UpdatedGpsAppt += UpdatedGPS;
 
@@ -54,6 +54,19 @@ namespace MineVik.MineVik
             };
 
             SetupLayout();
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            vm.UpdatedGpsAppt -= UpdatedGPS;
+            vm.UpdatedGpsAppt += UpdatedGPS;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            vm.UpdatedGpsAppt -= UpdatedGPS;
         }
 
         void SetupLayout()
