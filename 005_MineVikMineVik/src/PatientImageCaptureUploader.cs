@@ -107,7 +107,14 @@ namespace MineVik.MineVik
                     // Sent after the cache is saved, so subscribers read the cleaned-up list.
                     MessagingCenter.Send(string.Empty, "FinishedUploadTimepointImages", timepoint_id);
                 }
-                catch (Exception) { }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Debug.WriteLine(ex);
+                    if (notifications_enabled)
+                    {
+                        DependencyService.Get<IPushNotifications>().DisplayProgressNotification(guid, Strings.title_patient_image_capture, Strings.label_upload_failed, (int)((progress / items.Count) * 100));
+                    }
+                }
             });
         }
 
