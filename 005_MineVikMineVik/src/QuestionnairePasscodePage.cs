@@ -303,6 +303,7 @@ namespace MineVik.MineVik
 			backButton.Clicked += (object sender, EventArgs e) =>
 			{
 			    Navigation.PopAsync();
+			    OnCancelled();
 			};
 
 			AbsoluteLayout absLayout = new AbsoluteLayout();
