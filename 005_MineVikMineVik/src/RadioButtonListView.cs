@@ -115,6 +115,7 @@ namespace MineVik.MineVik
 		public void UpdateOptions()
         {
             this.items.Clear();
+            selected_item_idx = -1;
             foreach(var option in this.OptionList)
             {
                 var item = new RadioButtonItem()
@@ -124,8 +125,8 @@ namespace MineVik.MineVik
                 };
                 this.items.Add(item);
             }
-            // OptionSelected is applied only when no index is held. A held index is kept across
-            // rebuilds without being checked against the new list.
+            // OptionSelected is applied only when no index is held. The index is cleared with the
+            // old items, so OptionSelected is re-applied to the new list.
             if(selected_item_idx == -1) {
                 UpdateOptionSelected(this.OptionSelected);
             }
