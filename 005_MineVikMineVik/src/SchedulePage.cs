@@ -111,6 +111,8 @@ namespace MineVik.MineVik
 					// mean offset reaches 30 units, which ignores small drifts during a tap.
 					// Samples from an earlier gesture are never mixed in because Started clears
 					// the list.
+					if (hor_velocities.Count == 0)
+						break;
 					if (hor_velocities.Average() <= -30)
 					{
 						// A leftward drag (negative offset) moves to the next month through
@@ -177,19 +179,17 @@ namespace MineVik.MineVik
 				BackgroundColor = Color.Transparent
 			};
 			month_year.SetBinding(Button.TextProperty, "MonthYear");
+			// These handlers are added once for the shared popup instance, so one selection runs
+			// UpdateMonthYearCommand once.
+			date_popup.SelectionCancelled += (s, args) =>{
+				PopupLayout.DismissLayout();
+			};
+			date_popup.SelectionChanged += (s, args) =>{
+				vm.UpdateMonthYearCommand.Execute((DateTime)args.Content);
+				PopupLayout.DismissLayout();
+			};
 			month_year.Clicked += (sender, e) => 
 			{
-				// These handlers are added each time the button is clicked on the same popup
-				// instance, so after several opens one selection runs UpdateMonthYearCommand once
-				// per earlier click.
-				date_popup.SelectionCancelled += (s, args) =>{
-					PopupLayout.DismissLayout();
-				};
-				date_popup.SelectionChanged += (s, args) =>{
-					vm.UpdateMonthYearCommand.Execute((DateTime)args.Content);
-					PopupLayout.DismissLayout();
-				};
-
 				PopupLayout.ShowPopup(date_popup);
 			};
 			var left_swipe = new TapGestureRecognizer();
