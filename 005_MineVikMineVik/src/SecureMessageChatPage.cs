@@ -1298,7 +1298,7 @@ namespace MineVik.MineVik
 						// 123" becomes "Jane Smith".
 						if (disp_name.Contains('-')) disp_name = disp_name.Split('-')[0].Trim();
 						var namearray = disp_name.Split(',');
-						disp_name = namearray[1] + " " + namearray[0];
+						if (namearray.Length > 1) disp_name = namearray[1] + " " + namearray[0];
 						myEntities.Add(new DataModel.EntityListItem() { ID = vm.EntityIDStr, Name = disp_name });
 						// Only the pat, bill, doc and emp types lead to a profile. Other types do
 						// nothing.
