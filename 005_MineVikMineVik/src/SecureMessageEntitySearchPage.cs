@@ -96,10 +96,14 @@ namespace MineVik.MineVik
                     VerticalOptions = LayoutOptions.CenterAndExpand
                 }
             };
-            // The arrow is never disabled, only dimmed; a tap with nothing chosen still proceeds
-            // with entity_id as Guid.Empty and whatever EntityName holds.
+            // The arrow is never disabled, only dimmed; a tap with nothing chosen is ignored
+            // while entity_id is Guid.Empty.
             next_btn.Clicked += (sender, e) =>
             {
+                if (entity_id == Guid.Empty)
+                {
+                    return;
+                }
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     // An entity type outside these four names leaves the tag empty. ToUpper uses
@@ -186,10 +190,11 @@ namespace MineVik.MineVik
                 {
                     var item = (SelectableItem)args.Content;
                     // Changing the type invalidates any earlier selection, so the arrow is dimmed
-                    // again; reselecting the same type keeps it lit. entity_id itself is not
-                    // cleared here.
+                    // again; reselecting the same type keeps it lit. entity_id is cleared along
+                    // with it.
                     if (vm.EntityType != item.Title)
                     {
+                        entity_id = Guid.Empty;
                         next_btn.Opacity = .3;
                     }
                     vm.SelectSearchEntityType(item);
