@@ -38,6 +38,12 @@ namespace MineVik.MineVik
 
         #region Methods
 
+        protected override bool OnBackButtonPressed()
+        {
+            vm.FinishedLoadingTemplate -= FinishedLoadingTemplate;
+            return base.OnBackButtonPressed();
+        }
+
         void FinishedLoadingTemplate(object sender, EventArgs e)
         {
             // The event may be raised off the UI thread, and navigation has to run on the main
@@ -199,10 +205,8 @@ namespace MineVik.MineVik
             #region Add To Layout
 
             nav_layout.Children.Add(Title, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
-            // Width 55 is absolute while position and height are proportional, so the marker spans
-            // the full bar height at the left edge.
-            nav_layout.Children.Add(marker, new Rectangle(0, 0, 55, 1), AbsoluteLayoutFlags.PositionProportional | AbsoluteLayoutFlags.HeightProportional);
-            // Added after the marker so the tap wrapper sits on top and receives the touches.
+            // Width 55 is absolute while position and height are proportional, so the wrapper holding
+            // the marker spans the full bar height at the left edge and receives the touches.
             nav_layout.Children.Add(marker_layout, new Rectangle(0, 0, 55, 1), AbsoluteLayoutFlags.PositionProportional | AbsoluteLayoutFlags.HeightProportional);
 
             #endregion
