@@ -208,10 +208,10 @@ namespace MineVik.MineVik
 
             server_port_entry.SetBinding(Entry.TextProperty,"ServerPort",BindingMode.TwoWay);
 
-            // The port accepts only positive digits, and at most 4 characters. For example, 8080
-            // fits, but a five-digit port cannot be typed.
+            // The port accepts only positive digits, and at most 5 characters. For example, 8080
+            // and 65535 both fit.
             server_port_entry.Behaviors.Add(new PosNumOnlyValidatorBehavior());
-            server_port_entry.Behaviors.Add(new CharLimitValidatorBehavior(4));
+            server_port_entry.Behaviors.Add(new CharLimitValidatorBehavior(5));
             StackLayout server_port = new StackLayout(){ Spacing=5, HorizontalOptions=LayoutOptions.End, Children = {server_port_header,server_port_entry}};
 
             StackLayout direct_server = new StackLayout(){Spacing=10,Orientation = StackOrientation.Horizontal, Children = {server_address,server_port}};
