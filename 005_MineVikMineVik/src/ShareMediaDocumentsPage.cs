@@ -234,14 +234,14 @@ namespace MineVik.MineVik
                 BackgroundColor = Color.FromHex(Colors.primary),
                 HorizontalOptions = LayoutOptions.FillAndExpand
             };
-            // With only Y proportional, the X, width and height values are device units: a
-            // 55-wide, full-height slot at the left or right edge.
-            headerBar.Children.Add(colorBarBackground, new Rectangle(0, 0, 55, 1), AbsoluteLayoutFlags.YProportional);
+            // With Y and height proportional, the X and width values are device units (the send
+            // button's X is proportional too): a 55-wide, full-height slot at the left or right edge.
+            headerBar.Children.Add(colorBarBackground, new Rectangle(0, 0, 55, 1), AbsoluteLayoutFlags.YProportional | AbsoluteLayoutFlags.HeightProportional);
             // All-proportional bounds make the title fill the bar; the send and close buttons are
             // added after it so they sit on top and still take taps.
             headerBar.Children.Add(title, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
-            headerBar.Children.Add(send_btn, new Rectangle(1, 0, 55, 1), AbsoluteLayoutFlags.YProportional);
-            headerBar.Children.Add(close_btn, new Rectangle(0, 0, 55, 1), AbsoluteLayoutFlags.YProportional);
+            headerBar.Children.Add(send_btn, new Rectangle(1, 0, 55, 1), AbsoluteLayoutFlags.XProportional | AbsoluteLayoutFlags.YProportional | AbsoluteLayoutFlags.HeightProportional);
+            headerBar.Children.Add(close_btn, new Rectangle(0, 0, 55, 1), AbsoluteLayoutFlags.YProportional | AbsoluteLayoutFlags.HeightProportional);
 
 			var media_list = new ListView
 			{
