@@ -101,6 +101,12 @@ namespace MineVik.MineVik
 		{
 			base.OnAppearing ();
 
+			var vm = (QuestionViewModel)BindingContext;
+			vm.SubmittedQuestionnaire -= OnSubmittedQuestionnaire;
+			vm.SubmittedQuestionnaire += OnSubmittedQuestionnaire;
+			vm.EmployeeSigned -= OnEmployeeSigned;
+			vm.EmployeeSigned += OnEmployeeSigned;
+
 			SetupWizard ();
 		}
 
