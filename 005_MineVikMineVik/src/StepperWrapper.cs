@@ -269,7 +269,7 @@ namespace MineVik.MineVik
 
                         // The back button is not re-shown here, so starting on a page after 0
                         // leaves back hidden until next is tapped.
-                        if(pages.Count > 1) {
+                        if(pages.Count > 1 && i < pages.Count - 1) {
                             view._next_layout.IsVisible = true;
                         }
                     }
