@@ -1142,7 +1142,7 @@ namespace MineVik.MineVik
                     break;
                 case GestureStatus.Started:
                 {
-                    pan_mode = true;
+                    pan_mode = pan_zoom_mode;
                     break;
                 }
                 case GestureStatus.Running:
