@@ -82,8 +82,8 @@ namespace MineVik.MineVik
 
             //display the selected tab
             _Content.RaiseChild(Pages[page_index]);
-            // current_index is not changed here, so NextPage and PreviousPage step from their own
-            // last index, not from a tapped tab.
+            // current_index follows the shown page, so NextPage and PreviousPage step from it.
+            current_index = page_index;
             Pages[page_index].ScaleTo(1.0f, 200);
             Pages[page_index].FadeTo(1, 200, Easing.CubicOut);
             Pages[page_index].TabLabel.Opacity = 1.0f;
