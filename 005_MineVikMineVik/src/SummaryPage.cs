@@ -54,12 +54,11 @@ namespace MineVik.MineVik
                 var popup = new TemplateRadioButtonListPopup
                 {
                     Title = MineVik.Resources.Strings.pu_title_ap_type,
-                    OptionList = _vm.SummaryList
+                    OptionList = _vm.SummaryList,
+                    ItemCount = _vm.SummaryList.Count
                 };
-                // These bindings have no explicit source and resolve through the popup's inherited
-                // binding context, so the count and checked option follow the view model's filter
-                // state.
-                popup.SetBinding(TemplateRadioButtonListPopup.ItemCountProperty, new Binding("FilteredCount"));
+                // This binding has no explicit source and resolves through the popup's inherited
+                // binding context, so the checked option follows the view model's filter state.
                 popup.SetBinding(TemplateRadioButtonListPopup.OptionSelectedProperty, new Binding("FilteredSelection"));
                 popup.ItemSelected += (sr, ags) =>
                 {

@@ -130,9 +130,9 @@ namespace MineVik.MineVik
 
     protected override int ListHeight()
     {
-      // Height for thirty rows at the list's current row height. With the default of 30, that is
-      // 900.
-      return 30 * RowHeight ();
+      // Height for ItemCount rows at the list's current row height. With the default of 30 and
+      // three items, that is 90.
+      return ItemCount * RowHeight ();
     }
 
     protected override int RowHeight()
