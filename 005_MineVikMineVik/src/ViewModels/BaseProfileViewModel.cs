@@ -99,7 +99,7 @@ namespace MineVik.MineVik.ViewModels
             };
 
             // Text and call start from what the device can do; LoadPhoneNumbersCallback later
-            // disables both when the profile has no numbers, but nothing here turns them back on.
+            // disables both when the profile has no numbers and restores them when it has some.
             if(!phone_service.CanSendSMS)
             {
                 TextOpacity = .5f;
@@ -272,6 +272,8 @@ namespace MineVik.MineVik.ViewModels
                 // The old numbers are cleared first so a failed or empty result does not leave the
                 // previous profile's numbers behind.
                 _numbers.Clear();
+                DefaultPhoneNumber = null;
+                _sms_phone_number = null;
 
                 if(ar != null && ar.Result != null)
                 {
@@ -284,6 +286,10 @@ namespace MineVik.MineVik.ViewModels
                         // The first number is the default for calls and also the SMS fallback when
                         // no number qualifies for texting. For example, with numbers [Home,
                         // Mobile] calls use Home and texts use Mobile.
+                        TextOpacity = phone_service.CanSendSMS ? 1.0f : .5f;
+                        TextEnabled = phone_service.CanSendSMS;
+                        CallOpacity = phone_service.CanDialNumber ? 1.0f : .5f;
+                        CallEnabled = phone_service.CanDialNumber;
                         DefaultPhoneNumber = _numbers[0].Number;
                         _sms_phone_number = DefaultPhoneNumber;
                         foreach(IPhoneNumber phone in _numbers)
@@ -304,6 +310,13 @@ namespace MineVik.MineVik.ViewModels
                         CallOpacity = .5f;
                         CallEnabled = false;     
                     }
+                }
+                else
+                {
+                    TextOpacity = .5f;
+                    TextEnabled = false;
+                    CallOpacity = .5f;
+                    CallEnabled = false;
                 }
           
                 // The picture is loaded even when the request failed or returned null, so the
