@@ -18,6 +18,7 @@ namespace MineVik.MineVik.ViewModels
 	public abstract class BaseSearchViewModel : BaseViewModel
 	    {
 	        private bool       _has_searched;
+	        private int        _search_id;
 	        private bool       _no_results;
 	        private bool       _has_results;
 	        private string     _placeholder;
@@ -110,6 +111,7 @@ namespace MineVik.MineVik.ViewModels
             {
 				// Stops thumbnail loading before the items it is working on are cleared.
 				_prof_thumb_loader.Cancel(); 
+				_search_id++;
 		        HasResults   = true;
 				NoResults    = false;
     
@@ -145,7 +147,15 @@ namespace MineVik.MineVik.ViewModels
 		        OnBeginSearch(); 
 
                 // retrieve the data from the service 
-                DataFactory.GetEntityListAsync(Program.GetOcean(), _EntityType, name, SearchComplete); 
+                int search_id = ++_search_id;
+                DataFactory.GetEntityListAsync(Program.GetOcean(), _EntityType, name, (IOceanAsyncResult<List<IEntity>> ar) =>
+                    {
+                        // Only the latest lookup may change the list; older ones are ignored.
+                        if (search_id == _search_id)
+                            SearchComplete(ar);
+                        else if (!_has_searched)
+                            OnEndSearch();
+                    }); 
             }
             //------------------------------------------------------------------------------------------------
 		    private void SearchComplete(IOceanAsyncResult<List<IEntity>> ar)
