@@ -247,8 +247,8 @@ namespace MineVik.MineVik.ViewModels
             "CareCallSelection" + FilterType.DateRange.ToString());
             // The custom dates are restored whatever range is cached, so the pickers keep the last
             // values even when a preset is active.
-            CustomStartDate = cache.GetEncryptedTempData<DateTime>(CacheScope.AppUser, "CareCallCustomStartDate");
-            CustomEndDate = cache.GetEncryptedTempData<DateTime>(CacheScope.AppUser, "CareCallCustomEndDate");
+            CustomStartDate = FromCachedUtc(cache.GetEncryptedTempData<DateTime>(CacheScope.AppUser, "CareCallCustomStartDate"));
+            CustomEndDate = FromCachedUtc(cache.GetEncryptedTempData<DateTime>(CacheScope.AppUser, "CareCallCustomEndDate"));
             if (selectedDateRange != null && list_to_return.Contains(selectedDateRange) && selectedDateRange.Title != null)
             {
                 // The matching entry is found by its start and end dates. The custom entry matches
@@ -272,6 +272,11 @@ namespace MineVik.MineVik.ViewModels
             }
 
             return list_to_return;
+        }
+
+        static DateTime FromCachedUtc(DateTime value)
+        {
+            return value == DateTime.MinValue ? value : value.ToLocalTime();
         }
 
         void SetupEmployeeOptions()
@@ -304,7 +309,8 @@ namespace MineVik.MineVik.ViewModels
 
 
             // On a cancelled or empty result EmployeeOptionList and EmployeeSelection are left as
-            // they were, but LoadCareCalls below still runs.
+            // they were, or set to the fixed entries with All if nothing was selected yet, and
+            // LoadCareCalls below still runs.
             if (!ar.Cancel && ar.Result != null) //ignore cast errors, employees are employees.
             {
                 foreach (var employee in ar.Result)
@@ -353,6 +359,11 @@ namespace MineVik.MineVik.ViewModels
 
                     Trace.WriteLine("CARECALLS", "Loaded default employee id: " + EmployeeSelection.ID);
                 }
+            }
+            else if (EmployeeSelection == null)
+            {
+                EmployeeOptionList = list;
+                EmployeeSelection = list[0];
             }
 
             // Care calls load only after the employee step, so the first query has an employee
@@ -532,7 +543,7 @@ namespace MineVik.MineVik.ViewModels
         {
             get
             {
-                // EmployeeSelection is null until the employee fetch succeeds, so this returns
+                // EmployeeSelection is null until the employee fetch completes, so this returns
                 // empty text until then.
                 if (EmployeeSelection != null)
                     return EmployeeSelection.ToString();
