@@ -73,7 +73,7 @@ namespace MineVik.MineVik.ViewModels
 				{
 					Result result = null;
 
-					// A null result or null Result does nothing here, so IsPageBusy stays true.
+					// A null result or null Result clears IsPageBusy and shows the unknown error.
 					if (ar != null && ar.Result != null)
 					{
 						result = ar.Result;
@@ -148,6 +148,16 @@ namespace MineVik.MineVik.ViewModels
 										IsPageBusy = false;
 										OnToastMessage(MyMessage);
 									}
+									else
+									{
+										IsPageBusy = false;
+										OnToastMessage(MyMessage);
+									}
+								}
+								else
+								{
+									IsPageBusy = false;
+									OnToastMessage(MyMessage);
 								}
 							}
 							else
@@ -157,6 +167,11 @@ namespace MineVik.MineVik.ViewModels
 								OnToastMessage(MyMessage);
 							}
 						}
+					}
+					else
+					{
+						IsPageBusy = false;
+						OnToastMessage(Strings.ChangePasswordUnknownError);
 					}
 				}
 				catch (Exception ex)
