@@ -64,6 +64,7 @@ namespace MineVik.MineVik.ViewModels
         private String filtered_amount;
         private String filtered_selection;
         private int filtered_count;
+        private volatile int load_generation;
         
         
         public event EventHandler<EventArgs> DayChange;
@@ -176,7 +177,14 @@ namespace MineVik.MineVik.ViewModels
             // Starts a chain of loads: DayNotesLoaded then requests appointments, and
             // AppointmentsLoaded then rebuilds the carousel. The end is one minute before the next
             // midnight, so the window is 00:00 to 23:59 of the same day.
-            DataFactory.GetDayNotesAsync(Program.GetOcean(), _Location_Selection.ID, date, date.AddDays(1).AddMinutes(-1), DayNotesLoaded);
+            int generation = ++load_generation;
+            DataFactory.GetDayNotesAsync(Program.GetOcean(), _Location_Selection.ID, date, date.AddDays(1).AddMinutes(-1), (result) =>
+            {
+                if (generation == load_generation)
+                {
+                    DayNotesLoaded(result);
+                }
+            });
             DateString = date.ToString("dddd, MMMM dd, yyyy");
 		}
 
@@ -231,7 +239,14 @@ namespace MineVik.MineVik.ViewModels
                 // This is requested after the note update has only been queued, not applied. It
                 // reads _Location_Selection.ID when the callback runs, so a location change in
                 // between loads appointments for the new location.
-                DataFactory.GetAppointmentsForLocationAndDayAsync(Program.GetOcean(), _Location_Selection.ID, date, AppointmentsLoaded, null);
+                int generation = load_generation;
+                DataFactory.GetAppointmentsForLocationAndDayAsync(Program.GetOcean(), _Location_Selection.ID, date, (appt_result) =>
+                {
+                    if (generation == load_generation)
+                    {
+                        AppointmentsLoaded(appt_result);
+                    }
+                }, null);
             }
             catch (Exception ex) { ExceptionHandler.HandleException(ex, true); }
         }
