@@ -438,9 +438,12 @@ namespace MineVik.MineVik.ViewModels
                 //Storing the resulting data
                 if (ar != null && ar.Result != null)
                 {
-                    // If the result is null, the earlier statistics list is kept and PopulateData
-                    // still runs with it.
+                    // The new statistics list replaces the earlier one.
                     _statistic_items = ar.Result;
+                }
+                else
+                {
+                    _statistic_items = null;
                 }
 
                 // PopulateData is called from the data callback, not the UI thread.
@@ -516,12 +519,17 @@ namespace MineVik.MineVik.ViewModels
                 UnstartedTreatment = _statistic_items.FirstOrDefault(item => item.Description == "Unstarted Treatments").Value.ToString("C");
 
 
-                // The show flags are only ever set to true here. A field that is empty on this
-                // load does not hide a section that an earlier load showed.
+                // The show flags follow this load. A field that is empty on this load hides
+                // its section.
                 if (!NullHelpers.IsNullString(_doctor.PracticeName))
                 {
                     PracticeName = _doctor.PracticeName;
                     ShowPracticeName = true;
+                }
+                else
+                {
+                    PracticeName = null;
+                    ShowPracticeName = false;
                 }
                 // The website must pass the validity pattern before a scheme is added to it.
                 if (!NullHelpers.IsNullString(_doctor.Website) && CheckUrlValidity(_doctor.Website))
@@ -530,15 +538,30 @@ namespace MineVik.MineVik.ViewModels
                     Website = CheckUrl(_doctor.Website);
                     ShowWebsiteInDrawer = true;
                 }
+                else
+                {
+                    Website = null;
+                    ShowWebsiteInDrawer = false;
+                }
                 if (!NullHelpers.IsNullString(_doctor.Spouse))
                 {
                     SpouseName = _doctor.Spouse;
                     ShowSpouseName = true;
                 }
+                else
+                {
+                    SpouseName = null;
+                    ShowSpouseName = false;
+                }
                 if (!NullHelpers.IsNullString(_doctor.Notes))
                 {
                     Notes = _doctor.Notes;
                     ShowDoctorNotes = true;
+                }
+                else
+                {
+                    Notes = null;
+                    ShowDoctorNotes = false;
                 }
 
                 // The extra-info section is visible when at least one of practice, spouse or notes
