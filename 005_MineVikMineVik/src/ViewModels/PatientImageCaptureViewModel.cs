@@ -1004,8 +1004,8 @@ namespace MineVik.MineVik.ViewModels
                     CaptureSequenceItems.Add(seq_item);
                 }
             }
-            // No visits means the flow opens on adding a visit. Otherwise the last visit, selected
-            // by GenerateTimepointOptions, is selected again and the flow moves on.
+            // No visits means the flow opens on adding a visit. Otherwise the visit selected by
+            // GenerateTimepointOptions is selected again and the flow moves on.
             if (timepoints == null || timepoints.Count.Equals(0))
             {
                 OnImageCaptureEntrance(CaptureEntrance.AddTimepoint);
@@ -1263,8 +1263,8 @@ namespace MineVik.MineVik.ViewModels
 
         private void GetTimepointImagesCallBack(IOceanAsyncResult<List<IPatientTimepointImage>> ar)
         {
-            // ar.Result is dereferenced without a null check once ar is non-null.
-            if (ar != null && ar.Result.Count > 0 && existing_tp != null)
+            // A missing result is treated the same as an empty one.
+            if (ar != null && ar.Result != null && ar.Result.Count > 0 && existing_tp != null)
             {
                 if (capture_mode.Equals(CaptureType.Sequence))
                 {
@@ -1298,9 +1298,8 @@ namespace MineVik.MineVik.ViewModels
                     existing_tp.Images = ar.Result.Where(x => x.ImageInfo.ImageType.Equals(image_type)).ToList();
                     if (existing_tp.Images != null && existing_tp.Images.Count > 0)
                     {
-                        // In single-photo mode initial_prev_tn_load_index is never set here. It
-                        // still holds its previous value, which is 0 unless an earlier sequence
-                        // run changed it.
+                        // In single-photo mode the first stored photo of the type is loaded.
+                        initial_prev_tn_load_index = 0;
                         ImageDataFactory.GetImageAsync(Program.GetOcean(), existing_tp.Images[initial_prev_tn_load_index].ImageInfo, screen_width, screen_height, false, true, Program.GetOceanCache(), InitialThumbImageLoaded, null);
                     }
                     else
@@ -1371,8 +1370,9 @@ namespace MineVik.MineVik.ViewModels
                 {
                     int seq_num = sequence_image_types.IndexOf(img.ImageInfo.ImageType);
                     // Slot 0 is skipped because InitialThumbImageLoaded has already added it. A
-                    // type outside the sequence gives -1 and is also left out.
-                    if (img.ThumbImage != null && seq_num != 0)
+                    // type outside the sequence gives -1 and is also left out, as is every
+                    // photo in single-photo mode, which has only slot 0.
+                    if (img.ThumbImage != null && seq_num > 0 && capture_mode.Equals(CaptureType.Sequence))
                     {
                         prev_thumbs[seq_num] = img.ThumbImage;
                         CollectionItemSource.Add(new PatientImageCaptureItem
@@ -1640,9 +1640,9 @@ namespace MineVik.MineVik.ViewModels
                     };
                     TimepointItemSource.Add(temp);
                 }
-                // The last visit in the list is selected by default, so the tp_id argument does
-                // not affect the selection.
-                selected_timepoint = TimepointItemSource[TimepointItemSource.Count - 1];
+                // The visit matching tp_id is selected; without a match the last visit in the
+                // list is selected by default.
+                selected_timepoint = TimepointItemSource.FirstOrDefault(x => x.Id == tp_id) ?? TimepointItemSource[TimepointItemSource.Count - 1];
                 selected_timepoint.IsSelected = true;
             }
         }
