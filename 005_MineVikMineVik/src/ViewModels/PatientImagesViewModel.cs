@@ -137,12 +137,12 @@ namespace MineVik.MineVik.ViewModels
 
         private void GetImageLayoutsCallBack(IOceanAsyncResult<List<ImageLayout>> ar)
         {
-            if (ar.Result != null)
+            if (ar != null)
             {
                 // Layouts without any LayoutImages are dropped. An "all images" entry is then
                 // always put at index 0, and every "== ImageLayoutItemsSource[0]" test relies on
                 // that position.
-                ImageLayoutItemsSource = ar.Result.Where(x=>x.LayoutImages!=null && x.LayoutImages.Count>0).ToList();
+                ImageLayoutItemsSource = (ar.Result ?? new List<ImageLayout>()).Where(x=>x.LayoutImages!=null && x.LayoutImages.Count>0).ToList();
                 //always insert 'ALL' in ImageLayout's DropDown 
                 ImageLayoutItemsSource.Insert(0, new ImageLayout() { Name = "<" + Strings.btn_all_images + ">" });                    
                 selected_imagelayout = ImageLayoutItemsSource[0];
@@ -151,7 +151,7 @@ namespace MineVik.MineVik.ViewModels
 
             // Timepoints are requested only after the layouts arrive, because later steps compare
             // against ImageLayoutItemsSource[0]. This request is also made when the layout Result
-            // is null, in which case ImageLayoutItemsSource stays unset.
+            // is null, in which case ImageLayoutItemsSource holds only the "all images" entry.
             DataFactory.GetPatientTimePointsAsync(Program.GetOcean(), patient_id, new OceanAsyncCallback<List<ITimepoint>>(GetTimepointsCallBack));
         }
 
@@ -242,15 +242,15 @@ namespace MineVik.MineVik.ViewModels
         {
             if (ar != null)
             { 
-                // A null Result is stored as is. The capture branch then reads Count on it, and
-                // GetImageThumbnails enumerates it.
+                // A null Result is stored as is. The capture branch then shows the capture prompt,
+                // and GetImageThumbnails enumerates it.
                 selected_timepoint.Images = ar.Result;
                 if (Program.FeatureSupported(enumAppFeature.PatientImageCapture))
                 {
                     // With image capture enabled, an empty timepoint shows the capture prompt
                     // instead of loading thumbnails. The timepoint dropdown stays visible so the
                     // user can move to another visit.
-                    if (selected_timepoint.Images.Count > 0)
+                    if (selected_timepoint.Images != null && selected_timepoint.Images.Count > 0)
                     {
                         TpDropDownVis = true;
                         LayoutDropDownVis = true;
@@ -403,8 +403,8 @@ namespace MineVik.MineVik.ViewModels
         public void NextImageLayout()
         {
             // Layout paging is ignored until the timepoint and image lists are non-empty.
-            // ImagesItemsSource is still null before the first load, and Count would then throw.
-            if (TimepointItemsSource.Count > 0 && ImagesItemsSource.Count > 0)
+            // ImagesItemsSource is still null before the first load, so it is checked for null first.
+            if (TimepointItemsSource != null && TimepointItemsSource.Count > 0 && ImagesItemsSource != null && ImagesItemsSource.Count > 0)
             {
                 //get the index of the currently selected image layout
                 int idx_cselected = ImageLayoutItemsSource.IndexOf((ImageLayout)selected_imagelayout);
@@ -430,7 +430,7 @@ namespace MineVik.MineVik.ViewModels
 
         public void PreviousImageLayout()
         {
-            if (TimepointItemsSource.Count > 0 && ImagesItemsSource.Count > 0)
+            if (TimepointItemsSource != null && TimepointItemsSource.Count > 0 && ImagesItemsSource != null && ImagesItemsSource.Count > 0)
             {
                 //get the index of the currently selected image layout
                 int idx_cselected = ImageLayoutItemsSource.IndexOf((ImageLayout)selected_imagelayout);
