@@ -350,6 +350,10 @@ namespace MineVik.MineVik.ViewModels
 				if (face_rec_feature_supported)
 					DataFactory.StartModelTrainingAsync(Program.GetOcean(), face_algorithm, Program.DateNow.Date.ToUniversalTime(), 0, 0, selected_loc_id, ModelStartTraining);
 			} 
+			else
+			{
+				IsPageBusy = false;
+			}
 		}
 
 		void AppointmentsLoaded(IOceanAsyncResult<List<PatientSignInAppointment>> result)
