@@ -104,11 +104,14 @@ namespace MineVik.MineVik.ViewModels
                     HasReferrals = false;
                     NoReferrals = true;
                 }
-                // Not reached after an exception, so the busy indicator remains.
+                // After an exception the catch block clears the busy indicator instead.
                 IsContentBusy = false;
             }
             catch (Exception ex)
             {
+                HasReferrals = ItemsSource.Count > 0;
+                NoReferrals = !HasReferrals;
+                IsContentBusy = false;
                 ExceptionHandler.HandleException(ex, true);
             }
         }
