@@ -596,8 +596,9 @@ namespace MineVik.MineVik.ViewModels
             PatientPopupSelection = patient_name;
 
             // The popup starts on the patient's first specialty.
-            var pat_spectialty = patients_specialties[0];
-            SetupSpecialty(pat_spectialty);
+            var pat_spectialty = patients_specialties.FirstOrDefault();
+            if (pat_spectialty != null)
+            { SetupSpecialty(pat_spectialty); }
 
 
             // In type mode the searched type is booked unchanged. In class mode the user picks a
@@ -746,7 +747,8 @@ namespace MineVik.MineVik.ViewModels
             foreach (DapiPatientSpecialty type in patients_specialties)
             { specialty_types.Add(new SelectableIdDetailItem() { Id = type.SpecialtyId.ToString(), Title = cached_data.SpecialtyTypes.Where(x => x.Id == type.SpecialtyId).FirstOrDefault().Description, Detail = cached_data.SpecialtyTypes.Where(x => x.Id == type.SpecialtyId).FirstOrDefault().Code }); }
 
-            SetupSpecialty(patients_specialties[0]);
+            if (patients_specialties.Count > 0)
+            { SetupSpecialty(patients_specialties[0]); }
 
             this.IsPageBusy = false;
         }
