@@ -74,6 +74,8 @@ namespace MineVik.MineVik.ViewModels
 				_Server.ConnectionType = _LoadedServer.ConnectionType;
 				_Server.LastUserAuthenticated = _LoadedServer.LastUserAuthenticated;
 				_Server.DirectConnectWebApi = _LoadedServer.DirectConnectWebApi;
+				_Server.DemoDate = _LoadedServer.DemoDate;
+				_Server.LastVersionRan = _LoadedServer.LastVersionRan;
 
 				// Reactivation is offered only for a signed-in client whose key differs from the
 				// default. A default key means the client is not yet activated.
