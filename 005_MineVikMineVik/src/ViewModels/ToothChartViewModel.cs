@@ -84,12 +84,12 @@ namespace MineVik.MineVik.ViewModels
 				// only busy is cleared.
 				if (ar != null && ar.Result != null && ar.Result.Count > 0)
 				{
-					ToothChartViewList = ar.Result;
-
 					// Inserting at index 0 shifts the items, so ar.Result[0] below is now the "all
-					// charted items" entry, since ar.Result is the same list. The first image
+					// charted items" entry. The first image
 					// shown is therefore for the empty ID.
-					ToothChartViewList.Insert(0, new ToothChartView() { Name = Strings.all_charted_items, ID = string.Empty });
+					ar.Result.Insert(0, new ToothChartView() { Name = Strings.all_charted_items, ID = string.Empty });
+
+					ToothChartViewList = ar.Result;
 
 					ViewName = ar.Result[0].Name;
 
