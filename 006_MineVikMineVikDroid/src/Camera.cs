@@ -82,6 +82,7 @@ namespace MineVik.MineVik.Droid
             this.compression = compression;
             this.thumbnail_width = thumbnail_width;
             this.thumbnail_height = thumbnail_height;
+            _Callback = null;
 
             var intent = new Intent(MediaStore.ActionImageCapture);
 
@@ -124,9 +125,9 @@ namespace MineVik.MineVik.Droid
             {
                 DeviceImage image = new DeviceImage();
 
-                var bsize = ImageCaptureSize.ScaleForSize(_Size);
+                var bsize = _Callback != null ? ImageCaptureSize.ScaleForSize(_Size) : scale;
                 // Quality is a fraction of 1; for example, 0.8 becomes JPEG quality 80.
-                var bquality = ImageCaptureQuality.CompressionForQuality(_Quality);
+                var bquality = _Callback != null ? ImageCaptureQuality.CompressionForQuality(_Quality) : compression;
 
                 Bitmap bitmap = ScaleAndRotateImage(file.Path, bsize);
 
