@@ -152,7 +152,7 @@ namespace MineVik.MineVik.Droid
                     Java.IO.File file = new Java.IO.File(path);
                     // The receiving app reads the file under its own identity, so the file is made
                     // world-readable first for the plain file URI case.
-                    file.SetReadable(true);
+                    file.SetReadable(true, false);
                     Android.Net.Uri uriPath;
                     if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
                     {
