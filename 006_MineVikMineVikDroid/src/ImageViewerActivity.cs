@@ -61,10 +61,14 @@ namespace MineVik.MineVik.Droid
 		int _Inactive = 1;
 		enumSwipeDirection _LastSwipe;
 		/// <summary>
-		/// Index of the one download whose callback is awaited; -1 means none. Callbacks use it to
-		/// decide which image finished.
+		/// Index of the main-image download whose callback is awaited; -1 means none. Its callback
+		/// uses it to decide which image finished.
 		/// </summary>
 		int _IndexLoading = -1;
+		/// <summary>
+		/// Index of the neighbour download whose callback is awaited; -1 means none.
+		/// </summary>
+		int _IndexNeighbor = -1;
         //some devices seem to fire non-modal dialogs, multiple times. This flag prevents this.
         bool _progressShowing;
 		#endregion
@@ -198,15 +202,16 @@ namespace MineVik.MineVik.Droid
 		}
 
         /// <summary>
-        /// Resets all cancel flags, then starts the download for index unless that same index is
+        /// Resets the main cancel flag, keeps a neighbour cancel flag only while a neighbour on that
+        /// side of index is in flight, then starts the download for index unless that same index is
         /// already in flight.
         /// </summary>
         public void LoadMainImage(int index)
         {
             try
             {
-                _CancelLeft = false;
-                _CancelRight = false;
+                _CancelLeft = _CancelLeft && _IndexNeighbor >= 0 && _IndexNeighbor < index;
+                _CancelRight = _CancelRight && _IndexNeighbor > index;
                 _CancelMain = false;
                 _Index = index;
 
@@ -241,12 +246,12 @@ namespace MineVik.MineVik.Droid
 			{
 				OceanFileCache diskCache = Program.GetOceanCache();
 				
-				if (_Images != null && _Index > 0 && !ImageLeftLoaded && !_CancelLeft)
+				if (_Images != null && _Index > 0 && !ImageLeftLoaded && !_CancelLeft && _IndexNeighbor < 0)
 				{
 					IImageInfo2 imageInfo = _Images[_Index - 1].ImageInfo;
 					Debug.WriteLine("Loading left image '{0}'.", imageInfo.FileName);
-					_IndexLoading = _Index - 1;
-					DataFactory.GetImageAsync(Program.GetOcean(), imageInfo, image_dimen, image_dimen, diskCache, NeighborLoaded, ImageDownloadProgress);
+					_IndexNeighbor = _Index - 1;
+					DataFactory.GetImageAsync(Program.GetOcean(), imageInfo, image_dimen, image_dimen, diskCache, NeighborLoaded, NeighborDownloadProgress);
 					return true;
 				}
 				else
@@ -268,12 +273,12 @@ namespace MineVik.MineVik.Droid
 			{
 				OceanFileCache diskCache = Program.GetOceanCache();
 				
-				if (_Images != null && _Index < (_Images.Count - 1) && !ImageRightLoaded && !_CancelRight)
+				if (_Images != null && _Index < (_Images.Count - 1) && !ImageRightLoaded && !_CancelRight && _IndexNeighbor < 0)
 				{
 					IImageInfo2 imageInfo = _Images[_Index + 1].ImageInfo;
 					Debug.WriteLine("Loading right image '{0}'.", imageInfo.FileName);
-					_IndexLoading = _Index + 1;
-					DataFactory.GetImageAsync(Program.GetOcean(), imageInfo, image_dimen, image_dimen, diskCache, NeighborLoaded, ImageDownloadProgress);
+					_IndexNeighbor = _Index + 1;
+					DataFactory.GetImageAsync(Program.GetOcean(), imageInfo, image_dimen, image_dimen, diskCache, NeighborLoaded, NeighborDownloadProgress);
 					return true;
 				}
 				else
@@ -309,7 +314,10 @@ namespace MineVik.MineVik.Droid
 
                     // Marks whichever index was in flight. This must run before _IndexLoading is
                     // reset to -1.
-                    _Images[_IndexLoading].IsLoaded = true;
+                    if (_IndexLoading >= 0)
+                    {
+                        _Images[_IndexLoading].IsLoaded = true;
+                    }
                     _IndexLoading = -1;
                     _CancelMain = false;
                     Debug.WriteLine("Main image loaded.");
@@ -396,33 +404,33 @@ namespace MineVik.MineVik.Droid
 
 		/// <summary>
 		/// One neighbour finished. If the user has meanwhile swiped onto that index, it is shown as
-		/// the main image. Otherwise the next missing neighbour is started, so only one download is
-		/// in flight at a time.
+		/// the main image. Otherwise the next missing neighbour is started, so only one neighbour
+		/// download is in flight at a time.
 		/// </summary>
 		private void NeighborLoaded(IOceanAsyncResult<byte[]> result)
 		{
 			try
 			{
-				if (result == null)
+				if (result == null || _IndexNeighbor < 0)
 				{
 					return;
 				}
 
-				_Images[_IndexLoading].IsLoaded = true;
+				_Images[_IndexNeighbor].IsLoaded = true;
 
-				if (_IndexLoading < _Index)
+				if (_IndexNeighbor < _Index)
 				{
 					_CancelLeft = false;
 					Debug.WriteLine("Left image loaded.");
 				}
-				if (_IndexLoading > _Index)
+				if (_IndexNeighbor > _Index)
 				{
 					_CancelRight = false;
 					Debug.WriteLine("Right image loaded.");
 				}
 				// The user swiped onto the image that was downloading as a neighbour, so it is
-				// displayed instead of being fetched again.
-				if (_IndexLoading == _Index)
+				// displayed as soon as it arrives.
+				if (_IndexNeighbor == _Index)
 				{
 					_CancelRight = false;
 					_CancelLeft = false;
@@ -432,7 +440,7 @@ namespace MineVik.MineVik.Droid
 					{
 						bmp = BitmapFactory.DecodeByteArray(result.Result, 0, result.Result.Length);
 					}
-					_IndexLoading = -1;
+					_IndexNeighbor = -1;
 					result = null;
 
 					RunOnUiThread(() =>
@@ -444,7 +452,7 @@ namespace MineVik.MineVik.Droid
 				else
 				{
 					result = null;
-					_IndexLoading = -1;
+					_IndexNeighbor = -1;
 					if (!_CancelLeft && ! ImageLeftLoaded)
 					{
 						LoadLeftNeighbor();
@@ -556,7 +564,7 @@ namespace MineVik.MineVik.Droid
 		}
 
 		/// <summary>
-		/// Downloads are cancelled only from here, by setting e.Cancel on a progress update. A
+		/// Main-image downloads are cancelled only from here, by setting e.Cancel on a progress update. A
 		/// cancel request therefore takes effect only after the next update, and each flag is
 		/// cleared after one use.
 		/// </summary>
@@ -609,6 +617,36 @@ namespace MineVik.MineVik.Droid
 		        UpdateProgress(e);
 		    });
 
+		}
+
+		/// <summary>
+		/// Progress callback for neighbour downloads. A neighbour on a side marked for cancelling is
+		/// stopped at its next update, and a download no longer awaited is stopped as well.
+		/// </summary>
+		private void NeighborDownloadProgress(object sender, OceanProgressEventArgs e)
+		{
+			if (_IndexNeighbor < 0)
+			{
+				e.Cancel = true;
+				return;
+			}
+
+			if (_CancelLeft && _IndexNeighbor < _Index)
+			{
+				e.Cancel = true;
+				_CancelLeft = false;
+				_IndexNeighbor = -1;
+				Debug.WriteLine("Cancelled left image load.");
+				return;
+			}
+
+			if (_CancelRight && _IndexNeighbor > _Index)
+			{
+				e.Cancel = true;
+				_CancelRight = false;
+				_IndexNeighbor = -1;
+				Debug.WriteLine("Cancelled right image load.");
+			}
 		}
 
 		private void UpdateProgress(ProgressEventArgs e)
