@@ -111,9 +111,9 @@ namespace MineVik.MineVik.Droid
             }
             catch (Exception ex)
             {
-                // If copying throws, the task is never completed and the awaiting caller keeps
-                // waiting.
+                // If copying throws, the task completes with null as for a cancel.
                 ExceptionHandler.HandleException(ex, true);
+                PickMediaTaskCompletionSource?.TrySetResult(null);
             }
         }
 
