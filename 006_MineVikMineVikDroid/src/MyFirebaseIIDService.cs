@@ -41,8 +41,13 @@ namespace MineVik.MineVik.Droid
         // later calls return the same value.
         private string GetDeviceID()
         {
-            // This cast throws if the Forms context is not an Activity.
-            ISharedPreferences preferences = ((Activity)Xamarin.Forms.Forms.Context).GetPreferences(FileCreationMode.Private);
+            // The preferences are only reachable when the Forms context is an Activity.
+            var activity = Xamarin.Forms.Forms.Context as Activity;
+            if (activity == null)
+            {
+                return string.Empty;
+            }
+            ISharedPreferences preferences = activity.GetPreferences(FileCreationMode.Private);
             ISharedPreferencesEditor editor = preferences.Edit();
             string deviceId = preferences.GetString("deviceID", string.Empty);
             if (string.IsNullOrEmpty(deviceId))
