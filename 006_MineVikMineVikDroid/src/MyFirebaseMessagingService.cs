@@ -54,9 +54,8 @@ namespace MineVik.MineVik.Droid
             try
             {
                 string entityId = string.Empty;
-                // Data-only messages have no notification payload, so this throws and the message
-                // is dropped by the catch.
-                string notificationMessage = message.GetNotification().Body;
+                // Data-only messages have no notification payload; their text comes from the data.
+                string notificationMessage = message.GetNotification()?.Body;
                 PushNotificationType type = 0;
                 Dictionary<string, string> content = new Dictionary<string, string>();
 
@@ -115,8 +114,8 @@ namespace MineVik.MineVik.Droid
 
         void CreateNotification(string title, PushNotificationType type, string entity_id, string message, Dictionary<string, string> content)
         {
-            // Forms.Context must still point at a live activity for this and GetDeviceID to work.
-            Context context = Xamarin.Forms.Forms.Context;
+            // Forms.Context is null while no activity is alive; the service itself then serves.
+            Context context = Xamarin.Forms.Forms.Context ?? this;
             bool user_logged_in = Program.UserLoggedIn();
             
             var managerCompat = NotificationManagerCompat.From(context);
@@ -153,7 +152,7 @@ namespace MineVik.MineVik.Droid
                     notificationBuilder.SetChannelId(PushNotificationChannelsUtils.GENERAL_CHANNEL_ID);
                 }
 
-                var notificationManager = NotificationManagerCompat.From(Xamarin.Forms.Forms.Context);
+                var notificationManager = NotificationManagerCompat.From(context);
                 // A fixed id of 0 makes each new notification replace the previous one.
                 notificationManager.Notify(notificationId: 0, notification: notificationBuilder.Build());
             }

@@ -214,9 +214,10 @@ namespace MineVik.Tests
             NotificationPopup failed = UI.WaitFind<NotificationPopup>(help);
             Assert.Equal(Strings.pu_message_error_download_guide, UI.Run(() => failed.Message));
 
-            // A data-only push, one with no data and one with no text show nothing.
+            // A data-only push shows its data's text; one with no data and one with no text show nothing.
             ClearNotifications();
-            Receive(new Dictionary<string, string> { { "type", "1" }, { "message", "News" } }, body: null);
+            Assert.Contains("NOTIFICATION \"New Message\" \"News\"", Printed(() => Receive(new Dictionary<string, string> { { "type", "1" }, { "message", "News" } }, body: null)));
+            ClearNotifications();
             Receive(new Dictionary<string, string>());
             Receive(new Dictionary<string, string> { { "type", "1" } }, body: "");
             Assert.Empty(Notifications());
