@@ -18,7 +18,7 @@ namespace MineVik.MineVik.Droid.Renderers
         {
             base.OnElementChanged(e);
 
-            if (Control != null)
+            if (Control != null && e.NewElement != null)
             {
                 Control.SetBackgroundResource(Resource.Drawable.fingerprint_anim);
                 // The sizes are cast to int without conversion to pixels, and a WidthRequest of -1
