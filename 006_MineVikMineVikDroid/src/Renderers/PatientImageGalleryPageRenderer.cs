@@ -277,7 +277,9 @@ namespace MineVik.MineVik.Droid.Renderers
                     }
                     else if (!string.IsNullOrEmpty(info.FileName))
                     {
-                        DataFactory.GetImageAsync(Program.GetOcean(), info, image_dimen, image_dimen, cache, NeighborLoaded, ImageDownloadProgress);
+                        // The result is used only while this neighbor still holds the slot.
+                        int neighbor = _IndexLoading;
+                        DataFactory.GetImageAsync(Program.GetOcean(), info, image_dimen, image_dimen, cache, (IOceanAsyncResult<byte[]> r) => { if (_IndexLoading == neighbor) NeighborLoaded(r); }, ImageDownloadProgress);
                     }
                     else
                     {
@@ -320,7 +322,9 @@ namespace MineVik.MineVik.Droid.Renderers
                     }
                     else if (!string.IsNullOrEmpty(info.FileName))
                     {
-                        DataFactory.GetImageAsync(Program.GetOcean(), info, image_dimen, image_dimen, cache, NeighborLoaded, ImageDownloadProgress);
+                        // The result is used only while this neighbor still holds the slot.
+                        int neighbor = _IndexLoading;
+                        DataFactory.GetImageAsync(Program.GetOcean(), info, image_dimen, image_dimen, cache, (IOceanAsyncResult<byte[]> r) => { if (_IndexLoading == neighbor) NeighborLoaded(r); }, ImageDownloadProgress);
                     }
                     else
                     {
