@@ -24,6 +24,7 @@ namespace MineVik.MessagingServer
         private Dictionary<string, Subscription> _subscriptions = new Dictionary<string, Subscription>();
         private List<Subscription> _pendingSubscriptions = new List<Subscription>();
         private List<Subscription> _pendingUnsubscriptions = new List<Subscription>();
+        private readonly object _syncRoot = new object();
         private CancellationTokenSource _openConnectionCancelTokenSource;
         private string _serverUri;
         private string _hub_name;
@@ -192,7 +193,7 @@ namespace MineVik.MessagingServer
             try
             {
                 Subscription subscription = new Subscription { Type = messageType };
-                if (_subscriptions.ContainsKey(subscription.Key) == false)
+                if (ContainsSubscription(subscription.Key) == false)
                 {
                     if (_hub != null)
                     {
@@ -200,20 +201,20 @@ namespace MineVik.MessagingServer
                         {
                             case ConnectionState.Connected:
                                 {
-                                    _subscriptions.Add(subscription.Key, subscription);
+                                    lock (_syncRoot) { _subscriptions.Add(subscription.Key, subscription); }
                                     return await JoinGroup(subscription);
                                     
                                 }
                             case ConnectionState.Connecting:
                             case ConnectionState.Disconnected:
                                 {
-                                    _subscriptions.Add(subscription.Key, subscription);
+                                    lock (_syncRoot) { _subscriptions.Add(subscription.Key, subscription); }
                                     return true;
                                 }
                             case ConnectionState.Reconnecting:
                                 {
                                     //Add to pending Subscriptions collection
-                                    _pendingSubscriptions.Add(subscription);
+                                    lock (_syncRoot) { _pendingSubscriptions.Add(subscription); }
                                     return true;
                                 }
                             default: { return false; }
@@ -221,7 +222,7 @@ namespace MineVik.MessagingServer
                     }
                     else
                     {
-                        _subscriptions.Add(subscription.Key, subscription);
+                        lock (_syncRoot) { _subscriptions.Add(subscription.Key, subscription); }
                         return true;
                     }
                 }
@@ -242,7 +243,7 @@ namespace MineVik.MessagingServer
             try
             {
                 Subscription subscription = new Subscription { Type = messageType };
-                if (_subscriptions.ContainsKey(subscription.Key))
+                if (ContainsSubscription(subscription.Key))
                 {
                     if (_hub != null && _connection != null)
                     {
@@ -250,18 +251,18 @@ namespace MineVik.MessagingServer
                         {
                             case ConnectionState.Connected:
                                 {
-                                    _subscriptions.Remove(subscription.Key);
+                                    lock (_syncRoot) { _subscriptions.Remove(subscription.Key); }
                                     return await LeaveGroup(subscription);
                                 }
                             case ConnectionState.Connecting:
                             case ConnectionState.Disconnected:
                                 {
-                                    _subscriptions.Remove(subscription.Key);
+                                    lock (_syncRoot) { _subscriptions.Remove(subscription.Key); }
                                     return true;
                                 }
                             case ConnectionState.Reconnecting:
                                 {
-                                    _pendingUnsubscriptions.Add(subscription);
+                                    lock (_syncRoot) { _pendingUnsubscriptions.Add(subscription); }
                                     return true;
                                 }
                             default: { return true; }
@@ -269,7 +270,7 @@ namespace MineVik.MessagingServer
                     }
                     else
                     {
-                        _subscriptions.Remove(subscription.Key);
+                        lock (_syncRoot) { _subscriptions.Remove(subscription.Key); }
                         return true;
                     }
                 }
@@ -287,35 +288,45 @@ namespace MineVik.MessagingServer
         #endregion
 
         #region Restore
+        private bool ContainsSubscription(string key)
+        {
+            lock (_syncRoot) { return _subscriptions.ContainsKey(key); }
+        }
+
         private void RestoreSubscriptions()
         {
-            JoinGroups(_subscriptions.Values);
+            List<Subscription> snapshot;
+            lock (_syncRoot) { snapshot = _subscriptions.Values.ToList(); }
+            JoinGroups(snapshot);
         }
 
         private void ProcessPendingSubscriptions()
         {
             try
             {
-                while (_pendingUnsubscriptions.Any())
+                lock (_syncRoot)
                 {
-                    Subscription subscription = _pendingUnsubscriptions.First();
-                    if (_subscriptions.ContainsKey(subscription.Key))
+                    while (_pendingUnsubscriptions.Any())
                     {
-                        _subscriptions.Remove(subscription.Key);
-                        LeaveGroup(subscription);
+                        Subscription subscription = _pendingUnsubscriptions.First();
+                        if (_subscriptions.ContainsKey(subscription.Key))
+                        {
+                            _subscriptions.Remove(subscription.Key);
+                            LeaveGroup(subscription);
+                        }
+                        _pendingUnsubscriptions.RemoveAt(0);
                     }
-                    _pendingUnsubscriptions.RemoveAt(0);
-                }
 
-                while (_pendingSubscriptions.Any())
-                {
-                    Subscription subscription = _pendingSubscriptions.First();
-                    if (_subscriptions.ContainsKey(subscription.Key) == false)
+                    while (_pendingSubscriptions.Any())
                     {
-                        _subscriptions.Add(subscription.Key, subscription);
-                        JoinGroup(subscription);
+                        Subscription subscription = _pendingSubscriptions.First();
+                        if (_subscriptions.ContainsKey(subscription.Key) == false)
+                        {
+                            _subscriptions.Add(subscription.Key, subscription);
+                            JoinGroup(subscription);
+                        }
+                        _pendingSubscriptions.RemoveAt(0);
                     }
-                    _pendingSubscriptions.RemoveAt(0);
                 }
             }
             catch (Exception ex)
@@ -439,8 +450,9 @@ namespace MineVik.MessagingServer
                 Task t = Task.Run(() =>
                 {
                     Disconnect();
+                    _keepAlive = true;
                     Thread.Sleep(2000);
-                    Connect();
+                    if (_keepAlive) { Connect(); }
                 });
             }
         }
