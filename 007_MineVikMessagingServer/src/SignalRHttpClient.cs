@@ -48,6 +48,12 @@ namespace MineVik.MessagingServer
             {
                 //https://learn.microsoft.com/en-us/dotnet/api/system.net.servicepoint.servercertificatevalidationcallback?view=net-7.0
 
+                // Use the caller-supplied validation callback when one was given.
+                if (_serverCertificateValidationCallback != null)
+                {
+                    return _serverCertificateValidationCallback(sender, cert, chain, sslPolicyErrors);
+                }
+
                 // If the certificate is a valid, signed certificate, return true.
                 if (sslPolicyErrors.Equals(SslPolicyErrors.None))
                 {
