@@ -76,12 +76,13 @@ namespace MineVik.MobileShared
 			this.ItemSelected += (object sender, SelectedItemChangedEventArgs e) =>
 			{
 				var s = (CustomRadioButtonListView)sender;
+				var selected = GetCell(s.SelectedItem);
 
 				if (last_selected_item == null)
 				{
-					this.last_selected_item = s.SelectedItem;
+					this.last_selected_item = selected;
 				}
-				else if (last_selected_item != s.SelectedItem)
+				else if (last_selected_item != selected)
 				{
 					// Choosing a different option taps the previous cell so it toggles off.
 					// Choosing the same option again only clears the tracking.
@@ -89,9 +90,9 @@ namespace MineVik.MobileShared
 
 					cell.OnTapped();
 
-					this.last_selected_item = s.SelectedItem;
+					this.last_selected_item = selected;
 				}
-				else if (last_selected_item == s.SelectedItem)
+				else if (last_selected_item == selected)
 				{
 					this.last_selected_item = null;
 				}
@@ -100,7 +101,8 @@ namespace MineVik.MobileShared
 
 		public void UpdateOptions()
 		{
-			items.Clear();
+			items = new List<RadioButtonItem>();
+			this.last_selected_item = null;
 
 			// OptionList must be non-null and hold only OptionItem, or the loop throws. If several
 			// items are Selected, the last one is tracked.
