@@ -356,12 +356,13 @@ namespace MineVik.MobileShared.SecureMessage
         }
 
         /// <summary>
-        /// Rebuilds every tile from the current collection. Only the strip is cleared, not
-        /// view_dict, so an item already present in the dictionary makes Add throw.
+        /// Rebuilds every tile from the current collection. Both the strip and view_dict are
+        /// cleared; a repeated item gets a tile but only its first tile is tracked.
         /// </summary>
         private void UpdateItems()
         {
             layout.Children.Clear();
+            view_dict.Clear();
 
             if (Attachments != null)
             {
@@ -369,7 +370,10 @@ namespace MineVik.MobileShared.SecureMessage
                 {
                     var new_view = CreateFrame(item);
                     layout.Children.Add(new_view);
-                    view_dict.Add(item, new_view);
+                    if (!view_dict.ContainsKey(item))
+                    {
+                        view_dict.Add(item, new_view);
+                    }
                 }
             }
         }
@@ -413,11 +417,12 @@ namespace MineVik.MobileShared.SecureMessage
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        // Lookup by indexer throws if the item was never tracked, for example when
-                        // it was added twice and its other tile has already been removed.
+                        // An item that is no longer tracked is skipped, for example when it was
+                        // added twice and its other tile has already been removed.
                         foreach (SecureMessageAttachmentItem attachment in e.OldItems)
                         {
-                            var view = view_dict[attachment];
+                            AbsoluteLayout view;
+                            view_dict.TryGetValue(attachment, out view);
                             if (view != null)
                             {
                                 layout.Children.Remove(view);
