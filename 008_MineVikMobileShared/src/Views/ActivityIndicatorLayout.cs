@@ -325,8 +325,6 @@ namespace MineVik.MobileShared.Views
 							layout.ShowIndicator();
 						}
 					});
-
-					layout.DismissLayout ();
 				}
 				else
 				{
