@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xamarin.Forms;
@@ -302,9 +303,9 @@ namespace MineVik.MobileShared.Views
                 width_ratio = Clamp(width_ratio, 0, 1);
                 height_ratio = Clamp(height_ratio, 0, 1);
 
-                // float.ToString follows the current culture, so the number format depends on the
+                // Formatted with the invariant culture, so the number format does not depend on the
                 // device settings.
-                var crop_rect_str = x_ratio.ToString() + "," + y_ratio.ToString() + "," + width_ratio.ToString() + "," + height_ratio.ToString();
+                var crop_rect_str = x_ratio.ToString(CultureInfo.InvariantCulture) + "," + y_ratio.ToString(CultureInfo.InvariantCulture) + "," + width_ratio.ToString(CultureInfo.InvariantCulture) + "," + height_ratio.ToString(CultureInfo.InvariantCulture);
                 return crop_rect_str;
             }
 
@@ -1061,12 +1062,12 @@ namespace MineVik.MobileShared.Views
                 if (!image.Width.Equals(0) && !image.Width.Equals(-1) && image.Width >= 1 && !image.Height.Equals(0) && !image.Height.Equals(-1) && image.Height >= 1)
                 {
                     //Adjust the crop layout to the dimension of the image
-                    SetupBoundaries(image.Width, image.Height);
+                    SetupBoundaries(image.Scale * image.Width, orientation);
 
-                    // The frame is set to the full displayed picture, times the current scale.
-                    gest_layout.WidthRequest = (right_bound - left_bound) * image.Scale;
+                    // The frame is set to the full displayed picture.
+                    gest_layout.WidthRequest = right_bound - left_bound;
                     gest_layout.MinimumWidthRequest = gest_layout.WidthRequest;
-                    gest_layout.HeightRequest = (bot_bound - top_bound) * image.Scale;
+                    gest_layout.HeightRequest = bot_bound - top_bound;
                     gest_layout.MinimumHeightRequest = gest_layout.HeightRequest;
                 }
             }
