@@ -80,17 +80,19 @@ namespace MineVik.MobileShared.Views
         }
 
         /// <summary>
-        /// Rebuilds every thumbnail from Images. view_dict is not cleared here and Add throws on a
-        /// key already present, so a rebuild that meets the same array instance again throws.
+        /// Rebuilds every thumbnail from Images. view_dict is cleared first, and an array instance
+        /// met again keeps only its first view in the dictionary.
         /// </summary>
         void UpdateItems ()
         {
             layout.Children.Clear ();
+            view_dict.Clear ();
             if (Images != null) {
                 foreach (var item in Images) {
                     var img = CreateImageFrame (item);
                     layout.Children.Add (img);
-                    view_dict.Add (item, img);
+                    if (!view_dict.ContainsKey (item))
+                        view_dict.Add (item, img);
                 }
             }
         }
@@ -201,9 +203,9 @@ namespace MineVik.MobileShared.Views
                 } else if (e.Action == NotifyCollectionChangedAction.Remove) {
                     Device.BeginInvokeOnMainThread (() => {
                         foreach (var item in e.OldItems) {
-                            // The indexer throws on an array that has no thumbnail, so every
-                            // removed item must have been added through this view.
-                            var img = view_dict [(Byte[])item];
+                            // An array that has no tracked thumbnail is skipped.
+                            AbsoluteLayout img;
+                            view_dict.TryGetValue ((Byte[])item, out img);
                             if (img != null) {
                                 layout.Children.Remove (img);
                                 view_dict.Remove ((Byte[])item);
@@ -233,6 +235,9 @@ namespace MineVik.MobileShared.Views
         private static void OnImagesChanged (BindableObject obj, object oldValue, object newValue)
         {
             var view = obj as HorizontalImageListView;
+            if (oldValue is INotifyCollectionChanged) {
+                (oldValue as INotifyCollectionChanged).CollectionChanged -= view.OnCollectionChanged;
+            }
             if (view.Images is INotifyCollectionChanged) {
                 (view.Images as INotifyCollectionChanged).CollectionChanged += view.OnCollectionChanged;
             }
