@@ -103,7 +103,7 @@ namespace MineVik.MobileShared.Views
 						Content.GestureRecognizers.Add (tapGesture);
 						Content.GestureRecognizers.Add (leftSwipeGesture);
 						Content.GestureRecognizers.Add (rightSwipeGesture);
-					}else{
+					}else if (!this.GestureRecognizers.Contains (pinchGesture)){
 						this.GestureRecognizers.Add (pinchGesture);
 						this.GestureRecognizers.Add (panGesture);
 						this.GestureRecognizers.Add (tapGesture);
