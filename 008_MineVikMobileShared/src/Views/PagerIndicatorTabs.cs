@@ -156,6 +156,7 @@ namespace MineVik.MobileShared.Views
 						}
 
 						CreateTabs();
+						SelectedItemChanged();
 					}
 					break;
 				case NotifyCollectionChangedAction.Remove: 
