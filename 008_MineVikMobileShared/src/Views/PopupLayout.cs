@@ -86,6 +86,7 @@ namespace MineVik.MobileShared.Views
 				_layout.Children.Remove(Background);
 				_layout.Children.Remove(_popup);
 			}
+			_popup = null;
 			// Lets touches pass through the empty overlay to the views beneath; ShowLayout turns
 			// this off again.
 			_layout.InputTransparent = true;
