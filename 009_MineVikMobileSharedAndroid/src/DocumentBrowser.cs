@@ -27,6 +27,8 @@ namespace MineVik.MobileShared.Android
 
         private TaskCompletionSource<List<DeviceMedia>> PickDocumentsTaskCompletionSource;
 
+        private int MaxFileCount;
+
         public DocumentBrowser() { }
 
         public Task<List<DeviceMedia>> GetMediaFromGalleryAsync(string[] ext_types, int max_file_count)
@@ -46,7 +48,8 @@ namespace MineVik.MobileShared.Android
             }
 
             // Multiple selection is enabled only for counts above 1; the cap applied in
-            // OnActivityResult is fixed at 10, not max_file_count.
+            // OnActivityResult is max_file_count.
+            MaxFileCount = max_file_count;
             if (max_file_count > 1) i.PutExtra(Intent.ExtraAllowMultiple, true);
 
             (Xamarin.Forms.Forms.Context as Activity)
@@ -89,8 +92,8 @@ namespace MineVik.MobileShared.Android
                     {
                         ClipData clipData = data.ClipData;
 
-                        // At most 10 items are taken, whatever max_file_count was.
-                        for (int i = 0; i < clipData.ItemCount && i < 10; i++)
+                        // At most max_file_count items are taken.
+                        for (int i = 0; i < clipData.ItemCount && i < MaxFileCount; i++)
                         {
                             ClipData.Item item = clipData.GetItemAt(i);
 
@@ -119,9 +122,9 @@ namespace MineVik.MobileShared.Android
             }
             catch (Exception e)
             {
-                // If reading throws, the exception is handled but the task is never completed, so
-                // awaiting callers keep waiting.
+                // If reading throws, the exception is handled and the task is completed with null.
                 ExceptionHandler.HandleException(e, true);
+                PickDocumentsTaskCompletionSource?.TrySetResult(null);
             }
         }
     }
