@@ -70,7 +70,7 @@ namespace MineVik.MobileShared.Android
             email.PutExtra(Intent.ExtraSubject, subject ?? string.Empty);
 
             if (html)
-                email.PutExtra(Intent.ExtraText, body);
+                email.PutExtra(Intent.ExtraText, global::Android.Text.Html.FromHtml(body));
             else
                 email.PutExtra(Intent.ExtraText, body ?? string.Empty);
 
