@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Android.Content;
@@ -165,8 +166,8 @@ namespace MineVik.MobileShared.Android
 							// rotation; float.Parse throws if either part is missing or not a
 							// number.
 							string[] args = rotation.Split(new char[] { ':' });
-							float rotate = float.Parse(args[0]);
-							float angle = float.Parse(args[1]);
+							float rotate = float.Parse(args[0], CultureInfo.InvariantCulture);
+							float angle = float.Parse(args[1], CultureInfo.InvariantCulture);
 
 							// negative degree
 							// -90 = 270
@@ -226,10 +227,10 @@ namespace MineVik.MobileShared.Android
 							string[] args = crops.Split(new char[] { ',' });
 							if (args.Length.Equals(4))
 							{
-								float cx = float.Parse(args[0].Trim());
-								float cy = float.Parse(args[1].Trim());
-								float cw = float.Parse(args[2].Trim());
-								float ch = float.Parse(args[3].Trim());
+								float cx = float.Parse(args[0].Trim(), CultureInfo.InvariantCulture);
+								float cy = float.Parse(args[1].Trim(), CultureInfo.InvariantCulture);
+								float cw = float.Parse(args[2].Trim(), CultureInfo.InvariantCulture);
+								float ch = float.Parse(args[3].Trim(), CultureInfo.InvariantCulture);
 
 								image = image.Crop((int)(cx * image.Width), (int)(cy * image.Height), (int)(cw * image.Width), (int)(ch * image.Height));
 							}
@@ -244,7 +245,7 @@ namespace MineVik.MobileShared.Android
                     {
 						// Every tuning value must parse as a float, or the whole call throws; keys
 						// other than the four below are parsed but ignored.
-						float value = float.Parse(pair.Value);
+						float value = float.Parse(pair.Value, CultureInfo.InvariantCulture);
 						if (pair.Key == ImageFilter.BRIGHTNESS)
                         {
 							image = image.Brightness( value);
