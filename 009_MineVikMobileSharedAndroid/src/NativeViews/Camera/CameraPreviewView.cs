@@ -73,6 +73,7 @@ namespace MineVik.MobileShared.Android.NativeViews.Camera
         private CameraOptions cameraFacing;
         private Rect zoomRect;
         private bool manualFocusEngaged;
+        private readonly SemaphoreSlim frameLock = new SemaphoreSlim(1, 1);
 
         public CameraPreviewView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
@@ -152,6 +153,9 @@ namespace MineVik.MobileShared.Android.NativeViews.Camera
                 if (manualFocusEngaged)
                     return;
 
+                if (CameraDevice == null || previewSession == null || previewBuilder == null || characteristics == null)
+                    return;
+
                 var rect = ConvertTouchToSensorCoordinates(ev.Event);
 
                 //Cancel old focus if needed.
@@ -220,8 +224,8 @@ namespace MineVik.MobileShared.Android.NativeViews.Camera
         {
             try
             {
-                // While OpeningCamera is set further calls return at once; this method never
-                // clears it.
+                // While OpeningCamera is set further calls return at once; this method clears it
+                // only when setup fails.
                 if (OpeningCamera)
                     return;
 
@@ -240,6 +244,7 @@ namespace MineVik.MobileShared.Android.NativeViews.Camera
             }
             catch (Exception)
             {
+                OpeningCamera = false;
             }
         }
 
@@ -360,6 +365,7 @@ namespace MineVik.MobileShared.Android.NativeViews.Camera
         private async Task<byte[]> GetCurrentVideoFrame()
         {
             ImageAvailableListener available_listener = null;
+            await frameLock.WaitAsync();
             try
             {
                 var tcs = new TaskCompletionSource<byte[]>();
@@ -406,6 +412,7 @@ namespace MineVik.MobileShared.Android.NativeViews.Camera
                     available_listener.Dispose();
                     available_listener = null;
                 }
+                frameLock.Release();
             }
         }
 
@@ -564,19 +571,13 @@ namespace MineVik.MobileShared.Android.NativeViews.Camera
 
             Rect activeRect = (Rect)characteristics.Get(CameraCharacteristics.SensorInfoActiveArraySize);
 
-            int minWidth = (int)(activeRect.Width() / maxZoom);
-            int minHeight = (int)(activeRect.Height() / maxZoom);
-            int widthDiff = activeRect.Width() - minWidth;
-            int heightDiff = activeRect.Height() - minHeight;
-
-            int cropWidth = (int)(widthDiff * zoom / maxZoom);
-            int cropHeight = (int)(heightDiff * zoom / maxZoom);
+            int cropWidth = (int)((activeRect.Width() - activeRect.Width() / zoom) / 2);
+            int cropHeight = (int)((activeRect.Height() - activeRect.Height() / zoom) / 2);
 
             //Keep the crop offsets at multiples of four.
             cropWidth -= cropWidth & 3;
             // Clearing the low two bits rounds down to a multiple of four. With a 3000 high array
-            // and maxZoom 4, minHeight is 750 and heightDiff 2250; zoom 2 gives 1125, rounded to
-            // 1124.
+            // and zoom 2 the offset is 750, rounded to 748.
             cropHeight -= cropHeight & 3;
 
             // The crop is symmetric: the left/top offset equals the inset from the right/bottom
@@ -802,7 +803,10 @@ namespace MineVik.MobileShared.Android.NativeViews.Camera
 
         public void OnSurfaceTextureAvailable(SurfaceTexture surface, int width, int height)
         {
-
+            if (previewSize == null)
+                SetupCamera();
+            if (previewSize == null)
+                return;
 
             double aspectRatio = (double)previewSize.Width / previewSize.Height;
 
