@@ -57,8 +57,8 @@ namespace MineVik.MobileShared.Android
 
         /// <summary>
         /// Marks every open placeholder with an invisible client index token and whites it out. If
-        /// anything throws, it returns the input bytes instead, read from the stream's current
-        /// position.
+        /// anything throws, it returns the input bytes instead, read from the stream's start when
+        /// the stream can seek.
         /// </summary>
         public MemoryStream InsertIndexedClientTokens(Stream pdf_data)
         {
@@ -159,6 +159,11 @@ namespace MineVik.MobileShared.Android
             }
             catch (Exception)
             {
+                ms.SetLength(0);
+                if (pdf_data.CanSeek)
+                {
+                    pdf_data.Position = 0;
+                }
                 pdf_data.CopyTo(ms);
             }
             return ms;
@@ -376,7 +381,7 @@ namespace MineVik.MobileShared.Android
 
                                     // re-size to 50px
                                     // to keep aspect ratio, determine ratio
-                                    double ratio = 50 / image.Height;
+                                    double ratio = 50d / image.Height;
                                     
                                     // save this, this is the token we will render
                                     string closed_token = GenerateClosedToken(sig);
@@ -412,6 +417,11 @@ namespace MineVik.MobileShared.Android
             }
             catch (Exception)
             {
+                ms.SetLength(0);
+                if (pdf_data.CanSeek)
+                {
+                    pdf_data.Position = 0;
+                }
                 pdf_data.CopyTo(ms);
             }
             return ms;
@@ -464,7 +474,7 @@ namespace MineVik.MobileShared.Android
 
                                     // re-size to 50px
                                     // to keep aspect ratio, determine ratio
-                                    double ratio = 50 / image.Height;
+                                    double ratio = 50d / image.Height;
 
                                     // remove the previously added token (invisible)
                                     foreach (var frag in openToken.TextFragments)
@@ -527,6 +537,11 @@ namespace MineVik.MobileShared.Android
             }
             catch (Exception)
             {
+                ms.SetLength(0);
+                if (pdf_data.CanSeek)
+                {
+                    pdf_data.Position = 0;
+                }
                 pdf_data.CopyTo(ms);
             }
             return ms;
