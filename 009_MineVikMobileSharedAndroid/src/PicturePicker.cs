@@ -179,6 +179,7 @@ namespace MineVik.MobileShared.Android
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex, true);
+                PickImageTaskCompletionSource?.TrySetResult(null);
             }
         }
 
