@@ -88,8 +88,8 @@ namespace MineVik.MobileShared.Android
             intent.PutExtra("DeepLinkParams", custom_info);
             var builder = new NotificationCompat.Builder(context, PushNotificationChannelsUtils.GENERAL_CHANNEL_ID)
                 .SetContentIntent(
-                    PendingIntent.GetActivity(context, 0, intent,
-                    PendingIntentFlags.OneShot | PendingIntentFlags.Immutable))
+                    PendingIntent.GetActivity(context, identifier.GetHashCode(), intent,
+                    PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable))
                 .SetSmallIcon(Resource.Drawable.icon)
                 .SetContentTitle(title)
                 .SetContentText(message)
