@@ -57,16 +57,17 @@ namespace MineVik.MobileShared.Android.Renderers
 			if (e.OldElement != null)
 			{
 				// Unsubscribe
-				camera_preview.TakePicture -= OnTakePicture;
-				camera_preview.CameraHasFlash -= OnHasFlash;
-				camera_preview.StopCameraPreview -= OnStopPreview;
-				camera_preview.StartCameraPreview -= OnStartPreview;
+				e.OldElement.TakePicture -= OnTakePicture;
+				e.OldElement.CameraHasFlash -= OnHasFlash;
+				e.OldElement.StopCameraPreview -= OnStopPreview;
+				e.OldElement.StartCameraPreview -= OnStartPreview;
 				camera_preview_native.BarCodeContent -= OnBarCodeContent;
 				camera_preview_native.TapCoordinates -= OnTapCoordinates;
 			}
 			if (e.NewElement != null)
 			{
 				// Subscribe
+				camera_preview = e.NewElement;
 				camera_preview.TakePicture += OnTakePicture;
 				camera_preview.CameraHasFlash += OnHasFlash;
 				camera_preview.StopCameraPreview += OnStopPreview;
