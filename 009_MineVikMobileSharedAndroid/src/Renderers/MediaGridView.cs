@@ -136,11 +136,13 @@ namespace MineVik.MobileShared.Android.Renderers
                     });
                 cbox.Checked = item.IsShared;
                 cbox.ButtonTintList = colorStates;
+                cbox.Tag = new JavaObjectWrapper<AquariumPresentationItem>() { Obj = item };
                 cbox.Click += (sender, e) =>
                 {
                     // A tap has already toggled the box. Flipping IsShared keeps the model
                     // matching the box.
-                    item.IsShared = !item.IsShared;
+                    var current = ((JavaObjectWrapper<AquariumPresentationItem>)cbox.Tag).Obj;
+                    current.IsShared = !current.IsShared;
                 };
 
                 var title = wrapper.FindViewById<TextView>(Resource.Id.mediaItemTitle);
@@ -178,6 +180,7 @@ namespace MineVik.MobileShared.Android.Renderers
                 // previous item's tick.
                 cbox.Checked = item.IsShared;
                 cbox.ButtonTintList = colorStates;
+                cbox.Tag = new JavaObjectWrapper<AquariumPresentationItem>() { Obj = item };
 
                 var image = wrapper.FindViewById<ImageView>(Resource.Id.mediaItemImage);
                 image.LayoutParameters.Height = (int)(76 * 3);
