@@ -36,7 +36,7 @@ namespace MineVik.MobileShared.Android.Renderers
 			{
 				// Loading about:blank before disposal stops whatever page, and any media in it, is
 				// still running.
-				Control.LoadUrl("about:blank");
+				Control?.LoadUrl("about:blank");
 			}
 			base.Dispose(disposing);
 		}
