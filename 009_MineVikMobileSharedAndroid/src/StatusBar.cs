@@ -13,6 +13,7 @@ namespace MineVik.MobileShared.Android
     public class StatusBar : IStatusBar
     {
         private WindowManagerFlags _originalFlags;
+        private bool _hasOriginalFlags;
         public void SetStatusColor(Color color)
         {
             // SetStatusBarColor only exists from API 21. Older versions keep their own color.
@@ -41,6 +42,7 @@ namespace MineVik.MobileShared.Android
             if ((attrs.Flags & WindowManagerFlags.Fullscreen) != WindowManagerFlags.Fullscreen)
             {
                 _originalFlags = attrs.Flags;
+                _hasOriginalFlags = true;
 
                 attrs.Flags |= WindowManagerFlags.Fullscreen;
                 activity.Window.Attributes = attrs;
@@ -54,7 +56,10 @@ namespace MineVik.MobileShared.Android
             var attrs = activity.Window.Attributes;
 
             // Restores the whole flag set saved by HideStatusBar, not just the Fullscreen bit.
-            attrs.Flags = _originalFlags;
+            if (_hasOriginalFlags)
+                attrs.Flags = _originalFlags;
+            else
+                attrs.Flags &= ~WindowManagerFlags.Fullscreen;
             activity.Window.Attributes = attrs;
         }
     }
