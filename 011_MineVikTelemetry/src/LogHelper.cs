@@ -14,6 +14,7 @@ namespace MineVik.Telemetry.Loggers
     public static class LogHelper
     {
         private static LogBase logger;
+        private static readonly object logLock = new object();
 
         public static void Log(LogTarget target, string message)
         {
@@ -21,8 +22,11 @@ namespace MineVik.Telemetry.Loggers
             {
                 // A new FileLogger is created for every message. The static field holds only the
                 // last one.
-                logger = new FileLogger();
-                logger.Log(message);
+                lock (logLock)
+                {
+                    logger = new FileLogger();
+                    logger.Log(message);
+                }
             }
         }
 
