@@ -9,9 +9,9 @@ namespace MineVik.Telemetry.Loggers
         {
             lock (lockObj)
             {
-                // A StreamWriter opened with only a path replaces the file, so the file holds just
-                // the latest message.
-                using (StreamWriter writer = new StreamWriter(filePath))
+                // A StreamWriter opened with append set to true adds to the file, so earlier
+                // messages are kept.
+                using (StreamWriter writer = new StreamWriter(filePath, true))
                 {
                     writer.WriteLine(message);
                     writer.Close();
