@@ -83,7 +83,8 @@ namespace MineVik.Utility
 		/// <returns>Milliseconds since 1970-01-01</returns>
 		public static long ToJavaDate(DateTime dt)
 		{
-			return (dt.Ticks / TimeSpan.TicksPerMillisecond) - JavaDateOffset;
+			DateTime utc = dt.Kind == DateTimeKind.Local ? dt.ToUniversalTime() : dt;
+			return (utc.Ticks / TimeSpan.TicksPerMillisecond) - JavaDateOffset;
 		}
 
 		/// <summary>
@@ -125,7 +126,7 @@ namespace MineVik.Utility
 		/// <returns>64 bit uint value</returns>
 		public static ulong AppVersionToUInt64(Version version)
 		{
-			return AppVersionToUInt64(version.Major, version.Minor, version.Build, version.Revision);
+			return AppVersionToUInt64(version.Major, version.Minor, Math.Max(0, version.Build), Math.Max(0, version.Revision));
 		}
 
 		/// <summary>
