@@ -234,7 +234,7 @@ namespace MineVik.Utility
         }
 
         if (urlencoded)
-          Add(key != null ? Uri.UnescapeDataString(key) : null, Uri.UnescapeDataString(value));
+          Add(key != null ? System.Net.WebUtility.UrlDecode(key) : null, System.Net.WebUtility.UrlDecode(value));
         else
           Add(key, value);
 
