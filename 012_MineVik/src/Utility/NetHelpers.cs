@@ -102,6 +102,7 @@ namespace MineVik.Utility
         if (response != null)
         {
           ret = response.ResponseUri.AbsoluteUri;
+          response.Close();
         }
       }
       catch (WebException ex)
@@ -109,6 +110,7 @@ namespace MineVik.Utility
         if (ex.Response != null)
         {
           ret = ex.Response.ResponseUri.AbsoluteUri;
+          ex.Response.Close();
         }
       }
 
@@ -251,7 +253,7 @@ namespace MineVik.Utility
           Stream rstream = response.GetResponseStream();
 
           // If we have data
-          if ((rstream != null) && (response.ContentLength > 0))
+          if ((rstream != null) && (response.ContentLength != 0))
           {
             byte[] buffer = new byte[BUFFER_SIZE];
             int bytes = 0;
@@ -315,6 +317,8 @@ namespace MineVik.Utility
       catch (Exception ex)
       {
         ExceptionHandler.HandleException(ex, false);
+        ret.Dispose();
+        ret = new MemoryStream();
       }
 
       ret.Seek(0, SeekOrigin.Begin);
