@@ -119,6 +119,7 @@ namespace MineVik.Utility
     public void Reset()
     {
       _CursorPos = 0;
+      Array.Clear(_Samples, 0, _Samples.Length);
       _TotalProgressPerTick = 0;
       _LastProgress = 0;
       _SampleCount = 0;
