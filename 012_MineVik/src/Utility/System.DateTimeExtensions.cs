@@ -79,7 +79,9 @@ namespace MineVik.Utility
 		/// <summary>
 		/// Determines whether the queue processor is running or not
 		/// </summary>
-		static bool _running = false;
+		static volatile bool _running = false;
+
+		static readonly object _lock = new object();
 
 		public static int QueueCount()
 		{
@@ -98,30 +100,50 @@ namespace MineVik.Utility
 		static void ProcessQueue()
 		{
 			// continue processing while the queue has items
-			while (_workItems.Count > 0)
+			while (true)
 			{
+				if (_workItems.Count == 0)
+				{
+					lock (_lock)
+					{
+						if (_workItems.Count == 0)
+						{
+							_running = false;
+							return;
+						}
+					}
+				}
+
 				Action workItem = null;
 				if (_workItems.TryDequeue(out workItem))
 				{
-					workItem();
+					try
+					{
+						workItem();
+					}
+					catch (Exception ex)
+					{
+						System.Diagnostics.Debug.WriteLine(ex);
+					}
 				}
 
 				System.Threading.Tasks.Task.Delay(1000).Wait();
 			}
-
-			_running = false;
 		}
 
 		public static void QueueUserWorkItem(Action action)
 		{
 			_workItems.Enqueue(action);
 
-			if (!_running)
+			lock (_lock)
 			{
-				_running = true;
+				if (!_running)
+				{
+					_running = true;
 
-				// This runs the queue in the background
-				System.Threading.Tasks.Task.Factory.StartNew(ProcessQueue, System.Threading.Tasks.TaskCreationOptions.LongRunning);
+					// This runs the queue in the background
+					System.Threading.Tasks.Task.Factory.StartNew(ProcessQueue, System.Threading.Tasks.TaskCreationOptions.LongRunning);
+				}
 			}
 		}
 
