@@ -168,7 +168,14 @@ namespace MineVik.MobileShared.Android
             int left = Math.Clamp(Convert.ToInt32(x) - areaSize / 2, 0, texture_view.Width - areaSize);
             int top = Math.Clamp(Convert.ToInt32(y) - areaSize / 2, 0, texture_view.Height - areaSize);
             var rectYUItouch = new RectF(left, top, left + areaSize, top + areaSize);
-            this.Matrix.MapRect(rectYUItouch);
+            var matrix = new Matrix();
+            matrix.SetScale(camera_type == CameraFacing.Front ? -1 : 1, 1);
+            matrix.PostRotate(display.Rotation == SurfaceOrientation.Rotation0 ? 90 : (display.Rotation == SurfaceOrientation.Rotation270 ? 180 : 0));
+            matrix.PostScale(texture_view.Width / 2000f, texture_view.Height / 2000f);
+            matrix.PostTranslate(texture_view.Width / 2f, texture_view.Height / 2f);
+            var inverse = new Matrix();
+            matrix.Invert(inverse);
+            inverse.MapRect(rectYUItouch);
             return new Rect((int)Math.Round(rectYUItouch.Left), (int)Math.Round(rectYUItouch.Top), (int)Math.Round(rectYUItouch.Right), (int)Math.Round(rectYUItouch.Bottom));
         }
 
@@ -242,6 +249,8 @@ namespace MineVik.MobileShared.Android
             // released.
             camera.StartPreview();
             IsPreviewing = true;
+            FaceDetectionRunning = false;
+            StartFaceDetection();
             photo_result = data;
             wh.Set();
         }
@@ -290,26 +299,32 @@ namespace MineVik.MobileShared.Android
                     // approach discussed here - https://forums.xamarin.com/discussion/24039/taking-a-picture-fails-on-some-devices-android#latest
                     // therefore to get around this we have to try and get a photo, but if we don't get one, grab an image from the preview frame instead
 
-                    if (preview)
+                    lock (wh)
                     {
-                        // switch to a preview callback: IPreviewCallback interface functions
-                        camera.SetOneShotPreviewCallback(this);
-                    }
-                    else
-                    {
-                        // switch to a capture callback: IPictureCallback interface functions
-                        camera.TakePicture(this, null, this);
-                    }
+                        // A release wakes a waiter with no frame, so a signal left by one is
+                        // cleared before the request.
+                        wh.Reset();
+                        if (preview)
+                        {
+                            // switch to a preview callback: IPreviewCallback interface functions
+                            camera.SetOneShotPreviewCallback(this);
+                        }
+                        else
+                        {
+                            // switch to a capture callback: IPictureCallback interface functions
+                            camera.TakePicture(this, null, this);
+                        }
 
-                    // wait for an image to be captured
-                    wh.WaitOne();
+                        // wait for an image to be captured
+                        wh.WaitOne();
 
-                    // return the image
-                    img_data = photo_result;
-                    // The result is cleared after it is read, so a later capture cannot return a
-                    // stale frame.
-                    photo_result = null;
-                    return img_data;
+                        // return the image
+                        img_data = photo_result;
+                        // The result is cleared after it is read, so a later capture cannot return a
+                        // stale frame.
+                        photo_result = null;
+                        return img_data;
+                    }
                 });
                 return data;
             }
@@ -333,7 +348,7 @@ namespace MineVik.MobileShared.Android
                     degree_rotation = 90;
                     break;
                 case SurfaceOrientation.Rotation90:
-                    degree_rotation = 90;
+                    degree_rotation = 0;
                     break;
                 case SurfaceOrientation.Rotation270:
                     degree_rotation = 180;
@@ -453,8 +468,10 @@ namespace MineVik.MobileShared.Android
                 return;
             }
             barcode_detection_millisecs = milli_secs;
-            // A new timer and handler are created on each change and the earlier timer is never
-            // stopped here, so handlers can stack up.
+            // A new timer and handler are created on each change, and the earlier timer is
+            // stopped and disposed first.
+            barcode_detection_timer.Stop();
+            barcode_detection_timer.Dispose();
             barcode_detection_timer = new Timer(barcode_detection_millisecs);
             barcode_detection_timer.Elapsed += async (sender, e) =>
             {
@@ -577,6 +594,9 @@ namespace MineVik.MobileShared.Android
                     camera.SetPreviewCallback(null);
                     camera.Release();
                     camera = null;
+                    // A released camera answers no pending request, so its waiter, which holds
+                    // the capture lock, is woken with no frame.
+                    wh.Set();
                 }
                 IsPreviewing = false;
             }
@@ -710,6 +730,13 @@ namespace MineVik.MobileShared.Android
             {
                 // On failure the camera field is left null, so every public method becomes a
                 // no-op.
+                try
+                {
+                    camera?.Release();
+                }
+                catch
+                {
+                }
                 camera = null;
             }
         }
@@ -976,6 +1003,10 @@ namespace MineVik.MobileShared.Android
         {
             texture_view.LayoutParameters = new FrameLayout.LayoutParams(width, height);
             surface_texture = surface;
+            if (camera == null)
+            {
+                SetupCamera();
+            }
             PrepareAndStartCamera();
         }
 
@@ -1090,8 +1121,8 @@ namespace MineVik.MobileShared.Android
                             {
                                 Rect face_rect = new Rect();
                                 face_area.Round(face_rect);
-                                // The padded rectangle can extend past the bitmap edges, in which
-                                // case CreateBitmap throws inside the unobserved task.
+                                // The padded rectangle can extend past the bitmap edges, so it is
+                                // clipped to the bitmap before cropping.
                                 faces[i].Rect = face_rect;
                                 camera_faces.Add(faces[i]);
                             }
@@ -1108,7 +1139,12 @@ namespace MineVik.MobileShared.Android
                             {
                                 foreach (var c_face in camera_faces)
                                 {
-                                    using (Bitmap face_bitmap = Bitmap.CreateBitmap(photo_bitmap, c_face.Rect.Left, c_face.Rect.Top, c_face.Rect.Right - c_face.Rect.Left, c_face.Rect.Bottom - c_face.Rect.Top, null, false))
+                                    Rect crop = new Rect(c_face.Rect);
+                                    if (!crop.Intersect(0, 0, photo_bitmap.Width, photo_bitmap.Height))
+                                    {
+                                        continue;
+                                    }
+                                    using (Bitmap face_bitmap = Bitmap.CreateBitmap(photo_bitmap, crop.Left, crop.Top, crop.Right - crop.Left, crop.Bottom - crop.Top, null, false))
                                     {
                                         using (var stream = new MemoryStream())
                                         {

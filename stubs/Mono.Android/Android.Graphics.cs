@@ -55,9 +55,17 @@ namespace Android.Graphics
 		public int Left, Top, Right, Bottom;
 		public Rect() { }
 		public Rect(int left, int top, int right, int bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
+		public Rect(Rect r) : this(r.Left, r.Top, r.Right, r.Bottom) { }
 		public int Width() => Right - Left;
 		public int Height() => Bottom - Top;
 		internal SKRectI ToSK() => new SKRectI(Left, Top, Right, Bottom);
+
+		public bool Intersect(int left, int top, int right, int bottom)
+		{
+			if (Left >= right || left >= Right || Top >= bottom || top >= Bottom) return false;
+			Left = Math.Max(Left, left); Top = Math.Max(Top, top); Right = Math.Min(Right, right); Bottom = Math.Min(Bottom, bottom);
+			return true;
+		}
 	}
 
 	public class RectF : Java.Lang.Object
@@ -105,6 +113,13 @@ namespace Android.Graphics
 		public bool PostScale(float sx, float sy, float px, float py) { M = M.PostConcat(SKMatrix.CreateScale(sx, sy, px, py)); return true; }
 		public bool PostTranslate(float dx, float dy) { M = M.PostConcat(SKMatrix.CreateTranslation(dx, dy)); return true; }
 		public void GetValues(float[] values) => Array.Copy(M.Values, values, 9);
+
+		public bool Invert(Matrix inverse)
+		{
+			if (!M.TryInvert(out SKMatrix inv)) return false;
+			inverse.M = inv;
+			return true;
+		}
 
 		public bool MapRect(RectF rect)
 		{
