@@ -139,6 +139,7 @@ namespace MineVik.MobileShared.Droid
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex, true);
+                PickDocumentsTaskCompletionSource?.TrySetResult(null);
             }
         }
     }
