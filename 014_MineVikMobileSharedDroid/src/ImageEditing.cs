@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using MineVik.MobileShared.Android.Utils;
 using MineVik.MobileShared.Interfaces;
@@ -178,8 +179,8 @@ namespace MineVik.MobileShared.Android
                             // turn is -90 and the straighten is 2.5 degrees. A value without a
                             // colon makes ss[1] throw.
                             var ss = angle.Split(':');
-                            var toggle = float.Parse(ss[0]);
-                            var straight = float.Parse(ss[1]);
+                            var toggle = float.Parse(ss[0], CultureInfo.InvariantCulture);
+                            var straight = float.Parse(ss[1], CultureInfo.InvariantCulture);
 
                             // C# % keeps the dividend's sign, so negatives are shifted into
                             // 0..360. For example, -90 % 360 = -90, plus 360 = 270, which gives a
@@ -230,10 +231,10 @@ namespace MineVik.MobileShared.Android
 
                             if (crect.Length.Equals(4))
                             {
-                                var x = float.Parse(crect[0].Trim());
-                                var y = float.Parse(crect[1].Trim());
-                                var width = float.Parse(crect[2].Trim());
-                                var height = float.Parse(crect[3].Trim());
+                                var x = float.Parse(crect[0].Trim(), CultureInfo.InvariantCulture);
+                                var y = float.Parse(crect[1].Trim(), CultureInfo.InvariantCulture);
+                                var width = float.Parse(crect[2].Trim(), CultureInfo.InvariantCulture);
+                                var height = float.Parse(crect[3].Trim(), CultureInfo.InvariantCulture);
 
                                 // For example, "0.1, 0.2, 0.5, 0.5" on a 1000×800 bitmap gives
                                 // Crop(100, 160, 500, 400). The casts truncate toward zero.
