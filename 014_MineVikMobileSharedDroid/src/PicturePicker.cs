@@ -176,6 +176,7 @@ namespace MineVik.MobileShared.Droid
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex, true);
+                PickImageTaskCompletionSource?.TrySetResult(null);
             }
         }
 
