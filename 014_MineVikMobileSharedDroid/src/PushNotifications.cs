@@ -89,7 +89,7 @@ namespace MineVik.MobileShared.Droid
             baseIntent.PutExtra("DeepLinkParams", custom_info);
 
             NotificationCompat.Builder build = new NotificationCompat.Builder(this.context, PushNotificationChannelsUtils.GENERAL_CHANNEL_ID)
-                .SetContentIntent(PendingIntent.GetActivity(this.context, 0, baseIntent, PendingIntentFlags.OneShot))
+                .SetContentIntent(PendingIntent.GetActivity(this.context, identifier.GetHashCode(), baseIntent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent))
                 .SetSmallIcon(Resource.Drawable.icon)
                 .SetContentTitle(title)
                 .SetContentText(message)
