@@ -42,8 +42,8 @@ namespace MineVik.MobileShared.Android.Renderers
                 SetNativeControl(camera_preview_native);
             }
             // Handlers are detached through the cached camera_preview, which at this point still
-            // refers to the old element because the cache is only reassigned while Control is
-            // null.
+            // refers to the old element because the cache is only reassigned to a replacing
+            // element after this block.
             if (e.OldElement != null)
             {
                 camera_preview.TakePicture -= OnTakePicture;
@@ -56,6 +56,7 @@ namespace MineVik.MobileShared.Android.Renderers
             }
             if (e.NewElement != null)
             {
+                camera_preview = e.NewElement;
                 camera_preview.TakePicture += OnTakePicture;
                 camera_preview.CameraHasFlash += OnHasFlash;
                 camera_preview.StopCameraPreview += OnStopPreview;
