@@ -5,7 +5,7 @@ using MineVik.MobileShared.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: ExportRenderer(typeof(Label), typeof(ExtendedLabelRenderer))]
+[assembly: ExportRenderer(typeof(ExtendedLabel), typeof(ExtendedLabelRenderer))]
 
 namespace MineVik.MobileShared.Droid.Renderers
 {
