@@ -208,10 +208,12 @@ namespace MineVik.MobileShared.Droid.Renderers
                                                                                                                                                                               grid_view.CheckboxColor.ToAndroid()});
                 chk_box.Checked = item.IsShared;
                 chk_box.ButtonTintList = color_state;
-				// The click handler captures the item that this view was first built for and flips
+				// The click handler reads the item currently bound to this view from its tag and flips
 				// its IsShared flag.
-				chk_box.Click += delegate {
-					item.IsShared = item.IsShared ? false : true;
+				chk_box.Tag = new JavaObjectWrapper<AquariumPresentationItem> { Obj = item };
+				chk_box.Click += (sender, args) => {
+					var bound_item = ((JavaObjectWrapper<AquariumPresentationItem>)((AView)sender).Tag).Obj;
+					bound_item.IsShared = bound_item.IsShared ? false : true;
 				};
 
 				title_view = return_layout.FindViewById<TextView>(Resource.Id.mediaItemTitle);
@@ -236,12 +238,15 @@ namespace MineVik.MobileShared.Droid.Renderers
                                                                                                                                                                        grid_view.CheckboxColor.ToAndroid()});
                 chk_box.Checked = item.IsShared;
                 chk_box.ButtonTintList = color_state;
+                chk_box.Tag = new JavaObjectWrapper<AquariumPresentationItem> { Obj = item };
 
                 image_view = return_layout.FindViewById<ImageView>(Resource.Id.mediaItemImage);
                 image_view.LayoutParameters.Height = 228;
                 image_view.LayoutParameters.Width = 300;
                 if (item.ImageSource != null && item.ImageSource.Length > 0)
                     image_view.SetImageBitmap(BitmapFactory.DecodeByteArray(item.ImageSource, 0, item.ImageSource.Length));
+                else
+                    image_view.SetImageResource(Resource.Drawable.aquarium_no_thumbnail);
             }
             return return_layout;
         }
