@@ -12,6 +12,7 @@ namespace MineVik.MobileShared.Droid.Renderers
     public class WebViewMediaPlayerRenderer : WebViewRenderer
     {
         private WebViewMediaPlayer wv;
+        private bool disposed;
 
         protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.WebView> e)
         {
@@ -31,10 +32,11 @@ namespace MineVik.MobileShared.Droid.Renderers
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing)
+            if (disposing && !disposed)
             {
+                disposed = true;
                 // Loading a blank page on dispose stops whatever media the page was playing.
-                Control.LoadUrl("about:blank");
+                Control?.LoadUrl("about:blank");
             }
 
             base.Dispose(disposing);
