@@ -850,14 +850,15 @@ namespace MineVik.MobileShared.Droid.Utils
                 {
                     options.InSampleSize = CalculateInSampleSize(options, max_width, max_height);
                     options.InScaled = true;
-                    // The raw width stands in as the density, so InTargetDensity/InDensity acts as
-                    // a plain width ratio.
-                    options.InDensity = options.OutWidth;
-                    // Scales the subsampled decode on top of the power-of-two step so the width
-                    // comes out at max_width. Example: OutWidth 4000, max_width 1000, InSampleSize
-                    // 4 gives density 4000 and target 4000, so the width after the 1/4 subsample
-                    // is kept at 1000.
-                    options.InTargetDensity = max_width * options.InSampleSize;
+                    // The raw size of the limiting side stands in as the density, so
+                    // InTargetDensity/InDensity acts as a plain ratio for that side.
+                    bool limit_by_height = (long)options.OutHeight * max_width > (long)options.OutWidth * max_height;
+                    options.InDensity = limit_by_height ? options.OutHeight : options.OutWidth;
+                    // Scales the subsampled decode on top of the power-of-two step so the limiting
+                    // side comes out at its bound, never above the raw size. Example: OutWidth
+                    // 4000, max_width 1000, InSampleSize 4 gives density 4000 and target 4000, so
+                    // the width after the 1/4 subsample is kept at 1000.
+                    options.InTargetDensity = Math.Min(options.InDensity, (limit_by_height ? max_height : max_width) * options.InSampleSize);
                     options.InJustDecodeBounds = false;
 
                     using (var bmp = BitmapFactory.DecodeByteArray(image_data, 0, image_data.Length, options))
