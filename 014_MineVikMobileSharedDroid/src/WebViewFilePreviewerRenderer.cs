@@ -185,7 +185,7 @@ namespace MineVik.MobileShared.Android
                     Control.LoadUrl($"file:///android_asset/pdfjs/web/viewer.html?file={path}");
                     break;
                 case ".TXT":
-                    Control.LoadData(string.Format(txt_html_page, System.Net.WebUtility.HtmlEncode(File.ReadAllText(path))), "text/html", null);
+                    Control.LoadDataWithBaseURL(null, string.Format(txt_html_page, System.Net.WebUtility.HtmlEncode(File.ReadAllText(path))), "text/html", "utf-8", null);
                     break;
                 default:
                     break;

@@ -51,6 +51,13 @@ namespace Android.Webkit
 			Client?.OnPageFinished(this, Url);
 		}
 
+		public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl)
+		{
+			Data = data;
+			Url = baseUrl ?? "about:blank";
+			Client?.OnPageFinished(this, Url);
+		}
+
 		public void Reload() { if (Url != null) Client?.OnPageFinished(this, Url); }
 		public void EvaluateJavascript(string script, IValueCallback resultCallback) { }
 	}
