@@ -286,9 +286,9 @@ namespace MineVik.Utility
 				ISharedPreferences pref = PreferenceManager.GetDefaultSharedPreferences(_Context);
 
 				// The default is passed through the same string format so a missing key parses
-				// back to the default. If the stored string does not parse, TryParse leaves val as
-				// DateTime.MinValue, not the default.
-				DateTime.TryParse(pref.GetString(key, DataHelpers.ToUTCTimeStringNoOffset(defaultValue)), out val);
+				// back to the default. If the stored string does not parse, the default is returned.
+				if (!DateTime.TryParse(pref.GetString(key, DataHelpers.ToUTCTimeStringNoOffset(defaultValue)), out val))
+					val = defaultValue;
 
 				Debug.WriteLine("Key: {0}, Value: {1}", key, val);
 			}
