@@ -473,12 +473,17 @@ namespace MineVik.MobileShared.SecureMessage
             );
 
         /// <summary>
-        /// Subscribes to change notifications on the new collection and rebuilds the strip. The old
-        /// collection keeps its handler, so swapping collections leaves both attached.
+        /// Moves the change notifications from the old collection to the new one and rebuilds the
+        /// strip.
         /// </summary>
         private static void OnAttachmentsChanged(BindableObject obj, object oldValue, object newValue)
         {
             SecureMessageNewAttachmentList attachment_list = (SecureMessageNewAttachmentList)obj;
+
+            if (oldValue is INotifyCollectionChanged)
+            {
+                (oldValue as INotifyCollectionChanged).CollectionChanged -= attachment_list.OnCollectionChanged;
+            }
 
             if (attachment_list.Attachments is INotifyCollectionChanged)
             {
