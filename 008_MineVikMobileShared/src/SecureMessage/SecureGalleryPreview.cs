@@ -65,8 +65,10 @@ namespace MineVik.MobileShared.SecureMessage
         foreach (var item in PreviewThumbnails) {
           var frame = CreateImageFrame(item);
           this.layout.Children.Add(frame);
-          // Dictionary.Add throws if the same item appears twice in the collection.
-          this.view_dict.Add(item, frame);
+          // An item met again keeps only its first tile in the dictionary.
+          if (!this.view_dict.ContainsKey(item)) {
+            this.view_dict.Add(item, frame);
+          }
         }
       }
       this.layout.Children.Add(CreateGalleryFrame());
@@ -207,9 +209,9 @@ namespace MineVik.MobileShared.SecureMessage
           Device.BeginInvokeOnMainThread(() => {
 
             foreach (var oldItem in e.OldItems) {
-              // The indexer throws KeyNotFoundException for an item with no tile; this runs inside
-              // the queued lambda, outside the surrounding try.
-              var view = view_dict[oldItem as GalleryPreviewItem];
+              // An item that has no tracked tile is skipped.
+              Frame view;
+              view_dict.TryGetValue(oldItem as GalleryPreviewItem, out view);
               if (view != null) {
                 layout.Children.Remove(view);
                 view_dict.Remove((oldItem as GalleryPreviewItem));
