@@ -72,6 +72,10 @@ namespace MineVik.MobileShared.Views
 			var control = (MediaGridView)bindable;
 			var newItemSource = (IEnumerable<BaseMediaItem>)newValue;
 
+			if (oldValue is System.Collections.Specialized.INotifyCollectionChanged) {
+				(oldValue as System.Collections.Specialized.INotifyCollectionChanged).CollectionChanged -= control.CollectionChanged;
+			}
+
 			if (newItemSource != null) {
 				// Removing before adding keeps the handler from being attached twice when the same
 				// collection is assigned again.
