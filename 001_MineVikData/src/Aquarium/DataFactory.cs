@@ -872,7 +872,7 @@ namespace MineVik.Data.Aquarium
                         IO.Directory.CreateDirectory(tempPath);
 
                     // get unique file name
-                    string mediaPath = Path.Combine(tempPath, Path.GetFileName(IO.Path.GetTempFileName()));
+                    string mediaPath = Path.Combine(tempPath, "tmp" + Guid.NewGuid().ToString("N") + ".tmp");
 
                     // copy decrytpted source to unencrypted temp file
                     IO.File.WriteAllBytes(mediaPath, cache.GetAquariumMediaFileDecrypted(source, progressCallback));
