@@ -340,6 +340,10 @@ namespace MineVik.Data.SecureMessage
                     result = new OceanAsyncResult<AttachmentUploadResult>(
                         new AttachmentUploadResult() { MessageId = Guid.Parse(secureMessageId), AttachmentId = Guid.Parse(secureMessageAttachmentId), Result = success });
                 } 
+                catch (Exception ex)
+                {
+                    ExceptionHandler.HandleException(ex, true);
+                }
                 finally
                 {
                    if (callback != null )
@@ -384,6 +388,10 @@ namespace MineVik.Data.SecureMessage
                     var data = GetSecureMessageAttachmentResource(ocean, secureMessageId, secureMessageAttachmentId);
                     result = new OceanAsyncResult<AttachmentData>(
                         new AttachmentData() { MessageId = Guid.Parse(secureMessageId), AttachmentId = Guid.Parse(secureMessageAttachmentId), Data = data });
+                }
+                catch (Exception ex)
+                {
+                    ExceptionHandler.HandleException(ex, true);
                 }
                 finally
                 {
