@@ -24,6 +24,8 @@ namespace MineVik.MobileShared.Droid
 
         TaskCompletionSource<List<DeviceMedia>> PickDocumentsTaskCompletionSource;
 
+        int MaxFileCount;
+
         public DocumentBrowser()
         { }
 
@@ -52,7 +54,8 @@ namespace MineVik.MobileShared.Droid
             }
 
             // This only turns on multi-select. The count is not passed to the picker, and reading
-            // stops after ten items.
+            // stops after max_file_count items.
+            MaxFileCount = max_file_count;
             if (max_file_count > 1)
             {
                 // allow to select multiple files (new api 18)
@@ -109,8 +112,8 @@ namespace MineVik.MobileShared.Droid
                     {
                         Android.Content.ClipData clipData = data.ClipData;
 
-                        // At most ten items are read, and further selections are dropped.
-                        for (int idx = 0; idx < clipData.ItemCount && idx < 10; idx++)
+                        // At most max_file_count items are read, and further selections are dropped.
+                        for (int idx = 0; idx < clipData.ItemCount && idx < MaxFileCount; idx++)
                         {
                             Android.Content.ClipData.Item uiImage = clipData.GetItemAt(idx);
                             DeviceMedia m = new DeviceMedia() { Path = UriUtils.GetFilename(uiImage.Uri) };
