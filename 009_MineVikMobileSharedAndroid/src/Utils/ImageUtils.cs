@@ -901,14 +901,16 @@ namespace MineVik.MobileShared.Android.Utils
                 // 18 to 19 based on this result. For this reason, developers should not rely on this feature anymore.
                 // Source: http://developer.android.com/reference/android/graphics/BitmapFactory.Options.html#inScaled
                 options.InScaled = true;
-                // The decode is rescaled by InTargetDensity/InDensity. Example: a 4000 px wide
-                // image with max_width 1000 gets InSampleSize 2, so the ratio is 2000/4000 and the
-                // 2000 px sampled decode comes out 1000 px wide.
-                options.InDensity = options.OutWidth;
+                // The decode is rescaled by InTargetDensity/InDensity, the density being the raw
+                // size of the limiting side. Example: a 4000 px wide image with max_width 1000
+                // gets InSampleSize 2, so the ratio is 2000/4000 and the 2000 px sampled decode
+                // comes out 1000 px wide.
+                bool limit_by_height = (long)options.OutHeight * max_width > (long)options.OutWidth * max_height;
+                options.InDensity = limit_by_height ? options.OutHeight : options.OutWidth;
                 // Multiplying by InSampleSize cancels the subsampling already applied, so the
-                // width after both steps lands on max_width. InScaled must stay true for this
-                // ratio to be applied.
-                options.InTargetDensity = max_width * options.InSampleSize;
+                // limiting side after both steps lands on its bound, never above the raw size.
+                // InScaled must stay true for this ratio to be applied.
+                options.InTargetDensity = Math.Min(options.InDensity, (limit_by_height ? max_height : max_width) * options.InSampleSize);
                 options.InJustDecodeBounds = false;
 
                 using (Bitmap bitmap = BitmapFactory.DecodeByteArray(image_data, 0, image_data.Length, options))
