@@ -251,7 +251,7 @@ namespace MineVik.MobileShared.Android
                     {
                         // A non-numeric enhance value makes float.Parse throw and aborts the whole
                         // call.
-                        float val = float.Parse(enhance.Value);
+                        float val = float.Parse(enhance.Value, CultureInfo.InvariantCulture);
                         if (enhance.Key == ImageFilter.Brightness)
                         {
                             bitmap = ImageUtils.Brightness(bitmap, val);
