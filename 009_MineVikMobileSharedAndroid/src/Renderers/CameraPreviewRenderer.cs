@@ -103,7 +103,16 @@ namespace MineVik.MobileShared.Android.Renderers
 		/// </summary>
 		protected async void OnTakePicture(object sender, EventArgs e)
 		{
-            byte[] bitmap = await camera_preview_native.TakePhoto(camera_preview.PictureScale, camera_preview.PictureQuality);
+            byte[] bitmap;
+            try
+            {
+                bitmap = await camera_preview_native.TakePhoto(camera_preview.PictureScale, camera_preview.PictureQuality);
+            }
+            catch (Exception ex)
+            {
+                camera_preview.TakePhotoTaskCompletionSource.TrySetException(ex);
+                return;
+            }
             camera_preview.TakePhotoTaskCompletionSource.SetResult(bitmap);
         }
 
