@@ -87,6 +87,15 @@ namespace MineVik.Tests
         }
 
         [Fact]
+        public void Downsampling_keeps_a_tall_photo_within_a_square_bound_and_a_small_one_at_its_size()
+        {
+            // As the capture page makes its square thumbnails and its screen-sized previews.
+            var editing = Xamarin.Forms.DependencyService.Get<IImageEditing>();
+            Assert.Equal((5, 10), Size(editing.DownSample(Jpeg(20, 40), 10, 10)));
+            Assert.Equal((20, 40), Size(editing.DownSample(Jpeg(20, 40), 100, 100)));
+        }
+
+        [Fact]
         public void Qr_code_made_for_a_text_reads_back_as_that_text()
         {
             byte[] png = new QrCodeScanningService().GenerateBitmap("patient:1042", 200, 200).Result;
