@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json.Nodes;
 using MineVik.DataModel.Entities;
 using MineVik.MineVik;
 using MineVik.MineVik.Resources;
@@ -119,6 +120,46 @@ namespace MineVik.Tests
             foreach (string text in new[] { " Nora (Nora) Quinn", new DateTime(1956, 8, 21).ToString("d"), "nora.quinn@mail.example", "3 Maple Drive\nSpringfield, IL 62703" })
                 Assert.Contains(text, shown);
             Assert.Equal(new[] { "Anna Berg|Granddaughter" }, Rows(page, vm.ItemsSource));
+        }
+
+        [Fact]
+        public void A_phone_number_saved_without_a_description_is_listed_on_the_profile()
+        {
+            var number = new JsonObject { ["PersonID"] = "{90000000-0000-0000-0000-000000000001}", ["Number"] = "555-0401" };
+            lock (_app.Store.Sync) _app.Store.Rows("PhoneNumbers").Add(number);
+            try
+            {
+                var rels = Relationships(OpenDoctor(_app.Search<SearchDoctorsPage>("hill")));
+                UI.Run(() => UI.Find<ListView>(rels).SelectedItem = ((RelationshipsViewModel)rels.BindingContext).ItemsSource[0]);
+                var page = UI.WaitForPage<NonPatientProfilePage>();
+                UI.WaitFor(() => ShownTexts(page).Contains("555-0400"), "the profile's numbers");
+                Assert.Contains("555-0401", ShownTexts(page));
+            }
+            finally
+            {
+                lock (_app.Store.Sync) _app.Store.Rows("PhoneNumbers").Remove(number);
+            }
+        }
+
+        [Fact]
+        public void A_contact_with_a_single_name_and_a_called_name_opens_its_profile()
+        {
+            var kim = new JsonObject
+            {
+                ["EntityContactId"] = "{4D000000-0000-0000-0000-000000000004}", ["RecordId"] = "{D0000000-0000-0000-0000-000000000001}",
+                ["EntityContactTypeCode"] = "HYG", ["EntityContactTypeDescription"] = "Hygienist",
+                ["Name"] = "Kim", ["FirstName"] = "Kim", ["IndexName"] = "Kim", ["Called"] = "Kimmy", ["Index"] = 3, ["Status"] = 1
+            };
+            lock (_app.Store.Sync) _app.Store.Rows("EntityContacts").Add(kim);
+            try
+            {
+                EntityContactProfilePage page = OpenContact(Contacts(), "Kim");
+                Assert.Contains("Kim", ShownTexts(page));
+            }
+            finally
+            {
+                lock (_app.Store.Sync) _app.Store.Rows("EntityContacts").Remove(kim);
+            }
         }
 
         [Fact]
