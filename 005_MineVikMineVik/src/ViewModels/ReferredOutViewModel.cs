@@ -106,11 +106,14 @@ namespace MineVik.MineVik.ViewModels
                     HasReferrals = false;
                     NoReferrals = true;
                 }
-                // Skipped when an exception is thrown, leaving the busy state on.
+                // After an exception the catch block clears the busy indicator instead.
                 IsContentBusy = false;
             }
             catch (Exception ex)
             {
+                HasReferrals = ItemsSource.Count > 0;
+                NoReferrals = !HasReferrals;
+                IsContentBusy = false;
                 ExceptionHandler.HandleException(ex, true);
             }
         }
