@@ -164,6 +164,19 @@ namespace MineVik.Tests
         }
 
         [Fact]
+        public void Capture_opens_on_the_timepoint_the_gallery_shows()
+        {
+            PatientProfilePage profile = _app.OpenPatientProfile("Berg, Anna");
+            var listed = (PatientImagesViewModel)OpenGallery(profile).BindingContext;
+            Assert.EndsWith("Initial Records", UI.Run(() => listed.TimepointSelection));
+            // What the gallery's camera button (shown with the capture licence) opens.
+            UI.Run(() => BaseContentPage.NavigateToPage(UI.Current.Navigation, typeof(ImageCapturePage), profile.EntityID, listed.TimepointItemsSource, listed.SelectedTimepointId));
+            var vm = (PatientImageCaptureViewModel)UI.WaitForPage<ImageCapturePage>().BindingContext;
+            UI.WaitFor(() => !vm.IsContentBusy, "the capture options");
+            Assert.Equal("Initial Records", UI.Run(() => vm.SelectedTimepoint.Title));
+        }
+
+        [Fact]
         public void Ceph_tracing_shows_the_servers_tracing_and_measurements_for_each_analysis()
         {
             PatientImagesPage gallery = OpenGallery(_app.OpenPatientProfile("Berg, Anna"));
