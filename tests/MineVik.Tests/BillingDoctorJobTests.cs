@@ -61,6 +61,18 @@ namespace MineVik.Tests
         }
 
         [Fact]
+        public void A_swipe_to_the_next_doctor_shows_no_website_of_the_one_before()
+        {
+            DoctorProfilePage page = OpenDoctor(_app.Search<SearchDoctorsPage>("dr"));
+            var vm = (DoctorProfileViewModel)page.BindingContext;
+            Assert.Contains("http://hill-dentistry.example", ShownTexts(page));
+
+            UI.Run(() => vm.SwipedLeft());
+            UI.WaitFor(() => !vm.IsContentBusy && vm.ProfileMugshot.Name == " Ivan (Dr. Jones) Jones" && vm.PracticeName == "Jones Oral Surgery", "the next doctor's profile");
+            UI.WaitFor(() => !ShownTexts(page).Contains("http://hill-dentistry.example"), "the website hidden", TimeSpan.FromSeconds(5));
+        }
+
+        [Fact]
         public void A_doctor_lists_the_patients_referred_in_and_out_and_a_referred_in_row_opens_the_patients_profile()
         {
             DoctorProfilePage doctor = OpenDoctor(_app.Search<SearchDoctorsPage>("jones"));
