@@ -70,6 +70,22 @@ namespace MineVik.Tests
         }
 
         [Fact]
+        public void A_server_on_a_five_digit_port_is_set_up()
+        {
+            var server = OceanServer.Program.Build(new[] { "--urls", "http://127.0.0.1:0" });
+            server.StartAsync().GetAwaiter().GetResult();
+            try
+            {
+                int port = new System.Uri(server.Urls.First()).Port;
+                Assert.InRange(port, 10000, 65535);
+                _app.FreshInstall();
+                _app.SetUpServer("Five", port);
+                Assert.Equal(port, UI.Run(() => Program.GetActiveServer().Port));
+            }
+            finally { server.StopAsync().GetAwaiter().GetResult(); }
+        }
+
+        [Fact]
         public void Activation_takes_only_the_code_the_server_issued_then_asks_for_the_log_in()
         {
             _app.FreshInstall();
