@@ -291,9 +291,10 @@ namespace MineVik.MineVik
             {
                 // Assumes IndexName holds "Last,First". "Smith,John" with Called "Jack" gives
                 // "John (Jack) Smith". The parts are not trimmed, so "Smith, John" gives " John
-                // (Jack) Smith". Without a comma, splitname[1] throws IndexOutOfRangeException.
+                // (Jack) Smith". Without a comma the name is left as it is.
                 string[] splitname = _billing_party.IndexName.Split(new char[] { ',' });
-                ProfileMugshot.Name = splitname[1] + " (" + _billing_party.Called + ") " + splitname[0];
+                if (splitname.Length > 1)
+                    ProfileMugshot.Name = splitname[1] + " (" + _billing_party.Called + ") " + splitname[0];
             }
 
             // Email

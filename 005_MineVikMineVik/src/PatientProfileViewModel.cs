@@ -249,10 +249,11 @@ namespace MineVik.MineVik
 			if (!NullHelpers.IsNullString(_patient.Called))
 			{
 				// Expects IndexName in the form "Last,First". With "Smith,Ann" and Called "Annie",
-				// the name becomes "Ann (Annie) Smith". Without a comma, indexList[1] throws.
+				// the name becomes "Ann (Annie) Smith". Without a comma the name is left as it is.
 				var indexList = _patient.IndexName.Split(new char[] { ',' });
 
-				ProfileMugshot.Name = indexList[1] + " (" + _patient.Called + ") " + indexList[0];
+				if (indexList.Length > 1)
+					ProfileMugshot.Name = indexList[1] + " (" + _patient.Called + ") " + indexList[0];
 			}
 				
 			PatOtherId = _patient.OtherID;

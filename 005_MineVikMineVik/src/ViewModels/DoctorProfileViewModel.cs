@@ -476,9 +476,10 @@ namespace MineVik.MineVik.ViewModels
                 {
                     // IndexName is split on a comma as "Last,First". For example "Smith, John"
                     // with Called "Jack" gives " John (Jack) Smith", keeping the space that
-                    // followed the comma.
+                    // followed the comma. Without a comma the name is left as it is.
                     var splitname = _doctor.IndexName.Split(',');
-                    ProfileMugshot.Name = splitname[1] + " (" + _doctor.Called + ") " + splitname[0];
+                    if (splitname.Length > 1)
+                        ProfileMugshot.Name = splitname[1] + " (" + _doctor.Called + ") " + splitname[0];
                 }
 
 

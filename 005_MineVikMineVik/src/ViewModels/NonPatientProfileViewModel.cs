@@ -273,9 +273,10 @@ namespace MineVik.MineVik.ViewModels
             if (!NullHelpers.IsNullString(_non_patient.Called))
             {
                 // IndexName is split as "Last,First". For example "Doe, Jane" with Called "JJ"
-                // gives " Jane (JJ) Doe".
+                // gives " Jane (JJ) Doe". Without a comma the name is left as it is.
                 var splitname= _non_patient.IndexName.Split(',');
-                ProfileMugshot.Name = splitname[1] + " (" + _non_patient.Called + ") " + splitname[0];
+                if (splitname.Length > 1)
+                    ProfileMugshot.Name = splitname[1] + " (" + _non_patient.Called + ") " + splitname[0];
             }
 
 
