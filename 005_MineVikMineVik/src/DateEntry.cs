@@ -88,8 +88,22 @@ namespace MineVik.MineVik
 			WidthRequest = 110;
 
 			// One popup is made per entry and reused on every tap, so its Date is kept in step by
-			// OnDateChanged.
+			// OnDateChanged. Its handlers are attached once, here.
 			date_popup = new DatePopup();
+			date_popup.SelectionCancelled += (sender, args) =>
+			{
+				// PopupLayout must be set before the first tap; the default is null.
+				PopupLayout.DismissLayout();
+			};
+			date_popup.SelectionChanged += (sender, args) =>
+			{
+				Date = (DateTime)args.Content;
+				// The OnDateChanged callback only runs when the value actually
+				// differs, so the labels are refreshed here as well for a reselected
+				// date.
+				FormatDateTime();
+				PopupLayout.DismissLayout();
+			};
 
 			AbsoluteLayout abs = new AbsoluteLayout {
 				MinimumWidthRequest = 110,
@@ -151,26 +165,10 @@ namespace MineVik.MineVik
 
 			abs.Children.Add(stack, new Rectangle(0f, 0f, 1f, 1f), AbsoluteLayoutFlags.All);
 
-			// Every tap adds another pair of handlers to the same popup, so after three taps one
-			// selection runs the handlers three times.
 			abs.GestureRecognizers.Add(new TapGestureRecognizer
 			{
 				Command = new Command(() =>
 					{
-						date_popup.SelectionCancelled += (sender, args) =>
-						{
-							// PopupLayout must be set before the first tap; the default is null.
-							PopupLayout.DismissLayout();
-						};
-						date_popup.SelectionChanged += (sender, args) =>
-						{
-							Date = (DateTime)args.Content;
-							// The OnDateChanged callback only runs when the value actually
-							// differs, so the labels are refreshed here as well for a reselected
-							// date.
-							FormatDateTime();
-							PopupLayout.DismissLayout();
-						};
 						PopupLayout.ShowPopup(date_popup);
 					})
 			});
