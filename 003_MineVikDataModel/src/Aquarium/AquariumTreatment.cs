@@ -55,10 +55,7 @@ namespace MineVik.DataModel.Aquarium
         /// </returns>
         public override string ToString()
         {
-            // Name is treated as a composite format string with no arguments. A name that contains
-            // a brace, such as "Braces {1}", throws FormatException, and a null Name throws
-            // ArgumentNullException.
-            return String.Format(Name, new Object[0]);
+            return Name;
         }
 
         /// <summary>
