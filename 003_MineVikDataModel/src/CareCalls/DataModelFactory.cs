@@ -73,12 +73,12 @@ namespace MineVik.DataModel.CareCalls
         }
 
         /// <summary>
-        /// Throws on a null argument; a subclass instance is never equal because the type must
-        /// match exactly.
+        /// Returns false for a null argument; a subclass instance is never equal because the type
+        /// must match exactly.
         /// </summary>
         public override bool Equals(object obj)
         {
-            if (obj.GetType() == typeof(CareCallDateRange))
+            if (obj != null && obj.GetType() == typeof(CareCallDateRange))
             {
                 return ((this.StartDate == ((CareCallDateRange)obj).StartDate) && (this.EndDate == ((CareCallDateRange)obj).EndDate));
             }
