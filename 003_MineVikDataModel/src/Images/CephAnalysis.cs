@@ -291,8 +291,8 @@ namespace MineVik.DataModel.Images
                     MisarioPos = new Position();
                     // MisarioPos alone is parsed with decimal.Parse, so fractional coordinates
                     // such as "3.75" are kept for it.
-                    MisarioPos.X = decimal.Parse((String)MisarioPosElement.Attribute("X").Value);
-                    MisarioPos.Y = decimal.Parse((String)MisarioPosElement.Attribute("Y").Value);
+                    MisarioPos.X = decimal.Parse((String)MisarioPosElement.Attribute("X").Value, CultureInfo.InvariantCulture);
+                    MisarioPos.Y = decimal.Parse((String)MisarioPosElement.Attribute("Y").Value, CultureInfo.InvariantCulture);
                 }
             }
             catch (Exception ex)
