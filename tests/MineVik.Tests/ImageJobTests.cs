@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -201,6 +202,29 @@ namespace MineVik.Tests
             UI.Select<IAvailableAnalysis>(UI.WaitFind<ChooseAnalysisPopup>(page), a => a.Name == "Ricketts");
             UI.WaitFor(() => !vm.IsContentBusy && Table(vm).SequenceEqual(new[] { "Skeletal: Facial Axis 88.0 90 3.5 *" }), "the Ricketts measurements");
             Assert.Contains("<path d=\"M150 200 L450 220\"", UI.Run(() => vm.SvgImageSource));
+        }
+
+        [Fact]
+        public void Ceph_measurements_keep_their_decimals_on_a_device_that_writes_a_decimal_comma()
+        {
+            PatientImagesPage gallery = OpenGallery(_app.OpenPatientProfile("Berg, Anna"));
+            IPatientTimepointImage xray = UI.Run(() => ((PatientImagesViewModel)gallery.BindingContext).ImagesItemsSource.First(i => i.ImageInfo.ImageType == 31));
+            // The app's own work, started from the main thread, takes its culture from there.
+            _app.Settle();
+            CultureInfo culture = UI.Run(() => CultureInfo.CurrentCulture);
+            try
+            {
+                UI.Run(() => CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE"));
+                UI.Run(() => BaseContentPage.NavigateToPage(gallery.Navigation, typeof(CephTracingPage), xray));
+                var vm = (CephTracingViewModel)UI.WaitForPage<CephTracingPage>().BindingContext;
+                UI.WaitFor(() => !vm.IsContentBusy && vm.TableGroupSource.Count == 2, "the Steiner tracing");
+                Assert.Equal("Skeletal: SNA 84,5 82 2 *", Table(vm)[0]);
+            }
+            finally
+            {
+                UI.Run(() => CultureInfo.CurrentCulture = culture);
+                _app.Settle();
+            }
         }
 
         [Fact]
