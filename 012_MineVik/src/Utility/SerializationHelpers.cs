@@ -212,11 +212,11 @@ namespace MineVik.Utility
         /// <param name="reader">XmlReader instance to use.</param>
         public static decimal GetAttributeDec(string attributeName, XmlReader reader)
         {
-			// A missing or unparsable value gives 0. Decimal separators are read according to the
-			// current culture.
+			// A missing or unparsable value gives 0. The value is read in the invariant culture,
+			// as the server writes it, whatever the device's decimal separator.
 			string sVal = SerializationHelpers.GetAttributeStr(attributeName, reader);
 			decimal dVal = 0;
-			decimal.TryParse(sVal, out dVal);
+			decimal.TryParse(sVal, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out dVal);
 
 			return dVal;
         }
