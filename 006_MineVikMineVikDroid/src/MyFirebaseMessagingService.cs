@@ -173,7 +173,12 @@ namespace MineVik.MineVik.Droid
         {
             // The ID is kept in the current activity's own preferences, so another activity or a
             // reinstall gets a new ID.
-            Android.Content.ISharedPreferences pref = (Xamarin.Forms.Forms.Context as Activity).GetPreferences(FileCreationMode.Private);
+            Activity activity = Xamarin.Forms.Forms.Context as Activity;
+            if (activity == null)
+            {
+                return string.Empty;
+            }
+            Android.Content.ISharedPreferences pref = activity.GetPreferences(FileCreationMode.Private);
             Android.Content.ISharedPreferencesEditor edit = pref.Edit();
             string deviceID = pref.GetString("deviceID", string.Empty);
 
