@@ -74,7 +74,7 @@ namespace MineVik.MineVik.Droid
                         intent.SetType(mimetype);
 
                         var file = new Java.IO.File($@"{path}");
-                        file.SetReadable(true);
+                        file.SetReadable(true, false);
 
                         AndroidUri outputUri;
 

@@ -115,6 +115,7 @@ namespace Java.IO
 		}
 
 		public bool SetReadable(bool readable) => Exists();
+		public bool SetReadable(bool readable, bool ownerOnly) => Exists();
 
 		public static File CreateTempFile(string prefix, string suffix, File directory)
 		{
