@@ -90,6 +90,29 @@ namespace MineVik.Tests
         }
 
         [Fact]
+        public void Two_swipes_back_in_the_viewer_show_the_image_two_before_the_tapped_one()
+        {
+            PatientImagesPage gallery = OpenGallery(_app.OpenPatientProfile("Berg, Anna"));
+            IPatientTimepointImage[] images = UI.Run(() => ((PatientImagesViewModel)gallery.BindingContext).ImagesItemsSource.ToArray());
+            UI.Tap(UI.Run(() => UI.Tree(gallery).OfType<View>().First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any(t => t.CommandParameter == images[2]))));
+            var page = UI.WaitForPage<PatientImageGalleryPage>();
+            Android.Views.View viewer = UI.Run(() => Xamarin.Forms.Platform.Android.Platform.CreateRendererWithContext(page, Forms.Context).View);
+            TouchImageView first = UI.Run(() => viewer.FindViewById<TouchImageView>(Resource.Id.imgImageViewer));
+            UI.WaitFor(() => Shows(first, images[2]), "the tapped image");
+
+            // Two swipes to the right while the next image still loads in the background.
+            UI.Run(() =>
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    first.DispatchTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Down, new[] { 100f }, new[] { 1200f }));
+                    first.DispatchTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Up, new[] { 900f }, new[] { 1200f }));
+                }
+            });
+            UI.WaitFor(() => Shows(first, images[0]), "the image two before");
+        }
+
+        [Fact]
         public void Capture_is_refused_a_licence_seat_and_behind_it_a_photo_goes_to_a_new_timepoint_and_into_the_gallery()
         {
             PatientProfilePage profile = _app.OpenPatientProfile("Diaz, Clara");
