@@ -279,7 +279,7 @@ namespace MineVik.MineVik.Droid.Renderers
                     {
                         // The result is used only while this neighbor still holds the slot.
                         int neighbor = _IndexLoading;
-                        DataFactory.GetImageAsync(Program.GetOcean(), info, image_dimen, image_dimen, cache, (IOceanAsyncResult<byte[]> r) => { if (_IndexLoading == neighbor) NeighborLoaded(r); }, ImageDownloadProgress);
+                        DataFactory.GetImageAsync(Program.GetOcean(), info, image_dimen, image_dimen, cache, (IOceanAsyncResult<byte[]> r) => { if (_IndexLoading == neighbor) NeighborLoaded(r); }, (s, a) => { if (_IndexLoading == neighbor) ImageDownloadProgress(s, a); else a.Cancel = true; });
                     }
                     else
                     {
@@ -324,7 +324,7 @@ namespace MineVik.MineVik.Droid.Renderers
                     {
                         // The result is used only while this neighbor still holds the slot.
                         int neighbor = _IndexLoading;
-                        DataFactory.GetImageAsync(Program.GetOcean(), info, image_dimen, image_dimen, cache, (IOceanAsyncResult<byte[]> r) => { if (_IndexLoading == neighbor) NeighborLoaded(r); }, ImageDownloadProgress);
+                        DataFactory.GetImageAsync(Program.GetOcean(), info, image_dimen, image_dimen, cache, (IOceanAsyncResult<byte[]> r) => { if (_IndexLoading == neighbor) NeighborLoaded(r); }, (s, a) => { if (_IndexLoading == neighbor) ImageDownloadProgress(s, a); else a.Cancel = true; });
                     }
                     else
                     {
