@@ -161,7 +161,7 @@ namespace MineVik.MobileShared.Android
                     Java.IO.File file = new Java.IO.File(path);
                     // Read permission is granted so a file: URI from older Android versions can be
                     // opened by other apps.
-                    file.SetReadable(true);
+                    file.SetReadable(true, false);
 
                     global::Android.Net.Uri uri;
 

@@ -88,7 +88,7 @@ namespace MineVik.MobileShared.Android
             {
                 var pathFile = new File(attachment);
 
-                pathFile.SetReadable(true);
+                pathFile.SetReadable(true, false);
 
                 global::Android.Net.Uri fileUri;
 

@@ -184,7 +184,7 @@ namespace MineVik.MobileShared.Droid
                     }
 
                     Java.IO.File file = new Java.IO.File(path);
-                    file.SetReadable(true);
+                    file.SetReadable(true, false);
 
                     Android.Net.Uri pickedUri;
                     if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.N)
