@@ -449,10 +449,13 @@ namespace MineVik.Data.Ocean
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex);
+                // A body cut off by the failed read is discarded, as on cancel.
+                oImageStream.Dispose();
+                oImageStream = new MemoryStream();
             }
 
             // The stream is rewound so callers read from the start. This happens even after an
-            // exception, in which case the stream may be empty or partial.
+            // exception, in which case the stream is empty.
             oImageStream.Seek(0, SeekOrigin.Begin);
             return oImageStream;
         }
