@@ -110,11 +110,12 @@ namespace MineVik.MineVik
 		}
 
 		/// <summary>
-		/// Requires OptionList to be non-null. Each option becomes a new unselected item.
+		/// Requires OptionList to be non-null. Each option becomes a new unselected item, in a
+		/// new list so that the ListView sees its ItemsSource change.
 		/// </summary>
 		public void UpdateOptions()
         {
-            this.items.Clear();
+            this.items = new List<RadioButtonItem>();
             selected_item_idx = -1;
             foreach(var option in this.OptionList)
             {
