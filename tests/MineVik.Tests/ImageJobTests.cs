@@ -69,16 +69,9 @@ namespace MineVik.Tests
         [Fact]
         public void The_viewer_shows_the_servers_picture_of_the_tapped_image_and_a_swipe_the_next_one()
         {
-            PatientImagesPage gallery = OpenGallery(_app.OpenPatientProfile("Berg, Anna"));
-            IPatientTimepointImage[] images = UI.Run(() => ((PatientImagesViewModel)gallery.BindingContext).ImagesItemsSource.ToArray());
-            UI.Tap(UI.Run(() => UI.Tree(gallery).OfType<View>().First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any(t => t.CommandParameter == images[2]))));
-            var page = UI.WaitForPage<PatientImageGalleryPage>();
-
-            // The platform makes the page's renderer, the full-size viewer: it downloads the tapped image.
-            Android.Views.View viewer = UI.Run(() => Xamarin.Forms.Platform.Android.Platform.CreateRendererWithContext(page, Forms.Context).View);
+            (IPatientTimepointImage[] images, Android.Views.View viewer) = OpenViewerOnTheThirdImage();
             TouchImageView first = UI.Run(() => viewer.FindViewById<TouchImageView>(Resource.Id.imgImageViewer));
             TouchImageView second = UI.Run(() => viewer.FindViewById<TouchImageView>(Resource.Id.imgImageViewer_Secondary));
-            UI.WaitFor(() => Shows(first, images[2]), "the tapped image");
 
             // A swipe to the left brings in the next image.
             UI.Run(() =>
@@ -92,13 +85,8 @@ namespace MineVik.Tests
         [Fact]
         public void Two_swipes_back_in_the_viewer_show_the_image_two_before_the_tapped_one()
         {
-            PatientImagesPage gallery = OpenGallery(_app.OpenPatientProfile("Berg, Anna"));
-            IPatientTimepointImage[] images = UI.Run(() => ((PatientImagesViewModel)gallery.BindingContext).ImagesItemsSource.ToArray());
-            UI.Tap(UI.Run(() => UI.Tree(gallery).OfType<View>().First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any(t => t.CommandParameter == images[2]))));
-            var page = UI.WaitForPage<PatientImageGalleryPage>();
-            Android.Views.View viewer = UI.Run(() => Xamarin.Forms.Platform.Android.Platform.CreateRendererWithContext(page, Forms.Context).View);
+            (IPatientTimepointImage[] images, Android.Views.View viewer) = OpenViewerOnTheThirdImage();
             TouchImageView first = UI.Run(() => viewer.FindViewById<TouchImageView>(Resource.Id.imgImageViewer));
-            UI.WaitFor(() => Shows(first, images[2]), "the tapped image");
 
             // Two swipes to the right while the next image still loads in the background.
             UI.Run(() =>
@@ -316,6 +304,22 @@ namespace MineVik.Tests
             var vm = (PatientImagesViewModel)page.BindingContext;
             UI.WaitFor(() => !vm.IsContentBusy && vm.ImagesItemsSource != null, "the gallery");
             return page;
+        }
+
+        /// <summary>
+        /// Taps Anna's third image in the gallery; the platform makes the page's renderer, the full-size
+        /// viewer, which downloads the tapped image.
+        /// </summary>
+        (IPatientTimepointImage[], Android.Views.View) OpenViewerOnTheThirdImage()
+        {
+            PatientImagesPage gallery = OpenGallery(_app.OpenPatientProfile("Berg, Anna"));
+            IPatientTimepointImage[] images = UI.Run(() => ((PatientImagesViewModel)gallery.BindingContext).ImagesItemsSource.ToArray());
+            UI.Tap(UI.Run(() => UI.Tree(gallery).OfType<View>().First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any(t => t.CommandParameter == images[2]))));
+            var page = UI.WaitForPage<PatientImageGalleryPage>();
+            Android.Views.View viewer = UI.Run(() => Xamarin.Forms.Platform.Android.Platform.CreateRendererWithContext(page, Forms.Context).View);
+            TouchImageView first = UI.Run(() => viewer.FindViewById<TouchImageView>(Resource.Id.imgImageViewer));
+            UI.WaitFor(() => Shows(first, images[2]), "the tapped image");
+            return (images, viewer);
         }
 
         SuperImposePage OpenSuperImpose(string name)
