@@ -110,11 +110,13 @@ namespace MineVik.MineVik
 		}
 
 		/// <summary>
-		/// Requires OptionList to be non-null. Each option becomes a new unselected item.
+		/// Requires OptionList to be non-null. Each option becomes a new unselected item, in a
+		/// new list so that the ListView sees its ItemsSource change.
 		/// </summary>
 		public void UpdateOptions()
         {
-            this.items.Clear();
+            this.items = new List<RadioButtonItem>();
+            selected_item_idx = -1;
             foreach(var option in this.OptionList)
             {
                 var item = new RadioButtonItem()
@@ -124,8 +126,8 @@ namespace MineVik.MineVik
                 };
                 this.items.Add(item);
             }
-            // OptionSelected is applied only when no index is held. A held index is kept across
-            // rebuilds without being checked against the new list.
+            // OptionSelected is applied only when no index is held. The index is cleared with the
+            // old items, so OptionSelected is re-applied to the new list.
             if(selected_item_idx == -1) {
                 UpdateOptionSelected(this.OptionSelected);
             }

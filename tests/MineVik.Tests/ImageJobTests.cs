@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -68,16 +69,9 @@ namespace MineVik.Tests
         [Fact]
         public void The_viewer_shows_the_servers_picture_of_the_tapped_image_and_a_swipe_the_next_one()
         {
-            PatientImagesPage gallery = OpenGallery(_app.OpenPatientProfile("Berg, Anna"));
-            IPatientTimepointImage[] images = UI.Run(() => ((PatientImagesViewModel)gallery.BindingContext).ImagesItemsSource.ToArray());
-            UI.Tap(UI.Run(() => UI.Tree(gallery).OfType<View>().First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any(t => t.CommandParameter == images[2]))));
-            var page = UI.WaitForPage<PatientImageGalleryPage>();
-
-            // The platform makes the page's renderer, the full-size viewer: it downloads the tapped image.
-            Android.Views.View viewer = UI.Run(() => Xamarin.Forms.Platform.Android.Platform.CreateRendererWithContext(page, Forms.Context).View);
+            (IPatientTimepointImage[] images, Android.Views.View viewer) = OpenViewerOnTheThirdImage();
             TouchImageView first = UI.Run(() => viewer.FindViewById<TouchImageView>(Resource.Id.imgImageViewer));
             TouchImageView second = UI.Run(() => viewer.FindViewById<TouchImageView>(Resource.Id.imgImageViewer_Secondary));
-            UI.WaitFor(() => Shows(first, images[2]), "the tapped image");
 
             // A swipe to the left brings in the next image.
             UI.Run(() =>
@@ -86,6 +80,24 @@ namespace MineVik.Tests
                 first.DispatchTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Up, new[] { 100f }, new[] { 1200f }));
             });
             UI.WaitFor(() => Shows(second, images[3]) && first.Visibility == Android.Views.ViewStates.Gone, "the next image");
+        }
+
+        [Fact]
+        public void Two_swipes_back_in_the_viewer_show_the_image_two_before_the_tapped_one()
+        {
+            (IPatientTimepointImage[] images, Android.Views.View viewer) = OpenViewerOnTheThirdImage();
+            TouchImageView first = UI.Run(() => viewer.FindViewById<TouchImageView>(Resource.Id.imgImageViewer));
+
+            // Two swipes to the right while the next image still loads in the background.
+            UI.Run(() =>
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    first.DispatchTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Down, new[] { 100f }, new[] { 1200f }));
+                    first.DispatchTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Up, new[] { 900f }, new[] { 1200f }));
+                }
+            });
+            UI.WaitFor(() => Shows(first, images[0]), "the image two before");
         }
 
         [Fact]
@@ -164,6 +176,19 @@ namespace MineVik.Tests
         }
 
         [Fact]
+        public void Capture_opens_on_the_timepoint_the_gallery_shows()
+        {
+            PatientProfilePage profile = _app.OpenPatientProfile("Berg, Anna");
+            var listed = (PatientImagesViewModel)OpenGallery(profile).BindingContext;
+            Assert.EndsWith("Initial Records", UI.Run(() => listed.TimepointSelection));
+            // What the gallery's camera button (shown with the capture licence) opens.
+            UI.Run(() => BaseContentPage.NavigateToPage(UI.Current.Navigation, typeof(ImageCapturePage), profile.EntityID, listed.TimepointItemsSource, listed.SelectedTimepointId));
+            var vm = (PatientImageCaptureViewModel)UI.WaitForPage<ImageCapturePage>().BindingContext;
+            UI.WaitFor(() => !vm.IsContentBusy, "the capture options");
+            Assert.Equal("Initial Records", UI.Run(() => vm.SelectedTimepoint.Title));
+        }
+
+        [Fact]
         public void Ceph_tracing_shows_the_servers_tracing_and_measurements_for_each_analysis()
         {
             PatientImagesPage gallery = OpenGallery(_app.OpenPatientProfile("Berg, Anna"));
@@ -188,6 +213,29 @@ namespace MineVik.Tests
             UI.Select<IAvailableAnalysis>(UI.WaitFind<ChooseAnalysisPopup>(page), a => a.Name == "Ricketts");
             UI.WaitFor(() => !vm.IsContentBusy && Table(vm).SequenceEqual(new[] { "Skeletal: Facial Axis 88.0 90 3.5 *" }), "the Ricketts measurements");
             Assert.Contains("<path d=\"M150 200 L450 220\"", UI.Run(() => vm.SvgImageSource));
+        }
+
+        [Fact]
+        public void Ceph_measurements_keep_their_decimals_on_a_device_that_writes_a_decimal_comma()
+        {
+            PatientImagesPage gallery = OpenGallery(_app.OpenPatientProfile("Berg, Anna"));
+            IPatientTimepointImage xray = UI.Run(() => ((PatientImagesViewModel)gallery.BindingContext).ImagesItemsSource.First(i => i.ImageInfo.ImageType == 31));
+            // The app's own work, started from the main thread, takes its culture from there.
+            _app.Settle();
+            CultureInfo culture = UI.Run(() => CultureInfo.CurrentCulture);
+            try
+            {
+                UI.Run(() => CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE"));
+                UI.Run(() => BaseContentPage.NavigateToPage(gallery.Navigation, typeof(CephTracingPage), xray));
+                var vm = (CephTracingViewModel)UI.WaitForPage<CephTracingPage>().BindingContext;
+                UI.WaitFor(() => !vm.IsContentBusy && vm.TableGroupSource.Count == 2, "the Steiner tracing");
+                Assert.Equal("Skeletal: SNA 84,5 82 2 *", Table(vm)[0]);
+            }
+            finally
+            {
+                UI.Run(() => CultureInfo.CurrentCulture = culture);
+                _app.Settle();
+            }
         }
 
         [Fact]
@@ -256,6 +304,22 @@ namespace MineVik.Tests
             var vm = (PatientImagesViewModel)page.BindingContext;
             UI.WaitFor(() => !vm.IsContentBusy && vm.ImagesItemsSource != null, "the gallery");
             return page;
+        }
+
+        /// <summary>
+        /// Taps Anna's third image in the gallery; the platform makes the page's renderer, the full-size
+        /// viewer, which downloads the tapped image.
+        /// </summary>
+        (IPatientTimepointImage[], Android.Views.View) OpenViewerOnTheThirdImage()
+        {
+            PatientImagesPage gallery = OpenGallery(_app.OpenPatientProfile("Berg, Anna"));
+            IPatientTimepointImage[] images = UI.Run(() => ((PatientImagesViewModel)gallery.BindingContext).ImagesItemsSource.ToArray());
+            UI.Tap(UI.Run(() => UI.Tree(gallery).OfType<View>().First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any(t => t.CommandParameter == images[2]))));
+            var page = UI.WaitForPage<PatientImageGalleryPage>();
+            Android.Views.View viewer = UI.Run(() => Xamarin.Forms.Platform.Android.Platform.CreateRendererWithContext(page, Forms.Context).View);
+            TouchImageView first = UI.Run(() => viewer.FindViewById<TouchImageView>(Resource.Id.imgImageViewer));
+            UI.WaitFor(() => Shows(first, images[2]), "the tapped image");
+            return (images, viewer);
         }
 
         SuperImposePage OpenSuperImpose(string name)

@@ -55,10 +55,7 @@ namespace MineVik.DataModel.Aquarium
         /// </returns>
         public override string ToString()
         {
-            // Name is treated as a composite format string with no arguments. A name that contains
-            // a brace, such as "Braces {1}", throws FormatException, and a null Name throws
-            // ArgumentNullException.
-            return String.Format(Name, new Object[0]);
+            return Name;
         }
 
         /// <summary>
@@ -91,6 +88,7 @@ namespace MineVik.DataModel.Aquarium
                 // past the end tag.
                 if (reader.Read() && reader.IsStartElement("PresentationIDs"))
                 {
+                    bool xListEmpty = reader.IsEmptyElement;
                     while (reader.Read() && reader.IsStartElement("string"))
                     {
                         // An empty "string" element has no text node, so it is skipped and adds
@@ -106,7 +104,7 @@ namespace MineVik.DataModel.Aquarium
 
                     // This closes PresentationIDs. The check below closes the treatment element
                     // itself so the caller's reader moves past it.
-                    if (!reader.IsEmptyElement)
+                    if (!xListEmpty)
                         reader.ReadEndElement();
                 }
 

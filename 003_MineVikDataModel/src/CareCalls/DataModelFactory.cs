@@ -44,12 +44,12 @@ namespace MineVik.DataModel.CareCalls
         }
 
         /// <summary>
-        /// Throws on a null argument because GetType is called before any null check. GetHashCode
+        /// Returns false for a null argument. GetHashCode
         /// is not overridden, so hashed collections do not follow this equality.
         /// </summary>
         public override bool Equals(object obj)
         {
-            if (obj.GetType() == typeof(CareCallStatus))
+            if (obj != null && obj.GetType() == typeof(CareCallStatus))
             {
                 return this.Status == ((CareCallStatus)obj).Status;
             }
@@ -73,12 +73,12 @@ namespace MineVik.DataModel.CareCalls
         }
 
         /// <summary>
-        /// Throws on a null argument; a subclass instance is never equal because the type must
-        /// match exactly.
+        /// Returns false for a null argument; a subclass instance is never equal because the type
+        /// must match exactly.
         /// </summary>
         public override bool Equals(object obj)
         {
-            if (obj.GetType() == typeof(CareCallDateRange))
+            if (obj != null && obj.GetType() == typeof(CareCallDateRange))
             {
                 return ((this.StartDate == ((CareCallDateRange)obj).StartDate) && (this.EndDate == ((CareCallDateRange)obj).EndDate));
             }
