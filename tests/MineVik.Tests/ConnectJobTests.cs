@@ -70,10 +70,10 @@ namespace MineVik.Tests
         }
 
         [Fact]
-        public void A_server_on_a_five_digit_port_is_set_up()
+        public async System.Threading.Tasks.Task A_server_on_a_five_digit_port_is_set_up()
         {
             var server = OceanServer.Program.Build(new[] { "--urls", "http://127.0.0.1:0" });
-            server.StartAsync().GetAwaiter().GetResult();
+            await server.StartAsync();
             try
             {
                 int port = new System.Uri(server.Urls.First()).Port;
@@ -82,7 +82,7 @@ namespace MineVik.Tests
                 _app.SetUpServer("Five", port);
                 Assert.Equal(port, UI.Run(() => Program.GetActiveServer().Port));
             }
-            finally { server.StopAsync().GetAwaiter().GetResult(); }
+            finally { await server.StopAsync(); }
         }
 
         [Fact]
