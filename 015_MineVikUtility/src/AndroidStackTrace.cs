@@ -59,7 +59,7 @@ namespace MineVik.Utility
             }
             else
             {
-                NetHelpers.GetResponseString(new Uri(url), "POST", JsonConvert.SerializeObject(ex));
+                NetHelpers.GetResponseString(new Uri(url), "POST", JsonConvert.SerializeObject(mex));
             }
         }
 
