@@ -5,7 +5,7 @@ using MineVik.DataModel.Questionnaire;
 namespace MineVik.MineVik.ViewModels
 {
     /// <summary>
-    /// Patient search for the questionnaire job. When the server defines no questionnaire layouts
+    /// Patient search for filling in a questionnaire. When the server defines no questionnaire layouts
     /// NoQuestionnaires is raised, since a chosen patient would have nothing to fill in.
     /// </summary>
     public class SuperQPatientSearchViewModel : PatientSearchViewModel
