@@ -629,7 +629,7 @@ namespace MineVik.MineVik.ViewModels
                     // The pad image is composited at offset 0,0 onto a fresh canvas from
                     // CreateCanvas. Every stored signature therefore starts from the same canvas.
                     byte[] canvas = DependencyService.Get<IImageEditing>().CreateCanvas(600,250,255,255,255);
-                    byte[] sig = ((IImageEditing)DependencyService.Get<IImageEditing>()).Composite(canvas, ms.ToArray(), 0, 0);
+                    byte[] sig = DependencyService.Get<IImageEditing>().Composite(canvas, ms.ToArray(), 0, 0);
 
                     pending_sig_list[this.RequiredSignatureIndexs[nav_required_sig_index]].Image = sig;
                 }

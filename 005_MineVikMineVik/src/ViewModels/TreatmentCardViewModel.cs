@@ -350,7 +350,7 @@ namespace MineVik.MineVik.ViewModels
                     // Widths below 40 are raised on the field object itself, for example 25
                     // becomes 40. This also affects every other user of that field instance.
                     if (field.Width < MINIMUM_COL_WIDTH) {
-                        field.Width = (int) MINIMUM_COL_WIDTH;
+                        field.Width = MINIMUM_COL_WIDTH;
                     }
                     ColumnItemsSource.Add(field);
                 }
