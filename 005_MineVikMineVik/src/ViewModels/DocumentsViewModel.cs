@@ -1102,8 +1102,7 @@ namespace MineVik.MineVik.ViewModels
         /// </summary>
         private void OnFileDownloaded(object file_path)
         {
-            string fp = (string)file_path;
-            DocumentFilePath = fp;
+            DocumentFilePath = (string)file_path;
 
             if (FileDownloaded != null)
             {

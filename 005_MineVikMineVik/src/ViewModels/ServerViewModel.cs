@@ -575,8 +575,7 @@ namespace MineVik.MineVik.ViewModels
 		/// </summary>
 		public bool DeleteCurrentServer()
 		{
-			bool isActive = (Program.GetActiveServer().ServerID == _Server.ServerID);
-			return isActive;
+			return Program.GetActiveServer().ServerID == _Server.ServerID;
 		}
 
 		#endregion
