@@ -143,7 +143,7 @@ namespace MineVik.MineVik.ViewModels
 
                             BillingPartyEntityList.Add(new EntityListItem() { ID = rels.EntityID, Name = rels.Name });
                             rels.Description = Program.LineTranslator(rels.Description);
-                            new_bp_items.Add(new BillingPartyReferralItem() { Name = brels.Name, Description = brels.Description, EntityID = brels.EntityID, EntityType = brels.EntityType, GroupType = 0 });
+                            new_bp_items.Add(new BillingPartyReferralItem() { Name = brels.Name, Description = brels.Description, EntityID = brels.EntityID, EntityType = brels.EntityType, GroupType = (int)ReferralItemGroupType.BILLING_PARTY });
                             // The field is assigned the list being built, so after the loop it
                             // holds all billing parties; if none exist it keeps its previous
                             // value, which may be null.
@@ -156,7 +156,7 @@ namespace MineVik.MineVik.ViewModels
 
                             RelationshipEntityList.Add(new EntityListItem() { ID = rels.EntityID, Name = rels.Name });
                             rels.Description = Program.LineTranslator(rels.Description);
-                            new_other_items.Add(new BillingPartyReferralItem() { Name = brels.Name, Description = brels.Description, EntityID = brels.EntityID, EntityType = brels.EntityType, GroupType = 1 });
+                            new_other_items.Add(new BillingPartyReferralItem() { Name = brels.Name, Description = brels.Description, EntityID = brels.EntityID, EntityType = brels.EntityType, GroupType = (int)ReferralItemGroupType.RELATIONSHIP });
                             other_items_list = new_other_items;
                         }
                     }

@@ -161,7 +161,7 @@ namespace MineVik.MineVik.ViewModels
                             EntityID = prof.EntityID,
                             EntityType = prof.EntityType,
                             Description = prof.Description,
-                            GroupType = 0
+                            GroupType = (int)PatientReferralItem.enumGroupType.Professionals
                         });
                     }
                     profs_list = list;
@@ -197,7 +197,7 @@ namespace MineVik.MineVik.ViewModels
                             EntityID = refer_in.EntityID,
                             EntityType = refer_in.EntityType,
                             Description = refer_in.Description,
-                            GroupType = 1
+                            GroupType = (int)PatientReferralItem.enumGroupType.YouReferBy
                         });
                     }
                     ref_by_list = list;
@@ -229,7 +229,7 @@ namespace MineVik.MineVik.ViewModels
                             EntityID = refer_out.EntityID,
                             EntityType = refer_out.EntityType,
                             Description = refer_out.Description,
-                            GroupType = 2
+                            GroupType = (int)PatientReferralItem.enumGroupType.Weref
                         });
                     }
                     we_ref_list = list;
@@ -261,7 +261,7 @@ namespace MineVik.MineVik.ViewModels
                             EntityID = refer.EntityID,
                             EntityType = refer.EntityType,
                             Description = refer.Description,
-                            GroupType = 3
+                            GroupType = (int)PatientReferralItem.enumGroupType.RefUs
                         });
                     }
                     ref_us_list = list;
