@@ -1003,8 +1003,8 @@ namespace MineVik.MineVik.ViewModels
         public void SetSignMode(int mode)
         {
             this.SignMode = mode;
-            this.ModeIcon = this.SignMode == 1 ? ImageSource.FromFile("ic_lock_open.png") : ImageSource.FromFile("ic_lock.png");
-            this.ModeSelection = this.SignMode == 1 ? Resources.Strings.staff_mode : Resources.Strings.patient_mode;
+            this.ModeIcon = this.SignMode == (int)PDFSignMode.Staff ? ImageSource.FromFile("ic_lock_open.png") : ImageSource.FromFile("ic_lock.png");
+            this.ModeSelection = this.SignMode == (int)PDFSignMode.Staff ? Resources.Strings.staff_mode : Resources.Strings.patient_mode;
         
             UpdateRequiredSignatures();
         }
@@ -1012,9 +1012,9 @@ namespace MineVik.MineVik.ViewModels
         public void SignModeChanged()
         {
             // Toggles between 1 and 2. Any starting value other than 1 becomes 1.
-            this.SignMode = this.SignMode == 1 ? 2 : 1;
-            this.ModeIcon = this.SignMode == 1 ? ImageSource.FromFile("ic_lock_open.png") : ImageSource.FromFile("ic_lock.png");
-            this.ModeSelection = this.SignMode == 1 ? Resources.Strings.staff_mode : Resources.Strings.patient_mode;
+            this.SignMode = this.SignMode == (int)PDFSignMode.Staff ? (int)PDFSignMode.Review : (int)PDFSignMode.Staff;
+            this.ModeIcon = this.SignMode == (int)PDFSignMode.Staff ? ImageSource.FromFile("ic_lock_open.png") : ImageSource.FromFile("ic_lock.png");
+            this.ModeSelection = this.SignMode == (int)PDFSignMode.Staff ? Resources.Strings.staff_mode : Resources.Strings.patient_mode;
 
             UpdateRequiredSignatures();
         }
@@ -1030,7 +1030,7 @@ namespace MineVik.MineVik.ViewModels
 
             // In staff mode the cursor is not reset. It keeps its earlier value, which stays in
             // range because this list is the full one.
-            if (this.SignMode == 1)
+            if (this.SignMode == (int)PDFSignMode.Staff)
             {
                 for (int i = 0; i < this.all_required_signatures.Count; i++)
                 {
