@@ -27,7 +27,7 @@ namespace MineVik.MineVik
 		void SetupLayout()
 		{
 
-			Label stuff = new Label
+			Label notesLabel = new Label
 			{
 				TextColor = Color.Black,
 				FontAttributes = FontAttributes.Bold,
@@ -35,7 +35,7 @@ namespace MineVik.MineVik
 			};
 
 			// Text comes from the binding, so it stays empty until the view model raises Notes.
-			stuff.SetBinding (Label.TextProperty, "Notes");
+			notesLabel.SetBinding (Label.TextProperty, "Notes");
 
 			Label detailsLabel = new Label
 			{
@@ -52,7 +52,7 @@ namespace MineVik.MineVik
 				Spacing = 5,
 				Orientation = StackOrientation.Horizontal,
 				HorizontalOptions = LayoutOptions.FillAndExpand,
-				Children = { detailsLabel, stuff }
+				Children = { detailsLabel, notesLabel }
 			};
 
 			Content = new Card { CornerRadius = 0, Content = sl };
