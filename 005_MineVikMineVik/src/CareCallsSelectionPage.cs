@@ -220,31 +220,31 @@ namespace MineVik.MineVik
                 }
             };
 
-            var phoneType = new Label {
+            var phoneName = new Label {
                 FontSize = 18, 
                 FontAttributes = FontAttributes.Bold,
                 HorizontalOptions = LayoutOptions.FillAndExpand
             };
-            phoneType.SetBinding (Label.TextProperty, "PhoneName");
+            phoneName.SetBinding (Label.TextProperty, "PhoneName");
             var phoneNumber = new Label {
                 FontSize = 18,
                 FontAttributes = FontAttributes.Bold,
                 HorizontalOptions = LayoutOptions.FillAndExpand
             };
             phoneNumber.SetBinding (Label.TextProperty, "PhoneNumber");
-            var experiment = new Label {
+            var phoneType = new Label {
                 FontSize = 18,
                 FontAttributes = FontAttributes.Bold,
                 HorizontalOptions = LayoutOptions.FillAndExpand
             };
-            experiment.SetBinding (Label.TextProperty, "PhoneType");
+            phoneType.SetBinding (Label.TextProperty, "PhoneType");
 
             var phoneDetailsStackItem = new StackLayout {
                 VerticalOptions =  LayoutOptions.Center,
                 Children = {
-                    phoneType,
+                    phoneName,
                     phoneNumber,
-                    experiment
+                    phoneType
                 }
             };
 
