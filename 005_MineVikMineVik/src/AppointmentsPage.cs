@@ -219,7 +219,7 @@ namespace MineVik.MineVik
                 new Binding("TotalApps", BindingMode.Default, null, null, null)
             );
 
-            var day = new StackLayout
+            var list_layout = new StackLayout
             {
                 Spacing = 0,
       
@@ -228,14 +228,14 @@ namespace MineVik.MineVik
 
 
             };
-            day.VerticalOptions = LayoutOptions.FillAndExpand;
+            list_layout.VerticalOptions = LayoutOptions.FillAndExpand;
 
 
             // The list and count go inside the base page's ActivityIndicator content, so the
             // loading overlay covers them while the header stays visible.
-            ActivityIndicator.Content = day;
+            ActivityIndicator.Content = list_layout;
             ActivityIndicator.VerticalOptions = LayoutOptions.FillAndExpand;
-            var dec = new StackLayout
+            var page_layout = new StackLayout
             {
                 Spacing = 0,
                 VerticalOptions = LayoutOptions.FillAndExpand,
@@ -243,7 +243,7 @@ namespace MineVik.MineVik
             };
 
 
-            this.Content = dec;
+            this.Content = page_layout;
         }
 
     }
