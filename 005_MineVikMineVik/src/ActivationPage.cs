@@ -287,21 +287,21 @@ namespace MineVik.MineVik
 
             cs.ItemSelected += async (s, e) =>
             {
-                Server ent = (Server)e.Content;
+                Server server = (Server)e.Content;
                 // The active server changes before any branch runs, including the default-key
                 // branch that only relabels the button.
-                Program.SetActiveServer(ent);
+                Program.SetActiveServer(server);
                 // "Add" marks the entry that creates a new server, and
                 // default_value_activation_key marks a server not yet activated. Any other key is
                 // treated as a usable server and restarts at the start page.
-                if (ent.ActivationKey != "Add" && ent.ActivationKey != global::MineVik.MineVik.Resources.Strings.default_value_activation_key)
+                if (server.ActivationKey != "Add" && server.ActivationKey != global::MineVik.MineVik.Resources.Strings.default_value_activation_key)
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         App.Current.ShowStartPage();
                     });
                 }
-                else if (ent.ActivationKey == "Add")
+                else if (server.ActivationKey == "Add")
                 {
                     var serv_page = await BuildPage<ServerPage>();
                     // Saved makes the new server active and stacks an activation page on top of
@@ -327,9 +327,9 @@ namespace MineVik.MineVik
                     };
                     await Navigation.PushModalAsync(serv_page);
                 }
-                else if (ent.ActivationKey == global::MineVik.MineVik.Resources.Strings.default_value_activation_key)
+                else if (server.ActivationKey == global::MineVik.MineVik.Resources.Strings.default_value_activation_key)
                 {
-                    server_btn.Text = ent.Name;
+                    server_btn.Text = server.Name;
                 }
 
                 // This runs after the awaited push in the Add branch, so the popup closes once the
