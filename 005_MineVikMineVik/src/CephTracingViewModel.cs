@@ -219,7 +219,7 @@ namespace MineVik.MineVik
                                     // Counts the '*' characters and trims the string end so that
                                     // at most six remain, e.g. 8 stars drops the last 2
                                     // characters. This assumes the stars sit at the end.
-                                    int startrix = 0;
+                                    int star_count = 0;
                                     if (measurement.Entries[0] != null && !string.IsNullOrEmpty(measurement.Entries[0].DevNorm))
                                     {
                                         var charray = measurement.Entries[0].DevNorm;
@@ -227,12 +227,12 @@ namespace MineVik.MineVik
                                         {
                                             if (charray[i] == '*')
                                             {
-                                                startrix++;
+                                                star_count++;
                                             }
                                         }
-                                        if (startrix > 6)
+                                        if (star_count > 6)
                                         {
-                                            item.DevNorm = measurement.Entries[0].DevNorm.Substring(0, measurement.Entries[0].DevNorm.Length - (startrix - 6));
+                                            item.DevNorm = measurement.Entries[0].DevNorm.Substring(0, measurement.Entries[0].DevNorm.Length - (star_count - 6));
                                         }
                                         else
                                         {
