@@ -224,8 +224,8 @@ namespace MineVik.MineVik
                 }
                 else
                 {
-                    var layout = new TextToast(MineVik.Resources.Strings.error_occurred);
-                    ToastLayout.ShowToast(layout, 2000, ToastWrapper.Position.Mid);
+                    var toast = new TextToast(MineVik.Resources.Strings.error_occurred);
+                    ToastLayout.ShowToast(toast, 2000, ToastWrapper.Position.Mid);
                 }
             });
         }
