@@ -49,7 +49,7 @@ namespace MineVik.MineVik
             {
                 var choose_treatment_layout_popup = new ChooseTreatmentLayout();
                 choose_treatment_layout_popup.BindingContext = _vm;
-                choose_treatment_layout_popup.ItemSelected += (sim, args) =>
+                choose_treatment_layout_popup.ItemSelected += (s, args) =>
                 {
                     var tc_layout = (ITreatmentCardLayout)args.Content;
                     _vm.EditColumnChangeLayoutCommand.Execute(tc_layout);
@@ -78,7 +78,7 @@ namespace MineVik.MineVik
             {
                 var choose_column_popup = new ChooseColumnPopup();
                 choose_column_popup.BindingContext = _vm;
-                choose_column_popup.ItemSelected += (sim, args) =>
+                choose_column_popup.ItemSelected += (s, args) =>
                 {
                     var column = (ITreatmentCardField)args.Content;
                     _vm.EditColumnChangeColumnCommand.Execute(column);
