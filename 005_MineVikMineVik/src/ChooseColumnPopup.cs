@@ -77,7 +77,7 @@ namespace MineVik.MineVik
 
         protected override int RowHeight()
         {
-            return (int)list_view.RowHeight;
+            return list_view.RowHeight;
         }
 
 		public override void SetListViewHeight(double height)
