@@ -598,8 +598,7 @@ namespace MineVik.MineVik
 
 		public async Task<bool> PrePromptPermission(string title, string message, string confirm, string deny)
 		{
-			var confirmPrePromt = await DisplayAlert(title, message, confirm, deny);
-			return confirmPrePromt;
+			return await DisplayAlert(title, message, confirm, deny);
 		}
 	}
 }
