@@ -264,7 +264,7 @@ namespace MineVik.MineVik
 				Text = Strings.ok,
 				FontSize = 16,
 				HeightRequest = Device.OnPlatform(30, 40, 0),
-				TextColor = Color.FromHex("#007AFF"),
+				TextColor = Color.FromHex(Constants.POPUP_BUTTON_COLOR),
 				FontAttributes = FontAttributes.Bold,
 				BackgroundColor = Color.Transparent,
 				HorizontalOptions = LayoutOptions.End,
@@ -280,7 +280,7 @@ namespace MineVik.MineVik
 				Text = Strings.cancel,
 				FontSize = 16,
 				HeightRequest = Device.OnPlatform(30, 40, 0),
-				TextColor = Color.FromHex("#007AFF"),
+				TextColor = Color.FromHex(Constants.POPUP_BUTTON_COLOR),
 				FontAttributes = FontAttributes.Bold,
 				BackgroundColor = Color.Transparent,
 				HorizontalOptions = LayoutOptions.EndAndExpand

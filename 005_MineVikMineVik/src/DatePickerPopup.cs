@@ -120,7 +120,7 @@ namespace MineVik.MineVik
             {
                 Text = ConfirmBtnText,
                 FontSize = 16,
-                TextColor = Color.FromHex("#007AFF"), // Same Hex as the system standard color.
+                TextColor = Color.FromHex(Constants.POPUP_BUTTON_COLOR), // Same Hex as the system standard color.
                 HeightRequest = Device.OnPlatform(30, 40, 0),
                 FontAttributes = FontAttributes.Bold,
                 BackgroundColor = Color.Transparent,
@@ -142,7 +142,7 @@ namespace MineVik.MineVik
             {
                 Text = DenyBtnText,
                 FontSize = 16,
-                TextColor = Color.FromHex("#007AFF"), // Same Hex as the system standard color.
+                TextColor = Color.FromHex(Constants.POPUP_BUTTON_COLOR), // Same Hex as the system standard color.
                 HeightRequest = Device.OnPlatform(30, 40, 0),
                 FontAttributes = FontAttributes.Bold,
                 BackgroundColor = Color.Transparent,
