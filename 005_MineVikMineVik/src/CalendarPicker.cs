@@ -220,7 +220,7 @@ namespace MineVik.MineVik
 		{
 			date_popup.SelectionCancelled += (sender, args) =>
 			{
-				((BaseLayout)this.PopupLayout).DismissLayout();
+				this.PopupLayout.DismissLayout();
 			};
 
 			date_popup.SelectionChanged += (sender, args) =>
@@ -232,7 +232,7 @@ namespace MineVik.MineVik
 				FormatDateTime();
 				pop_bool = false;
 				date_end_entry.Unfocus();
-				((BaseLayout)this.PopupLayout).DismissLayout();
+				this.PopupLayout.DismissLayout();
 			};
 		}
 
