@@ -19,7 +19,7 @@ namespace MineVik.MineVik
 		/// True while a popup pick rewrites the boxes, so their TextChanged handlers don't move
 		/// focus. The year box's handler clears it because FormatDateTime writes that box last.
 		/// </summary>
-		private bool pop_bool;
+		private bool filling_from_popup;
 
 		public static readonly BindableProperty DateTimeProperty = BindableProperty.Create("Date", typeof(DateTime), typeof(CalendarPicker), default(DateTime), propertyChanged: OnDateChanged, defaultBindingMode: BindingMode.TwoWay);
 		public DateTime Date
@@ -54,7 +54,7 @@ namespace MineVik.MineVik
 
 		public CalendarPicker()
 		{
-			pop_bool = false;
+			filling_from_popup = false;
 
 			var entry_layout = new RelativeLayout {
 				WidthRequest = 120,
@@ -118,7 +118,7 @@ namespace MineVik.MineVik
 			// run once no box is focused.
 			date_start_entry.TextChanged += (sender, e) =>
 			{
-				if (e.NewTextValue.Length == 2 && !pop_bool)
+				if (e.NewTextValue.Length == 2 && !filling_from_popup)
 				{
 					date_mid_entry.Focus();
 					((Entry)sender).Unfocus();
@@ -133,7 +133,7 @@ namespace MineVik.MineVik
 			date_mid_entry.Behaviors.Add(new CharLimitValidatorBehavior(2));
 			date_mid_entry.TextChanged += (sender, e) =>
 			{
-				if (e.NewTextValue.Length == 2 && !pop_bool)
+				if (e.NewTextValue.Length == 2 && !filling_from_popup)
 				{
 					date_end_entry.Focus();
 					((Entry)sender).Unfocus();
@@ -149,11 +149,11 @@ namespace MineVik.MineVik
 			// The year box takes four digits and has no box after it, so it only unfocuses.
 			date_end_entry.TextChanged += (sender, e) =>
 			{
-				if (date_end_entry.Text.Length == 4 && !pop_bool)
+				if (date_end_entry.Text.Length == 4 && !filling_from_popup)
 				{
 					date_end_entry.Unfocus();
 				}
-				pop_bool = false;
+				filling_from_popup = false;
 			};
 			date_end_entry.Unfocused += (sender, e) =>
 			{
@@ -226,11 +226,11 @@ namespace MineVik.MineVik
 			date_popup.SelectionChanged += (sender, args) =>
 			{
 				// Set before the boxes are rewritten so they don't jump focus.
-				pop_bool = true;
+				filling_from_popup = true;
 				// The picked value arrives as object in Content and must be a DateTime.
 				Date = (DateTime)args.Content;
 				FormatDateTime();
-				pop_bool = false;
+				filling_from_popup = false;
 				date_end_entry.Unfocus();
 				this.PopupLayout.DismissLayout();
 			};
