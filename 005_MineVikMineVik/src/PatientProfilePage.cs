@@ -55,14 +55,14 @@ namespace MineVik.MineVik
 
 			var PatientHeader = new PatientHeaderExtraContent ();
 
-			var mughseye = new StackLayout { Spacing = 10 };
-			mughseye.Padding = new Thickness (10, 10, 10, 30);
-			mughseye.Orientation = StackOrientation.Horizontal;
-			mughseye.HorizontalOptions = LayoutOptions.Center;
-			mughseye.MinimumHeightRequest = Device.OnPlatform (ios_head_min, droid_head_min,0);
-			mughseye.HeightRequest = Device.OnPlatform (ios_head_min, droid_head_min, 0);
-			mughseye.Children.Add (vwProfileMugshot);
-			mughseye.Children.Add (PatientHeader);
+			var mugshot_layout = new StackLayout { Spacing = 10 };
+			mugshot_layout.Padding = new Thickness (10, 10, 10, 30);
+			mugshot_layout.Orientation = StackOrientation.Horizontal;
+			mugshot_layout.HorizontalOptions = LayoutOptions.Center;
+			mugshot_layout.MinimumHeightRequest = Device.OnPlatform (ios_head_min, droid_head_min,0);
+			mugshot_layout.HeightRequest = Device.OnPlatform (ios_head_min, droid_head_min, 0);
+			mugshot_layout.Children.Add (vwProfileMugshot);
+			mugshot_layout.Children.Add (PatientHeader);
 
 			TabContainer PatientTabContainer = new TabContainer
 			{
@@ -82,7 +82,7 @@ namespace MineVik.MineVik
 			};
 
 			var innerheader = new StackLayout ();
-			innerheader.Children.Add (mughseye);
+			innerheader.Children.Add (mugshot_layout);
 			innerheader.Children.Add (_contact_buttons);
 
 			contact_info = new ContactInfo (_vm);
