@@ -61,8 +61,8 @@ namespace MineVik.MineVik
             type_class_list_stacklayout.Children.Add(type_class_radio_list);
 
             // This is the picker row (the displayed label -> widget)
-            var toreturn = new Label { FontSize = 18, TextColor = Color.Black, FontAttributes = FontAttributes.Bold, VerticalOptions = LayoutOptions.Center };
-            toreturn.SetBinding(Label.TextProperty, "ModeSelectedLabel");
+            var mode_label = new Label { FontSize = 18, TextColor = Color.Black, FontAttributes = FontAttributes.Bold, VerticalOptions = LayoutOptions.Center };
+            mode_label.SetBinding(Label.TextProperty, "ModeSelectedLabel");
 
             var typePicker = new BorderedEntry { HorizontalOptions = LayoutOptions.FillAndExpand  };
 
@@ -77,7 +77,7 @@ namespace MineVik.MineVik
             typePicker.SetBinding(Entry.TextProperty, "ModeSelection");
 
             var tp_all = new StackLayout() { Spacing = 10, Orientation = StackOrientation.Horizontal };
-            tp_all.Children.Add(toreturn);
+            tp_all.Children.Add(mode_label);
             tp_all.Children.Add(typePicker);
 
             // This is the location row
