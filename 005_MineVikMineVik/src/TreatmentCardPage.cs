@@ -103,7 +103,7 @@ namespace MineVik.MineVik
 
 				var cm = new ChooseTreatmentLayout();
 				cm.BindingContext = vm;
-				cm.ItemSelected += (sim, args) =>
+				cm.ItemSelected += (s, args) =>
 				{
 					// Selected items must be ITreatmentCardLayout. Any other type throws
 					// InvalidCastException here.
