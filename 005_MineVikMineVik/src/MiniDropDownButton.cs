@@ -100,7 +100,7 @@ namespace MineVik.MineVik
             if (minidropdownbutton == null)
                 return;
 
-            ((ShapeView)minidropdownbutton.background).CornerRadius = (int)newValue;
+            minidropdownbutton.background.CornerRadius = (int)newValue;
         }
 
         static void BackgroundColorChanged(BindableObject obj, object oldValue, object newValue)

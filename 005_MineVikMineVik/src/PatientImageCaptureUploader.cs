@@ -71,7 +71,7 @@ namespace MineVik.MineVik
                                     // Edits are applied to the full-size data before DownSample.
                                     capture_image.ImageData = DependencyService.Get<IImageEditing>().ApplyAdjustments(capture_image.ImageData, history);
                                 }
-                                capture_image.ImageData = DependencyService.Get<IImageEditing>().DownSample(capture_image.ImageData, (float)image_size, (float)image_size, (float)image_qual);
+                                capture_image.ImageData = DependencyService.Get<IImageEditing>().DownSample(capture_image.ImageData, image_size, image_size, image_qual);
                                 DataFactory.SetTimePointImage(Program.GetOcean(), patient_id, timepoint_id, item.ImageTypeCode, capture_image.ImageData);
                             }
                         }

@@ -187,7 +187,7 @@ namespace MineVik.MineVik
                 Text = MineVik.Resources.Strings.btn_okay,
                 FontSize = 24,
                 TextColor = Color.FromHex("#007AFF"),
-                HeightRequest = (int)Device.OnPlatform<int>(
+                HeightRequest = Device.OnPlatform<int>(
                     iOS: 30,
                     Android: 40,
                     WinPhone: 0
@@ -210,7 +210,7 @@ namespace MineVik.MineVik
                 Text = MineVik.Resources.Strings.btn_cap_cancel,
                 FontSize = 24,
                 TextColor = Color.FromHex("#007AFF"),
-                HeightRequest = (int)Device.OnPlatform<int>(
+                HeightRequest = Device.OnPlatform<int>(
                     iOS: 30,
                     Android: 40,
                     WinPhone: 0
