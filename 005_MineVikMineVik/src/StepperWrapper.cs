@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Xamarin.Forms;
+using MineVik.MobileShared;
 using MineVik.MobileShared.Views;
 
 namespace MineVik.MineVik
@@ -196,8 +197,8 @@ namespace MineVik.MineVik
             {
                 if (i != page_index)
                 {
-                    child.ScaleTo(0.95, 200);
-                    child.FadeTo(0, 200, Easing.CubicOut);
+                    child.ScaleTo(0.95, Constants.PAGE_TRANSITION_ANIM_MS);
+                    child.FadeTo(0, Constants.PAGE_TRANSITION_ANIM_MS, Easing.CubicOut);
                 }
 
                 i++;
@@ -213,8 +214,8 @@ namespace MineVik.MineVik
             // still partly visible.
             _content.RaiseChild(Pages[page_index]);
 
-            Pages[page_index].ScaleTo(1, 200);
-            Pages[page_index].FadeTo(1, 200, Easing.CubicOut);
+            Pages[page_index].ScaleTo(1, Constants.PAGE_TRANSITION_ANIM_MS);
+            Pages[page_index].FadeTo(1, Constants.PAGE_TRANSITION_ANIM_MS, Easing.CubicOut);
         }
 
         static void OnPageSelectedChanged(BindableObject obj, object oldValue, object newValue)

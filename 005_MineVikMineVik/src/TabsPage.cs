@@ -41,7 +41,7 @@ namespace MineVik.MineVik
             {
                 if (index != page_index)
                 {
-                    page.FadeTo(0, 200, Easing.CubicOut);
+                    page.FadeTo(0, Constants.PAGE_TRANSITION_ANIM_MS, Easing.CubicOut);
                     // The fade runs without awaiting; setting IsVisible right away hides the page
                     // at once.
                     page.IsVisible = false; //need this else the value page is considered a tab stop of the page            
@@ -84,8 +84,8 @@ namespace MineVik.MineVik
             _Content.RaiseChild(Pages[page_index]);
             // current_index follows the shown page, so NextPage and PreviousPage step from it.
             current_index = page_index;
-            Pages[page_index].ScaleTo(1.0f, 200);
-            Pages[page_index].FadeTo(1, 200, Easing.CubicOut);
+            Pages[page_index].ScaleTo(1.0f, Constants.PAGE_TRANSITION_ANIM_MS);
+            Pages[page_index].FadeTo(1, Constants.PAGE_TRANSITION_ANIM_MS, Easing.CubicOut);
             Pages[page_index].TabLabel.Opacity = 1.0f;
             Pages[page_index].TabFocused();
             
