@@ -55,7 +55,7 @@ namespace MineVik.MineVik
             {
                 Text = Strings.okay_confirm,
                 FontSize = 16,
-                TextColor = Color.FromHex("#007AFF"),
+                TextColor = Color.FromHex(Constants.POPUP_BUTTON_COLOR),
                 HeightRequest = Device.OnPlatform<int>(30, 40, 0),
                 FontAttributes = FontAttributes.Bold,
                 BackgroundColor = Color.Transparent,

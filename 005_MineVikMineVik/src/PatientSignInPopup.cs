@@ -186,7 +186,7 @@ namespace MineVik.MineVik
             {
                 Text = MineVik.Resources.Strings.btn_okay,
                 FontSize = 24,
-                TextColor = Color.FromHex("#007AFF"),
+                TextColor = Color.FromHex(Constants.POPUP_BUTTON_COLOR),
                 HeightRequest = Device.OnPlatform<int>(
                     iOS: 30,
                     Android: 40,
@@ -209,7 +209,7 @@ namespace MineVik.MineVik
             {
                 Text = MineVik.Resources.Strings.btn_cap_cancel,
                 FontSize = 24,
-                TextColor = Color.FromHex("#007AFF"),
+                TextColor = Color.FromHex(Constants.POPUP_BUTTON_COLOR),
                 HeightRequest = Device.OnPlatform<int>(
                     iOS: 30,
                     Android: 40,

@@ -60,7 +60,7 @@ namespace MineVik.MineVik
 			var confirm_btn = new Button {
 				Text = Strings.okay_confirm,
 				FontSize = 16,
-				TextColor = Color.FromHex("#007AFF"),
+				TextColor = Color.FromHex(Constants.POPUP_BUTTON_COLOR),
 				HeightRequest = Device.OnPlatform(30, 40, 0),
 				FontAttributes = FontAttributes.Bold,
 				BackgroundColor = Color.Transparent,
@@ -75,7 +75,7 @@ namespace MineVik.MineVik
 			var cancel_btn = new Button {
 				Text = Strings.btn_cap_cancel,
 				FontSize = 16,
-				TextColor = Color.FromHex("#007AFF"),
+				TextColor = Color.FromHex(Constants.POPUP_BUTTON_COLOR),
 				HeightRequest = Device.OnPlatform(30, 40, 0),
 				FontAttributes = FontAttributes.Bold,
 				BackgroundColor = Color.Transparent,

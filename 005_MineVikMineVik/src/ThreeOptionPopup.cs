@@ -133,7 +133,7 @@ namespace MineVik.MineVik
 			confirm_btn = new Button {
 				Text = ConfirmBtnText,
 				FontSize = 16,
-				TextColor =Color.FromHex("#007AFF"),
+				TextColor =Color.FromHex(Constants.POPUP_BUTTON_COLOR),
 				HeightRequest = 35,
 				FontAttributes = FontAttributes.Bold,
 				BackgroundColor = Color.Transparent,
@@ -147,7 +147,7 @@ namespace MineVik.MineVik
 			cancel_btn = new Button {
 				Text = CancelBtnText,
 				FontSize = 16,
-				TextColor =Color.FromHex("#007AFF"),
+				TextColor =Color.FromHex(Constants.POPUP_BUTTON_COLOR),
 				HeightRequest = 35,
 				FontAttributes = FontAttributes.Bold,
 				BackgroundColor = Color.Transparent
@@ -160,7 +160,7 @@ namespace MineVik.MineVik
 			deny_btn = new Button {
 				Text = DenyBtnText,
 				FontSize = 16,
-				TextColor = Color.FromHex("#007AFF"),
+				TextColor = Color.FromHex(Constants.POPUP_BUTTON_COLOR),
 				HeightRequest = 35,
 				FontAttributes = FontAttributes.Bold,
 				BackgroundColor = Color.Transparent
