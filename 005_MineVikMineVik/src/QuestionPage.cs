@@ -731,7 +731,7 @@ namespace MineVik.MineVik
 				// mode 2 needs no passcode.
 				if (vm.SaveVisible && vm.SubmitVisible)
 				{
-					if (vm.Mode == 2)
+					if (vm.Mode == QuestionnaireMode.QuestionnaireAutopsyGeneralAutopsy)
 					{
 						var passcodePage = await BuildPage<QuestionnairePasscodePage>(new object[] { true });
 						passcodePage.Passed += (s, args) =>
@@ -742,7 +742,7 @@ namespace MineVik.MineVik
 					}
 					else
 					{
-						vm.ChangeModeCommand.Execute(2);
+						vm.ChangeModeCommand.Execute(QuestionnaireMode.QuestionnaireAutopsyGeneralAutopsy);
 					}
 				}
 			};
