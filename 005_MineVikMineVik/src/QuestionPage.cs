@@ -58,8 +58,7 @@ namespace MineVik.MineVik
             // InvalidCastException.
             vm.UpdateProgress += (sender, e) =>
             {
-                double p = (double)(e.Content);
-                _ProgressBar.Progress = p;
+                _ProgressBar.Progress = (double)(e.Content);
             };
 
             vm.RequiredQuestionsDialog += async (sender, e) =>

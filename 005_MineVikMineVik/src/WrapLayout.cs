@@ -13,8 +13,7 @@ namespace MineVik.MineVik
 
         protected override SizeRequest OnMeasure(double widthConstraint, double heightConstraint)
         {
-            Xamarin.Forms.Size size = Arrange(widthConstraint, false, 0, 0);
-            return new SizeRequest(size);
+            return new SizeRequest(Arrange(widthConstraint, false, 0, 0));
         }
 
         protected override void LayoutChildren(double x, double y, double width, double height)
