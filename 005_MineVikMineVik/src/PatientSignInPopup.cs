@@ -186,8 +186,8 @@ namespace MineVik.MineVik
             {
                 Text = MineVik.Resources.Strings.btn_okay,
                 FontSize = 24,
-                TextColor = Color.FromHex("#007AFF"),
-                HeightRequest = (int)Device.OnPlatform<int>(
+                TextColor = Color.FromHex(Constants.POPUP_BUTTON_COLOR),
+                HeightRequest = Device.OnPlatform<int>(
                     iOS: 30,
                     Android: 40,
                     WinPhone: 0
@@ -209,8 +209,8 @@ namespace MineVik.MineVik
             {
                 Text = MineVik.Resources.Strings.btn_cap_cancel,
                 FontSize = 24,
-                TextColor = Color.FromHex("#007AFF"),
-                HeightRequest = (int)Device.OnPlatform<int>(
+                TextColor = Color.FromHex(Constants.POPUP_BUTTON_COLOR),
+                HeightRequest = Device.OnPlatform<int>(
                     iOS: 30,
                     Android: 40,
                     WinPhone: 0

@@ -58,8 +58,7 @@ namespace MineVik.MineVik
             // InvalidCastException.
             vm.UpdateProgress += (sender, e) =>
             {
-                double p = (double)(e.Content);
-                _ProgressBar.Progress = p;
+                _ProgressBar.Progress = (double)(e.Content);
             };
 
             vm.RequiredQuestionsDialog += async (sender, e) =>
@@ -731,7 +730,7 @@ namespace MineVik.MineVik
 				// mode 2 needs no passcode.
 				if (vm.SaveVisible && vm.SubmitVisible)
 				{
-					if (vm.Mode == 2)
+					if (vm.Mode == QuestionnaireMode.QuestionnaireAutopsyGeneralAutopsy)
 					{
 						var passcodePage = await BuildPage<QuestionnairePasscodePage>(new object[] { true });
 						passcodePage.Passed += (s, args) =>
@@ -742,7 +741,7 @@ namespace MineVik.MineVik
 					}
 					else
 					{
-						vm.ChangeModeCommand.Execute(2);
+						vm.ChangeModeCommand.Execute(QuestionnaireMode.QuestionnaireAutopsyGeneralAutopsy);
 					}
 				}
 			};
