@@ -92,9 +92,9 @@ namespace MineVik.DataModel.Settings
             /// Hashes on ClientID alone, which stays consistent because matching servers share a
             /// ClientID. ClientID must not be null here.
             /// </summary>
-            public int GetHashCode(Server codeh)
+            public int GetHashCode(Server server)
             {
-                return codeh.ClientID.GetHashCode();
+                return server.ClientID.GetHashCode();
             }
         }
         #endregion
