@@ -171,12 +171,12 @@ namespace MineVik.DataModel.Images
 
                 if (this.Analyses != null && this.Analyses.Count > 0)
                 {
-                    foreach (IAvailableAnalysis avaialaable in this.Analyses)
+                    foreach (IAvailableAnalysis analysis in this.Analyses)
                     {
                         // Each item is serialized with a serializer for its runtime type, so every
                         // implementation of IAvailableAnalysis must be XML-serializable.
-                        XmlSerializer aaSerializer = new XmlSerializer(avaialaable.GetType());
-                        aaSerializer.Serialize(writer, avaialaable, ns);
+                        XmlSerializer aaSerializer = new XmlSerializer(analysis.GetType());
+                        aaSerializer.Serialize(writer, analysis, ns);
                     }
                 }
 
