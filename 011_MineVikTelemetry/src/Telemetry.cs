@@ -717,7 +717,7 @@ namespace MineVik.Telemetry
             return response;
         }
 
-        private static bool ProcessTraceTelemetry(CustomTraceTelemetry customEvent)
+        private static bool ProcessTraceTelemetry(CustomTraceTelemetry trace)
         {
             bool response = false;
 
@@ -726,16 +726,16 @@ namespace MineVik.Telemetry
                 TraceTelemetry msg = new TraceTelemetry();
                 {
                     msg.iKey = TelemetryConfig.InstrumentationKey;
-                    msg.Message = customEvent.Message;
+                    msg.Message = trace.Message;
                     // A null SeverityLevel becomes an empty string, because ToString on an empty
                     // nullable returns "".
-                    msg.SeverityLevel = customEvent.SeverityLevel.ToString();
+                    msg.SeverityLevel = trace.SeverityLevel.ToString();
                     msg.Properties = BuildAppInfoDict();
 
                     //Add the other custom properties to the dict now
-                    if (!IsNullOrEmpty(customEvent.CustomProperties))
+                    if (!IsNullOrEmpty(trace.CustomProperties))
                     {
-                        foreach (var item in customEvent.CustomProperties)
+                        foreach (var item in trace.CustomProperties)
                         {
                             msg.Properties.Add(item.Key, item.Value);
                         }
