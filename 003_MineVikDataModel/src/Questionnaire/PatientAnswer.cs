@@ -150,12 +150,12 @@ namespace	MineVik.DataModel.Questionnaire
                 // emitted, empty.
                 if (this.PatientCustomAnswers != null)
                 {
-                    foreach (var patientAnswer in this.PatientCustomAnswers)
+                    foreach (var customAnswer in this.PatientCustomAnswers)
                     {
                         // Each custom answer is serialised on its own to an XML string and
                         // concatenated. With many entries the repeated string concatenation grows
                         // quadratically.
-                        xtables += SerializationHelpers.SerializeObjectToXmlString(patientAnswer, true);
+                        xtables += SerializationHelpers.SerializeObjectToXmlString(customAnswer, true);
                     }
                 }
 
