@@ -23,8 +23,7 @@ namespace MineVik.MessagingServer
                 var payload = GetMessagePayLoad(msg);
                 if (payload != null && payload.Count > 0)
                 {
-                    var objData = JsonConvert.DeserializeObject<T>(payload[0]);
-                    return objData;
+                    return JsonConvert.DeserializeObject<T>(payload[0]);
                 }
             }
             catch (Exception ex)
@@ -44,8 +43,7 @@ namespace MineVik.MessagingServer
             {
                 if (!string.IsNullOrEmpty(msg?.Payload))
                 {
-                    List<string> payload = JsonConvert.DeserializeObject<List<string>>(msg.Payload);
-                    return payload;
+                    return JsonConvert.DeserializeObject<List<string>>(msg.Payload);
                 }
             }
             catch (Exception ex)

@@ -18,8 +18,7 @@ namespace MineVik.DataModel.Questionnaire
         /// </summary>
         public static IEmployee GetEmployee()
         {
-            var e = new Employee();
-            return e;
+            return new Employee();
         }
 
         #endregion
