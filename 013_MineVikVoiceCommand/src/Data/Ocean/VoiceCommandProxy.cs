@@ -34,8 +34,7 @@ namespace MineVik.VoiceCommand.Data.Ocean
                 {
                     // The server answers with a serialized boolean, which becomes the command's
                     // yes/no outcome.
-                    bool ret = MineVik.Utility.SerializationHelpers.DeserializeObjectFromXmlString<bool>(responseString);
-                    result = ret;
+                    result = MineVik.Utility.SerializationHelpers.DeserializeObjectFromXmlString<bool>(responseString);
                 }
             }
             catch (Exception ex)
