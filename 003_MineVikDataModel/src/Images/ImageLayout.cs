@@ -170,7 +170,7 @@ namespace MineVik.DataModel.Images
 
             foreach (var item in innerData)
             {
-                li.Add(item as ILayoutImage);
+                li.Add(item);
             }
 
             return li;
