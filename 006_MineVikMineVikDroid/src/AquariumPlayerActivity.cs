@@ -169,7 +169,7 @@ namespace MineVik.MineVik.Droid
                 _CurrentPresentationIndex = 0;
                 _CurrentPresentation = _Presentations[_CurrentPresentationIndex];
 
-                _Description = (TextView)FindViewById<TextView>(Resource.Id.tvDescription);
+                _Description = FindViewById<TextView>(Resource.Id.tvDescription);
                 UpdateDescription();
 
                 PlayMedia();

@@ -37,7 +37,7 @@ namespace MineVik.MineVik.Droid
             intent.PutExtra(Intent.ExtraAllowMultiple, true);
             intent.AddCategory(Intent.CategoryOpenable);
             intent.SetAction(Intent.ActionGetContent);
-            ((MainActivity)(Xamarin.Forms.Forms.Context as MainActivity)).StartActivityForResult(
+            (Xamarin.Forms.Forms.Context as MainActivity).StartActivityForResult(
                 Intent.CreateChooser(intent, "Recent"),
                 MEDIA_PICKER_ACTIVITY_REQUEST_CODE);
 

@@ -101,7 +101,7 @@ namespace MineVik.Utility
 
 			// The transfer mode must be set after the mask is drawn and before the bitmap, or the
 			// image would not be clipped to the mask.
-			paint.SetXfermode((Xfermode)new PorterDuffXfermode(PorterDuff.Mode.SrcIn));
+			paint.SetXfermode(new PorterDuffXfermode(PorterDuff.Mode.SrcIn));
 		    canvas.DrawBitmap(bitmap, rect, rect, paint); 
 		 
 		    return output;

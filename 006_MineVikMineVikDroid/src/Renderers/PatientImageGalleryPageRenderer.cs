@@ -82,7 +82,7 @@ namespace MineVik.MineVik.Droid.Renderers
                 IPatientTimepointImage image = null;
                 if(page.image != null) 
                 {
-                    image = page.image as IPatientTimepointImage;
+                    image = page.image;
                 }
                 if(image == null) 
                 {
@@ -91,7 +91,7 @@ namespace MineVik.MineVik.Droid.Renderers
                 }
                 if(page.images != null && page.images.Count > 0) 
                 {
-                    _Images = page.images as List<IPatientTimepointImage>;
+                    _Images = page.images;
                     int i = 0;
                     foreach(IPatientTimepointImage img in _Images) 
                     {

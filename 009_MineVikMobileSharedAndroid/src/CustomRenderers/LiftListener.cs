@@ -31,7 +31,7 @@ namespace MineVik.MobileShared.Android.CustomRenderers
         {
             // Maps progress 0–1000 linearly onto Minimum..Maximum. For example, progress 250 with
             // range 0–40 gives 10.
-            view.Value = ((global::Android.Widget.ProgressBar)seekBar).Progress / 1000d * (view.Maximum - view.Minimum) + view.Minimum;
+            view.Value = seekBar.Progress / 1000d * (view.Maximum - view.Minimum) + view.Minimum;
         }
     }
 }

@@ -76,7 +76,7 @@ namespace MineVik.MobileShared.Android.Renderers
                 // keyboard can move on to the following field.
                 Control.EditorAction += (sender, args) =>
                 {
-                    if (((Xamarin.Forms.Entry)base_entry).ReturnType != ReturnType.Next)
+                    if (base_entry.ReturnType != ReturnType.Next)
                         base_entry.Unfocus();
 
                     // Completed fires for every return type, including Next.
@@ -104,7 +104,7 @@ namespace MineVik.MobileShared.Android.Renderers
         /// </summary>
         void SetReturnType(Entry entry)
         {
-            switch (((Xamarin.Forms.Entry)entry).ReturnType)
+            switch (entry.ReturnType)
             {
                 case ReturnType.Go:
                     Control.ImeOptions = ImeAction.Go;

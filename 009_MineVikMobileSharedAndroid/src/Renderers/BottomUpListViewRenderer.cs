@@ -51,9 +51,9 @@ namespace MineVik.MobileShared.Android.Renderers
             if (state == ScrollState.TouchScroll)
             {
                 var top_item_position = 0;
-                if (((ViewGroup)view).GetChildAt(0) != null)
+                if (view.GetChildAt(0) != null)
                 {
-                    top_item_position = ((ViewGroup)view).GetChildAt(0).Top;
+                    top_item_position = view.GetChildAt(0).Top;
                 }
                 if (firstVisibleItem > lastVisibleItem)
                 {

@@ -116,8 +116,8 @@ namespace MineVik.MobileShared.Android.Renderers
                 var image = wrapper.FindViewById<ImageView>(Resource.Id.mediaItemImage);
                 // Thumbnail fixed at 300 by 228 raw pixels (100*3 by 76*3), not scaled by screen
                 // density.
-                image.LayoutParameters.Height = (int)(76 * 3);
-                image.LayoutParameters.Width = (int)(100 * 3);
+                image.LayoutParameters.Height = 76 * 3;
+                image.LayoutParameters.Width = 100 * 3;
                 global::Android.Widget.CheckBox cbox = wrapper.FindViewById<global::Android.Widget.CheckBox>(Resource.Id.chkBox);
                 // Invisible, not Gone, keeps the checkbox's space, so cells keep one layout
                 // whether or not boxes are shown.
@@ -183,8 +183,8 @@ namespace MineVik.MobileShared.Android.Renderers
                 cbox.Tag = new JavaObjectWrapper<AquariumPresentationItem>() { Obj = item };
 
                 var image = wrapper.FindViewById<ImageView>(Resource.Id.mediaItemImage);
-                image.LayoutParameters.Height = (int)(76 * 3);
-                image.LayoutParameters.Width = (int)(100 * 3);
+                image.LayoutParameters.Height = 76 * 3;
+                image.LayoutParameters.Width = 100 * 3;
                 if (item.ImageSource != null && item.ImageSource.Length > 0)
                 {
                     image.SetImageBitmap(BitmapFactory.DecodeByteArray(item.ImageSource, 0, item.ImageSource.Length));
