@@ -103,8 +103,6 @@ namespace MineVik.MineVik.Droid
             _Size = size;
             _Quality = quality;
 
-            var context = Xamarin.Forms.Forms.Context;
-
             var intent = new Intent(MediaStore.ActionImageCapture);
 
             var photoUri = FileProvider.GetUriForFile(Xamarin.Forms.Forms.Context, Xamarin.Forms.Forms.Context.PackageName + ".provider", file);

@@ -274,9 +274,7 @@ namespace MineVik.MineVik.Droid
         /// </summary>
         float PointerDistance(MotionEvent e)
         {
-            var diffx = MathHelpers.GetDistance(e.GetX(0), e.GetY(0), e.GetX(1), e.GetY(1));
-
-            return diffx;
+            return MathHelpers.GetDistance(e.GetX(0), e.GetY(0), e.GetX(1), e.GetY(1));
         }
 
         void SetMidPoint(ref PointF point, MotionEvent e)

@@ -43,8 +43,7 @@ namespace MineVik.MobileShared.Android
             {
                 // PNG is lossless, so the quality value has no effect.
                 image.Compress(Bitmap.CompressFormat.Png, 100, stream);
-                Task<byte[]> delay = Task.Delay(10).ContinueWith(t => { return stream.ToArray(); });
-                return delay;
+                return Task.Delay(10).ContinueWith(t => { return stream.ToArray(); });
             }
         }
 

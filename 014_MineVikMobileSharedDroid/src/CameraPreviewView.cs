@@ -291,7 +291,7 @@ namespace MineVik.MobileShared.Android
             {
                 // The wait runs on a worker thread so that the caller's thread is not blocked
                 // while the camera callback arrives.
-                byte[] data = await Task.Run(() =>
+                return await Task.Run(() =>
                 {
                     byte[] img_data = null;
 
@@ -326,7 +326,6 @@ namespace MineVik.MobileShared.Android
                         return img_data;
                     }
                 });
-                return data;
             }
             catch (Exception ex)
             {

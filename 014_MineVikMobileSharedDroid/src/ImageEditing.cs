@@ -281,8 +281,7 @@ namespace MineVik.MobileShared.Android
 
         public byte[] SetOrientation(byte[] image_data, ImageOrientation orientation)
         {
-            var result = image_data;
-            return result;
+            return image_data;
         }
 
         public byte[] DownSample(byte[] image_data, int max_width, int max_height)

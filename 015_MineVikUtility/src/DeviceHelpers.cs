@@ -13,11 +13,7 @@ namespace MineVik.Utility
 		/// </summary>
 		public static string GetDeviceID(Context c)
 		{
-			string dev_id = string.Empty;
-
-			dev_id = Settings.Secure.GetString(c.ContentResolver, Settings.Secure.AndroidId);
-
-			return dev_id;
+			return Settings.Secure.GetString(c.ContentResolver, Settings.Secure.AndroidId);
 		}
 	}
 }

@@ -228,8 +228,7 @@ namespace MineVik.MineVik.Droid.Renderers
                             cached.ImageData = DependencyService.Get<IImageEditing>().ApplyAdjustments(cached.ImageData, history);
                         }
 
-                        var result = new OceanAsyncResult<byte[]>(cached.ImageData);
-                        MainImageLoaded(result);
+                        MainImageLoaded(new OceanAsyncResult<byte[]>(cached.ImageData));
                     }
                     else if (!string.IsNullOrEmpty(info.FileName))
                     {
@@ -272,8 +271,7 @@ namespace MineVik.MineVik.Droid.Renderers
                             cached.ImageData = DependencyService.Get<IImageEditing>().ApplyAdjustments(cached.ImageData, history);
                         }
 
-                        var result = new OceanAsyncResult<byte[]>(cached.ImageData);
-                        NeighborLoaded(result);
+                        NeighborLoaded(new OceanAsyncResult<byte[]>(cached.ImageData));
                     }
                     else if (!string.IsNullOrEmpty(info.FileName))
                     {
@@ -316,9 +314,7 @@ namespace MineVik.MineVik.Droid.Renderers
                             cached.ImageData = DependencyService.Get<IImageEditing>().ApplyAdjustments(cached.ImageData, history);
                         }
 
-                        var result = new OceanAsyncResult<byte[]>(cached.ImageData);
-
-                        NeighborLoaded(result);
+                        NeighborLoaded(new OceanAsyncResult<byte[]>(cached.ImageData));
                     }
                     else if (!string.IsNullOrEmpty(info.FileName))
                     {

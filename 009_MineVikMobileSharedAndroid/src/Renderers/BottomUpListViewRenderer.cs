@@ -36,8 +36,7 @@ namespace MineVik.MobileShared.Android.Renderers
             // The bottom is reached when the visible rows run up to the total. For example, first
             // 7 plus 3 visible out of 10 gives 10. An empty list never counts as at the bottom.
             int lastInScreen = firstVisibleItem + visibleItemCount;
-            int size = totalItemCount;
-            if (lastInScreen >= size && totalItemCount > 0)
+            if (lastInScreen >= totalItemCount && totalItemCount > 0)
             {                
                 bottom_list_view.ScrolledToBottom = true;
             }
@@ -114,9 +113,7 @@ namespace MineVik.MobileShared.Android.Renderers
                 // Rows fill from the bottom, so a short list sits at the bottom of the view.
                 list_view.StackFromBottom = true;
 
-                var listener = new OnScrollListener(bottom_list_view);
-
-                list_view.SetOnScrollListener(listener);
+                list_view.SetOnScrollListener(new OnScrollListener(bottom_list_view));
             }
         }
 

@@ -14,17 +14,13 @@ namespace MineVik.MobileShared.Android.Utils
         public static NotificationChannel CreateGeneralChannel() {
             var importance = NotificationImportance.Default;
 
-            var notificationChannel = new NotificationChannel(GENERAL_CHANNEL_ID, "Notifications", importance);
-
-            return notificationChannel;
+            return new NotificationChannel(GENERAL_CHANNEL_ID, "Notifications", importance);
         }
 
         public static NotificationChannel CreateDownloadChannel() {
             var importance = NotificationImportance.Default;
 
-            var notificationChannel = new NotificationChannel(DOWNLOAD_CHANNEL_ID, "Downloads", importance);
-
-            return notificationChannel;
+            return new NotificationChannel(DOWNLOAD_CHANNEL_ID, "Downloads", importance);
         }
     }
 }
