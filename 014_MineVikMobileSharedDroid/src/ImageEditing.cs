@@ -61,7 +61,7 @@ namespace MineVik.MobileShared.Android
             return ImageUtils.Rotate270CW(image_data);
         }
 
-        public byte[] Rotate(byte[] image_data, double degree, FillBGColor bg_color = 0)
+        public byte[] Rotate(byte[] image_data, double degree, FillBGColor bg_color = FillBGColor.White)
         {
             return ImageUtils.Rotate(image_data, degree, bg_color);
         }
