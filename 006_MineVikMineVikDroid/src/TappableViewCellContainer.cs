@@ -77,8 +77,8 @@ namespace MineVik.MineVik.Droid
             // The laid-out Forms size goes back to pixels; for example 45 units at density 2 give
             // 90 pixels.
             int widthSpec = AView.MeasureSpec.MakeMeasureSpec((int)Context.ToPixels(desiredWidth), MeasureSpecMode.Exactly);
-            double Heightelavate = _formsView.Height;
-            int HeightSpec = AView.MeasureSpec.MakeMeasureSpec((int)Context.ToPixels(Heightelavate), MeasureSpecMode.Exactly); // mesure view
+            double desiredHeight = _formsView.Height;
+            int HeightSpec = AView.MeasureSpec.MakeMeasureSpec((int)Context.ToPixels(desiredHeight), MeasureSpecMode.Exactly); // mesure view
 
             // The child is measured with the parent's specs, while this container reports the
             // Forms size.

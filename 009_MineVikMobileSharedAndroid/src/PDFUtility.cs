@@ -79,9 +79,9 @@ namespace MineVik.MobileShared.Android
             PdfFixedDocument document = new PdfFixedDocument(pdf_data);
             try
             {
-                foreach (PdfPage pypdf_page in document.Pages)
+                foreach (PdfPage pdf_page in document.Pages)
                 {
-                    PdfContentExtractor pdf_extractor = new PdfContentExtractor(pypdf_page);
+                    PdfContentExtractor pdf_extractor = new PdfContentExtractor(pdf_page);
                     PdfTextSearchResultCollection result1 = pdf_extractor.SearchText("<%(Patient|ResponsibleParty|Staff|Provider)(Signature|Initials)Capture%>", PdfTextSearchOptions.UseRegularExpression);
                     // Client index tokens already drawn on this page by an earlier run, used to
                     // avoid drawing a token twice.
@@ -142,18 +142,18 @@ namespace MineVik.MobileShared.Android
                                     // Only the first fragment positions the token, even when the
                                     // placeholder text is split across several fragments.
                                     var textFrags = text.TextFragments[0];
-                                    DrawInvisibleToken(pypdf_page, textFrags, tag);
+                                    DrawInvisibleToken(pdf_page, textFrags, tag);
                                     // The white box only covers the placeholder. Its text stays in
                                     // the content, so later searches for open placeholders still
                                     // find it.
-                                    DrawOverFragment(pypdf_page, textFrags);
+                                    DrawOverFragment(pdf_page, textFrags);
                                 }
                             }
                         }
                     }
                     // The page graphics must be closed before saving, or the drawing is not
                     // written.
-                    pypdf_page.Graphics.CompressAndClose();
+                    pdf_page.Graphics.CompressAndClose();
                 }
                 document.Save(ms);
             }
@@ -195,7 +195,7 @@ namespace MineVik.MobileShared.Android
             {
                 PdfFixedDocument document = new PdfFixedDocument(pdf_data);
                 uint page_number = 1;
-                foreach (PdfPage pypdf_page in document.Pages)
+                foreach (PdfPage pdf_page in document.Pages)
                 {
                     // Per-page counters restart on each page and must match the N in closed
                     // tokens, which is the per-page Index. The document-wide counters above must
@@ -209,7 +209,7 @@ namespace MineVik.MobileShared.Android
                     uint page_provider_signature_index = 0;
                     uint page_provider_initial_index = 0;
 
-                    PdfContentExtractor pdf_extractor = new PdfContentExtractor(pypdf_page);
+                    PdfContentExtractor pdf_extractor = new PdfContentExtractor(pdf_page);
                     PdfTextSearchResultCollection result1 = pdf_extractor.SearchText("<%(Patient|ResponsibleParty|Staff|Provider)(Signature|Initials)Capture%>", PdfTextSearchOptions.UseRegularExpression);
                     // Closed tokens are written as "<%...N%>". The first search's pattern has no
                     // digits, so it never matches them.
@@ -328,7 +328,7 @@ namespace MineVik.MobileShared.Android
                     }
                     // Page numbers are 1-based, matching Signature.Page in the signing methods.
                     page_number++;
-                    page_offset += pypdf_page.Height;
+                    page_offset += pdf_page.Height;
                 }
             }
             catch (Exception)
@@ -351,9 +351,9 @@ namespace MineVik.MobileShared.Android
             try
             {
                 uint page_number = 1;
-                foreach (PdfPage pypdf_page in document.Pages)
+                foreach (PdfPage pdf_page in document.Pages)
                 {
-                    PdfContentExtractor pdf_extractor = new PdfContentExtractor(pypdf_page);
+                    PdfContentExtractor pdf_extractor = new PdfContentExtractor(pdf_page);
                     PdfTextSearchResultCollection result1 = pdf_extractor.SearchText("<%(Patient|ResponsibleParty|Staff|Provider)(Signature|Initials)Capture%>", PdfTextSearchOptions.UseRegularExpression);
                     PdfTextSearchResultCollection already_marked_results = pdf_extractor.SearchText("!%(Patient|ResponsibleParty|Staff|Provider)(Signature|Initials)Capture\\d+%!", PdfTextSearchOptions.UseRegularExpression);
                     if (result1.Any())
@@ -387,12 +387,12 @@ namespace MineVik.MobileShared.Android
                                     string closed_token = GenerateClosedToken(sig);
 
                                     // we need to draw the the closed token on top of the open token in case removal of previous image fails because of incorrectly calculated bounds
-                                    DrawInvisibleToken(pypdf_page, textFrags, closed_token);
+                                    DrawInvisibleToken(pdf_page, textFrags, closed_token);
 
                                     // remove the previously added token (invisible)
                                     foreach (var frag in openToken.TextFragments)
                                     {
-                                        DrawOverFragment(pypdf_page, frag);
+                                        DrawOverFragment(pdf_page, frag);
                                     }
 
                                     // draw image
@@ -400,18 +400,18 @@ namespace MineVik.MobileShared.Android
                                     // The image is fixed at 50 high, with its top edge 40 above
                                     // the token corner. For example, a 300x100 image gets ratio
                                     // 0.5 and a scaled width of 150.
-                                    pypdf_page.Graphics.DrawImage(image, textFrags.FragmentCorners[0].X, textFrags.FragmentCorners[0].Y - 40d, scaled_width, 50);
+                                    pdf_page.Graphics.DrawImage(image, textFrags.FragmentCorners[0].X, textFrags.FragmentCorners[0].Y - 40d, scaled_width, 50);
 
                                     // The timestamp uses the date passed in, the same for every
                                     // signature in this call.
-                                    DrawTimestamp(pypdf_page, textFrags, sig.SignatureType, date, date_format);
+                                    DrawTimestamp(pdf_page, textFrags, sig.SignatureType, date, date_format);
                                 }
                             }
                         }
                     }
                     page_number++; //increment page number
                     // Closing happens for every page, including pages with nothing drawn.
-                    pypdf_page.Graphics.CompressAndClose(); // need to close after drawing to have it take effect
+                    pdf_page.Graphics.CompressAndClose(); // need to close after drawing to have it take effect
                 }
                 document.Save(ms);
             }
@@ -449,9 +449,9 @@ namespace MineVik.MobileShared.Android
             try
             {
                 uint page_number = 1;
-                foreach (PdfPage pypdf_page in document.Pages)
+                foreach (PdfPage pdf_page in document.Pages)
                 {
-                    PdfContentExtractor pdf_extractor = new PdfContentExtractor(pypdf_page);
+                    PdfContentExtractor pdf_extractor = new PdfContentExtractor(pdf_page);
                     PdfTextSearchResultCollection result1 = pdf_extractor.SearchText("<%(Patient|ResponsibleParty|Staff|Provider)(Signature|Initials)Capture%>", PdfTextSearchOptions.UseRegularExpression);
                     PdfTextSearchResultCollection already_marked_results = pdf_extractor.SearchText("!%(Patient|ResponsibleParty|Staff|Provider)(Signature|Initials)Capture\\d+%!", PdfTextSearchOptions.UseRegularExpression);
                     if (result1.Any())
@@ -479,14 +479,14 @@ namespace MineVik.MobileShared.Android
                                     // remove the previously added token (invisible)
                                     foreach (var frag in openToken.TextFragments)
                                     {
-                                        DrawOverFragment(pypdf_page, frag);
+                                        DrawOverFragment(pdf_page, frag);
                                     }
 
                                     double scaled_width = image.Width * ratio;
                                     var textFrags = openToken.TextFragments[0];
-                                    pypdf_page.Graphics.DrawImage(image, textFrags.FragmentCorners[0].X, textFrags.FragmentCorners[0].Y - 40d, scaled_width, 50);
+                                    pdf_page.Graphics.DrawImage(image, textFrags.FragmentCorners[0].X, textFrags.FragmentCorners[0].Y - 40d, scaled_width, 50);
 
-                                    DrawTimestamp(pypdf_page, textFrags, sig.SignatureType, date, date_format);
+                                    DrawTimestamp(pdf_page, textFrags, sig.SignatureType, date, date_format);
                                 }
                             }
                         }
@@ -496,8 +496,8 @@ namespace MineVik.MobileShared.Android
                         {
                             // The alpha applies only between the save and the restore, so
                             // signatures and later drawing stay opaque.
-                            pypdf_page.Graphics.SaveGraphicsState();
-                            pypdf_page.Graphics.SetExtendedGraphicState(pdfExtendedGS);//Apply the extended graphics state to the rectangle.
+                            pdf_page.Graphics.SaveGraphicsState();
+                            pdf_page.Graphics.SetExtendedGraphicState(pdfExtendedGS);//Apply the extended graphics state to the rectangle.
 
                             foreach (var area in highlight_areas)
                             {
@@ -523,15 +523,15 @@ namespace MineVik.MobileShared.Android
                                     // The negative height extends the box downward in the
                                     // library's coordinates. It starts 10 above the token corner
                                     // and spans 60.
-                                    pypdf_page.Graphics.DrawRectangle(pdfBrush, rec_start.X, rec_start.Y + 10, width, -60);
+                                    pdf_page.Graphics.DrawRectangle(pdfBrush, rec_start.X, rec_start.Y + 10, width, -60);
                                 }
                             }
-                            pypdf_page.Graphics.RestoreGraphicsState();     //restore changes.
+                            pdf_page.Graphics.RestoreGraphicsState();     //restore changes.
                         }
                     }
 
                     page_number++; //increment page number
-                    pypdf_page.Graphics.CompressAndClose(); // need to close after drawing to have it take effect
+                    pdf_page.Graphics.CompressAndClose(); // need to close after drawing to have it take effect
                 }
                 document.Save(ms);
             }
@@ -563,9 +563,9 @@ namespace MineVik.MobileShared.Android
             try
             {
                 PdfFixedDocument document = new PdfFixedDocument(pdf_data);
-                foreach (PdfPage pypdf_page in document.Pages)
+                foreach (PdfPage pdf_page in document.Pages)
                 {
-                    PdfContentExtractor pdf_extractor = new PdfContentExtractor(pypdf_page);
+                    PdfContentExtractor pdf_extractor = new PdfContentExtractor(pdf_page);
 
                     PdfTextSearchResultCollection result1 = pdf_extractor.SearchText("<%(Patient|ResponsibleParty|Staff|Provider)(Signature|Initials)Capture%>", PdfTextSearchOptions.UseRegularExpression);
                     if (result1.Any())

@@ -141,13 +141,13 @@ namespace MineVik.MobileShared.Android
                 {
                     case MotionEventActions.Down:
                         {
-                            float width = ev.Event.GetX();
-                            float height = ev.Event.GetY();
-                            this.doTouchFocus(CalculateTapArea(width, height));
+                            float x = ev.Event.GetX();
+                            float y = ev.Event.GetY();
+                            this.doTouchFocus(CalculateTapArea(x, y));
                             // Tap position goes out as fractions of the view size, each in 0..1;
                             // for example, a tap at 540,960 on a 1080x1920 view reports (0.5,
                             // 0.5).
-                            OnTapCoordinates(new Tuple<double, double>((double)(width / Width), (double)(height / Height)));
+                            OnTapCoordinates(new Tuple<double, double>((double)(x / Width), (double)(y / Height)));
                             break;
                         }
                 }
@@ -975,9 +975,9 @@ namespace MineVik.MobileShared.Android
         {
             try
             {
-                int width = MeasureSpec.MakeMeasureSpec(r - l, MeasureSpecMode.Exactly);
-                int height = MeasureSpec.MakeMeasureSpec(b - t, MeasureSpecMode.Exactly);
-                texture_view.Measure(width, height);
+                int widthSpec = MeasureSpec.MakeMeasureSpec(r - l, MeasureSpecMode.Exactly);
+                int heightSpec = MeasureSpec.MakeMeasureSpec(b - t, MeasureSpecMode.Exactly);
+                texture_view.Measure(widthSpec, heightSpec);
                 texture_view.Layout(0, 0, r - l, b - t);
             }
             catch

@@ -101,16 +101,16 @@ namespace MineVik.Utility
         private string GetDeviceName()
         {
             // Fallback used when the device has no Bluetooth adapter.
-            string server_name = "Droid Server name";
+            string device_name = "Droid Server name";
 
             if (BluetoothAdapter.DefaultAdapter != null)
             {
-                server_name = BluetoothAdapter.DefaultAdapter.Name;
+                device_name = BluetoothAdapter.DefaultAdapter.Name;
                 // Falls back to the adapter address when the name is null.
-                if (server_name == null) server_name = BluetoothAdapter.DefaultAdapter.Address;
+                if (device_name == null) device_name = BluetoothAdapter.DefaultAdapter.Address;
             }
 
-            return server_name;
+            return device_name;
         }
     }
 }
