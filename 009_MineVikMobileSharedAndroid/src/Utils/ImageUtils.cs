@@ -310,7 +310,7 @@ namespace MineVik.MobileShared.Android.Utils
 
                 // The offset keeps mid gray fixed. Example: value 2 gives -0.5, so 0.5 stays 0.5
                 // while 0.75 becomes 1.
-                float num = (1f - value) / 2f;
+                float offset = (1f - value) / 2f;
 
                 using (SKCanvas cv = new SKCanvas(output))
                 {
@@ -320,9 +320,9 @@ namespace MineVik.MobileShared.Android.Utils
                     {
                         paint.ColorFilter = SKColorFilter.CreateColorMatrix(new float[]
                         {
-                            value, 0f, 0f, num, 0f,
-                            0f, value, 0f, num, 0f,
-                            0f, 0f, value, num, 0f,
+                            value, 0f, 0f, offset, 0f,
+                            0f, value, 0f, offset, 0f,
+                            0f, 0f, value, offset, 0f,
                             1f, 1f, 1f, 1f, 0f
                         });
 
@@ -368,24 +368,24 @@ namespace MineVik.MobileShared.Android.Utils
                     {
                         // The angle is in radians and negated before the cosine and sine are
                         // taken.
-                        float num = (float)Math.Cos((double)(-value));
-                        float num2 = (float)Math.Sin((double)(-value));
+                        float cos = (float)Math.Cos((double)(-value));
+                        float sin = (float)Math.Sin((double)(-value));
 
                         paint.ColorFilter = SKColorFilter.CreateColorMatrix(new float[]
                         {
-                            (float)(0.299f + 0.701 * (double)num + 0.168 * (double)num2),
-                            (float)(0.587f - 0.587 * (double)num + 0.33 * (double)num2),
-                            (float)(0.114f - 0.114 * (double)num - 0.497 * (double)num2),
+                            (float)(0.299f + 0.701 * (double)cos + 0.168 * (double)sin),
+                            (float)(0.587f - 0.587 * (double)cos + 0.33 * (double)sin),
+                            (float)(0.114f - 0.114 * (double)cos - 0.497 * (double)sin),
                             0f,
                             0f,
-                            (float)(0.299f - 0.299 * (double)num - 0.328 * (double)num2),
-                            (float)(0.587f + 0.413 * (double)num + 0.035 * (double)num2),
-                            (float)(0.114f - 0.114 * (double)num + 0.292 * (double)num2),
+                            (float)(0.299f - 0.299 * (double)cos - 0.328 * (double)sin),
+                            (float)(0.587f + 0.413 * (double)cos + 0.035 * (double)sin),
+                            (float)(0.114f - 0.114 * (double)cos + 0.292 * (double)sin),
                             0f,
                             0f,
-                            (float)(0.299f - 0.3 * (double)num + 1.25 * (double)num2),
-                            (float)(0.587f - 0.588 * (double)num - 1.05 * (double)num2),
-                            (float)(0.114f + 0.886 * (double)num - 0.203 * (double)num2),
+                            (float)(0.299f - 0.3 * (double)cos + 1.25 * (double)sin),
+                            (float)(0.587f - 0.588 * (double)cos - 1.05 * (double)sin),
+                            (float)(0.114f + 0.886 * (double)cos - 0.203 * (double)sin),
                             0f,
                             0f,
                             0f,
@@ -428,13 +428,13 @@ namespace MineVik.MobileShared.Android.Utils
                 SKBitmap output = new SKBitmap(bmp.Width, bmp.Height);
                 SKRect rect = new SKRect(0, 0, bmp.Width, bmp.Height);
 
-                float num = value;
+                float saturation = value;
                 // These are the luminance weights each channel keeps from the others; value 1
                 // leaves colours unchanged and value 0 turns every pixel to the same weighted
                 // gray.
-                float num2 = (1f - num) * 0.3086f;
-                float num3 = (1f - num) * 0.6094f;
-                float num4 = (1f - num) * 0.082f;
+                float redWeight = (1f - saturation) * 0.3086f;
+                float greenWeight = (1f - saturation) * 0.6094f;
+                float blueWeight = (1f - saturation) * 0.082f;
 
                 using (SKCanvas cv = new SKCanvas(output))
                 {
@@ -444,19 +444,19 @@ namespace MineVik.MobileShared.Android.Utils
                     {
                         paint.ColorFilter = SKColorFilter.CreateColorMatrix(new float[]
                         {
-                            num2 + num,
-                            num3,
-                            num4,
+                            redWeight + saturation,
+                            greenWeight,
+                            blueWeight,
                             0f,
                             0f,
-                            num2,
-                            num3 + num,
-                            num4,
+                            redWeight,
+                            greenWeight + saturation,
+                            blueWeight,
                             0f,
                             0f,
-                            num2,
-                            num3,
-                            num4 + num,
+                            redWeight,
+                            greenWeight,
+                            blueWeight + saturation,
                             0f,
                             0f,
                             0f,
