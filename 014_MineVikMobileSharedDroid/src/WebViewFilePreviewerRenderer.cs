@@ -113,10 +113,10 @@ namespace MineVik.MobileShared.Android
                 {
                     Rectangle ract_area = (Rectangle)args.Content;
                     var page = (int)(ract_area.Y / ract_area.Height) + 1;
-                    var ex = (int)ract_area.Y - ((page - 1) * (int)ract_area.Height);
+                    var page_y = (int)ract_area.Y - ((page - 1) * (int)ract_area.Height);
 
                     string js = "javascript:function ZoomTo() {" +
-                                 "var dest = [null, { name: 'ZoomTo' }, " + (int)ract_area.X + ", " + ex + ", null];" +
+                                 "var dest = [null, { name: 'ZoomTo' }, " + (int)ract_area.X + ", " + page_y + ", null];" +
                                  "PDFViewerApplication.pdfViewer.scrollPageIntoView({pageNumber: " + page + "," +
                                  "destArray: dest});" +
                                  "}" +
