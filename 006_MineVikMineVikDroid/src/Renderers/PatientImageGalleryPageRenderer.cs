@@ -82,7 +82,7 @@ namespace MineVik.MineVik.Droid.Renderers
                 IPatientTimepointImage image = null;
                 if(page.image != null) 
                 {
-                    image = page.image as IPatientTimepointImage;
+                    image = page.image;
                 }
                 if(image == null) 
                 {
@@ -91,7 +91,7 @@ namespace MineVik.MineVik.Droid.Renderers
                 }
                 if(page.images != null && page.images.Count > 0) 
                 {
-                    _Images = page.images as List<IPatientTimepointImage>;
+                    _Images = page.images;
                     int i = 0;
                     foreach(IPatientTimepointImage img in _Images) 
                     {
@@ -228,8 +228,7 @@ namespace MineVik.MineVik.Droid.Renderers
                             cached.ImageData = DependencyService.Get<IImageEditing>().ApplyAdjustments(cached.ImageData, history);
                         }
 
-                        var result = new OceanAsyncResult<byte[]>(cached.ImageData);
-                        MainImageLoaded(result);
+                        MainImageLoaded(new OceanAsyncResult<byte[]>(cached.ImageData));
                     }
                     else if (!string.IsNullOrEmpty(info.FileName))
                     {
@@ -272,8 +271,7 @@ namespace MineVik.MineVik.Droid.Renderers
                             cached.ImageData = DependencyService.Get<IImageEditing>().ApplyAdjustments(cached.ImageData, history);
                         }
 
-                        var result = new OceanAsyncResult<byte[]>(cached.ImageData);
-                        NeighborLoaded(result);
+                        NeighborLoaded(new OceanAsyncResult<byte[]>(cached.ImageData));
                     }
                     else if (!string.IsNullOrEmpty(info.FileName))
                     {
@@ -316,9 +314,7 @@ namespace MineVik.MineVik.Droid.Renderers
                             cached.ImageData = DependencyService.Get<IImageEditing>().ApplyAdjustments(cached.ImageData, history);
                         }
 
-                        var result = new OceanAsyncResult<byte[]>(cached.ImageData);
-
-                        NeighborLoaded(result);
+                        NeighborLoaded(new OceanAsyncResult<byte[]>(cached.ImageData));
                     }
                     else if (!string.IsNullOrEmpty(info.FileName))
                     {
