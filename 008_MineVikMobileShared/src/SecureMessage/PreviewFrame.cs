@@ -60,7 +60,7 @@ namespace MineVik.MobileShared.SecureMessage
             Label label = new Label
             {
                 FontSize = 16,
-                Opacity = (double)0.86,
+                Opacity = 0.86,
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.Black,
                 WidthRequest = 20,

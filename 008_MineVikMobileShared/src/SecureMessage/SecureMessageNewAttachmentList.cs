@@ -65,7 +65,7 @@ namespace MineVik.MobileShared.SecureMessage
                 // ScrollToAsync needs an element, so an empty strip is skipped.
                 if (layout.Children.Count > 0)
                 {
-                    await ScrollToAsync((Xamarin.Forms.Element)layout.Children[layout.Children.Count - 1], ScrollToPosition.End, true);
+                    await ScrollToAsync(layout.Children[layout.Children.Count - 1], ScrollToPosition.End, true);
                 }
             };
 

@@ -107,7 +107,7 @@ namespace MineVik.MobileShared.Views
 					// Only the first item is forwarded; ObservableCollection.Add raises one item
 					// per event.
 					tabs.TabChildren.Add((CarouselPage)e.NewItems[0]);
-					carousel_layout.PageChildren.Add((CarouselPage)e.NewItems[0] as ContentView);
+					carousel_layout.PageChildren.Add((CarouselPage)e.NewItems[0]);
 
 					// The first page added becomes current, so a tab is highlighted from the
 					// start.
