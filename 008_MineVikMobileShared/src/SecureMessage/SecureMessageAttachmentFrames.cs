@@ -153,7 +153,7 @@ namespace MineVik.MobileShared.SecureMessage
 				Children = { img_thumb, filename_container }
 			};
 
-			Frame frame_border = new Frame
+			Frame frame_content = new Frame
 			{
 				Padding = 0,
 				CornerRadius = 5,
@@ -166,8 +166,6 @@ namespace MineVik.MobileShared.SecureMessage
 				HeightRequest = thumb_dimen - 2,
 				Content = content_container
 			};
-
-			var frame_content = frame_border;
 
 			// The cap applies only after layout reports a width above 150. Narrower frames keep
 			// their measured width, and pinning causes one more layout pass.

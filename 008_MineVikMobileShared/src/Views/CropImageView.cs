@@ -305,8 +305,7 @@ namespace MineVik.MobileShared.Views
 
                 // Formatted with the invariant culture, so the number format does not depend on the
                 // device settings.
-                var crop_rect_str = x_ratio.ToString(CultureInfo.InvariantCulture) + "," + y_ratio.ToString(CultureInfo.InvariantCulture) + "," + width_ratio.ToString(CultureInfo.InvariantCulture) + "," + height_ratio.ToString(CultureInfo.InvariantCulture);
-                return crop_rect_str;
+                return x_ratio.ToString(CultureInfo.InvariantCulture) + "," + y_ratio.ToString(CultureInfo.InvariantCulture) + "," + width_ratio.ToString(CultureInfo.InvariantCulture) + "," + height_ratio.ToString(CultureInfo.InvariantCulture);
             }
 
             return string.Empty;
