@@ -499,27 +499,26 @@ namespace MineVik.MobileShared.SecureMessage
         #region Event Raisers
 
         /// <summary>
-        /// Raises the event with the SecureMessageAttachmentItem as Content, despite the parameter
-        /// name.
+        /// Raises the event with the SecureMessageAttachmentItem as Content.
         /// </summary>
-        private void OnAttachmentSelected(object img_data)
+        private void OnAttachmentSelected(object attachment)
         {
             if (AttachmentSelected != null)
             {
                 AttachmentSelected(this, new ContentEventArgs
                 {
-                    Content = img_data
+                    Content = attachment
                 });
             }
         }
 
-        private void OnAttachmentDeleted(object img_data)
+        private void OnAttachmentDeleted(object attachment)
         {
             if (AttachmentDeleted != null)
             {
                 AttachmentDeleted(this, new ContentEventArgs
                 {
-                    Content = img_data
+                    Content = attachment
                 });
             }
         }
