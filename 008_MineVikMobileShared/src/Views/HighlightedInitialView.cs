@@ -65,18 +65,18 @@ namespace MineVik.MobileShared.Views
             _initials.SetBinding(Label.TextProperty, nameof(Text));
             _initials.SetBinding(Label.TextColorProperty, nameof(TextColor));
 
-            var d = new AbsoluteLayout() 
+            var layout = new AbsoluteLayout() 
             { 
                 WidthRequest = 35, 
                 MinimumWidthRequest=35,
                 HeightRequest = 35,
                 MinimumHeightRequest = 35
             };
-            d.Children.Add(_high_light, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
+            layout.Children.Add(_high_light, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
             // Added after the circle so the initials draw on top of it; both use proportional
             // bounds covering the whole box.
-            d.Children.Add(_initials, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
-            Content = d;
+            layout.Children.Add(_initials, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
+            Content = layout;
         }
 
         public string Text
