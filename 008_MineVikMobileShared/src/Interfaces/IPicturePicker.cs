@@ -6,7 +6,7 @@ using MineVik.MobileShared.Models;
 namespace MineVik.MobileShared.Interfaces
 {
 	public interface IPicturePicker {
-		Task<List<DeviceImage>> GetImagesFromGalleryAsync (float scale, float compressions);
+		Task<List<DeviceImage>> GetImagesFromGalleryAsync (float scale, float compression);
 		Task<List<DeviceImage>> GetImagesFromGalleryAsync (float scale, float compression, int thumbnail_width, int thumbnail_height);
 
 		/// <summary>
