@@ -101,7 +101,7 @@ namespace MineVik.MobileShared.Popups
 				Text = Strings.ok,
 				HeightRequest = Device.OnPlatform(30, 40, 0),
 				FontSize = 16,
-				TextColor = Color.FromHex("#007AFF"),
+				TextColor = Color.FromHex(Constants.POPUP_BUTTON_COLOR),
 				FontAttributes = FontAttributes.Bold,
 				BackgroundColor = Color.Transparent,
 				HorizontalOptions = LayoutOptions.End,
