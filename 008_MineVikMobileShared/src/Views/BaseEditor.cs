@@ -9,14 +9,14 @@ namespace MineVik.MobileShared.Views
 	public class BaseEditor : Editor
 	{
 		/// <summary>
-		/// Initializes a new instance of the <see cref="BaseEditor"/> class.
-		/// </summary>
-		/// <summary>
 		/// App-wide switches read by the platform renderers when the control is created.
 		/// </summary>
 		public static bool DisableClipboard;
 		public static bool AutoCapitalization;
 
+		/// <summary>
+		/// Initializes a new instance of the <see cref="BaseEditor"/> class.
+		/// </summary>
 		public BaseEditor()
 		{
 		}

@@ -9,15 +9,15 @@ namespace MineVik.MobileShared.Views
 	/// </summary>
 	public class BaseEntry : Entry
 	{
-        /// <summary>
-        /// Initializes a new instance of the <see cref="BaseEntry"/> class.
-        /// </summary>
 		/// <summary>
 		/// App-wide switches read by the platform renderers when the control is created.
 		/// </summary>
 		public static bool DisableClipboard;
 		public static bool AutoCapitalization;
 
+        /// <summary>
+        /// Initializes a new instance of the <see cref="BaseEntry"/> class.
+        /// </summary>
 		public BaseEntry()
 		{
 		}
