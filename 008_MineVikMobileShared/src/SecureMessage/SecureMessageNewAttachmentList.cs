@@ -65,7 +65,7 @@ namespace MineVik.MobileShared.SecureMessage
                 // ScrollToAsync needs an element, so an empty strip is skipped.
                 if (layout.Children.Count > 0)
                 {
-                    await ScrollToAsync((Xamarin.Forms.Element)layout.Children[layout.Children.Count - 1], ScrollToPosition.End, true);
+                    await ScrollToAsync(layout.Children[layout.Children.Count - 1], ScrollToPosition.End, true);
                 }
             };
 
@@ -499,27 +499,26 @@ namespace MineVik.MobileShared.SecureMessage
         #region Event Raisers
 
         /// <summary>
-        /// Raises the event with the SecureMessageAttachmentItem as Content, despite the parameter
-        /// name.
+        /// Raises the event with the SecureMessageAttachmentItem as Content.
         /// </summary>
-        private void OnAttachmentSelected(object img_data)
+        private void OnAttachmentSelected(object attachment)
         {
             if (AttachmentSelected != null)
             {
                 AttachmentSelected(this, new ContentEventArgs
                 {
-                    Content = img_data
+                    Content = attachment
                 });
             }
         }
 
-        private void OnAttachmentDeleted(object img_data)
+        private void OnAttachmentDeleted(object attachment)
         {
             if (AttachmentDeleted != null)
             {
                 AttachmentDeleted(this, new ContentEventArgs
                 {
-                    Content = img_data
+                    Content = attachment
                 });
             }
         }
