@@ -730,7 +730,7 @@ namespace MineVik.MineVik
 				// mode 2 needs no passcode.
 				if (vm.SaveVisible && vm.SubmitVisible)
 				{
-					if (vm.Mode == QuestionnaireMode.QuestionnaireAutopsyGeneralAutopsy)
+					if (vm.Mode == QuestionnaireMode.Patient)
 					{
 						var passcodePage = await BuildPage<QuestionnairePasscodePage>(new object[] { true });
 						passcodePage.Passed += (s, args) =>
@@ -741,7 +741,7 @@ namespace MineVik.MineVik
 					}
 					else
 					{
-						vm.ChangeModeCommand.Execute(QuestionnaireMode.QuestionnaireAutopsyGeneralAutopsy);
+						vm.ChangeModeCommand.Execute(QuestionnaireMode.Patient);
 					}
 				}
 			};

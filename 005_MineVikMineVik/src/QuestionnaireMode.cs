@@ -6,6 +6,6 @@ namespace MineVik.MineVik
     /// </summary>
     public static class QuestionnaireMode
     {
-        public const int QuestionnaireAutopsyGeneralAutopsy = 2;
+        public const int Patient = 2;
     }
 }

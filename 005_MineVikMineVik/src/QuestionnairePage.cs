@@ -65,7 +65,7 @@ namespace MineVik.MineVik
 						// another type.
 						var tup = (Tuple<int, bool>)args.Content;
 
-						if (tup.Item1 == QuestionnaireMode.QuestionnaireAutopsyGeneralAutopsy)
+						if (tup.Item1 == QuestionnaireMode.Patient)
 						{
 							NavigateToPage(Navigation, typeof(QuestionnairePasscodePage), new object[] { false });
 						}

@@ -248,7 +248,7 @@ namespace MineVik.MineVik
 
 
 			// Only this mode asks for confirmation; every other mode submits at once.
-			if (vm.Mode == QuestionnaireMode.QuestionnaireAutopsyGeneralAutopsy)
+			if (vm.Mode == QuestionnaireMode.Patient)
 			{
 				var confirm = new ConfirmPopup
 				{

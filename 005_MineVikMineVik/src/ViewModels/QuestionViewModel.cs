@@ -241,10 +241,10 @@ namespace MineVik.MineVik.ViewModels
         void SetMode(int m)
         {
             Mode = m;
-            ModeSelection = m == QuestionnaireMode.QuestionnaireAutopsyGeneralAutopsy ? Strings.patient_mode : Strings.staff_mode;
-            ModeIcon = m == QuestionnaireMode.QuestionnaireAutopsyGeneralAutopsy ? "patient_mode.png" : "staff_mode.png";
-            SigningPartyList = m == QuestionnaireMode.QuestionnaireAutopsyGeneralAutopsy ? persons : employees;
-            SignInstructions = m == QuestionnaireMode.QuestionnaireAutopsyGeneralAutopsy ? Strings.lbl_signer_patient : Strings.lbl_signer_staff;
+            ModeSelection = m == QuestionnaireMode.Patient ? Strings.patient_mode : Strings.staff_mode;
+            ModeIcon = m == QuestionnaireMode.Patient ? "patient_mode.png" : "staff_mode.png";
+            SigningPartyList = m == QuestionnaireMode.Patient ? persons : employees;
+            SignInstructions = m == QuestionnaireMode.Patient ? Strings.lbl_signer_patient : Strings.lbl_signer_staff;
             foreach (var name in new[] { "ModeSelection", "ModeIcon", "SigningPartyList", "SignInstructions" })
                 OnPropertyChanged(name);
         }
