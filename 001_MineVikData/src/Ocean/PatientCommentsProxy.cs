@@ -28,9 +28,9 @@ namespace MineVik.Data.Ocean
             List<PatientCommentView> list = new List<PatientCommentView>();           
             try
             {
-                string patientVoicePath = "/PatientComments/GetPatientCommentsViewsByPatID?patId={patID}";
-                patientVoicePath = ReplaceValue(patientVoicePath, "patID", patId);
-                Uri path = new Uri(Ocean.BaseURL + patientVoicePath);
+                string methodPath = "/PatientComments/GetPatientCommentsViewsByPatID?patId={patID}";
+                methodPath = ReplaceValue(methodPath, "patID", patId);
+                Uri path = new Uri(Ocean.BaseURL + methodPath);
                 string item = Ocean.GetResponseString(path, progress);
                 if (!string.IsNullOrEmpty(item))
                 {
@@ -54,8 +54,8 @@ namespace MineVik.Data.Ocean
             List<PatientCommentType> list = new List<PatientCommentType>();            
             try
             {
-                string patientVoicePath = "/PatientComments/GetAllPatientCommentTypes";
-                Uri path = new Uri(Ocean.BaseURL + patientVoicePath);
+                string methodPath = "/PatientComments/GetAllPatientCommentTypes";
+                Uri path = new Uri(Ocean.BaseURL + methodPath);
                 string item = Ocean.GetResponseString(path);
                 if (!string.IsNullOrEmpty(item))
                 {
@@ -79,9 +79,9 @@ namespace MineVik.Data.Ocean
             {
                 // This endpoint sits under the PatientComments route even though it returns
                 // billing parties.
-                string patientVoicePath = "/PatientComments/GetPatientBillingPartiesByPatientId?patId={patID}";
-                patientVoicePath = ReplaceValue(patientVoicePath, "patID", patId);
-                Uri path = new Uri(Ocean.BaseURL + patientVoicePath);
+                string methodPath = "/PatientComments/GetPatientBillingPartiesByPatientId?patId={patID}";
+                methodPath = ReplaceValue(methodPath, "patID", patId);
+                Uri path = new Uri(Ocean.BaseURL + methodPath);
                 string item = Ocean.GetResponseString(path);
                 if (!string.IsNullOrEmpty(item))
                 {
@@ -103,9 +103,9 @@ namespace MineVik.Data.Ocean
             List<BillingPartyOrPolicy> list = new List<BillingPartyOrPolicy>();            
             try
             {
-                string patientVoicePath = "/PatientComments/GetPatientBillingPartiesAndPolicies?patId={patID}";
-                patientVoicePath = ReplaceValue(patientVoicePath, "patID", patId);
-                Uri path = new Uri(Ocean.BaseURL + patientVoicePath);
+                string methodPath = "/PatientComments/GetPatientBillingPartiesAndPolicies?patId={patID}";
+                methodPath = ReplaceValue(methodPath, "patID", patId);
+                Uri path = new Uri(Ocean.BaseURL + methodPath);
                 string item = Ocean.GetResponseString(path);
                 if (!string.IsNullOrEmpty(item))
                 {
@@ -128,9 +128,9 @@ namespace MineVik.Data.Ocean
             
             try
             {
-                string patientVoicePath = "/PatientSpecialty/GetPatientSpecialtiesByPatId?patId={patID}";
-                patientVoicePath = ReplaceValue(patientVoicePath, "patID", patId);
-                Uri path = new Uri(Ocean.BaseURL + patientVoicePath);
+                string methodPath = "/PatientSpecialty/GetPatientSpecialtiesByPatId?patId={patID}";
+                methodPath = ReplaceValue(methodPath, "patID", patId);
+                Uri path = new Uri(Ocean.BaseURL + methodPath);
                 string item = Ocean.GetResponseString(path);
                 if (!string.IsNullOrEmpty(item))
                 {
@@ -158,8 +158,8 @@ namespace MineVik.Data.Ocean
                 {
                     return outflag; // short circuit
                 }
-                string patientVoicePath = "/PatientComments/AddOrUpdateOrDeletePatientComment";
-                Uri path = new Uri(Ocean.BaseURL + patientVoicePath);
+                string methodPath = "/PatientComments/AddOrUpdateOrDeletePatientComment";
+                Uri path = new Uri(Ocean.BaseURL + methodPath);
                 string jsonString = JsonConvert.SerializeObject(patientComment);
                 // The JSON body is passed as a string, which selects the GetResponseString
                 // overload that posts content.
@@ -187,10 +187,10 @@ namespace MineVik.Data.Ocean
             
             try
             {
-                string patientVoicePath = "/PatientSpecialty/GetPatientInfoByPatientSpecialtyId?patId={patID}&stId={stID}";
-                patientVoicePath = ReplaceValue(patientVoicePath, "patID", patId);
-                patientVoicePath = ReplaceValue(patientVoicePath, "stID", stId);
-                Uri path = new Uri(Ocean.BaseURL + patientVoicePath);
+                string methodPath = "/PatientSpecialty/GetPatientInfoByPatientSpecialtyId?patId={patID}&stId={stID}";
+                methodPath = ReplaceValue(methodPath, "patID", patId);
+                methodPath = ReplaceValue(methodPath, "stID", stId);
+                Uri path = new Uri(Ocean.BaseURL + methodPath);
                 string item = Ocean.GetResponseString(path);
                 if (!string.IsNullOrEmpty(item))
                 {

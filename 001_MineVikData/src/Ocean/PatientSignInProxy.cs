@@ -32,9 +32,9 @@ namespace MineVik.Data.Ocean
             LocationSignInOptions list = null;            
             try
             {
-                string patientVoicePath = "/PatientSignIn/GetPracticeLocationSignInOptionsByLocID?locId={locId}";
-                patientVoicePath = ReplaceValue(patientVoicePath, "locId", locId);
-                Uri path = new Uri(Ocean.BaseURL + patientVoicePath);
+                string methodPath = "/PatientSignIn/GetPracticeLocationSignInOptionsByLocID?locId={locId}";
+                methodPath = ReplaceValue(methodPath, "locId", locId);
+                Uri path = new Uri(Ocean.BaseURL + methodPath);
                 string item = Ocean.GetResponseString(path);
                 if (!string.IsNullOrEmpty(item))
                 {
@@ -57,12 +57,12 @@ namespace MineVik.Data.Ocean
             List<PatientSignInAppointment> list = null;            
             try
             {
-                string patientVoicePath = "/PatientSignIn/GetListOfAppointments?locIDs={locIds}&day={day}";
-                patientVoicePath = ReplaceValue(patientVoicePath, "locIds", string.Join(",", locIds));
+                string methodPath = "/PatientSignIn/GetListOfAppointments?locIDs={locIds}&day={day}";
+                methodPath = ReplaceValue(methodPath, "locIds", string.Join(",", locIds));
                 // Only the date part of day is sent, converted with ToUTCTimeStringNoOffset, so
                 // the time of day never reaches the server.
-                patientVoicePath = ReplaceValue(patientVoicePath, "day", DataHelpers.ToUTCTimeStringNoOffset(day.Date));
-                Uri path = new Uri(Ocean.BaseURL + patientVoicePath);
+                methodPath = ReplaceValue(methodPath, "day", DataHelpers.ToUTCTimeStringNoOffset(day.Date));
+                Uri path = new Uri(Ocean.BaseURL + methodPath);
                 string item = Ocean.GetResponseString(path);
                 if (!string.IsNullOrEmpty(item))
                 {
@@ -85,11 +85,11 @@ namespace MineVik.Data.Ocean
             RequestResponse2 list = null;            
             try
             {
-                string patientVoicePath = "/PatientSignIn/SignInPatientFromList?patientId={patientId}&appointmentId={appointmentId}&locationId={locationId}";
-                patientVoicePath = ReplaceValue(patientVoicePath, "patientId", patientId);
-                patientVoicePath = ReplaceValue(patientVoicePath, "appointmentId", appointmentId);
-                patientVoicePath = ReplaceValue(patientVoicePath, "locationId", location_id);
-                Uri path = new Uri(Ocean.BaseURL + patientVoicePath);
+                string methodPath = "/PatientSignIn/SignInPatientFromList?patientId={patientId}&appointmentId={appointmentId}&locationId={locationId}";
+                methodPath = ReplaceValue(methodPath, "patientId", patientId);
+                methodPath = ReplaceValue(methodPath, "appointmentId", appointmentId);
+                methodPath = ReplaceValue(methodPath, "locationId", location_id);
+                Uri path = new Uri(Ocean.BaseURL + methodPath);
                 string item = Ocean.GetResponseString(path);
                 if (!string.IsNullOrEmpty(item))
                 {
@@ -113,11 +113,11 @@ namespace MineVik.Data.Ocean
             RequestResponse2 list = null;            
             try
             {
-                string patientVoicePath = "/PatientSignIn/SignInPatientFromKeyboard?patientName={patientName}&birthday={birthday}&locationId={locationId}";
-                patientVoicePath = ReplaceValue(patientVoicePath, "patientName", patientName);
-                patientVoicePath = ReplaceValue(patientVoicePath, "birthday", birthday);
-                patientVoicePath = ReplaceValue(patientVoicePath, "locationId", location_id);
-                Uri path = new Uri(Ocean.BaseURL + patientVoicePath);
+                string methodPath = "/PatientSignIn/SignInPatientFromKeyboard?patientName={patientName}&birthday={birthday}&locationId={locationId}";
+                methodPath = ReplaceValue(methodPath, "patientName", patientName);
+                methodPath = ReplaceValue(methodPath, "birthday", birthday);
+                methodPath = ReplaceValue(methodPath, "locationId", location_id);
+                Uri path = new Uri(Ocean.BaseURL + methodPath);
                 string item = Ocean.GetResponseString(path);
                 if (!string.IsNullOrEmpty(item))
                 {
@@ -140,10 +140,10 @@ namespace MineVik.Data.Ocean
             RequestResponse2 list = null;            
             try
             {
-                string patientVoicePath = "/PatientSignIn/SignInPatientFromQRCode?qrCode={qrCode}&locationId={locationId}";
-                patientVoicePath = ReplaceValue(patientVoicePath, "qrCode", qr_code);
-                patientVoicePath = ReplaceValue(patientVoicePath, "locationId", location_id);
-                Uri path = new Uri(Ocean.BaseURL + patientVoicePath);
+                string methodPath = "/PatientSignIn/SignInPatientFromQRCode?qrCode={qrCode}&locationId={locationId}";
+                methodPath = ReplaceValue(methodPath, "qrCode", qr_code);
+                methodPath = ReplaceValue(methodPath, "locationId", location_id);
+                Uri path = new Uri(Ocean.BaseURL + methodPath);
                 string item = Ocean.GetResponseString(path);
                 if (!string.IsNullOrEmpty(item))
                 {
@@ -166,17 +166,17 @@ namespace MineVik.Data.Ocean
             ResponseMessage list = null;            
             try
             {
-                string patientVoicePath = "/Images/StartModelTraining?faceRecognizer={faceRecognizer}&scheduleDay={scheduleDay}&hoursBefore={hoursBefore}&hoursAfter={hoursAfter}&locationIds={locationIds}&runBackgoundThread={runBackgoundThread}";
-                patientVoicePath = ReplaceValue(patientVoicePath, "faceRecognizer", (int)faceRecognizer);
-                patientVoicePath = ReplaceValue(patientVoicePath, "scheduleDay", DataHelpers.ToUTCTimeStringNoOffset(scheduleDay));
-                patientVoicePath = ReplaceValue(patientVoicePath, "hoursBefore", hoursBefore);
-                patientVoicePath = ReplaceValue(patientVoicePath, "hoursAfter", hoursAfter);
-                patientVoicePath = ReplaceValue(patientVoicePath, "locationIds", locationIds);
-                patientVoicePath = ReplaceValue(patientVoicePath, "locationIds", locationIds);
+                string methodPath = "/Images/StartModelTraining?faceRecognizer={faceRecognizer}&scheduleDay={scheduleDay}&hoursBefore={hoursBefore}&hoursAfter={hoursAfter}&locationIds={locationIds}&runBackgoundThread={runBackgoundThread}";
+                methodPath = ReplaceValue(methodPath, "faceRecognizer", (int)faceRecognizer);
+                methodPath = ReplaceValue(methodPath, "scheduleDay", DataHelpers.ToUTCTimeStringNoOffset(scheduleDay));
+                methodPath = ReplaceValue(methodPath, "hoursBefore", hoursBefore);
+                methodPath = ReplaceValue(methodPath, "hoursAfter", hoursAfter);
+                methodPath = ReplaceValue(methodPath, "locationIds", locationIds);
+                methodPath = ReplaceValue(methodPath, "locationIds", locationIds);
                 // runBackgoundThread is always sent as true.ToString(), which is "True". The
                 // spelling of the parameter name must match the server's template.
-                patientVoicePath = ReplaceValue(patientVoicePath, "runBackgoundThread", true.ToString());
-                Uri path = new Uri(Ocean.BaseURL + patientVoicePath);
+                methodPath = ReplaceValue(methodPath, "runBackgoundThread", true.ToString());
+                Uri path = new Uri(Ocean.BaseURL + methodPath);
                 string item = Ocean.GetResponseString(path);
 
                 if (!string.IsNullOrEmpty(item))
@@ -200,9 +200,9 @@ namespace MineVik.Data.Ocean
             ResponseMessage list = null;            
             try
             {
-                string patientVoicePath = "/Images/GetBackGroundJobStatus?jobId={jobId}";
-                patientVoicePath = ReplaceValue(patientVoicePath, "jobId", jobId.ToString("B"));
-                Uri path = new Uri(Ocean.BaseURL + patientVoicePath);
+                string methodPath = "/Images/GetBackGroundJobStatus?jobId={jobId}";
+                methodPath = ReplaceValue(methodPath, "jobId", jobId.ToString("B"));
+                Uri path = new Uri(Ocean.BaseURL + methodPath);
                 string item = Ocean.GetResponseString(path);
                 if (!string.IsNullOrEmpty(item))
                 {
@@ -225,9 +225,9 @@ namespace MineVik.Data.Ocean
             bool aug_data = false;            
             try
             {
-                string patientVoicePath = "/Images/AugmentPatientTrainingData?patId={patId}";
-                patientVoicePath = ReplaceValue(patientVoicePath, "patId", patient_id);
-                Uri path = new Uri(Ocean.BaseURL + patientVoicePath);
+                string methodPath = "/Images/AugmentPatientTrainingData?patId={patId}";
+                methodPath = ReplaceValue(methodPath, "patId", patient_id);
+                Uri path = new Uri(Ocean.BaseURL + methodPath);
                 string item = Ocean.GetResponseString(path, face_data, 30000);
 
                 if (!string.IsNullOrEmpty(item))
@@ -251,9 +251,9 @@ namespace MineVik.Data.Ocean
             FaceRecognitionResult list = null;           
             try
             {
-                string patientVoicePath = "/Images/RecognizePatient?locationIds={locationIds}";
-                patientVoicePath = ReplaceValue(patientVoicePath, "locationIds", location_ids);
-                Uri path = new Uri(Ocean.BaseURL + patientVoicePath);
+                string methodPath = "/Images/RecognizePatient?locationIds={locationIds}";
+                methodPath = ReplaceValue(methodPath, "locationIds", location_ids);
+                Uri path = new Uri(Ocean.BaseURL + methodPath);
                 string item = Ocean.GetResponseString(path, face_data, 30000);
 
                 if (!string.IsNullOrEmpty(item))
