@@ -77,7 +77,7 @@ namespace MineVik.Data.Ocean
         /// </summary>
         public Contact GetEntityContactInfo(string entityContactId, enumEntityType entityType, OceanProgressCallback progress)
         {
-            Contact list = new Contact();            
+            Contact contact = new Contact();            
             try
             {
                 string entityPath = "/EntityContacts/GetEntityContactInfo?entityContactId={entityContactID}";
@@ -86,14 +86,14 @@ namespace MineVik.Data.Ocean
                 string item = Ocean.GetResponseString(path, progress);
                 if (!string.IsNullOrEmpty(item))
                 {
-                    list = JsonConvert.DeserializeObject<Contact>(item);
+                    contact = JsonConvert.DeserializeObject<Contact>(item);
                 }
             }
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex, true);
             }
-            return list;
+            return contact;
         }
 
         #endregion    

@@ -183,7 +183,7 @@ namespace MineVik.Data.Ocean
         {
             // Returns a blank Patient on failure, never null, unless the server replies with JSON
             // "null".
-            Patient list = new Patient();
+            Patient patient = new Patient();
             
             try
             {
@@ -194,14 +194,14 @@ namespace MineVik.Data.Ocean
                 string item = Ocean.GetResponseString(path);
                 if (!string.IsNullOrEmpty(item))
                 {
-                    list = JsonConvert.DeserializeObject<Patient>(item);
+                    patient = JsonConvert.DeserializeObject<Patient>(item);
                 }
             }
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex, true);
             }
-            return list;
+            return patient;
         }
         #endregion
     }
