@@ -50,18 +50,18 @@ namespace MineVik.Data.SecureMessage
          /// </summary>
          public static SecureMessageRules GetSecureMessageRules(OceanBase ocean)
         {
-            SecureMessageRules test = null;
+            SecureMessageRules result = null;
             try
             {
                 SecureMessageProxy proxy = new SecureMessageProxy(ocean);
-                test = proxy.GetSecureMessageRules();
+                result = proxy.GetSecureMessageRules();
             }
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex, true);
             }
 
-            return test;
+            return result;
         }
 
 
@@ -91,18 +91,18 @@ namespace MineVik.Data.SecureMessage
            /// </summary>
            public static bool PostSecureMessageRead(OceanBase ocean, string[] secureMessageIds)
         {
-            bool test = false;
+            bool result = false;
             try
             {
                 SecureMessageProxy proxy = new SecureMessageProxy(ocean);
-                test = proxy.PostSecureMessageRead(secureMessageIds);
+                result = proxy.PostSecureMessageRead(secureMessageIds);
             }
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex, true);
             }
 
-            return test;
+            return result;
         }
 
 
@@ -142,18 +142,18 @@ namespace MineVik.Data.SecureMessage
           /// </summary>
           public static List<MineVik.DataModel.SecureMessage.SecureMessage> GetSecureMessages(OceanBase ocean, string entityTypeCode, string entityId, DateTime? sinceDateTime, DateTime? beforeDateTime, bool? unreadOnly, int? page, int? pageSize)
         {
-            List<MineVik.DataModel.SecureMessage.SecureMessage> test = null;
+            List<MineVik.DataModel.SecureMessage.SecureMessage> result = null;
             try
             {
                 SecureMessageProxy proxy = new SecureMessageProxy(ocean);
-                test = proxy.GetSecureMessages(entityTypeCode, entityId, sinceDateTime, beforeDateTime, unreadOnly, page, pageSize);
+                result = proxy.GetSecureMessages(entityTypeCode, entityId, sinceDateTime, beforeDateTime, unreadOnly, page, pageSize);
             }
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex, true);
             }
 
-            return test;
+            return result;
         }
 
 
@@ -184,18 +184,18 @@ namespace MineVik.Data.SecureMessage
           /// </summary>
           public static Guid PostSecureMessage(OceanBase ocean, SecureMessagePost secureMessage)
         {
-            Guid test = Guid.Empty;
+            Guid result = Guid.Empty;
             try
             {
                 SecureMessageProxy proxy = new SecureMessageProxy(ocean);
-                test = proxy.PostSecureMessage(secureMessage);
+                result = proxy.PostSecureMessage(secureMessage);
             }
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex, true);
             }
 
-            return test;
+            return result;
         }
 
 
@@ -228,18 +228,18 @@ namespace MineVik.Data.SecureMessage
           /// </summary>
           public static string PostSecureMessageAttachment(OceanBase ocean, string secureMessageId, SecureMessageAttachmentPost attachment)
         {
-            string test = null;
+            string result = null;
             try
             {
                 SecureMessageProxy proxy = new SecureMessageProxy(ocean);
-                test = proxy.PostSecureMessageAttachment(secureMessageId, attachment);
+                result = proxy.PostSecureMessageAttachment(secureMessageId, attachment);
             }
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex, true);
             }
 
-            return test;
+            return result;
         }
 
 
@@ -278,18 +278,18 @@ namespace MineVik.Data.SecureMessage
           /// </summary>
           public static bool PostSecureMessageAttachmentResource(OceanBase ocean, string secureMessageId, string secureMessageAttachmentId, byte[] resource)
         {
-            bool test = false;
+            bool result = false;
             try
             {
                 SecureMessageProxy proxy = new SecureMessageProxy(ocean);
-                test = proxy.PostSecureMessageAttachmentResource(secureMessageId, secureMessageAttachmentId, resource);
+                result = proxy.PostSecureMessageAttachmentResource(secureMessageId, secureMessageAttachmentId, resource);
             }
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex, true);
             }
 
-            return test;
+            return result;
         }
 
 
@@ -358,18 +358,18 @@ namespace MineVik.Data.SecureMessage
           /// </summary>
           public static bool PostSecureMessageThumbAndImageAttachmentResource(OceanBase ocean, string secureMessageId, string secureMessageAttachmentId, byte[] image_blob)
         {
-            bool test = false;
+            bool result = false;
             try
             {
                 SecureMessageProxy proxy = new SecureMessageProxy(ocean);
-                test = proxy.PostSecureMessageThumbAndImageAttachmentResource(secureMessageId, secureMessageAttachmentId, image_blob);
+                result = proxy.PostSecureMessageThumbAndImageAttachmentResource(secureMessageId, secureMessageAttachmentId, image_blob);
             }
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex, true);
             }
 
-            return test;
+            return result;
         }
 
 
@@ -406,18 +406,18 @@ namespace MineVik.Data.SecureMessage
           /// </summary>
           public static byte[] GetSecureMessageAttachmentResource(OceanBase ocean, string secureMessageId, string secureMessageAttachmentId)
         {
-            byte[] test = null;
+            byte[] result = null;
             try
             {
                 SecureMessageProxy proxy = new SecureMessageProxy(ocean);
-                test = proxy.GetSecureMessageAttachmentResource(secureMessageId, secureMessageAttachmentId);
+                result = proxy.GetSecureMessageAttachmentResource(secureMessageId, secureMessageAttachmentId);
             }
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex, true);
             }
 
-            return test;
+            return result;
         }
 
 
@@ -485,18 +485,18 @@ namespace MineVik.Data.SecureMessage
           /// </summary>
           public static byte[] GetSecureMessageThumbnailAttachment(OceanBase ocean, string secureMessageId, string secureMessageAttachmentId) 
         {
-            byte[] test = null;
+            byte[] result = null;
             try
             {
                 SecureMessageProxy proxy = new SecureMessageProxy(ocean);
-                test = proxy.GetSecureMessageThumbnailAttachment(secureMessageId, secureMessageAttachmentId);
+                result = proxy.GetSecureMessageThumbnailAttachment(secureMessageId, secureMessageAttachmentId);
             }
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex, true);
             }
 
-            return test;
+            return result;
         }
 
         #region Groups, SMS and read state
