@@ -88,11 +88,11 @@ namespace MineVik.Data.Ocean
                 //---Uri---
                 string page = "/Images/GetImage?patOtherID={patOtherID}&tpCode={tpCode}&imageType={imageType}&width={width}&height={height}";
 
-                page = ReplaceValue(page, "patOtherID", (String)patOtherID);
+                page = ReplaceValue(page, "patOtherID", patOtherID);
                 page = ReplaceValue(page, "tpCode", (int)tpCode);
-                page = ReplaceValue(page, "imageType", (int)imageType);
-                page = ReplaceValue(page, "width", (int)width);
-                page = ReplaceValue(page, "height", (int)height);
+                page = ReplaceValue(page, "imageType", imageType);
+                page = ReplaceValue(page, "width", width);
+                page = ReplaceValue(page, "height", height);
 
                 Uri uri = new Uri(this.Ocean.BaseURL.ToString() + page);
 
@@ -227,10 +227,10 @@ namespace MineVik.Data.Ocean
                 //---Uri---
                 string page = "/Images/GetImageCephData?patOtherID={patOtherID}&timepointCode={timepointCode}&imageType={imageType}&analysisName={analysisName}";
 
-                page = ReplaceValue(page, "patOtherID", (String)info.PatientOtherID);
+                page = ReplaceValue(page, "patOtherID", info.PatientOtherID);
                 page = ReplaceValue(page, "timepointCode", (int)info.TimepointCode);
-                page = ReplaceValue(page, "imageType", (int)info.ImageType);
-                page = ReplaceValue(page, "analysisName", (String)analysis_name);
+                page = ReplaceValue(page, "imageType", info.ImageType);
+                page = ReplaceValue(page, "analysisName", analysis_name);
 
                 Uri uri = new Uri(this.Ocean.BaseURL.ToString() + page);
 
@@ -270,10 +270,10 @@ namespace MineVik.Data.Ocean
                 //---Uri---
                 string page = "/Images/GetImageCephMeasurements?patOtherID={patOtherID}&timepointCode={timepointCode}&imageType={imageType}&analysisName={analysisName}";
 
-                page = ReplaceValue(page, "patOtherID", (String)info.PatientOtherID);
+                page = ReplaceValue(page, "patOtherID", info.PatientOtherID);
                 page = ReplaceValue(page, "timepointCode", (int)info.TimepointCode);
-                page = ReplaceValue(page, "imageType", (int)info.ImageType);
-                page = ReplaceValue(page, "analysisName", (String)analysis_name);
+                page = ReplaceValue(page, "imageType", info.ImageType);
+                page = ReplaceValue(page, "analysisName", analysis_name);
 
                 Uri uri = new Uri(this.Ocean.BaseURL.ToString() + page);
 
@@ -320,7 +320,7 @@ namespace MineVik.Data.Ocean
                 //---Uri---
                 string page = "/Images/GetImageInfo3ByTimePoint?timePointID={timePointID}";
 
-                page = ReplaceValue(page, "timePointID", (String)timePointID);
+                page = ReplaceValue(page, "timePointID", timePointID);
 
                 Uri uri = new Uri(this.Ocean.BaseURL.ToString() + page);
 
@@ -371,7 +371,7 @@ namespace MineVik.Data.Ocean
                 //---Uri---
                 string page = "/Images/GetImageInfoByTimePoint?timePointID={timePointID}";
 
-                page = ReplaceValue(page, "timePointID", (String)timePointID);
+                page = ReplaceValue(page, "timePointID", timePointID);
 
                 Uri uri = new Uri(this.Ocean.BaseURL.ToString() + page);
 
@@ -421,9 +421,9 @@ namespace MineVik.Data.Ocean
                 //---Uri---
                 string page = "/Images/GetImageInfo?patOtherID={patOtherID}&tpCode={tpCode}&imageType={imageType}";
 
-                page = ReplaceValue(page, "patOtherID", (String)patOtherID);
+                page = ReplaceValue(page, "patOtherID", patOtherID);
                 page = ReplaceValue(page, "tpCode", (int)tpCode);
-                page = ReplaceValue(page, "imageType", (int)imageType);
+                page = ReplaceValue(page, "imageType", imageType);
 
                 Uri uri = new Uri(this.Ocean.BaseURL.ToString() + page);
 
@@ -464,10 +464,10 @@ namespace MineVik.Data.Ocean
                 //---Uri---
                 string page = "/Images/GetEntityDefaultImage?entityID={entityID}&entityType={entityType}&width={width}&height={height}";
 
-                page = ReplaceValue(page, "entityID", (String)entityID);
+                page = ReplaceValue(page, "entityID", entityID);
                 page = ReplaceValue(page, "entityType", (int)entityType);
-                page = ReplaceValue(page, "width", (int)width);
-                page = ReplaceValue(page, "height", (int)height);
+                page = ReplaceValue(page, "width", width);
+                page = ReplaceValue(page, "height", height);
 
                 Uri uri = new Uri(this.Ocean.BaseURL.ToString() + page);
 
@@ -507,9 +507,9 @@ namespace MineVik.Data.Ocean
                 //---Uri---
                 string page = "/Images/GetToothChartImageForTreatmentCardEntry?ptceID={ptceID}&width={width}&height={height}";
 
-                page = ReplaceValue(page, "ptceID", (String)ptceID);
-                page = ReplaceValue(page, "width", (int)width);
-                page = ReplaceValue(page, "height", (int)height);
+                page = ReplaceValue(page, "ptceID", ptceID);
+                page = ReplaceValue(page, "width", width);
+                page = ReplaceValue(page, "height", height);
 
                 Uri uri = new Uri(this.Ocean.BaseURL.ToString() + page);
 
@@ -537,7 +537,7 @@ namespace MineVik.Data.Ocean
                 //---Uri---
                 string page = "/Images/GetToothChartImageForTreatmentCardEntry?ptceID={ptceID}";
 
-                page = ReplaceValue(page, "ptceID", (String)ptceID);
+                page = ReplaceValue(page, "ptceID", ptceID);
 
                 Uri uri = new Uri(this.Ocean.BaseURL.ToString() + page);
 
@@ -564,10 +564,10 @@ namespace MineVik.Data.Ocean
                 //---Uri---
                 string page = "/Images/GetToothChartImageForTreatmentCardEntry2?ptceID={ptceID}&width={width}&height={height}&toothChartViewId={toothChartViewId}";
 
-                page = ReplaceValue(page, "ptceID", (String)ptceID);
-                page = ReplaceValue(page, "width", (int)width);
-                page = ReplaceValue(page, "height", (int)height);
-                page = ReplaceValue(page, "toothChartViewId", (String)toothChartViewId);
+                page = ReplaceValue(page, "ptceID", ptceID);
+                page = ReplaceValue(page, "width", width);
+                page = ReplaceValue(page, "height", height);
+                page = ReplaceValue(page, "toothChartViewId", toothChartViewId);
 
                 Uri uri = new Uri(this.Ocean.BaseURL.ToString() + page);
 
@@ -599,7 +599,7 @@ namespace MineVik.Data.Ocean
                 //---Uri---
                 string page = "/Images/SetEntityDefaultImage?entityID={entityID}&entityType={entityType}";
 
-                page = ReplaceValue(page, "entityID", (String)entityID);
+                page = ReplaceValue(page, "entityID", entityID);
                 page = ReplaceValue(page, "entityType", (int)entityType);
 
                 Uri uri = new Uri(this.Ocean.BaseURL.ToString() + page);
@@ -657,7 +657,7 @@ namespace MineVik.Data.Ocean
                 //---Uri---
                 string page = "/Images/SetEntityImage?entityID={entityID}&entityType={entityType}";
 
-                page = ReplaceValue(page, "entityID", (String)entityID);
+                page = ReplaceValue(page, "entityID", entityID);
                 page = ReplaceValue(page, "entityType", (int)entityType);
 
                 Uri uri = new Uri(this.Ocean.BaseURL.ToString() + page);
@@ -715,9 +715,9 @@ namespace MineVik.Data.Ocean
                 //---Uri---
                 string page = "/Images/SetTxCardImage?locationID={locationID}&employeeID={employeeID}&recID={recID}";
 
-                page = ReplaceValue(page, "locationID", (String)locationID);
-                page = ReplaceValue(page, "employeeID", (String)employeeID);
-                page = ReplaceValue(page, "recID", (String)recID);
+                page = ReplaceValue(page, "locationID", locationID);
+                page = ReplaceValue(page, "employeeID", employeeID);
+                page = ReplaceValue(page, "recID", recID);
 
                 Uri uri = new Uri(this.Ocean.BaseURL.ToString() + page);
 
@@ -909,9 +909,9 @@ namespace MineVik.Data.Ocean
                 //---Uri---
                 string page = "/Images/AddTimePoint?patId={patId}&tpName={tpName}&tpDate={tpDate}";
 
-                page = ReplaceValue(page, "patId", (String)patId);
-                page = ReplaceValue(page, "tpName", (String)tpName);
-                page = ReplaceValue(page, "tpDate", (String)DataHelpers.ToUTCDateString(tpDate));
+                page = ReplaceValue(page, "patId", patId);
+                page = ReplaceValue(page, "tpName", tpName);
+                page = ReplaceValue(page, "tpDate", DataHelpers.ToUTCDateString(tpDate));
 
                 Uri uri = new Uri(this.Ocean.BaseURL.ToString() + page);
 
@@ -945,9 +945,9 @@ namespace MineVik.Data.Ocean
                 //---Uri---
                 string page = "/Images/SetTimePointImage?patId={patId}&tpId={tpId}&imageTypeCode={imageTypeCode}";
 
-                page = ReplaceValue(page, "patId", (String)patId);
-                page = ReplaceValue(page, "tpId", (String)tpId);
-                page = ReplaceValue(page, "imageTypeCode", (String)imageTypeCode);
+                page = ReplaceValue(page, "patId", patId);
+                page = ReplaceValue(page, "tpId", tpId);
+                page = ReplaceValue(page, "imageTypeCode", imageTypeCode);
 
                 Uri uri = new Uri(this.Ocean.BaseURL.ToString() + page);
 
