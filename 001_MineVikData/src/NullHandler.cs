@@ -21,12 +21,12 @@ namespace MineVik.Data
 
 		public static float ToFloat(object obj)
 		{
-			return (float)Convert.ToSingle(FixNull(obj, typeof(float)));
+			return Convert.ToSingle(FixNull(obj, typeof(float)));
 		}
 
 		public static float ToFloat(Recordset.Field vField)
 		{
-			return (float)Convert.ToSingle(FixNull(vField));
+			return Convert.ToSingle(FixNull(vField));
 		}
 
 		public static decimal ToDecimal(object obj)

@@ -26,7 +26,7 @@ namespace MineVik.Data.Persons
                 {
                     // Runs in finally so the callback is always invoked; if building the result
                     // throws, it receives null instead of a result.
-                    callback((IOceanAsyncResult<IPerson>)asyncResult);
+                    callback(asyncResult);
                 }
             }));
         }
