@@ -40,9 +40,8 @@ namespace MineVik.Data.Ocean
 
         public byte[] GetInitializationVector(string clientID)
         {
-            string emptyID = string.Empty;
             byte[] ba = null;
-            if (emptyID != clientID)
+            if (string.Empty != clientID)
             {
                 ba = HexToBytes(DataHelpers.InsertGUID(clientID).Replace("{", "").Replace("}", string.Empty).Replace("-", string.Empty));
             }
@@ -67,8 +66,7 @@ namespace MineVik.Data.Ocean
             try
             {
                 byte[] ba = DecryptData(Convert.FromBase64String(encrypted));
-                int len = ba.Length;
-                return Encoding.UTF8.GetString(ba, 0, len);
+                return Encoding.UTF8.GetString(ba, 0, ba.Length);
             }
             catch (Exception ex)
             {
