@@ -33,8 +33,8 @@ namespace MineVik.Data.Ocean
             // receiver must rebuild exactly this string.
             string toSign = string.Format("{0}\n{1}", resourceUri, expiry);
 
-            byte[] rawHmac = System.Text.Encoding.UTF8.GetBytes(toSign);
-            return Convert.ToBase64String(MineVik.Utility.Crypto.ComputeSha256Hash(System.Text.Encoding.UTF8.GetBytes(key), rawHmac));
+            byte[] toSignBytes = System.Text.Encoding.UTF8.GetBytes(toSign);
+            return Convert.ToBase64String(MineVik.Utility.Crypto.ComputeSha256Hash(System.Text.Encoding.UTF8.GetBytes(key), toSignBytes));
         }
     }
 }
