@@ -81,14 +81,11 @@ namespace MineVik.Data.Financials
             return balanceList;
         }
 
-        /// <summary>
-        /// The second argument is forwarded as the billing party ID, despite its name.
-        /// </summary>
-        public static void GetBalanceSummaryForBillingPartyAsync(OceanBase ocean, string patientID, OceanAsyncCallback<List<IBalanceSummaryLine>> callback)
+        public static void GetBalanceSummaryForBillingPartyAsync(OceanBase ocean, string billingPartyID, OceanAsyncCallback<List<IBalanceSummaryLine>> callback)
         {
             ThreadPool.QueueUserWorkItem(() =>
             {
-                OceanAsyncResult<List<IBalanceSummaryLine>> result = new OceanAsyncResult<List<IBalanceSummaryLine>>(GetBalanceSummaryForBillingParty(ocean, patientID));
+                OceanAsyncResult<List<IBalanceSummaryLine>> result = new OceanAsyncResult<List<IBalanceSummaryLine>>(GetBalanceSummaryForBillingParty(ocean, billingPartyID));
 
                 callback(result);
             });
