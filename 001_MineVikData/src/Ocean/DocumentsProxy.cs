@@ -80,7 +80,7 @@ namespace MineVik.Data.Ocean
                 byte[] fileDataEncrypted = Ocean.IsOceanServerSession() ? crypto.EncryptData(fileData) : fileData;
 
                 // Uploads use a fixed timeout of 30000, unlike the progress-callback downloads.
-                string data = Ocean.GetResponseString(iri, fileDataEncrypted, 30000);
+                string data = Ocean.GetResponseString(iri, fileDataEncrypted, OceanBase.DEFAULT_TIMEOUT);
 
                 // A null or unparseable reply leaves requestResponse null, or null after the
                 // catch.
@@ -115,7 +115,7 @@ namespace MineVik.Data.Ocean
 
                 byte[] fileDataEncrypted = Ocean.IsOceanServerSession() ? crypto.EncryptData(fileData) : fileData;
 
-                string data = Ocean.GetResponseString(iri, fileDataEncrypted, 30000);
+                string data = Ocean.GetResponseString(iri, fileDataEncrypted, OceanBase.DEFAULT_TIMEOUT);
 
                 requestResponse = JsonConvert.DeserializeObject<RequestResponse>(data);
             }

@@ -738,7 +738,7 @@ namespace MineVik.Data.Ocean
         /// <summary>
         /// The work runs on a thread-pool thread, so the callback is not on the calling thread.
         /// </summary>
-        public void GetVersionAsync(OceanAsyncCallback<WebServiceVersion> callback, bool retry = true, int timeout = 30000)
+        public void GetVersionAsync(OceanAsyncCallback<WebServiceVersion> callback, bool retry = true, int timeout = DEFAULT_TIMEOUT)
         {
             ThreadPool.QueueUserWorkItem(delegate{
                 OceanAsyncResult<WebServiceVersion> ar = null;
@@ -756,7 +756,7 @@ namespace MineVik.Data.Ocean
             });
         }
 
-        public void GetVersionAsync(OceanAsyncCallback<WebServiceVersion> callback, System.Threading.CancellationTokenSource source, bool retry = true, int timeout = 30000)
+        public void GetVersionAsync(OceanAsyncCallback<WebServiceVersion> callback, System.Threading.CancellationTokenSource source, bool retry = true, int timeout = DEFAULT_TIMEOUT)
         {
             ThreadPool.QueueUserWorkItem(delegate{
                 OceanAsyncResult<WebServiceVersion> ar = null;

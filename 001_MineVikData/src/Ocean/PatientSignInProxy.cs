@@ -228,7 +228,7 @@ namespace MineVik.Data.Ocean
                 string methodPath = "/Images/AugmentPatientTrainingData?patId={patId}";
                 methodPath = ReplaceValue(methodPath, "patId", patient_id);
                 Uri path = new Uri(Ocean.BaseURL + methodPath);
-                string item = Ocean.GetResponseString(path, face_data, 30000);
+                string item = Ocean.GetResponseString(path, face_data, OceanBase.DEFAULT_TIMEOUT);
 
                 if (!string.IsNullOrEmpty(item))
                 {
@@ -254,7 +254,7 @@ namespace MineVik.Data.Ocean
                 string methodPath = "/Images/RecognizePatient?locationIds={locationIds}";
                 methodPath = ReplaceValue(methodPath, "locationIds", location_ids);
                 Uri path = new Uri(Ocean.BaseURL + methodPath);
-                string item = Ocean.GetResponseString(path, face_data, 30000);
+                string item = Ocean.GetResponseString(path, face_data, OceanBase.DEFAULT_TIMEOUT);
 
                 if (!string.IsNullOrEmpty(item))
                 {

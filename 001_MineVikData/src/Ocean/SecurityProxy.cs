@@ -566,7 +566,7 @@ namespace MineVik.Data.Ocean
 
                 Uri url = new Uri(this.Ocean.BaseURL.ToString() + action);
 
-                string responseString = this.Ocean.GetResponseString(url, "GET", null, false,null, this.Ocean.XMLorJSON(), 30000).Result;
+                string responseString = this.Ocean.GetResponseString(url, "GET", null, false,null, this.Ocean.XMLorJSON(), OceanBase.DEFAULT_TIMEOUT).Result;
 
                 if (!string.IsNullOrEmpty(responseString))
                 {
