@@ -373,7 +373,7 @@ namespace MineVik.Data.Ocean
         /// <returns></returns>
         public MemoryStream GetResponseBodyStream(WebResponse response, OceanProgressCallback progressCallback)
         {
-            MemoryStream oImageStream = new MemoryStream();
+            MemoryStream bodyStream = new MemoryStream();
 
             try
             {
@@ -412,7 +412,7 @@ namespace MineVik.Data.Ocean
                                 if (bytesRead > 0)
                                 {
                                     //write the last read chunk to the file
-                                    oImageStream.Write(buffer, 0, bytesRead);
+                                    bodyStream.Write(buffer, 0, bytesRead);
 
                                     if (progressCallback != null)
                                     {
@@ -429,17 +429,17 @@ namespace MineVik.Data.Ocean
                                         // the response stream after the loop.
                                         if (args.Cancel)
                                         {
-                                            oImageStream.Close();
-                                            oImageStream.Dispose();
-                                            oImageStream = null;
-                                            oImageStream = new MemoryStream();
+                                            bodyStream.Close();
+                                            bodyStream.Dispose();
+                                            bodyStream = null;
+                                            bodyStream = new MemoryStream();
                                             break;
                                         }
                                     }
                                 }
 
                             } while (bytesRead > 0);
-                            oImageStream.Flush();
+                            bodyStream.Flush();
                             responseStream.Close();
                             responseStream.Dispose();
                         }
@@ -450,14 +450,14 @@ namespace MineVik.Data.Ocean
             {
                 ExceptionHandler.HandleException(ex);
                 // A body cut off by the failed read is discarded, as on cancel.
-                oImageStream.Dispose();
-                oImageStream = new MemoryStream();
+                bodyStream.Dispose();
+                bodyStream = new MemoryStream();
             }
 
             // The stream is rewound so callers read from the start. This happens even after an
             // exception, in which case the stream is empty.
-            oImageStream.Seek(0, SeekOrigin.Begin);
-            return oImageStream;
+            bodyStream.Seek(0, SeekOrigin.Begin);
+            return bodyStream;
         }
 
         public byte[] GetResponseBodyBinary(WebResponse response, Data.Core.Ocean.OceanProgressCallback progressCallback)
@@ -466,15 +466,15 @@ namespace MineVik.Data.Ocean
 
             try
             {
-                MemoryStream oImageStream = GetResponseBodyStream(response, progressCallback);
+                MemoryStream bodyStream = GetResponseBodyStream(response, progressCallback);
                 // GetResponseBodyStream always returns a stream, so a failed read gives an empty
                 // array rather than null.
-                if (oImageStream != null)
+                if (bodyStream != null)
                 {
-                    binaryData = oImageStream.ToArray();
-                    oImageStream.Close();
-                    oImageStream.Dispose();
-                    oImageStream = null;
+                    binaryData = bodyStream.ToArray();
+                    bodyStream.Close();
+                    bodyStream.Dispose();
+                    bodyStream = null;
                 } 
             }
             catch (Exception ex)
@@ -523,17 +523,17 @@ namespace MineVik.Data.Ocean
 
             try
             {
-                MemoryStream oImageStream = GetResponseBodyStream(response, progressCallback);
-                if (oImageStream != null)
+                MemoryStream bodyStream = GetResponseBodyStream(response, progressCallback);
+                if (bodyStream != null)
                 {
                     
-                    StreamReader oStreamReader = new StreamReader(oImageStream);
+                    StreamReader oStreamReader = new StreamReader(bodyStream);
                     // The reader uses its default encoding. A body in a different encoding would
                     // decode differently.
                     oBodyResponse = oStreamReader.ReadToEnd();
-                    oImageStream.Close();
-                    oImageStream.Dispose();
-                    oImageStream = null;
+                    bodyStream.Close();
+                    bodyStream.Dispose();
+                    bodyStream = null;
                     oStreamReader.Dispose();
                     
                     
