@@ -335,7 +335,7 @@ namespace MineVik.Data.Ocean
         public List<LightBarChair> GetLightBarChairs(string locationId)
         {
             // An empty reply returns an empty list; a JSON "null" reply returns null.
-            List<LightBarChair> chair = new List<LightBarChair>();
+            List<LightBarChair> chairs = new List<LightBarChair>();
 
             string query = "/dapi/LightBarChairs?locationId={locationId}";
             query = ReplaceValue(query, "locationId", locationId);
@@ -345,15 +345,15 @@ namespace MineVik.Data.Ocean
 
             if (!string.IsNullOrEmpty(responseBody))
             {
-                chair = JsonConvert.DeserializeObject<List<LightBarChair>>(responseBody);
+                chairs = JsonConvert.DeserializeObject<List<LightBarChair>>(responseBody);
             }
 
-            return chair;
+            return chairs;
         }
 
         public List<LightBarStatus> GetLightBarStatuses()
         {
-            List<LightBarStatus> status = new List<LightBarStatus>();
+            List<LightBarStatus> statuses = new List<LightBarStatus>();
 
             string query = "/dapi/LightBarStatuses";
             var uri = new Uri(Ocean.BaseURL + query);
@@ -361,10 +361,10 @@ namespace MineVik.Data.Ocean
 
             if (!string.IsNullOrEmpty(responseBody))
             {
-                status = JsonConvert.DeserializeObject<List<LightBarStatus>>(responseBody);
+                statuses = JsonConvert.DeserializeObject<List<LightBarStatus>>(responseBody);
             }
 
-            return status;
+            return statuses;
         }
 
         #endregion Schedule
