@@ -136,7 +136,7 @@ namespace MineVik.Data.Ocean
 
 					try
 					{
-						asyncResult = new OceanAsyncResult<AuthenticationResult> ((AuthenticationResult)GetAccessToken (username, password));
+						asyncResult = new OceanAsyncResult<AuthenticationResult> (GetAccessToken (username, password));
 					}
 					finally
 					{
@@ -255,7 +255,7 @@ namespace MineVik.Data.Ocean
 
 					try
 					{
-						asyncResult = new OceanAsyncResult<AuthenticationResult> ((AuthenticationResult)GetRefreshAccessToken ());
+						asyncResult = new OceanAsyncResult<AuthenticationResult> (GetRefreshAccessToken ());
 					}
 					finally
 					{
