@@ -48,7 +48,7 @@ namespace MineVik.Data.Ocean
                     if (this.Ocean.IsOceanServerSession())
                     {
                         XDocument lstArrOfDocs = XDocument.Parse(strResponse);
-                        XElement lstArrOfRoot = (XElement)lstArrOfDocs.Root;
+                        XElement lstArrOfRoot = lstArrOfDocs.Root;
                         IEnumerable<XElement> lstElem = lstArrOfRoot.Descendants().ToList();
                         foreach (XElement element in lstElem)
                         {
@@ -286,7 +286,7 @@ namespace MineVik.Data.Ocean
                     if (this.Ocean.IsOceanServerSession())
                     {
                         XDocument lstArrOfDocs = XDocument.Parse(strResponse);
-                        XElement lstArrOfRoot = (XElement)lstArrOfDocs.Root;
+                        XElement lstArrOfRoot = lstArrOfDocs.Root;
                         IEnumerable<XElement> lstElem = lstArrOfRoot.Descendants().ToList();
                         foreach (XElement element in lstElem)
                         {
@@ -334,7 +334,7 @@ namespace MineVik.Data.Ocean
                     if (this.Ocean.IsOceanServerSession())
                     {
                         XDocument lstArrOfDocs = XDocument.Parse(strResponse);
-                        XElement lstArrOfRoot = (XElement)lstArrOfDocs.Root;
+                        XElement lstArrOfRoot = lstArrOfDocs.Root;
                         IEnumerable<XElement> lstElem = lstArrOfRoot.Descendants().ToList();
                         foreach (XElement element in lstElem)
                         {
@@ -384,7 +384,7 @@ namespace MineVik.Data.Ocean
                     if (this.Ocean.IsOceanServerSession())
                     {
                         XDocument lstArrOfDocs = XDocument.Parse(strResponse);
-                        XElement lstArrOfRoot = (XElement)lstArrOfDocs.Root;
+                        XElement lstArrOfRoot = lstArrOfDocs.Root;
                         IEnumerable<XElement> lstElem = lstArrOfRoot.Descendants().ToList();
                         foreach (XElement element in lstElem)
                         {
