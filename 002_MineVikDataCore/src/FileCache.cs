@@ -432,7 +432,7 @@ namespace MineVik.Data.Core
                         fileData = GetFileBinary(file);
                         try
                         {
-                            if (source.SourceType == 0)
+                            if (source.SourceType == (int)enumFileSourceType.EncryptedFile)
                             {
                                 var key = source.Key;
                                 var iv = System.Text.Encoding.UTF8.GetBytes(source.Name.Substring(0, key.Length));
