@@ -630,31 +630,31 @@ namespace MineVik.Data.Images
         {
             // Always returns a list, empty on failure or when the proxy returns null; ThumbImage
             // is left null on every entry so GetImages will fetch or load it later.
-            List<IPatientTimepointImage> res1 = new List<IPatientTimepointImage>();
+            List<IPatientTimepointImage> timepointImages = new List<IPatientTimepointImage>();
             try
             {
                 ImagesProxy images = new ImagesProxy(ocean);
-                List<IImageInfo2> res = images.GetImageInfo3ByTimePoint(timepoint_id);
-                if (res != null)
+                List<IImageInfo2> imageInfos = images.GetImageInfo3ByTimePoint(timepoint_id);
+                if (imageInfos != null)
                 {
-                    foreach (IImageInfo2 info in res)
+                    foreach (IImageInfo2 info in imageInfos)
                     {
                         IPatientTimepointImage ptpi = MineVik.DataModel.Images.DataModelFactory.GetPatientTimepointImage();
                         ptpi.ImageInfo = info;
                         ptpi.ThumbImage = null;
-                        res1.Add(ptpi);
+                        timepointImages.Add(ptpi);
                     }
-                    // The proxy's list is cleared after its items are copied into res1; callers
+                    // The proxy's list is cleared after its items are copied into timepointImages; callers
                     // never see it.
-                    res.Clear();
-                    res = null;
+                    imageInfos.Clear();
+                    imageInfos = null;
                 }
             }
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex, true);
             }
-            return res1;
+            return timepointImages;
         }
 
         /// <summary>
@@ -692,29 +692,29 @@ namespace MineVik.Data.Images
         {
             // Same wrapping as GetImageInfo3ByTimepoint but uses GetImageInfoByTimePoint with
             // timepoint.ID; a null timepoint throws inside the try and yields an empty list.
-            List<IPatientTimepointImage> res1 = new List<IPatientTimepointImage>();
+            List<IPatientTimepointImage> timepointImages = new List<IPatientTimepointImage>();
             try
             {
                 ImagesProxy images = new ImagesProxy(ocean);
-                List<IImageInfo2> res = images.GetImageInfoByTimePoint(timepoint.ID);
-                if (res != null)
+                List<IImageInfo2> imageInfos = images.GetImageInfoByTimePoint(timepoint.ID);
+                if (imageInfos != null)
                 {
-                    foreach (IImageInfo2 info in res)
+                    foreach (IImageInfo2 info in imageInfos)
                     {
                         IPatientTimepointImage ptpi = MineVik.DataModel.Images.DataModelFactory.GetPatientTimepointImage();
                         ptpi.ImageInfo = info;
                         ptpi.ThumbImage = null;
-                        res1.Add(ptpi);
+                        timepointImages.Add(ptpi);
                     }
-                    res.Clear();
-                    res = null;
+                    imageInfos.Clear();
+                    imageInfos = null;
                 }
             }
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex, true);
             }
-            return res1;
+            return timepointImages;
         }
 
         /// <summary>
