@@ -181,18 +181,17 @@ namespace MineVik.Data.Ocean
           if ((encryptedData != null) && (encryptedData.Length > 0))
           {
             // Decrypted bytes are read as UTF-8, matching the UTF-8 encoding used by
-            // SetEncryptedData. Despite the variable name, the content is XML and is passed to the
-            // XML deserializer.
-            string Json = Encoding.UTF8.GetString(encryptedData, 0, encryptedData.Length);
-            if (!string.IsNullOrEmpty(Json) && Json.Length <= 1000)
+            // SetEncryptedData. The content is XML and is passed to the XML deserializer.
+            string Xml = Encoding.UTF8.GetString(encryptedData, 0, encryptedData.Length);
+            if (!string.IsNullOrEmpty(Xml) && Xml.Length <= 1000)
             {
               // For encrypted items only the key is logged, never the content.
               Debug.WriteLine("GetEncryptedData Key: {0}", new object[] { key });
             }
 
-            if (!string.IsNullOrEmpty(Json))
+            if (!string.IsNullOrEmpty(Xml))
             {
-              t = SerializationHelpers.DeserializeObjectFromXmlString<T>(Json);
+              t = SerializationHelpers.DeserializeObjectFromXmlString<T>(Xml);
             }
           }
         }
@@ -992,17 +991,17 @@ namespace MineVik.Data.Ocean
       T t = Activator.CreateInstance<T>();
       try
       {
-        // Temp records are XML despite the variable name. Unlike GetData, no List element type is
-        // passed to the deserializer.
-        string Json = base.GetFileText(dataCacheFilePath);
-        if (!string.IsNullOrEmpty(Json) && Json.Length <= 1000)
+        // Temp records are XML. Unlike GetData, no List element type is passed to the
+        // deserializer.
+        string Xml = base.GetFileText(dataCacheFilePath);
+        if (!string.IsNullOrEmpty(Xml) && Xml.Length <= 1000)
         {
-          Debug.WriteLine("GetData Key: {0}, Json: {1}", new object[] { key, Json });
+          Debug.WriteLine("GetData Key: {0}, Json: {1}", new object[] { key, Xml });
         }
 
-        if (!string.IsNullOrEmpty(Json))
+        if (!string.IsNullOrEmpty(Xml))
         {
-            t = SerializationHelpers.DeserializeObjectFromXmlString<T>(Json);
+            t = SerializationHelpers.DeserializeObjectFromXmlString<T>(Xml);
           }
       }
       catch (Exception ex)
@@ -1030,15 +1029,15 @@ namespace MineVik.Data.Ocean
 
       try
       {
-        string Json = string.Empty;
+        string Xml = string.Empty;
         if (data != null)
         {
-            Json = SerializationHelpers.SerializeObjectToXmlString(data, false);
+            Xml = SerializationHelpers.SerializeObjectToXmlString(data, false);
           }
 
-        if (!string.IsNullOrEmpty(Json) && Json.Length <= 1000)
+        if (!string.IsNullOrEmpty(Xml) && Xml.Length <= 1000)
         {
-          Debug.WriteLine("SetData Key: {0}, Json: {1}", new object[] { key, Json });
+          Debug.WriteLine("SetData Key: {0}, Json: {1}", new object[] { key, Xml });
         }
         
         if (File.Exists(dataCacheFilePath))
@@ -1046,10 +1045,10 @@ namespace MineVik.Data.Ocean
           File.Delete(dataCacheFilePath);
         }
 
-        if (!string.IsNullOrEmpty(Json))
+        if (!string.IsNullOrEmpty(Xml))
         {
           // Returns true only when a non-empty payload is written.
-          File.WriteAllText(dataCacheFilePath, Json);
+          File.WriteAllText(dataCacheFilePath, Xml);
           bRet = true;
         }
 
@@ -1108,15 +1107,15 @@ namespace MineVik.Data.Ocean
           encryptedData = oCrypto.DecryptData(encryptedData);
           if ((encryptedData != null) && (encryptedData.Length > 0))
           {
-            string Json = Encoding.UTF8.GetString(encryptedData, 0, encryptedData.Length);
-            if (!string.IsNullOrEmpty(Json) && Json.Length <= 1000)
+            string Xml = Encoding.UTF8.GetString(encryptedData, 0, encryptedData.Length);
+            if (!string.IsNullOrEmpty(Xml) && Xml.Length <= 1000)
             {
               Debug.WriteLine("GetEncryptedTempData Key: {0}", new object[] { key });
             }
 
-            if (!string.IsNullOrEmpty(Json))
+            if (!string.IsNullOrEmpty(Xml))
             {
-                t = SerializationHelpers.DeserializeObjectFromXmlString<T>(Json);
+                t = SerializationHelpers.DeserializeObjectFromXmlString<T>(Xml);
               }
           }
         }
