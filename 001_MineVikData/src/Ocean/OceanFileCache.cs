@@ -1282,13 +1282,13 @@ namespace MineVik.Data.Ocean
     /// </summary>
     public static OceanFileCache GetInstance(string cacheDirectory, OceanBase ocean, FileManager fmgr)
     {
-      OceanFileCache FileCache = null;
+      OceanFileCache instance = null;
       try
       {
         // A null ocean yields null rather than an exception, so callers must check the result.
         if (ocean == null)
         {
-          return FileCache;
+          return instance;
         }
 
         if (_Instances == null)
@@ -1301,12 +1301,12 @@ namespace MineVik.Data.Ocean
         // are ignored.
         if (!_Instances.ContainsKey(ocean.Server.ServerID))
         {
-          FileCache = new OceanFileCache(cacheDirectory, ocean, fmgr);
-          _Instances.Add(ocean.Server.ServerID, FileCache);
+          instance = new OceanFileCache(cacheDirectory, ocean, fmgr);
+          _Instances.Add(ocean.Server.ServerID, instance);
         }
         else
         {
-          FileCache = _Instances[ocean.Server.ServerID];
+          instance = _Instances[ocean.Server.ServerID];
         }
       }
       catch (Exception ex)
@@ -1314,7 +1314,7 @@ namespace MineVik.Data.Ocean
         ExceptionHandler.HandleException(ex, true);
       }
 
-      return FileCache;
+      return instance;
     }
   }
 }
