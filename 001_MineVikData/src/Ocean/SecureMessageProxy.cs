@@ -22,16 +22,16 @@ namespace MineVik.Data.Ocean
         #region GET
         public SecureMessageRules GetSecureMessageRules()
         {
-            SecureMessageRules list = null;
-            string lastUpdatePath = "/dapi/SecureMessageRules";
+            SecureMessageRules rules = null;
+            string methodPath = "/dapi/SecureMessageRules";
 
-            Uri path = new Uri(Ocean.BaseURL + lastUpdatePath);
+            Uri path = new Uri(Ocean.BaseURL + methodPath);
             string item = Ocean.GetResponseString(path);
             if (!String.IsNullOrEmpty(item))
             {
-                list = JsonConvert.DeserializeObject<SecureMessageRules>(item);
+                rules = JsonConvert.DeserializeObject<SecureMessageRules>(item);
             }
-            return list;
+            return rules;
         }
 
         /// <summary>
@@ -62,40 +62,40 @@ namespace MineVik.Data.Ocean
         {
             List<SecureMessage> list = null;
             
-            string lastUpdatePath = "/dapi/SecureMessages/{entityTypeCode}/{entityId}";
-            lastUpdatePath = ReplaceValue(lastUpdatePath, "entityTypeCode", entityTypeCode);
-            lastUpdatePath = ReplaceValue(lastUpdatePath, "entityId", entityId);
-            string basePath = lastUpdatePath;
+            string methodPath = "/dapi/SecureMessages/{entityTypeCode}/{entityId}";
+            methodPath = ReplaceValue(methodPath, "entityTypeCode", entityTypeCode);
+            methodPath = ReplaceValue(methodPath, "entityId", entityId);
+            string basePath = methodPath;
 
             if (sinceDateTime != null)
             {
                 // The date is written in the invariant culture's format and is not escaped
                 // here. The server must be able to parse what the device produces.
-                lastUpdatePath = lastUpdatePath + "&sinceDateTime=" + sinceDateTime.Value.ToString(CultureInfo.InvariantCulture);
+                methodPath = methodPath + "&sinceDateTime=" + sinceDateTime.Value.ToString(CultureInfo.InvariantCulture);
             }
             if (beforeDateTime != null)
             {
-                lastUpdatePath = lastUpdatePath + "&beforeDateTime=" + beforeDateTime.Value.ToString(CultureInfo.InvariantCulture);
+                methodPath = methodPath + "&beforeDateTime=" + beforeDateTime.Value.ToString(CultureInfo.InvariantCulture);
             }
             if (unreadOnly != null)
             {
-                lastUpdatePath = lastUpdatePath + "&unreadOnly=" + unreadOnly.ToString();
+                methodPath = methodPath + "&unreadOnly=" + unreadOnly.ToString();
             }
             if (page != null)
             {
-                lastUpdatePath = lastUpdatePath + "&page=" + page.ToString();
+                methodPath = methodPath + "&page=" + page.ToString();
             }
             if (pageSize != null)
             {
-                lastUpdatePath = lastUpdatePath + "&pageSize=" + pageSize.ToString();
+                methodPath = methodPath + "&pageSize=" + pageSize.ToString();
             }
             // Only when a filter was added. For example, "/x" plus "&page=2" becomes "/x?page=2".
-            if (lastUpdatePath.Length > basePath.Length)
+            if (methodPath.Length > basePath.Length)
             {
-                lastUpdatePath = basePath + "?" + lastUpdatePath.Substring(basePath.Length + 1);
+                methodPath = basePath + "?" + methodPath.Substring(basePath.Length + 1);
             }
 
-            Uri path = new Uri(Ocean.BaseURL + lastUpdatePath);
+            Uri path = new Uri(Ocean.BaseURL + methodPath);
             string item = Ocean.GetResponseString(path);
             if (!String.IsNullOrEmpty(item))
             {
@@ -115,10 +115,10 @@ namespace MineVik.Data.Ocean
         {
             Guid retval = Guid.Empty;
 
-            string lastUpdatePath = "/dapi/SecureMessages";
+            string methodPath = "/dapi/SecureMessages";
 
             string jsonString = JsonConvert.SerializeObject(secureMessage);
-            Uri path = new Uri(Ocean.BaseURL + lastUpdatePath);
+            Uri path = new Uri(Ocean.BaseURL + methodPath);
             string item = Ocean.GetResponseString(path, jsonString);
             if (!String.IsNullOrEmpty(item))
             {
@@ -133,11 +133,11 @@ namespace MineVik.Data.Ocean
         public string PostSecureMessageAttachment(string secureMessageId, SecureMessageAttachmentPost attachment)
         {            
             string retval = null;
-            string lastUpdatePath = "/dapi/SecureMessage/{secureMessageId}/Attachment";
-            lastUpdatePath = ReplaceValue(lastUpdatePath, "secureMessageId", secureMessageId);
+            string methodPath = "/dapi/SecureMessage/{secureMessageId}/Attachment";
+            methodPath = ReplaceValue(methodPath, "secureMessageId", secureMessageId);
 
             string jsonString = JsonConvert.SerializeObject(attachment);
-            Uri path = new Uri(Ocean.BaseURL + lastUpdatePath);
+            Uri path = new Uri(Ocean.BaseURL + methodPath);
             string item = Ocean.GetResponseString(path, jsonString);
             if (!String.IsNullOrEmpty(item))
             {
@@ -150,14 +150,14 @@ namespace MineVik.Data.Ocean
         {
             bool retval = false;
 
-            string lastUpdatePath = "/dapi/SecureMessage/{secureMessageId}/Attachment/{secureMessageAttachmentId}/Resource";
-            lastUpdatePath = ReplaceValue(lastUpdatePath, "secureMessageId", secureMessageId);
-            lastUpdatePath = ReplaceValue(lastUpdatePath, "secureMessageAttachmentId", secureMessageAttachmentId);
+            string methodPath = "/dapi/SecureMessage/{secureMessageId}/Attachment/{secureMessageAttachmentId}/Resource";
+            methodPath = ReplaceValue(methodPath, "secureMessageId", secureMessageId);
+            methodPath = ReplaceValue(methodPath, "secureMessageAttachmentId", secureMessageAttachmentId);
 
             // The byte array is serialized by Json.NET as a base64 JSON string and posted as the
             // body.
             string jsonString = JsonConvert.SerializeObject(resource);
-            Uri path = new Uri(Ocean.BaseURL + lastUpdatePath);
+            Uri path = new Uri(Ocean.BaseURL + methodPath);
             string item = Ocean.GetResponseString(path, jsonString);
             if (!String.IsNullOrEmpty(item))
             {
@@ -170,12 +170,12 @@ namespace MineVik.Data.Ocean
         {            
             bool retval = false;
             // Same as the Resource upload, but to the ImageBlob route.
-            string lastUpdatePath = "/dapi/SecureMessage/{secureMessageId}/Attachment/{secureMessageAttachmentId}/ImageBlob";
-            lastUpdatePath = ReplaceValue(lastUpdatePath, "secureMessageId", secureMessageId);
-            lastUpdatePath = ReplaceValue(lastUpdatePath, "secureMessageAttachmentId", secureMessageAttachmentId);
+            string methodPath = "/dapi/SecureMessage/{secureMessageId}/Attachment/{secureMessageAttachmentId}/ImageBlob";
+            methodPath = ReplaceValue(methodPath, "secureMessageId", secureMessageId);
+            methodPath = ReplaceValue(methodPath, "secureMessageAttachmentId", secureMessageAttachmentId);
 
             string jsonString = JsonConvert.SerializeObject(image_blob);
-            Uri path = new Uri(Ocean.BaseURL + lastUpdatePath);
+            Uri path = new Uri(Ocean.BaseURL + methodPath);
             string item = Ocean.GetResponseString(path, jsonString);
             if (!String.IsNullOrEmpty(item))
             {
@@ -195,11 +195,11 @@ namespace MineVik.Data.Ocean
         {            
             byte[] retval = null;
 
-            string lastUpdatePath = "/dapi/SecureMessage/{secureMessageId}/Attachment/{secureMessageAttachmentId}/Resource";
-            lastUpdatePath = ReplaceValue(lastUpdatePath, "secureMessageId", secureMessageId);
-            lastUpdatePath = ReplaceValue(lastUpdatePath, "secureMessageAttachmentId", secureMessageAttachmentId);
+            string methodPath = "/dapi/SecureMessage/{secureMessageId}/Attachment/{secureMessageAttachmentId}/Resource";
+            methodPath = ReplaceValue(methodPath, "secureMessageId", secureMessageId);
+            methodPath = ReplaceValue(methodPath, "secureMessageAttachmentId", secureMessageAttachmentId);
 
-            Uri path = new Uri(Ocean.BaseURL + lastUpdatePath);
+            Uri path = new Uri(Ocean.BaseURL + methodPath);
             string item = Ocean.GetResponseString(path);
             if (!String.IsNullOrEmpty(item))
             {
@@ -215,11 +215,11 @@ namespace MineVik.Data.Ocean
         {
             byte[] retval = null;
             
-            string lastUpdatePath = "/dapi/SecureMessage/{secureMessageId}/Attachment/{secureMessageAttachmentId}/Thumbnail";
-            lastUpdatePath = ReplaceValue(lastUpdatePath, "secureMessageId", secureMessageId);
-            lastUpdatePath = ReplaceValue(lastUpdatePath, "secureMessageAttachmentId", secureMessageAttachmentId);
+            string methodPath = "/dapi/SecureMessage/{secureMessageId}/Attachment/{secureMessageAttachmentId}/Thumbnail";
+            methodPath = ReplaceValue(methodPath, "secureMessageId", secureMessageId);
+            methodPath = ReplaceValue(methodPath, "secureMessageAttachmentId", secureMessageAttachmentId);
 
-            Uri path = new Uri(Ocean.BaseURL + lastUpdatePath);
+            Uri path = new Uri(Ocean.BaseURL + methodPath);
             string item = Ocean.GetResponseString(path);
             if (!String.IsNullOrEmpty(item))
             {
