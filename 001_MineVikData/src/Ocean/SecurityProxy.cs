@@ -110,14 +110,14 @@ namespace MineVik.Data.Ocean
             {
                 OceanCrypto ocnCrypto = new OceanCrypto(this.Ocean);
 
-                string userName = ocnCrypto.EncryptBase64DataString(passcode.Username);
+                string userNameEnc = ocnCrypto.EncryptBase64DataString(passcode.Username);
                 Security.DataFactory.AuthenticatedUsername = passcode.Username;
                 Security.DataFactory.AuthenticatedPassword = passcode.Password;
 
                 //----- passcode is already encrypted
 
                 string action = "/Security/AuthenticateUser2?userNameEnc={userNameEnc}&passwordEnc={passwordEnc}";
-                action = ReplaceValue(action, "userNameEnc", userName);
+                action = ReplaceValue(action, "userNameEnc", userNameEnc);
                 action = ReplaceValue(action, "passwordEnc", passcode.Password);
                 Uri url = new Uri(this.Ocean.BaseURL.ToString() + action);
 
@@ -192,14 +192,14 @@ namespace MineVik.Data.Ocean
             {
                 OceanCrypto ocnCrypto = new OceanCrypto(this.Ocean);
 
-                string userName = ocnCrypto.EncryptBase64DataString(passcode.Username);
+                string userNameEnc = ocnCrypto.EncryptBase64DataString(passcode.Username);
                 Security.DataFactory.AuthenticatedUsername = passcode.Username;
                 Security.DataFactory.AuthenticatedPassword = passcode.Password;
 
                 //----- passcode is already encrypted
 
                 string action = "/Security/AuthenticateUser3?userNameEnc={userNameEnc}&passwordEnc={passwordEnc}";
-                action = ReplaceValue(action, "userNameEnc", userName);
+                action = ReplaceValue(action, "userNameEnc", userNameEnc);
                 action = ReplaceValue(action, "passwordEnc", passcode.Password);
                 Uri url = new Uri(this.Ocean.BaseURL.ToString() + action);
 
