@@ -1,6 +1,6 @@
 // Stands in for the server half of the client's OceanCrypto: AES-128-CBC/PKCS7, the key PBKDF1-SHA1
 // (1024 rounds) of the activation code issued for the ClientID, salted with the ClientID as
-// {UPPER-GUID}, the IV the ClientID's hex digits. The primitives are 012's.
+// {UPPER-GUID}, the IV the ClientID's hex digits. The primitives are MineVik's.
 using System;
 using System.Text;
 using MineVik.Utility;

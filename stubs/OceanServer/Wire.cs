@@ -1,5 +1,5 @@
 // Stands in for the server's reply formats in session mode (notes/server.md §1.8): XmlSerializer
-// output of the shared model classes (as 012's SerializationHelpers writes it), child-element XML
+// output of the shared model classes (as MineVik's SerializationHelpers writes it), child-element XML
 // for the IXmlSerializable results whose ReadXml reads elements, bare text (enum names) and JSON.
 using System;
 using System.Linq;

@@ -21,7 +21,7 @@ using Xunit;
 
 namespace MineVik.Tests
 {
-    /// <summary>What the Android library (009 with 014's classes) and 015 do for the app's jobs.</summary>
+    /// <summary>What the Android library (MineVik.MobileShared.Android with MineVik.MobileShared.Droid's classes) and MineVik.Utility do for the app's jobs.</summary>
     public class AndroidTests
     {
         static byte[] Jpeg(int width, int height)

@@ -15,7 +15,7 @@ using Xunit;
 namespace MineVik.Tests
 {
     /// <summary>
-    /// The app's facade (Program) over the Android settings store of 009/015, as the app runs it.
+    /// The app's facade (Program) over the Android settings store of MineVik.MobileShared.Android and MineVik.Utility, as the app runs it.
     /// </summary>
     /// <remarks>The shared settings store and Program's statics are process-wide: these run with the app's tests.</remarks>
     [Collection(AppCollection.Name)]

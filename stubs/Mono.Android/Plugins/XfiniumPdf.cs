@@ -1,4 +1,4 @@
-// Stand-in for Xfinium.Pdf as 009's PDFUtility calls it, done with PdfPig: a document is read from
+// Stand-in for Xfinium.Pdf as MineVik.MobileShared.Android's PDFUtility calls it, done with PdfPig: a document is read from
 // a stream (all of it, wherever the stream stands, as a PDF reader seeks in it), its pages' text
 // is searched (regular expressions over the page's letters, each match giving the corners of its
 // line fragments), and what is drawn on a page (text, rectangles, JPEG or PNG images) is written

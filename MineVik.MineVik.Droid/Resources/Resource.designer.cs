@@ -1,5 +1,5 @@
 // Resource ids of the files in this folder (layout/, drawable/, anim/, values/), as the Android build
-// generates them for the app; Toolbar and Tabbar keep the values they had (014's designer).
+// generates them for the app; Toolbar and Tabbar keep the values they had (MineVik.MobileShared.Droid's designer).
 namespace MineVik.MineVik.Droid
 {
 	public partial class Resource
