@@ -36,7 +36,7 @@ namespace MineVik.MineVik
 		#region Constructor/Onload
 		public AddAppointmentPopup() 
 		{
-			WidthRequest = 300;
+			WidthRequest = Numbers.popup_width_size;
 
 			Label patient_lbl = new Label() 
 			{ 

@@ -25,9 +25,9 @@ namespace MineVik.MineVik
             }
 
             // Phones are capped at 300. Every other idiom gets 450 regardless of page size.
-            if (WidthRequest > 300 && Device.Idiom == TargetIdiom.Phone)
+            if (WidthRequest > Numbers.popup_width_size && Device.Idiom == TargetIdiom.Phone)
             {
-                WidthRequest = 300;
+                WidthRequest = Numbers.popup_width_size;
             }
             else if (Device.Idiom != TargetIdiom.Phone)
             {

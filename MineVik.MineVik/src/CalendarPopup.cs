@@ -64,7 +64,7 @@ namespace MineVik.MineVik
 
 		public CalendarPopup()
 		{
-			WidthRequest = 300;
+			WidthRequest = Numbers.popup_width_size;
 			HeightRequest = 300;
 
 			// The 42 DayItem objects are created once and refilled in place on every month change.

@@ -22,7 +22,7 @@ namespace MineVik.MineVik
             if (Device.Idiom == TargetIdiom.Tablet)
                 WidthRequest = 500;
             else
-                WidthRequest = 300;
+                WidthRequest = Numbers.popup_width_size;
 
             SetupLayout();
         }

@@ -15,14 +15,14 @@ namespace MineVik.MineVik
 		
 		public ChooseColumnPopup()
 		{
-            WidthRequest = 300;
+            WidthRequest = Numbers.popup_width_size;
 
             SetupLayout();
 		}
 
 		void SetupLayout()
         {
-            WidthRequest = 300;
+            WidthRequest = Numbers.popup_width_size;
 
             Label title_label = new Label()
             {

@@ -22,7 +22,7 @@ namespace MineVik.MineVik
             }
             else
             {
-                WidthRequest = 300;
+                WidthRequest = Numbers.popup_width_size;
             }
 
             SetupLayout();

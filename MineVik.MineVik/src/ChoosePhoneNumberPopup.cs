@@ -22,7 +22,7 @@ namespace MineVik.MineVik
 			}
 			else
 			{
-				this.WidthRequest = 300;
+				this.WidthRequest = Numbers.popup_width_size;
 			}
 			SetupLayout();
 		}

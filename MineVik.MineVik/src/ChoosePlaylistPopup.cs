@@ -10,7 +10,7 @@ namespace MineVik.MineVik
 
 		public ChoosePlaylistPopup()
 		{
-			WidthRequest = 300;
+			WidthRequest = Numbers.popup_width_size;
 			BackgroundColor = Color.White;
 
 			SetupLayout();

@@ -32,7 +32,7 @@ namespace MineVik.MineVik
 
 		void SetupLayout()
 		{
-			this.WidthRequest = 300;
+			this.WidthRequest = Numbers.popup_width_size;
 			//Label
 			var label = new Xamarin.Forms.Label()
 			{

@@ -17,7 +17,7 @@ namespace MineVik.MineVik
 
         public ChooseToothChartViewPopup(List<ToothChartView> views)
         {
-            WidthRequest = 300;
+            WidthRequest = Numbers.popup_width_size;
             BackgroundColor = Color.White;
             SetupLayout(views);
         }

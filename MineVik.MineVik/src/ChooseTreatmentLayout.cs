@@ -14,7 +14,7 @@ namespace MineVik.MineVik
 
         public ChooseTreatmentLayout(): base()
         {
-            WidthRequest = 300;
+            WidthRequest = Numbers.popup_width_size;
 
             SetupLayout();
         }

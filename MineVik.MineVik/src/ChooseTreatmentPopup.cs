@@ -19,7 +19,7 @@ namespace MineVik.MineVik
 
         public ChooseTreatmentPopup ()
         {
-            this.WidthRequest = 300;
+            this.WidthRequest = Numbers.popup_width_size;
             this.BackgroundColor = Color.White;
             SetupLayout ();
         }

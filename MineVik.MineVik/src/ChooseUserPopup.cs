@@ -25,7 +25,7 @@ namespace MineVik.MineVik
 		ListView list_view;
 
 		public ChooseUserPopup() {
-			WidthRequest = 300;
+			WidthRequest = Numbers.popup_width_size;
 			BackgroundColor = Color.White;
 			SetupLayout();
 		}

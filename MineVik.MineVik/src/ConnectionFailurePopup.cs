@@ -19,7 +19,7 @@ namespace MineVik.MineVik
         {
             // The three buttons (55 + 85 + 95) plus two 10-unit gaps take 255 units, which fits
             // inside this width less the side padding.
-            WidthRequest = 300;
+            WidthRequest = Numbers.popup_width_size;
 
             Label title = new Label
             {

@@ -15,7 +15,7 @@ namespace MineVik.MineVik
 
 		public DatePopup() : base()
 		{
-			WidthRequest = 300;
+			WidthRequest = Numbers.popup_width_size;
 			Date = Program.DateNow;
 			DateTimeChanged += (sender, e) => UpdateLabels();
 

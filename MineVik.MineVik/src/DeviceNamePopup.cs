@@ -15,7 +15,7 @@ namespace MineVik.MineVik
 
 		public DeviceNamePopup()
 		{
-			WidthRequest = 300;
+			WidthRequest = Numbers.popup_width_size;
 
 			var name_entry = new BorderedEntry
 			{

@@ -12,7 +12,7 @@ namespace MineVik.MineVik
 
         public MonthDayPopup(string message = "") : base()
         {
-            WidthRequest = 300;
+            WidthRequest = Numbers.popup_width_size;
             Date = Program.DateNow;
 
             // Subscribed after the initial Date is set and before the labels exist, so that first

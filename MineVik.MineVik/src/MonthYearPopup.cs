@@ -22,7 +22,7 @@ namespace MineVik.MineVik
         /// </summary>
         public MonthYearPopup()
         {
-            WidthRequest = 300;
+            WidthRequest = Numbers.popup_width_size;
             HeightRequest = 250;
             // Date is set before the DateTimeChanged handler is attached, so any change event
             // raised here cannot reach UpdateLabels while the labels are still null.

@@ -22,7 +22,7 @@ namespace MineVik.MineVik
         public event EventHandler<ContentEventArgs> Confirmed;
 
         public PatientSignInModePopup() {
-            WidthRequest = 300;
+            WidthRequest = Numbers.popup_width_size;
             BackgroundColor = Color.White;
             SetupLayout();
         }

@@ -28,7 +28,7 @@ namespace MineVik.MineVik
 
         public PlainListPopup()
         {
-            WidthRequest = 300;
+            WidthRequest = Numbers.popup_width_size;
 
             list_view = new ListView { RowHeight = 30, ItemTemplate = new DataTemplate(typeof(DropDownCell)), SeparatorVisibility = SeparatorVisibility.None };
             // Each selection change, including a cleared one, is handed to OnItemSelected.

@@ -17,7 +17,7 @@ namespace MineVik.MineVik
 
 		public ProfileImageSavePromptPopup()
 		{
-			WidthRequest = 300;
+			WidthRequest = Numbers.popup_width_size;
 
 			var title_label = new Label
 			{

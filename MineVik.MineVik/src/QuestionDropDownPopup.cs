@@ -31,7 +31,7 @@ namespace MineVik.MineVik
 
         void SetupLayout()
         {
-            WidthRequest = 300;
+            WidthRequest = Numbers.popup_width_size;
 
             list_view = new ListView
             {

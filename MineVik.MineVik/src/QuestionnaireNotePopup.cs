@@ -17,7 +17,7 @@ namespace MineVik.MineVik
 
 		public QuestionnaireNotePopup(string text)
 		{
-			WidthRequest = 300;
+			WidthRequest = Numbers.popup_width_size;
 			// Height is 550 on iOS and Android and 0 on Windows Phone.
 			HeightRequest = Device.OnPlatform<int>(550, 550, 0);
 

@@ -13,7 +13,7 @@ namespace MineVik.MineVik
 	{
 		public SignModeSelectionPopup ()
 		{
-			this.WidthRequest = 300;
+			this.WidthRequest = Numbers.popup_width_size;
 			this.BackgroundColor = Color.White;
 			this.SetupLayout ();
 		}

@@ -39,7 +39,7 @@ namespace MineVik.MineVik
 		ListView list_view;
 		public TemplateListPopup()
 		{
-			WidthRequest = 300;
+			WidthRequest = Numbers.popup_width_size;
 			BackgroundColor = Color.White;
 			SetupLayout();
 		}

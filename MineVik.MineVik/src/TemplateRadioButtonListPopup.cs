@@ -67,7 +67,7 @@ namespace MineVik.MineVik
 
     public TemplateRadioButtonListPopup ()
     {
-      WidthRequest = 300;
+      WidthRequest = Numbers.popup_width_size;
       BackgroundColor = Color.White;
 
       SetupLayout ();

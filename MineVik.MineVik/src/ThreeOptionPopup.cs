@@ -111,7 +111,7 @@ namespace MineVik.MineVik
 		/// </summary>
 		public ThreeOptionPopup ()
 		{
-			this.WidthRequest = 300;
+			this.WidthRequest = Numbers.popup_width_size;
 			this.BackgroundColor = Color.White;
 			this.SetupLayout ();
 		}

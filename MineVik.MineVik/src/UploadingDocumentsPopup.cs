@@ -29,7 +29,7 @@ namespace MineVik.MineVik
         #region Constructors
         public UploadingDocumentsPopup(int cnt)
         {
-            WidthRequest = 300;
+            WidthRequest = Numbers.popup_width_size;
             total_count = cnt;
             // Counting starts at 1 because the first file is already uploading when the popup
             // opens.

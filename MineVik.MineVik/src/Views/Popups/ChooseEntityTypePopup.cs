@@ -15,7 +15,7 @@ namespace MineVik.MineVik.Views.Popups
 
         public ChooseEntityTypePopup(ObservableCollection<SelectableItem> entities)
         {
-            WidthRequest = 300;
+            WidthRequest = Numbers.popup_width_size;
             BackgroundColor = Color.White;
 
             SetupLayout(entities);

@@ -14,7 +14,7 @@ namespace MineVik.MineVik.Views.Popups
 
         public ChooseLocationPopup(List<Location> locations)
         {
-            WidthRequest = 300;
+            WidthRequest = Numbers.popup_width_size;
             BackgroundColor = Color.White;
 
             SetupLayout(locations);
