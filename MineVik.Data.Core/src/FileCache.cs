@@ -20,13 +20,7 @@ namespace MineVik.Data.Core
             // app's file cache: one scope under two names.
             Application = Shared,
             User = 3,
-            Assets,
-            // Names the app uses for what it keeps per server (stored with Server) or for all
-            // servers (stored with Application); the other scopes are not stored.
-            Share = Server, Global = Server, GLOBAL = Server, LOCAL = Server, Private = Server, Process = Server,
-            Consultant = Server, Permanent = Server, Temporary = Server, AppUser = Server, CurrentUser = Server,
-            UserLevel = Server, DataFactoryUser = Server, UniversalProfileMetaData = Server, Session = Server,
-            Setting = Application, BothCaches = Application
+            Assets
         }
         
         protected string _CacheRootDir = String.Empty;

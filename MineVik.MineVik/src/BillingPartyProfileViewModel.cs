@@ -119,7 +119,7 @@ namespace MineVik.MineVik
 			// The hint flag is kept per entity type and per last authenticated user. Each user
 			// sees the pull-down hint once on billing-party screens.
 			ShowedPullDown = o_cache.GetEncryptedTempData<bool>(
-				Data.Core.FileCache.CacheScope.GLOBAL,
+				Data.Core.FileCache.CacheScope.Server,
 				"ShowPullDown" + enumEntityType.BillingParty.ToString() +
 				Program.GetActiveServer().LastUserAuthenticated);
 
@@ -341,7 +341,7 @@ namespace MineVik.MineVik
 
 					// set to show next time
 					Program.GetOceanCache().SetEncryptedTempData<bool>(
-						Data.Core.FileCache.CacheScope.GLOBAL,
+						Data.Core.FileCache.CacheScope.Server,
 						"ShowPullDown" + enumEntityType.BillingParty.ToString() +
 						Program.GetActiveServer().LastUserAuthenticated, true);
 

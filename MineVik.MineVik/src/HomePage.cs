@@ -180,12 +180,12 @@ namespace MineVik.MineVik
                 Server server = Program.GetActiveServer();
                 // The flag key is prefixed with the active server's activation key. The question
                 // is asked once per activated server, not once per device.
-                if (!cache.GetTempData<bool>(global::MineVik.Data.Core.FileCache.CacheScope.BothCaches, server.ActivationKey + "FirstPasscode"))
+                if (!cache.GetTempData<bool>(global::MineVik.Data.Core.FileCache.CacheScope.Application, server.ActivationKey + "FirstPasscode"))
                 {
                     // The flag is set before the popup is shown. If the page appears again while
                     // the popup is open, or the app closes without an answer, the user is not
                     // asked a second time.
-                    cache.SetTempData<bool>(global::MineVik.Data.Core.FileCache.CacheScope.BothCaches, server.ActivationKey + "FirstPasscode", true);
+                    cache.SetTempData<bool>(global::MineVik.Data.Core.FileCache.CacheScope.Application, server.ActivationKey + "FirstPasscode", true);
 
                     YesNoPopup popup = new YesNoPopup();
                     popup.SetMessage(MineVik.Resources.Strings.fingerprints_confirm);

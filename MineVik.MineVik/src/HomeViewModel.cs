@@ -96,7 +96,7 @@ namespace MineVik.MineVik
                 // "HomePageItems" sees the new list.
                 var oceanFileCacheService = Program.GetOceanCache();
 
-                oceanFileCacheService.SetEncryptedTempData( CacheScope.Permanent, "HomePageItems", cachedOptions);
+                oceanFileCacheService.SetEncryptedTempData( CacheScope.Server, "HomePageItems", cachedOptions);
 
 
                 var order = new ObservableCollection<enumHomePageItem>();
@@ -133,7 +133,7 @@ namespace MineVik.MineVik
 		private void Refresh()
         {
             var oceanFileCacheService = Program.GetOceanCache();
-            var cachedOptions = oceanFileCacheService.GetEncryptedTempData<ObservableCollection<CachedOption>>( CacheScope.Permanent, "HomePageItems");
+            var cachedOptions = oceanFileCacheService.GetEncryptedTempData<ObservableCollection<CachedOption>>( CacheScope.Server, "HomePageItems");
             // A missing or empty cache is treated as first use: every card starts selected exactly
             // when its feature is supported.
             if (cachedOptions == null || cachedOptions.Count == 0)
@@ -261,7 +261,7 @@ namespace MineVik.MineVik
 
             // Saved back every time so added entries and refreshed Supported flags persist, in the
             // permanent scope ConfigHomePage's SettingsViewModel reads and writes.
-            oceanFileCacheService.SetEncryptedTempData(CacheScope.Permanent, "HomePageItems", cachedOptions);
+            oceanFileCacheService.SetEncryptedTempData(CacheScope.Server, "HomePageItems", cachedOptions);
 
 
             var order = new ObservableCollection<enumHomePageItem>();

@@ -36,9 +36,9 @@ namespace MineVik.MineVik
 					// The flag is keyed by activation key, so the fingerprint question is asked
 					// once per activated server; it is set before the popup so even an abandoned
 					// prompt is not repeated.
-					if (!cache.GetTempData<bool>(Data.Core.FileCache.CacheScope.Setting, server.ActivationKey + "FirstPasscode"))
+					if (!cache.GetTempData<bool>(Data.Core.FileCache.CacheScope.Application, server.ActivationKey + "FirstPasscode"))
 					{
-						cache.SetTempData<bool>(Data.Core.FileCache.CacheScope.Setting, server.ActivationKey + "FirstPasscode", true);
+						cache.SetTempData<bool>(Data.Core.FileCache.CacheScope.Application, server.ActivationKey + "FirstPasscode", true);
 						YesNoPopup yes_no_passcode = new YesNoPopup();
 
 						yes_no_passcode.SetMessage(global::MineVik.MineVik.Resources.Strings.fingerprints_confirm);

@@ -58,7 +58,7 @@ namespace MineVik.MineVik
                             var message = Device.OnPlatform(string.Format(Strings.patient_image_capture_desc_ios, counter, items.Count), Strings.patient_image_capture_desc_android, string.Empty);
                             DependencyService.Get<IPushNotifications>().DisplayProgressNotification(guid, Strings.title_patient_image_capture, message, total);
                         }
-                        var capture_image = Program.GetOceanCache().GetEncryptedTempData<CaptureImageInfo>(CacheScope.LOCAL, item.CacheName);
+                        var capture_image = Program.GetOceanCache().GetEncryptedTempData<CaptureImageInfo>(CacheScope.Server, item.CacheName);
                         // A missing cache entry or empty image is skipped, but progress still
                         // advances.
                         if (capture_image != null)

@@ -15,7 +15,7 @@ namespace MineVik.MineVik
         public List<IPatientTimepointImage> images { get; protected set; }
         /// <summary>
         /// The cache key of this gallery's captured images, less the image type: the viewer shows a
-        /// capture kept under it (CacheScope.Session) instead of downloading the image. Nothing sets
+        /// capture kept under it (CacheScope.Server) instead of downloading the image. Nothing sets
         /// it, so the viewer downloads.
         /// </summary>
         public string base_cache_str { get; set; }

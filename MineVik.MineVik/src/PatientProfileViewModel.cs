@@ -129,7 +129,7 @@ namespace MineVik.MineVik
 			// The "pulled down" flag is cached per entity type and last authenticated user, e.g.
 			// "ShowPullDownPatient" plus the user, and the same key is written back in
 			// PopulateData.
-			ShowedPullDown = cache.GetEncryptedTempData<bool>(Data.Core.FileCache.CacheScope.UserLevel, "ShowPullDown" + EntityType.ToString () + Program.GetActiveServer().LastUserAuthenticated);
+			ShowedPullDown = cache.GetEncryptedTempData<bool>(Data.Core.FileCache.CacheScope.Server, "ShowPullDown" + EntityType.ToString () + Program.GetActiveServer().LastUserAuthenticated);
 		
 			// FindEntity depends on EntityID and EntityType, which are set above.
 			FindEntity();
@@ -329,7 +329,7 @@ namespace MineVik.MineVik
 
 					var cache = Program.GetOceanCache();
 
-					cache.SetEncryptedTempData<bool>(Data.Core.FileCache.CacheScope.UserLevel, "ShowPullDown" + enumEntityType.Patient.ToString () + Program.GetActiveServer().LastUserAuthenticated, true);
+					cache.SetEncryptedTempData<bool>(Data.Core.FileCache.CacheScope.Server, "ShowPullDown" + enumEntityType.Patient.ToString () + Program.GetActiveServer().LastUserAuthenticated, true);
 				});
 			}
 		}

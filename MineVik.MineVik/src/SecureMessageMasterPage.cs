@@ -234,7 +234,7 @@ namespace MineVik.MineVik
             base.OnAppearing();
             // Shows cached groups immediately on each appearance; a missing entry reaches
             // RefreshGroups as null and is ignored.
-            var groups = Program.GetOceanCache().GetEncryptedData<List<SecureMessageGroup>>(CacheScope.Global, "SecureMessageGroups");
+            var groups = Program.GetOceanCache().GetEncryptedData<List<SecureMessageGroup>>(CacheScope.Server, "SecureMessageGroups");
             RefreshGroups(groups);
         }
     }

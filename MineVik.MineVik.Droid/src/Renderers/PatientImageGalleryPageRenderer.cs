@@ -219,7 +219,7 @@ namespace MineVik.MineVik.Droid.Renderers
                     // stored edit history is replayed onto the raw bytes so the user sees the
                     // edited result.
                     string cache_key = page.base_cache_str + info.ImageType.ToString();
-                    var cached = Program.GetOceanCache().GetEncryptedTempData<MineVik.Models.CaptureImageInfo>(global::MineVik.Data.Core.FileCache.CacheScope.Session, cache_key);
+                    var cached = Program.GetOceanCache().GetEncryptedTempData<MineVik.Models.CaptureImageInfo>(global::MineVik.Data.Core.FileCache.CacheScope.Server, cache_key);
                     if (cached != null && cached.ImageData != null && cached.ImageData.Length > 0)
                     {
                         if (!string.IsNullOrEmpty(cached.EditHistory))
@@ -262,7 +262,7 @@ namespace MineVik.MineVik.Droid.Renderers
                     _IndexLoading = _Index - 1;
 
                     string cache_key = page.base_cache_str + info.ImageType.ToString();
-                    var cached = Program.GetOceanCache().GetEncryptedTempData<MineVik.Models.CaptureImageInfo>(global::MineVik.Data.Core.FileCache.CacheScope.Session, cache_key);
+                    var cached = Program.GetOceanCache().GetEncryptedTempData<MineVik.Models.CaptureImageInfo>(global::MineVik.Data.Core.FileCache.CacheScope.Server, cache_key);
                     if (cached != null && cached.ImageData != null && cached.ImageData.Length > 0)
                     {
                         if (!string.IsNullOrEmpty(cached.EditHistory))
@@ -305,7 +305,7 @@ namespace MineVik.MineVik.Droid.Renderers
                     _IndexLoading = _Index + 1;
 
                     string cache_key = page.base_cache_str + info.ImageType.ToString();
-                    var cached = Program.GetOceanCache().GetEncryptedTempData<MineVik.Models.CaptureImageInfo>(global::MineVik.Data.Core.FileCache.CacheScope.Session, cache_key);
+                    var cached = Program.GetOceanCache().GetEncryptedTempData<MineVik.Models.CaptureImageInfo>(global::MineVik.Data.Core.FileCache.CacheScope.Server, cache_key);
                     if (cached != null && cached.ImageData != null && cached.ImageData.Length > 0)
                     {
                         if (!string.IsNullOrEmpty(cached.EditHistory))

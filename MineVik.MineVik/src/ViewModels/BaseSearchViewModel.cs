@@ -98,7 +98,7 @@ namespace MineVik.MineVik.ViewModels
                 OceanFileCache oc = Program.GetOceanCache(); 
 				// Stores an empty list rather than removing the entry, so SetupRecent later reads
 				// back no records.
-				oc.SetEncryptedTempData<List<RecentEntity>>(global::MineVik.Data.Core.FileCache.CacheScope.Private, "Recent" + this._EntityType.ToString(), _RecentList); 
+				oc.SetEncryptedTempData<List<RecentEntity>>(global::MineVik.Data.Core.FileCache.CacheScope.Server, "Recent" + this._EntityType.ToString(), _RecentList); 
 			}
 			//------------------------------------------------------------------------------------------------
 		    public void OnDisappearing()
@@ -215,7 +215,7 @@ namespace MineVik.MineVik.ViewModels
                 // get the recent from the oceancache
                 OceanFileCache oc = Program.GetOceanCache(); 
                 // There is one stored list per entity type, keyed by "Recent" plus the type name.
-                _RecentList = oc.GetEncryptedTempData<List<RecentEntity>>(global::MineVik.Data.Core.FileCache.CacheScope.Private, "Recent" + this._EntityType.ToString());
+                _RecentList = oc.GetEncryptedTempData<List<RecentEntity>>(global::MineVik.Data.Core.FileCache.CacheScope.Server, "Recent" + this._EntityType.ToString());
 
                 // The list is null when nothing has been stored yet for this type.
                 if (_RecentList == null)
@@ -275,7 +275,7 @@ namespace MineVik.MineVik.ViewModels
                 	OceanFileCache oc = Program.GetOceanCache(); 
 		            // The whole list is rewritten after every pick, so the stored order is the
 		            // most recent first.
-		            oc.SetEncryptedTempData<List<RecentEntity>>(global::MineVik.Data.Core.FileCache.CacheScope.Private, "Recent" + this._EntityType.ToString(), _RecentList); 
+		            oc.SetEncryptedTempData<List<RecentEntity>>(global::MineVik.Data.Core.FileCache.CacheScope.Server, "Recent" + this._EntityType.ToString(), _RecentList); 
 				}
 		    }
 			//------------------------------------------------------------------------------------------------

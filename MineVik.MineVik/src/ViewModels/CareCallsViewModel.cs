@@ -94,7 +94,7 @@ namespace MineVik.MineVik.ViewModels
 
                     // The whole status object is cached; on the next start it is matched back
                     // against the rebuilt option list.
-                    cache.SetEncryptedTempData(CacheScope.AppUser, "CareCallSelection" + FilterType.Status.ToString(),
+                    cache.SetEncryptedTempData(CacheScope.Server, "CareCallSelection" + FilterType.Status.ToString(),
                     StatusSelection);
 
                     // The dropdown is open when an item is picked, so this toggle closes it and
@@ -107,7 +107,7 @@ namespace MineVik.MineVik.ViewModels
                         " to " + parameter.type_dateRange.Title);
                     DateRangeSelection = parameter.type_dateRange;
 
-                    cache.SetEncryptedTempData(CacheScope.AppUser, "CareCallSelection" + FilterType.DateRange.ToString(),
+                    cache.SetEncryptedTempData(CacheScope.Server, "CareCallSelection" + FilterType.DateRange.ToString(),
                     DateRangeSelection);
 
                     DateRangeSelected();
@@ -121,7 +121,7 @@ namespace MineVik.MineVik.ViewModels
                     // Only the employee ID is cached, wrapped in a CacheString, because the
                     // employee list is fetched again on each start and the ID is matched against
                     // it.
-                    cache.SetEncryptedTempData(CacheScope.AppUser, "CareCallSelection" + FilterType.Employee.ToString(),
+                    cache.SetEncryptedTempData(CacheScope.Server, "CareCallSelection" + FilterType.Employee.ToString(),
                     new CacheString { Data = EmployeeSelection.ID });
                     
                     EmployeeSelected();
@@ -176,7 +176,7 @@ namespace MineVik.MineVik.ViewModels
                 };
 
             // Restore the status chosen in an earlier session, if one was cached.
-            var selectedStatus = cache.GetEncryptedTempData<CareCallStatus>(CacheScope.AppUser,
+            var selectedStatus = cache.GetEncryptedTempData<CareCallStatus>(CacheScope.Server,
             "CareCallSelection" + FilterType.Status.ToString());
             if (selectedStatus != null && list_to_return.Contains(selectedStatus))
             {
@@ -243,12 +243,12 @@ namespace MineVik.MineVik.ViewModels
                 Title = Resources.Strings.op_custom,
             });
 
-            var selectedDateRange = cache.GetEncryptedTempData<CareCallDateRange>(CacheScope.AppUser,
+            var selectedDateRange = cache.GetEncryptedTempData<CareCallDateRange>(CacheScope.Server,
             "CareCallSelection" + FilterType.DateRange.ToString());
             // The custom dates are restored whatever range is cached, so the pickers keep the last
             // values even when a preset is active.
-            CustomStartDate = FromCachedUtc(cache.GetEncryptedTempData<DateTime>(CacheScope.AppUser, "CareCallCustomStartDate"));
-            CustomEndDate = FromCachedUtc(cache.GetEncryptedTempData<DateTime>(CacheScope.AppUser, "CareCallCustomEndDate"));
+            CustomStartDate = FromCachedUtc(cache.GetEncryptedTempData<DateTime>(CacheScope.Server, "CareCallCustomStartDate"));
+            CustomEndDate = FromCachedUtc(cache.GetEncryptedTempData<DateTime>(CacheScope.Server, "CareCallCustomEndDate"));
             if (selectedDateRange != null && list_to_return.Contains(selectedDateRange) && selectedDateRange.Title != null)
             {
                 // The matching entry is found by its start and end dates. The custom entry matches
@@ -329,7 +329,7 @@ namespace MineVik.MineVik.ViewModels
                 {
                     // Any exception while reading or matching the cached ID goes to the catch,
                     // which falls back to All.
-                    var selectedEmployeeId = cache.GetEncryptedTempData<CacheString>(CacheScope.AppUser,
+                    var selectedEmployeeId = cache.GetEncryptedTempData<CacheString>(CacheScope.Server,
                     "CareCallSelection" + FilterType.Employee.ToString()).Data;
                     var selectedEmployee = list.FirstOrDefault(x => x.ID.Equals(selectedEmployeeId));
                     if (selectedEmployee != null)
@@ -343,7 +343,7 @@ namespace MineVik.MineVik.ViewModels
                         // back to All. The cache is rewritten so the next start finds a match.
                         EmployeeSelection = employee_option_list[0];
 
-                        cache.SetEncryptedTempData(CacheScope.AppUser, "CareCallSelection" + FilterType.Employee.ToString(),
+                        cache.SetEncryptedTempData(CacheScope.Server, "CareCallSelection" + FilterType.Employee.ToString(),
                         new CacheString { Data = EmployeeSelection.ID });
 
                         Trace.WriteLine("CARECALLS", "Loaded default employee id: " + EmployeeSelection.ID);
@@ -354,7 +354,7 @@ namespace MineVik.MineVik.ViewModels
                     // Same fallback as above, also rewriting the cache.
                     EmployeeSelection = employee_option_list[0];
 
-                    cache.SetEncryptedTempData(CacheScope.AppUser, "CareCallSelection" + FilterType.Employee.ToString(),
+                    cache.SetEncryptedTempData(CacheScope.Server, "CareCallSelection" + FilterType.Employee.ToString(),
                     new CacheString { Data = EmployeeSelection.ID });
 
                     Trace.WriteLine("CARECALLS", "Loaded default employee id: " + EmployeeSelection.ID);
@@ -387,8 +387,8 @@ namespace MineVik.MineVik.ViewModels
                 CustomStartDate != DateTime.MinValue && CustomEndDate != DateTime.MinValue)
             {
                 // Stored as UTC midnight of the picked day.
-                cache.SetEncryptedTempData(CacheScope.AppUser, "CareCallCustomStartDate", CustomStartDate.Date.ToUniversalTime());
-                cache.SetEncryptedTempData(CacheScope.AppUser, "CareCallCustomEndDate", CustomEndDate.Date.ToUniversalTime());
+                cache.SetEncryptedTempData(CacheScope.Server, "CareCallCustomStartDate", CustomStartDate.Date.ToUniversalTime());
+                cache.SetEncryptedTempData(CacheScope.Server, "CareCallCustomEndDate", CustomEndDate.Date.ToUniversalTime());
 
                 LoadCareCalls();
             }

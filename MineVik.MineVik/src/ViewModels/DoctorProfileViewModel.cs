@@ -376,7 +376,7 @@ namespace MineVik.MineVik.ViewModels
             // The key joins "ShowPullDown", the entity type name and the last authenticated user.
             // The hint is therefore remembered per user for all doctor profiles together, not per
             // doctor.
-            ShowedPullDown = fc.GetEncryptedTempData<bool>(global::MineVik.Data.Core.FileCache.CacheScope.Consultant, "ShowPullDown" + enumEntityType.Doctors.ToString() + Program.GetActiveServer().LastUserAuthenticated);
+            ShowedPullDown = fc.GetEncryptedTempData<bool>(global::MineVik.Data.Core.FileCache.CacheScope.Server, "ShowPullDown" + enumEntityType.Doctors.ToString() + Program.GetActiveServer().LastUserAuthenticated);
             FindEntity();
             OnProfileRefreshed();
         }
@@ -586,7 +586,7 @@ namespace MineVik.MineVik.ViewModels
                         await Task.Delay(1000);
                         OnAutoPullUp();
                         var fc = Program.GetOceanCache();
-                        fc.SetEncryptedTempData<bool>(global::MineVik.Data.Core.FileCache.CacheScope.Consultant, "ShowPullDown" + enumEntityType.Doctors.ToString() + Program.GetActiveServer().LastUserAuthenticated, true);
+                        fc.SetEncryptedTempData<bool>(global::MineVik.Data.Core.FileCache.CacheScope.Server, "ShowPullDown" + enumEntityType.Doctors.ToString() + Program.GetActiveServer().LastUserAuthenticated, true);
 
                     });
                 }

@@ -31,7 +31,7 @@ namespace MineVik.MineVik.ViewModels
                 BuildOptionList();
                 OceanFileCache cache = Program.GetOceanCache();
                 // Selections are cached per process under the key "GpsPageItems".
-                cached_items = cache.GetEncryptedTempData<ObservableCollection<GpsCachedOption>>(global::MineVik.Data.Core.FileCache.CacheScope.Process, "GpsPageItems");
+                cached_items = cache.GetEncryptedTempData<ObservableCollection<GpsCachedOption>>(global::MineVik.Data.Core.FileCache.CacheScope.Server, "GpsPageItems");
                 if (cached_items.Count > 0)
                 {
                     foreach (var item in cached_items)
@@ -76,7 +76,7 @@ namespace MineVik.MineVik.ViewModels
         public void SaveOptionListCommand()
         {
             OceanFileCache cache = Program.GetOceanCache();
-            cache.SetEncryptedTempData(global::MineVik.Data.Core.FileCache.CacheScope.Process, "GpsPageItems", cached_items);
+            cache.SetEncryptedTempData(global::MineVik.Data.Core.FileCache.CacheScope.Server, "GpsPageItems", cached_items);
         }
 
         void BuildOptionList()

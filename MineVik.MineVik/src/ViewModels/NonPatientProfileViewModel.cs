@@ -114,7 +114,7 @@ namespace MineVik.MineVik.ViewModels
             var fc = Program.GetOceanCache();
             // Same hint flag scheme as doctors, but keyed by the NonPatient type, so it is tracked
             // separately for each user.
-            ShowedPullDown = fc.GetEncryptedTempData<bool>(global::MineVik.Data.Core.FileCache.CacheScope.Consultant, "ShowPullDown" + enumEntityType.NonPatient.ToString() + Program.GetActiveServer().LastUserAuthenticated);
+            ShowedPullDown = fc.GetEncryptedTempData<bool>(global::MineVik.Data.Core.FileCache.CacheScope.Server, "ShowPullDown" + enumEntityType.NonPatient.ToString() + Program.GetActiveServer().LastUserAuthenticated);
             FindEntity();
             OnProfileRefreshed();
         }
@@ -314,7 +314,7 @@ namespace MineVik.MineVik.ViewModels
                     await Task.Delay(1000);
                     OnAutoPullUp();
                     var fc = Program.GetOceanCache();
-                    fc.SetEncryptedTempData<bool>(global::MineVik.Data.Core.FileCache.CacheScope.Consultant, "ShowPullDown" + enumEntityType.NonPatient.ToString() + Program.GetActiveServer().LastUserAuthenticated, true);
+                    fc.SetEncryptedTempData<bool>(global::MineVik.Data.Core.FileCache.CacheScope.Server, "ShowPullDown" + enumEntityType.NonPatient.ToString() + Program.GetActiveServer().LastUserAuthenticated, true);
 
                 });
 

@@ -126,7 +126,7 @@ namespace MineVik.MineVik.ViewModels
         /// </summary>
         static HashSet<enumGpsPageItem> GpsOptions()
         {
-            var cached = Program.GetOceanCache().GetEncryptedTempData<ObservableCollection<GpsCachedOption>>(FileCache.CacheScope.Process, "GpsPageItems");
+            var cached = Program.GetOceanCache().GetEncryptedTempData<ObservableCollection<GpsCachedOption>>(FileCache.CacheScope.Server, "GpsPageItems");
             if (cached.Count == 0)
                 return new HashSet<enumGpsPageItem>((enumGpsPageItem[])Enum.GetValues(typeof(enumGpsPageItem)));
             return new HashSet<enumGpsPageItem>(cached.Where(x => x.Selected).Select(x => x.Type));

@@ -972,7 +972,7 @@ namespace MineVik.MineVik.ViewModels
 
             // The sequence chosen last is kept in the temporary cache, and the matching item is
             // preselected here.
-            int seq_id = Program.GetOceanCache().GetData<int>(CacheScope.Temporary, "ImageCaptureSequenceID");
+            int seq_id = Program.GetOceanCache().GetData<int>(CacheScope.Server, "ImageCaptureSequenceID");
             if (ar.Result != null && ar.Result.Count > 0)
             {
                 sequences = ar.Result;
@@ -1051,7 +1051,7 @@ namespace MineVik.MineVik.ViewModels
                 EditHistory = JsonConvert.SerializeObject(CurrentHistory)
             };
 
-            Program.GetOceanCache().SetEncryptedTempData<CaptureImageInfo>(CacheScope.UniversalProfileMetaData, new_id, img_info);
+            Program.GetOceanCache().SetEncryptedTempData<CaptureImageInfo>(CacheScope.Server, new_id, img_info);
 
             image_data = DependencyService.Get<IImageEditing>().ApplyAdjustments(image_data, CurrentHistory);
 
@@ -1170,7 +1170,7 @@ namespace MineVik.MineVik.ViewModels
             Task.Run(() =>
             {
                 string cache_key = $"PatientImageCapture{this.patient_id}{this.selected_timepoint.Id}{this.UploadImageName}";
-                CaptureImageInfo img_info = Program.GetOceanCache().GetEncryptedTempData<CaptureImageInfo>(CacheScope.UniversalProfileMetaData, cache_key);
+                CaptureImageInfo img_info = Program.GetOceanCache().GetEncryptedTempData<CaptureImageInfo>(CacheScope.Server, cache_key);
                 if (img_info != null && img_info.ImageData != null && img_info.ImageData.Length > 0)
                 {
                     if (!string.IsNullOrEmpty(img_info.EditHistory))
@@ -1425,7 +1425,7 @@ namespace MineVik.MineVik.ViewModels
         public void SetupUploadImagEditPage()
         {
             string cache_key = $"PatientImageCapture{this.patient_id}{this.selected_timepoint.Id}{this.UploadImageName}";
-            CaptureImageInfo img_info = Program.GetOceanCache().GetEncryptedTempData<CaptureImageInfo>(CacheScope.UniversalProfileMetaData, cache_key);
+            CaptureImageInfo img_info = Program.GetOceanCache().GetEncryptedTempData<CaptureImageInfo>(CacheScope.Server, cache_key);
             this.UploadEditImage = DependencyService.Get<IImageEditing>().DownSample(img_info.ImageData, screen_width, screen_height);
 
             var cache_hist = JsonConvert.DeserializeObject<IndexedDictionary<HistoryType, IndexedDictionary<ImageFilter, string>>>(img_info.EditHistory);
@@ -1453,9 +1453,9 @@ namespace MineVik.MineVik.ViewModels
         public void UpdateUploadImage()
         {
             string cache_key = $"PatientImageCapture{this.patient_id}{this.selected_timepoint.Id}{this.UploadImageName}";
-            CaptureImageInfo img_info = Program.GetOceanCache().GetEncryptedTempData<CaptureImageInfo>(CacheScope.UniversalProfileMetaData, cache_key);
+            CaptureImageInfo img_info = Program.GetOceanCache().GetEncryptedTempData<CaptureImageInfo>(CacheScope.Server, cache_key);
             img_info.EditHistory = JsonConvert.SerializeObject(CurrentHistory);
-            Program.GetOceanCache().SetEncryptedTempData<CaptureImageInfo>(CacheScope.UniversalProfileMetaData, cache_key, img_info);
+            Program.GetOceanCache().SetEncryptedTempData<CaptureImageInfo>(CacheScope.Server, cache_key, img_info);
 
             this.UploadPrevImage = DependencyService.Get<IImageEditing>().ApplyAdjustments(this.UploadEditImage, CurrentHistory);
 
@@ -1549,7 +1549,7 @@ namespace MineVik.MineVik.ViewModels
                     {
                         cache_key += this.selected_capture_image.Title;
                     }
-                    CaptureImageInfo img_info = Program.GetOceanCache().GetEncryptedTempData<CaptureImageInfo>(CacheScope.UniversalProfileMetaData, cache_key);
+                    CaptureImageInfo img_info = Program.GetOceanCache().GetEncryptedTempData<CaptureImageInfo>(CacheScope.Server, cache_key);
                     if (img_info != null && img_info.ImageData != null && img_info.ImageData.Length > 0)
                     {
                         if (!string.IsNullOrEmpty(img_info.EditHistory))
@@ -1866,7 +1866,7 @@ namespace MineVik.MineVik.ViewModels
                 IPatientTimepointImage patient_tpimg = DataModelFactory.GetPatientTimepointImage();
                 IImageInfo2 new_img_info = DataModelFactory.GetImageInfo2();
                 new_img_info.ImageType = Int32.Parse(new_img_type);
-                CaptureImageInfo img_info = Program.GetOceanCache().GetEncryptedTempData<CaptureImageInfo>(CacheScope.UniversalProfileMetaData, temp_key);
+                CaptureImageInfo img_info = Program.GetOceanCache().GetEncryptedTempData<CaptureImageInfo>(CacheScope.Server, temp_key);
                 if (img_info != null && img_info.ImageData != null && img_info.ImageData.Length > 0)
                 {
                     byte[] small_img;
@@ -1958,7 +1958,7 @@ namespace MineVik.MineVik.ViewModels
             selected_capture_sequence = sequence;
             selected_sequence = sequences.Find(x => x.ID.Equals(int.Parse(selected_capture_sequence.Id)));
             // Remembered so GetSequenceListCallBack can preselect this sequence next time.
-            Program.GetOceanCache().SetData<int>(CacheScope.Temporary, "ImageCaptureSequenceID", selected_sequence.ID);
+            Program.GetOceanCache().SetData<int>(CacheScope.Server, "ImageCaptureSequenceID", selected_sequence.ID);
             SequenceName = selected_capture_sequence.Title;
             NextOpacity = 1;
         }

@@ -98,13 +98,13 @@ namespace MineVik.MineVik.ViewModels
             // A stored value of zero is taken to mean nothing was saved, so the default of 3
             // questions per page is used; a saved 0 can never be kept. Mode follows the same rule
             // and defaults to 1.
-            NumQuestions = cache.GetEncryptedTempData<int>(CacheScope.CurrentUser, "NumQuestionsPerPage");
+            NumQuestions = cache.GetEncryptedTempData<int>(CacheScope.Server, "NumQuestionsPerPage");
             if (NumQuestions == 0)
             {
                 NumQuestions = 3;
             }
 
-            Mode = cache.GetEncryptedTempData<int>(CacheScope.CurrentUser, "QuestionnaireMode");
+            Mode = cache.GetEncryptedTempData<int>(CacheScope.Server, "QuestionnaireMode");
             if (Mode == 0)
             {
                 Mode = 1;
@@ -191,13 +191,13 @@ namespace MineVik.MineVik.ViewModels
             SetNumQuestionsCommand = new Command(
                 () =>
                 {
-                    cache.SetEncryptedTempData(CacheScope.CurrentUser, "NumQuestionsPerPage", NumQuestions);
+                    cache.SetEncryptedTempData(CacheScope.Server, "NumQuestionsPerPage", NumQuestions);
                 });
 
             SetModeCommand = new Command(
                 () =>
                 {
-                    cache.SetEncryptedTempData(CacheScope.CurrentUser, "QuestionnaireMode", Mode);
+                    cache.SetEncryptedTempData(CacheScope.Server, "QuestionnaireMode", Mode);
                 });
 
             patient_questionnaires = new List<QuestionnaireItem>();

@@ -153,7 +153,7 @@ namespace MineVik.MineVik.ViewModels
 
             // A stored mode of 0 means nothing was saved yet, so the screen falls back to
             // searching by appointment type.
-            this.SearchByMode = Program.GetCache().GetEncryptedTempData<int>(FileCache.CacheScope.DataFactoryUser, "ScheduleSearchMode");
+            this.SearchByMode = Program.GetCache().GetEncryptedTempData<int>(FileCache.CacheScope.Server, "ScheduleSearchMode");
             if (this.SearchByMode == 0) { this.SearchByMode = (int)ScheduleSearchMode.Appointment_Type; }
 
             // This is called directly because the SearchByMode setter only runs ModeSelected when
@@ -168,7 +168,7 @@ namespace MineVik.MineVik.ViewModels
         /// </summary>
         private void LoadCachedData()
         {
-            cached_data = Program.GetCache().GetData<ScheduleSearchCachedOptions>(FileCache.CacheScope.DataFactoryUser, "ScheduleSearchCachedOptions");
+            cached_data = Program.GetCache().GetData<ScheduleSearchCachedOptions>(FileCache.CacheScope.Server, "ScheduleSearchCachedOptions");
             DateTime expire_dt = cached_data.ExpireCacheDateTime;
 
             IsPageBusy = true;
@@ -225,7 +225,7 @@ namespace MineVik.MineVik.ViewModels
             if (ar != null)
             {
                 cached_data.SpecialtyTypes = ar.Result;
-                Program.GetCache().SetData(FileCache.CacheScope.DataFactoryUser, "ScheduleSearchCachedOptions", cached_data);
+                Program.GetCache().SetData(FileCache.CacheScope.Server, "ScheduleSearchCachedOptions", cached_data);
             }
             Data.Specialties.DataFactory.GetPatientSpecialtiesAsync(Program.GetOcean(), patient_id, PatientSpecialtiesCallback);
         }
@@ -246,7 +246,7 @@ namespace MineVik.MineVik.ViewModels
             if (ar != null)
             {
                 cached_data.Locations = ar.Result;
-                Program.GetCache().SetData(FileCache.CacheScope.DataFactoryUser, "ScheduleSearchCachedOptions", cached_data);
+                Program.GetCache().SetData(FileCache.CacheScope.Server, "ScheduleSearchCachedOptions", cached_data);
             }
             DataFactory.GetAppointmentTypesAsync(Program.GetOcean(), appointmentClassId: null, callback: AppointmentTypesLoaded);
         }
@@ -256,7 +256,7 @@ namespace MineVik.MineVik.ViewModels
             if (ar != null)
             {
                 cached_data.Types = ar.Result;
-                Program.GetCache().SetData(FileCache.CacheScope.DataFactoryUser, "ScheduleSearchCachedOptions", cached_data);
+                Program.GetCache().SetData(FileCache.CacheScope.Server, "ScheduleSearchCachedOptions", cached_data);
             }
             DataFactory.GetAppointmentClassesAsync(Program.GetOcean(), includeAppointmentTypes: true, callback: AppointmentClassesLoaded);
         }
@@ -268,7 +268,7 @@ namespace MineVik.MineVik.ViewModels
                 // Classes without appointment types are dropped. The booking popup reads
                 // AppointmentTypes[0] of the selected class.
                 cached_data.Classes = ar.Result.Where(x => x.AppointmentTypes != null && x.AppointmentTypes.Count > 0).ToList();
-                Program.GetCache().SetData(FileCache.CacheScope.DataFactoryUser, "ScheduleSearchCachedOptions", cached_data);
+                Program.GetCache().SetData(FileCache.CacheScope.Server, "ScheduleSearchCachedOptions", cached_data);
             }
             Data.Employees.DataFactory.GetEmployeesAsync(Program.GetOcean(), null, null, isProvider: true, isAssistant: null, callback: ProvidersLoaded);
         }
@@ -278,7 +278,7 @@ namespace MineVik.MineVik.ViewModels
             if (ar != null)
             {
                 cached_data.Providers = ar.Result;
-                Program.GetCache().SetData(FileCache.CacheScope.DataFactoryUser, "ScheduleSearchCachedOptions", cached_data);
+                Program.GetCache().SetData(FileCache.CacheScope.Server, "ScheduleSearchCachedOptions", cached_data);
             }
             Data.Employees.DataFactory.GetEmployeesAsync(Program.GetOcean(), null, null, isProvider: null, isAssistant: true, callback: AssistantsLoaded);
         }
@@ -298,7 +298,7 @@ namespace MineVik.MineVik.ViewModels
                 if (cache_expired)
                 { cached_data.ExpireCacheDateTime = DateTime.Now.AddDays(1); }
 
-                Program.GetCache().SetData(FileCache.CacheScope.DataFactoryUser, "ScheduleSearchCachedOptions", cached_data);
+                Program.GetCache().SetData(FileCache.CacheScope.Server, "ScheduleSearchCachedOptions", cached_data);
             }
             GenerateLists();
             IsPageBusy = false;
@@ -866,7 +866,7 @@ namespace MineVik.MineVik.ViewModels
         /// </summary>
         public void ClearAllCacheData()
         {
-            Program.GetCache().DeleteData(FileCache.CacheScope.DataFactoryUser, "ScheduleSearchCachedOptions");
+            Program.GetCache().DeleteData(FileCache.CacheScope.Server, "ScheduleSearchCachedOptions");
             this.cached_data = null;
             LoadCachedData();
         }

@@ -348,7 +348,7 @@ namespace MineVik.MineVik.ViewModels
                 this.unread_message_timer.Start();
             }));
 
-            this.rules = Program.GetOceanCache().GetEncryptedData<SecureMessageRules>(CacheScope.Share, "SecureMessageBusinessRules");
+            this.rules = Program.GetOceanCache().GetEncryptedData<SecureMessageRules>(CacheScope.Server, "SecureMessageBusinessRules");
 
             RecordPageLoad(DoMoPageView.MessageCenter, this.GetType().Name);
         }
@@ -454,7 +454,7 @@ namespace MineVik.MineVik.ViewModels
                 this.mime_types = this.rules.MimeTypes;
                 this.attachable_extensions = this.mime_types.Select(x => x.Extension).ToArray();
 
-                List<SecureMessageGroup> secure_message_groups = Program.GetOceanCache().GetEncryptedData<List<SecureMessageGroup>>(CacheScope.Share, "SecureMessageGroups");
+                List<SecureMessageGroup> secure_message_groups = Program.GetOceanCache().GetEncryptedData<List<SecureMessageGroup>>(CacheScope.Server, "SecureMessageGroups");
                 this.OnRefreshGroups(secure_message_groups);
 
                 this.GetGroups();
@@ -469,9 +469,9 @@ namespace MineVik.MineVik.ViewModels
                 this.mime_types = this.rules.MimeTypes;
                 this.attachable_extensions = this.mime_types.Select(x => x.Extension).ToArray();
 
-                Program.GetOceanCache().SetEncryptedData<SecureMessageRules>(CacheScope.Share, "SecureMessageBusinessRules", this.rules);
+                Program.GetOceanCache().SetEncryptedData<SecureMessageRules>(CacheScope.Server, "SecureMessageBusinessRules", this.rules);
 
-                List<SecureMessageGroup> secure_message_groups = Program.GetOceanCache().GetEncryptedData<List<SecureMessageGroup>>(CacheScope.Share, "SecureMessageGroups");
+                List<SecureMessageGroup> secure_message_groups = Program.GetOceanCache().GetEncryptedData<List<SecureMessageGroup>>(CacheScope.Server, "SecureMessageGroups");
                 this.OnRefreshGroups(secure_message_groups);
 
                 this.GetGroups();
@@ -493,7 +493,7 @@ namespace MineVik.MineVik.ViewModels
                 if (result != null && result.Result != null && result.Result.Count > 0)
                 {
                     List<SecureMessageGroup> secure_message_groups = result.Result.OrderBy(x => x.Index).ToList();
-                    Program.GetOceanCache().SetEncryptedData<List<SecureMessageGroup>>(CacheScope.Share, "SecureMessageGroups", secure_message_groups);
+                    Program.GetOceanCache().SetEncryptedData<List<SecureMessageGroup>>(CacheScope.Server, "SecureMessageGroups", secure_message_groups);
                     if (!this.first_group_load)
                     {
                         this.first_group_load = true;
@@ -516,9 +516,9 @@ namespace MineVik.MineVik.ViewModels
         {
             if (result != null)
             {
-                List<SecureMessageGroup> secure_message_groups = Program.GetOceanCache().GetEncryptedData<List<SecureMessageGroup>>(CacheScope.Share, "SecureMessageGroups");
+                List<SecureMessageGroup> secure_message_groups = Program.GetOceanCache().GetEncryptedData<List<SecureMessageGroup>>(CacheScope.Server, "SecureMessageGroups");
                 secure_message_groups[0].UnreadCount = result.Result;
-                Program.GetOceanCache().SetEncryptedData<List<SecureMessageGroup>>(CacheScope.Share, "SecureMessageGroups", secure_message_groups);
+                Program.GetOceanCache().SetEncryptedData<List<SecureMessageGroup>>(CacheScope.Server, "SecureMessageGroups", secure_message_groups);
                 this.OnRefreshGroups(secure_message_groups);
             }
 
@@ -544,9 +544,9 @@ namespace MineVik.MineVik.ViewModels
         {
             if (result != null)
             {
-                List<SecureMessageGroup> secure_message_groups = Program.GetOceanCache().GetEncryptedData<List<SecureMessageGroup>>(CacheScope.Share, "SecureMessageGroups");
+                List<SecureMessageGroup> secure_message_groups = Program.GetOceanCache().GetEncryptedData<List<SecureMessageGroup>>(CacheScope.Server, "SecureMessageGroups");
                 secure_message_groups[0].UnreadCount = result.Result;
-                Program.GetOceanCache().SetEncryptedData<List<SecureMessageGroup>>(CacheScope.Share, "SecureMessageGroups", secure_message_groups);
+                Program.GetOceanCache().SetEncryptedData<List<SecureMessageGroup>>(CacheScope.Server, "SecureMessageGroups", secure_message_groups);
                 this.OnRefreshGroups(secure_message_groups);
             }
         }

@@ -41,7 +41,7 @@ namespace MineVik.MineVik.ViewModels
                 Data.Ocean.OceanFileCache oceanFileCache = Program.GetOceanCache();
                 // Restores the saved choice and order from permanent scope under the
                 // "HomePageItems" key.
-                cached_items = oceanFileCache.GetEncryptedTempData<ObservableCollection<CachedOption>>(Data.Core.FileCache.CacheScope.Permanent, "HomePageItems");
+                cached_items = oceanFileCache.GetEncryptedTempData<ObservableCollection<CachedOption>>(Data.Core.FileCache.CacheScope.Server, "HomePageItems");
                 foreach (CachedOption item in cached_items)
                 {
                     // The predicate also checks item.Selected, so an unselected cached entry
@@ -111,7 +111,7 @@ namespace MineVik.MineVik.ViewModels
             
             // The whole list, including its order, is written back under the same key that the
             // constructor reads.
-            oceanFileCache.SetEncryptedTempData<ObservableCollection<CachedOption>>(Data.Core.FileCache.CacheScope.Permanent, "HomePageItems", cached_items);
+            oceanFileCache.SetEncryptedTempData<ObservableCollection<CachedOption>>(Data.Core.FileCache.CacheScope.Server, "HomePageItems", cached_items);
         }
 
         /// <summary>
