@@ -225,28 +225,28 @@ namespace MineVik.DataModel.Images
                     BottomRight = new Position();
                     // int.Parse is used here although Position.X is decimal, so a fractional value
                     // such as "12.5" throws and the handler below receives it.
-                    BottomRight.X = int.Parse((String)BottomRightElement.Attribute("X").Value);
-                    BottomRight.Y = int.Parse((String)BottomRightElement.Attribute("Y").Value);
+                    BottomRight.X = int.Parse(BottomRightElement.Attribute("X").Value);
+                    BottomRight.Y = int.Parse(BottomRightElement.Attribute("Y").Value);
                 }
 
                 if (items.Element("Color") != null)
                 {
                     XElement ColorElement = items.Element("Color");
                     this.Color = new Color();
-                    this.Color.A = int.Parse((String)ColorElement.Attribute("A").Value);
-                    this.Color.R = int.Parse((String)ColorElement.Attribute("R").Value);
-                    this.Color.G = int.Parse((String)ColorElement.Attribute("G").Value);
-                    this.Color.B = int.Parse((String)ColorElement.Attribute("B").Value);
+                    this.Color.A = int.Parse(ColorElement.Attribute("A").Value);
+                    this.Color.R = int.Parse(ColorElement.Attribute("R").Value);
+                    this.Color.G = int.Parse(ColorElement.Attribute("G").Value);
+                    this.Color.B = int.Parse(ColorElement.Attribute("B").Value);
                 }
 
                 if (items.Element("RenderingBounds") != null)
                 {
                     XElement RenderingBoundsElement = items.Element("RenderingBounds");
                     RenderingBounds = new Bounds();
-                    RenderingBounds.Top = int.Parse((String)RenderingBoundsElement.Attribute("Top").Value);
-                    RenderingBounds.Bottom = int.Parse((String)RenderingBoundsElement.Attribute("Bottom").Value);
-                    RenderingBounds.Left = int.Parse((String)RenderingBoundsElement.Attribute("Left").Value);
-                    RenderingBounds.Right = int.Parse((String)RenderingBoundsElement.Attribute("Right").Value);
+                    RenderingBounds.Top = int.Parse(RenderingBoundsElement.Attribute("Top").Value);
+                    RenderingBounds.Bottom = int.Parse(RenderingBoundsElement.Attribute("Bottom").Value);
+                    RenderingBounds.Left = int.Parse(RenderingBoundsElement.Attribute("Left").Value);
+                    RenderingBounds.Right = int.Parse(RenderingBoundsElement.Attribute("Right").Value);
                 }
 
                 if (items.Element("RenderingBoundsInInches") != null)
@@ -255,34 +255,34 @@ namespace MineVik.DataModel.Images
                     RenderingBoundsInInches = new Bounds();
                     // Inch bounds are parsed as whole numbers, so a fractional inch value in the
                     // XML throws instead of being rounded.
-                    RenderingBoundsInInches.Top = int.Parse((String)RenderingBoundsInInchesElement.Attribute("Top").Value);
-                    RenderingBoundsInInches.Bottom = int.Parse((String)RenderingBoundsInInchesElement.Attribute("Bottom").Value);
-                    RenderingBoundsInInches.Left = int.Parse((String)RenderingBoundsInInchesElement.Attribute("Left").Value);
-                    RenderingBoundsInInches.Right = int.Parse((String)RenderingBoundsInInchesElement.Attribute("Right").Value);
+                    RenderingBoundsInInches.Top = int.Parse(RenderingBoundsInInchesElement.Attribute("Top").Value);
+                    RenderingBoundsInInches.Bottom = int.Parse(RenderingBoundsInInchesElement.Attribute("Bottom").Value);
+                    RenderingBoundsInInches.Left = int.Parse(RenderingBoundsInInchesElement.Attribute("Left").Value);
+                    RenderingBoundsInInches.Right = int.Parse(RenderingBoundsInInchesElement.Attribute("Right").Value);
                 }
 
                 if (items.Element("NextDownPos") != null)
                 {
                     XElement NextDownPosElement = items.Element("NextDownPos");
                     NextDownPos = new Position();
-                    NextDownPos.X = int.Parse((String)NextDownPosElement.Attribute("X").Value);
-                    NextDownPos.Y = int.Parse((String)NextDownPosElement.Attribute("Y").Value);
+                    NextDownPos.X = int.Parse(NextDownPosElement.Attribute("X").Value);
+                    NextDownPos.Y = int.Parse(NextDownPosElement.Attribute("Y").Value);
                 }
 
                 if (items.Element("RenderPos") != null)
                 {
                     XElement RenderPosElement = items.Element("RenderPos");
                     RenderPos = new Position();
-                    RenderPos.X = int.Parse((String)RenderPosElement.Attribute("X").Value);
-                    RenderPos.Y = int.Parse((String)RenderPosElement.Attribute("Y").Value);
+                    RenderPos.X = int.Parse(RenderPosElement.Attribute("X").Value);
+                    RenderPos.Y = int.Parse(RenderPosElement.Attribute("Y").Value);
                 }
 
                 if (items.Element("TopLeft") != null)
                 {
                     XElement TopLeftElement = items.Element("TopLeft");
                     TopLeft = new Position();
-                    TopLeft.X = int.Parse((String)TopLeftElement.Attribute("X").Value);
-                    TopLeft.Y = int.Parse((String)TopLeftElement.Attribute("Y").Value);
+                    TopLeft.X = int.Parse(TopLeftElement.Attribute("X").Value);
+                    TopLeft.Y = int.Parse(TopLeftElement.Attribute("Y").Value);
                 }
 
                 if (items.Element("MisarioPos") != null)
@@ -291,8 +291,8 @@ namespace MineVik.DataModel.Images
                     MisarioPos = new Position();
                     // MisarioPos alone is parsed with decimal.Parse, so fractional coordinates
                     // such as "3.75" are kept for it.
-                    MisarioPos.X = decimal.Parse((String)MisarioPosElement.Attribute("X").Value, CultureInfo.InvariantCulture);
-                    MisarioPos.Y = decimal.Parse((String)MisarioPosElement.Attribute("Y").Value, CultureInfo.InvariantCulture);
+                    MisarioPos.X = decimal.Parse(MisarioPosElement.Attribute("X").Value, CultureInfo.InvariantCulture);
+                    MisarioPos.Y = decimal.Parse(MisarioPosElement.Attribute("Y").Value, CultureInfo.InvariantCulture);
                 }
             }
             catch (Exception ex)
@@ -434,22 +434,22 @@ namespace MineVik.DataModel.Images
                     // Unlike CephMeasurement.ReadXml, these reads require every attribute to be
                     // present; a missing attribute makes .Value throw on null, and the read stops
                     // in the handler.
-                    Measurement.ID = ushort.Parse((String)MeasurementElement.Attribute("ID").Value);
-                    Measurement.RelativePositionID = ushort.Parse((String)MeasurementElement.Attribute("RelativePositionID").Value);
-                    Measurement.Flags = int.Parse((String)MeasurementElement.Attribute("Flags").Value);
+                    Measurement.ID = ushort.Parse(MeasurementElement.Attribute("ID").Value);
+                    Measurement.RelativePositionID = ushort.Parse(MeasurementElement.Attribute("RelativePositionID").Value);
+                    Measurement.Flags = int.Parse(MeasurementElement.Attribute("Flags").Value);
                     // Enum.Parse is case-sensitive here and accepts either a member name or a
                     // number.
-                    Measurement.HorizontalAlign = (MeasurementAlignment)Enum.Parse(typeof(MeasurementAlignment), (String)MeasurementElement.Attribute("HorizontalAlign").Value);
-                    Measurement.VerticalAlign = (MeasurementAlignment)Enum.Parse(typeof(MeasurementAlignment), (String)MeasurementElement.Attribute("VerticalAlign").Value);
-                    Measurement.Description = (String)MeasurementElement.Attribute("Description").Value;
-                    Measurement.Text = (String)MeasurementElement.Attribute("Text").Value;
-                    Measurement.ToolTip = (String)MeasurementElement.Attribute("ToolTip").Value;
-                    Measurement.NormValue = decimal.Parse((String)MeasurementElement.Attribute("NormValue").Value, CultureInfo.InvariantCulture);
-                    Measurement.MeasurementValue = decimal.Parse((String)MeasurementElement.Attribute("MeasurementValue").Value, CultureInfo.InvariantCulture);
-                    Measurement.StdDeviation = decimal.Parse((String)MeasurementElement.Attribute("StdDeviation").Value, CultureInfo.InvariantCulture);
-                    Measurement.IsSummaryMeasurement = Boolean.Parse((String)MeasurementElement.Attribute("IsSummaryMeasurement").Value);
-                    Measurement.NextLineDown = Boolean.Parse((String)MeasurementElement.Attribute("NextLineDown").Value);
-                    Measurement.ReverseWiggle = Boolean.Parse((String)MeasurementElement.Attribute("ReverseWiggle").Value);
+                    Measurement.HorizontalAlign = (MeasurementAlignment)Enum.Parse(typeof(MeasurementAlignment), MeasurementElement.Attribute("HorizontalAlign").Value);
+                    Measurement.VerticalAlign = (MeasurementAlignment)Enum.Parse(typeof(MeasurementAlignment), MeasurementElement.Attribute("VerticalAlign").Value);
+                    Measurement.Description = MeasurementElement.Attribute("Description").Value;
+                    Measurement.Text = MeasurementElement.Attribute("Text").Value;
+                    Measurement.ToolTip = MeasurementElement.Attribute("ToolTip").Value;
+                    Measurement.NormValue = decimal.Parse(MeasurementElement.Attribute("NormValue").Value, CultureInfo.InvariantCulture);
+                    Measurement.MeasurementValue = decimal.Parse(MeasurementElement.Attribute("MeasurementValue").Value, CultureInfo.InvariantCulture);
+                    Measurement.StdDeviation = decimal.Parse(MeasurementElement.Attribute("StdDeviation").Value, CultureInfo.InvariantCulture);
+                    Measurement.IsSummaryMeasurement = Boolean.Parse(MeasurementElement.Attribute("IsSummaryMeasurement").Value);
+                    Measurement.NextLineDown = Boolean.Parse(MeasurementElement.Attribute("NextLineDown").Value);
+                    Measurement.ReverseWiggle = Boolean.Parse(MeasurementElement.Attribute("ReverseWiggle").Value);
 
                     // MisarioPos is not read on this path, so an embedded measurement keeps its
                     // earlier value or null.
@@ -457,62 +457,62 @@ namespace MineVik.DataModel.Images
                     {
                         XElement BottomRightElement = MeasurementElement.Element("BottomRight");
                         Measurement.BottomRight = new Position();
-                        Measurement.BottomRight.X = int.Parse((String)BottomRightElement.Attribute("X").Value);
-                        Measurement.BottomRight.Y = int.Parse((String)BottomRightElement.Attribute("Y").Value);
+                        Measurement.BottomRight.X = int.Parse(BottomRightElement.Attribute("X").Value);
+                        Measurement.BottomRight.Y = int.Parse(BottomRightElement.Attribute("Y").Value);
                     }
 
                     if (MeasurementElement.Element("Color") != null)
                     {
                         XElement ColorElement = MeasurementElement.Element("Color");
                         Measurement.Color = new Color();
-                        Measurement.Color.A = int.Parse((String)ColorElement.Attribute("A").Value);
-                        Measurement.Color.R = int.Parse((String)ColorElement.Attribute("R").Value);
-                        Measurement.Color.G = int.Parse((String)ColorElement.Attribute("G").Value);
-                        Measurement.Color.B = int.Parse((String)ColorElement.Attribute("B").Value);
+                        Measurement.Color.A = int.Parse(ColorElement.Attribute("A").Value);
+                        Measurement.Color.R = int.Parse(ColorElement.Attribute("R").Value);
+                        Measurement.Color.G = int.Parse(ColorElement.Attribute("G").Value);
+                        Measurement.Color.B = int.Parse(ColorElement.Attribute("B").Value);
                     }
 
                     if (MeasurementElement.Element("RenderingBounds") != null)
                     {
                         XElement RenderingBoundsElement = MeasurementElement.Element("RenderingBounds");
                         Measurement.RenderingBounds = new Bounds();
-                        Measurement.RenderingBounds.Top = int.Parse((String)RenderingBoundsElement.Attribute("Top").Value);
-                        Measurement.RenderingBounds.Bottom = int.Parse((String)RenderingBoundsElement.Attribute("Bottom").Value);
-                        Measurement.RenderingBounds.Left = int.Parse((String)RenderingBoundsElement.Attribute("Left").Value);
-                        Measurement.RenderingBounds.Right = int.Parse((String)RenderingBoundsElement.Attribute("Right").Value);
+                        Measurement.RenderingBounds.Top = int.Parse(RenderingBoundsElement.Attribute("Top").Value);
+                        Measurement.RenderingBounds.Bottom = int.Parse(RenderingBoundsElement.Attribute("Bottom").Value);
+                        Measurement.RenderingBounds.Left = int.Parse(RenderingBoundsElement.Attribute("Left").Value);
+                        Measurement.RenderingBounds.Right = int.Parse(RenderingBoundsElement.Attribute("Right").Value);
                     }
 
                     if (MeasurementElement.Element("RenderingBoundsInInches") != null)
                     {
                         XElement RenderingBoundsInInchesElement = MeasurementElement.Element("RenderingBoundsInInches");
                         Measurement.RenderingBoundsInInches = new Bounds();
-                        Measurement.RenderingBoundsInInches.Top = int.Parse((String)RenderingBoundsInInchesElement.Attribute("Top").Value);
-                        Measurement.RenderingBoundsInInches.Bottom = int.Parse((String)RenderingBoundsInInchesElement.Attribute("Bottom").Value);
-                        Measurement.RenderingBoundsInInches.Left = int.Parse((String)RenderingBoundsInInchesElement.Attribute("Left").Value);
-                        Measurement.RenderingBoundsInInches.Right = int.Parse((String)RenderingBoundsInInchesElement.Attribute("Right").Value);
+                        Measurement.RenderingBoundsInInches.Top = int.Parse(RenderingBoundsInInchesElement.Attribute("Top").Value);
+                        Measurement.RenderingBoundsInInches.Bottom = int.Parse(RenderingBoundsInInchesElement.Attribute("Bottom").Value);
+                        Measurement.RenderingBoundsInInches.Left = int.Parse(RenderingBoundsInInchesElement.Attribute("Left").Value);
+                        Measurement.RenderingBoundsInInches.Right = int.Parse(RenderingBoundsInInchesElement.Attribute("Right").Value);
                     }
 
                     if (MeasurementElement.Element("NextDownPos") != null)
                     {
                         XElement NextDownPosElement = MeasurementElement.Element("NextDownPos");
                         Measurement.NextDownPos = new Position();
-                        Measurement.NextDownPos.X = int.Parse((String)NextDownPosElement.Attribute("X").Value);
-                        Measurement.NextDownPos.Y = int.Parse((String)NextDownPosElement.Attribute("Y").Value);
+                        Measurement.NextDownPos.X = int.Parse(NextDownPosElement.Attribute("X").Value);
+                        Measurement.NextDownPos.Y = int.Parse(NextDownPosElement.Attribute("Y").Value);
                     }
 
                     if (MeasurementElement.Element("RenderPos") != null)
                     {
                         XElement RenderPosElement = MeasurementElement.Element("RenderPos");
                         Measurement.RenderPos = new Position();
-                        Measurement.RenderPos.X = int.Parse((String)RenderPosElement.Attribute("X").Value);
-                        Measurement.RenderPos.Y = int.Parse((String)RenderPosElement.Attribute("Y").Value);
+                        Measurement.RenderPos.X = int.Parse(RenderPosElement.Attribute("X").Value);
+                        Measurement.RenderPos.Y = int.Parse(RenderPosElement.Attribute("Y").Value);
                     }
 
                     if (MeasurementElement.Element("TopLeft") != null)
                     {
                         XElement TopLeftElement = MeasurementElement.Element("TopLeft");
                         Measurement.TopLeft = new Position();
-                        Measurement.TopLeft.X = int.Parse((String)TopLeftElement.Attribute("X").Value);
-                        Measurement.TopLeft.Y = int.Parse((String)TopLeftElement.Attribute("Y").Value);
+                        Measurement.TopLeft.X = int.Parse(TopLeftElement.Attribute("X").Value);
+                        Measurement.TopLeft.Y = int.Parse(TopLeftElement.Attribute("Y").Value);
                     }
                 }
 
