@@ -586,9 +586,9 @@ namespace MineVik.Telemetry
                         }
                     }
                 }
-                var map = JsonConvert.SerializeObject(msg);
+                var json = JsonConvert.SerializeObject(msg);
                 // GetResponse splits this URI into host and path, so the configured path is kept.
-                response = GetResponse(new Uri(TelemetryConfig.ApplicationInsightsRootUri), map).Result;
+                response = GetResponse(new Uri(TelemetryConfig.ApplicationInsightsRootUri), json).Result;
             }
             catch (Exception ex)
             {
@@ -626,8 +626,8 @@ namespace MineVik.Telemetry
                         }
                     }
                 }
-                var map = JsonConvert.SerializeObject(msg);
-                response = GetResponse(new Uri(TelemetryConfig.ApplicationInsightsRootUri), map).Result;
+                var json = JsonConvert.SerializeObject(msg);
+                response = GetResponse(new Uri(TelemetryConfig.ApplicationInsightsRootUri), json).Result;
             }
             catch (Exception ex)
             {
@@ -672,8 +672,8 @@ namespace MineVik.Telemetry
                         }
                     }
                 }
-                var map = JsonConvert.SerializeObject(msg);
-                response = GetResponse(new Uri(TelemetryConfig.ApplicationInsightsRootUri), map).Result;
+                var json = JsonConvert.SerializeObject(msg);
+                response = GetResponse(new Uri(TelemetryConfig.ApplicationInsightsRootUri), json).Result;
             }
             catch (Exception ex)
             {
@@ -706,8 +706,8 @@ namespace MineVik.Telemetry
                         }
                     }
                 }
-                var map = JsonConvert.SerializeObject(msg);
-                response = GetResponse(new Uri(TelemetryConfig.ApplicationInsightsRootUri), map).Result;
+                var json = JsonConvert.SerializeObject(msg);
+                response = GetResponse(new Uri(TelemetryConfig.ApplicationInsightsRootUri), json).Result;
             }
             catch (Exception ex)
             {
@@ -741,8 +741,8 @@ namespace MineVik.Telemetry
                         }
                     }
                 }
-                var map = JsonConvert.SerializeObject(msg);
-                response = GetResponse(new Uri(TelemetryConfig.ApplicationInsightsRootUri), map).Result;
+                var json = JsonConvert.SerializeObject(msg);
+                response = GetResponse(new Uri(TelemetryConfig.ApplicationInsightsRootUri), json).Result;
             }
             catch (Exception ex)
             {

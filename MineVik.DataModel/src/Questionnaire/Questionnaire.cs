@@ -190,9 +190,9 @@ namespace MineVik.DataModel.Questionnaire
                 {
                     // List.Sort is not stable, so questions with equal TabOrder can come back in
                     // any order.
-                    orderedQuestions.Sort((Question firstPair, Question nextPair) =>
+                    orderedQuestions.Sort((Question firstQuestion, Question nextQuestion) =>
                     {
-                        return firstPair.TabOrder.CompareTo(nextPair.TabOrder);
+                        return firstQuestion.TabOrder.CompareTo(nextQuestion.TabOrder);
                     });
                 }
             }
