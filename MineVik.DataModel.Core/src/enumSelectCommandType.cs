@@ -98,7 +98,7 @@ namespace MineVik.DataModel.Core
         PatientReferralsOutByPatId,
         PatientReferralsByPatId,
         Patient,
-        Q1,
+        PersonByPersonId,
         GetPatientAppointments,
         GetAppointments,
         GetTemplateScheduleColumnsForLayoutAndDay,

@@ -147,7 +147,7 @@ namespace OceanServer
                 case C.GetBillingPartyInfo: return EntityInfo(Find(s, "BillingParties", p("BillingPartyID")));
                 case C.Emp_UserInfo: return EntityInfo(Find(s, "Employees", p("EmployeeID")));
                 case C.GetPersonInfo2: return EntityInfo(People(s, p("DoctorID")).Select(x => x.Row));
-                case C.Q1: return EntityInfo(People(s, p("PersonID")).Select(x => x.Row));
+                case C.PersonByPersonId: return EntityInfo(People(s, p("PersonID")).Select(x => x.Row));
                 case C.Patient: return PatientInfo(s, Find(s, "Patients", p("PatientID")).ToList());
 
                 case C.Emp_LocationsInfo:

@@ -41,7 +41,7 @@ namespace MineVik.Data.Persons
                 CommandExecutorProxy proxy = new CommandExecutorProxy(ocean);
                 CmdParams parms = new CmdParams();
                 parms.Add(new CmdParam { Name = "PersonID", Value = personID });
-                Recordset dr = proxy.ExecuteSelectCommand(enumSelectCommandType.Q1, parms);
+                Recordset dr = proxy.ExecuteSelectCommand(enumSelectCommandType.PersonByPersonId, parms);
                 
                 Entities.DataFactory.LoadEntityInfo(person, dr);
                 dr.Close();
