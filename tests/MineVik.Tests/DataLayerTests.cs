@@ -126,6 +126,14 @@ namespace MineVik.Tests
             Assert.True(Has("1", new DateTime(1899, 12, 30)));
         }
 
+        [Fact]
+        public void Documents_are_asked_for_by_the_record_type_code_of_their_entity()
+        {
+            Assert.Equal("PAT", Data.Documents.DataFactory.GetRecordType(enumEntityType.Patient));
+            Assert.Equal("LOC", Data.Documents.DataFactory.GetRecordType(enumEntityType.Location));
+            Assert.Equal("EMPL", Data.Documents.DataFactory.GetRecordType(enumEntityType.NonUser));
+        }
+
         /// <summary>DependencyService needs Device.PlatformServices; keeps one that Forms.Init set.</summary>
         static void UsePlatformServices()
         {

@@ -118,10 +118,10 @@ namespace MineVik.Data.Documents
                     entityTypeCode = "INS";
                     break;
                 case enumEntityType.Location:
-                    entityTypeCode = "EMPL";
+                    entityTypeCode = "LOC";
                     break;
                 case enumEntityType.NonUser:
-                    entityTypeCode = "LOC";
+                    entityTypeCode = "EMPL";
                     break;
                 case enumEntityType.Person:
                     entityTypeCode = "PERS";
