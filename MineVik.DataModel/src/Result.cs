@@ -118,16 +118,15 @@ namespace MineVik.DataModel
         }
 
         /// <summary>
-        /// Writes attributes, while ReadXml reads child elements, so this output cannot be read
-        /// back by ReadXml.
+        /// Writes child elements, the form ReadXml reads back.
         /// </summary>
         public void WriteXml(XmlWriter writer)
         {
             try
             {
-                writer.WriteAttributeString("Success", Success.ToString());
-                writer.WriteAttributeString("Code", Code);
-                writer.WriteAttributeString("Message", Message);
+                writer.WriteElementString("Success", Success.ToString());
+                writer.WriteElementString("Code", Code);
+                writer.WriteElementString("Message", Message);
             }
             catch (Exception exc)
             {

@@ -47,6 +47,22 @@ namespace MineVik.Tests
             XElement root = XElement.Parse("<Items>" + SerializationHelpers.SerializeObjectToXmlString(doli, true) + "</Items>");
             DoliItem d = SerializationHelpers.DeserializeObjectFromXElement<DoliItem>(root.Descendants("DoliItem").Single());
             Assert.Equal((doli.Code, doli.Value, doli.ExpDate), (d.Code, d.Value, d.ExpDate));
+
+            // A Result's own WriteXml reads back through its ReadXml.
+            var text = new System.IO.StringWriter();
+            using (var writer = System.Xml.XmlWriter.Create(text))
+            {
+                writer.WriteStartElement("Result");
+                new global::MineVik.DataModel.Result { Success = true, Code = "enumPasswordPolicy", Message = "Too short" }.WriteXml(writer);
+                writer.WriteEndElement();
+            }
+            var result = new global::MineVik.DataModel.Result();
+            using (var reader = System.Xml.XmlReader.Create(new System.IO.StringReader(text.ToString())))
+            {
+                reader.MoveToContent();
+                result.ReadXml(reader);
+            }
+            Assert.Equal((true, "enumPasswordPolicy", "Too short"), (result.Success, result.Code, result.Message));
         }
 
         [Fact]
