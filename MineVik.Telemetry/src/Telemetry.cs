@@ -692,10 +692,10 @@ namespace MineVik.Telemetry
                 ExceptionTelemetry msg = new ExceptionTelemetry();
                 {
                     msg.iKey = TelemetryConfig.InstrumentationKey;
+                    msg.Properties = BuildAppInfoDict();
                     // A null Exception throws NullReferenceException here, which is logged and
                     // rethrown.
                     msg.AddException(exception.Exception);
-                    msg.Properties = BuildAppInfoDict();
 
                     //Add the other custom properties to the dict now
                     if (!IsNullOrEmpty(exception.CustomProperties))

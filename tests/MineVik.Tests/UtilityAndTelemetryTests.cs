@@ -1,6 +1,12 @@
 using System;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 using MineVik.Telemetry;
+using MineVik.Telemetry.Data;
 using MineVik.Utility;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -44,6 +50,60 @@ namespace MineVik.Tests
             JArray metrics = (JArray)JObject.Parse(Newtonsoft.Json.JsonConvert.SerializeObject(metric))["data"]["baseData"]["metrics"];
             Assert.Equal(12.0, (double)metrics[0]["value"]);
             Assert.Equal(3.0, (double)metrics[1]["value"]);
+        }
+
+        [Fact]
+        public async Task An_exception_is_sent_with_its_stack_trace_beside_the_app_properties()
+        {
+            // The telemetry service is reached through a local HTTP proxy that keeps the exception item posted.
+            var proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            var posted = new TaskCompletionSource<string>();
+            _ = Task.Run(() =>
+            {
+                while (true)
+                {
+                    TcpClient client;
+                    try { client = proxy.AcceptTcpClient(); } catch { return; }
+                    using (client)
+                    {
+                        var reader = new StreamReader(client.GetStream(), Encoding.UTF8);
+                        int length = 0;
+                        for (string line = reader.ReadLine(); !string.IsNullOrEmpty(line); line = reader.ReadLine())
+                            if (line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
+                                length = int.Parse(line.Substring(15).Trim());
+                        var body = new char[length];
+                        for (int read = 0; read < length; )
+                            read += reader.Read(body, read, length - read);
+                        byte[] ok = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                        client.GetStream().Write(ok, 0, ok.Length);
+                        if (new string(body).Contains("\"ExceptionData\""))
+                            posted.TrySetResult(new string(body));
+                    }
+                }
+            });
+            IWebProxy defaultProxy = HttpClient.DefaultProxy;
+            string rootUri = TelemetryConfig.ApplicationInsightsRootUri, appName = TelemetryConfig.PubAppName;
+            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port, true);
+            TelemetryConfig.ApplicationInsightsRootUri = "http://telemetry.invalid/v2/track";
+            try
+            {
+                Exception thrown;
+                try { throw new InvalidOperationException("Save failed"); } catch (Exception e) { thrown = e; }
+                TelemetryConfig.PubAppName = "MineVik";
+
+                Assert.True(await TelemetryProcessor.AddTelemetryData(TelemetryDataType.Exception, new CustomExceptionTelemetry { Exception = thrown }));
+                JObject properties = (JObject)JObject.Parse(await posted.Task.WaitAsync(TimeSpan.FromSeconds(30)))["data"]["baseData"]["properties"];
+                Assert.Equal(thrown.StackTrace, (string)properties["StackTrace"]);
+                Assert.Equal("MineVik", (string)properties["PubAppName"]);
+            }
+            finally
+            {
+                HttpClient.DefaultProxy = defaultProxy;
+                TelemetryConfig.ApplicationInsightsRootUri = rootUri;
+                TelemetryConfig.PubAppName = appName;
+                proxy.Stop();
+            }
         }
     }
 }
