@@ -34,6 +34,16 @@ namespace MineVik.Tests
         }
 
         [Fact]
+        public void Derived_bytes_of_a_second_call_follow_those_of_the_first()
+        {
+            byte[] salt = Encoding.UTF8.GetBytes("{8423A395-3B85-4B19-BEF2-C303A82B789D}");
+            byte[] key = new PasswordDeriveBytes("ABCDEFGHIJKL", salt, "SHA1", 1024).GetBytes(16);
+            var derive = new PasswordDeriveBytes("ABCDEFGHIJKL", salt, "SHA1", 1024);
+            Assert.Equal(key[..8], derive.GetBytes(8));
+            Assert.Equal(key[8..], derive.GetBytes(8));
+        }
+
+        [Fact]
         public void Telemetry_payload_carries_what_it_was_given()
         {
             var ev = new EventTelemetry { Key = "ikey-1", Name = "Login" };

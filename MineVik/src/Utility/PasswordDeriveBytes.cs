@@ -12,6 +12,7 @@ namespace MineVik.Utility
     public class PasswordDeriveBytes
     {
         private Pkcs5S1ParametersGenerator _Generator;
+        private int _Position;
 
         public PasswordDeriveBytes(string password, byte[] salt, string algorithm, int iterations)
         {
@@ -42,8 +43,10 @@ namespace MineVik.Utility
         public byte[] GetBytes(int cb)
         {
             // The generator takes a length in bits, so GetBytes(16) asks for 128 bits. Each call
-            // derives from the same initial state, so repeated calls return the same bytes.
-            return ((KeyParameter)_Generator.GenerateDerivedParameters(cb * 8)).GetKey();
+            // returns the derived bytes that follow those of the calls before it.
+            byte[] derived = ((KeyParameter)_Generator.GenerateDerivedParameters((_Position + cb) * 8)).GetKey();
+            _Position += cb;
+            return derived[(_Position - cb)..];
         }
     }
 }
