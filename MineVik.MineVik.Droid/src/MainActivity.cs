@@ -68,7 +68,8 @@ namespace MineVik.MineVik.Droid
                     return true;
                 }
 
-                if (sslPolicyErrors == System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors)
+                // The self-host names are accepted only for a chain the device trusts.
+                if (sslPolicyErrors == System.Net.Security.SslPolicyErrors.RemoteCertificateNameMismatch)
                 {
                     String issuer = "CN=OceanSelfHost-" + Program.GetOcean()?.Server?.CustomerID?.Replace("-", "") + "-CA";
 
