@@ -382,7 +382,7 @@ namespace MineVik.MessagingServer
             {
                 return true;
             }
-            else if (sslPolicyErrors == SslPolicyErrors.RemoteCertificateChainErrors)
+            else if (sslPolicyErrors == SslPolicyErrors.RemoteCertificateNameMismatch)
             {
 				String messagingSystemTitle = String.Format("{0}-{1}", "MisarioMessagingServerSelfHost", Settings.MessagingServerCertUri);
                 String caCName = "CN=" + messagingSystemTitle + "-CA";

@@ -59,12 +59,12 @@ namespace MineVik.MessagingServer
                 {
                     return true;
                 }
-                //If there are errors in the certificate chain, look at each error to determine the cause.
-                if (sslPolicyErrors.Equals(SslPolicyErrors.RemoteCertificateChainErrors))
+                //If the chain is trusted and only the name differs, accept our self-host certificate by its issuer.
+                if (sslPolicyErrors.Equals(SslPolicyErrors.RemoteCertificateNameMismatch))
                 {
                     var srvName = string.Format("{0}-{1}", "MisarioMessagingServerSelfHost", Settings.MessagingServerCertUri); //The expected name for the cert in the form "subject (CNAME)" (e.g. MisarioMessagingServerSelfHost-https://*:5023/)
                     var srvIssuer = "CN=" + srvName + "-CA"; //The expected issuer for the cert (e.g. CN=MisarioMessagingServerSelfHost-https://*:5023/-CA)
-                    var result = cert.Issuer.Equals(srvIssuer); //Check to see if the subject of the CA root cert matches our self-signed internal root cert
+                    var result = cert.Issuer.Equals(srvIssuer); //Check to see if the subject of the trusted CA root cert matches our internal root cert
                     return result;
                 }
 
