@@ -52,7 +52,7 @@ namespace MineVik.MobileShared.Android
                 Control.Settings.AllowFileAccess = true;
                 Control.Settings.AllowContentAccess = true;
                 Control.Settings.AllowFileAccessFromFileURLs = true;
-                Control.Settings.AllowUniversalAccessFromFileURLs = true;
+                Control.Settings.AllowUniversalAccessFromFileURLs = false;
                 Control.Settings.JavaScriptEnabled = true;
                 Control.Settings.DomStorageEnabled = true;
                 Control.Settings.SetSupportZoom(true);

@@ -150,6 +150,9 @@ namespace MineVik.Tests
             string asset = new Uri(preview.Control.Url).AbsolutePath.Substring("/android_asset/".Length);
             Assert.True(File.Exists(Path.Combine(AppContext.BaseDirectory, "Assets", asset)), asset);
             Assert.True(previewer.ContentWidth > 0 && previewer.ContentHeight > 0);
+            // The viewer reads the local file it is given, and a file page reaches no other origin.
+            Assert.True(preview.Control.Settings.AllowFileAccessFromFileURLs);
+            Assert.False(preview.Control.Settings.AllowUniversalAccessFromFileURLs);
 
             Assert.IsType<GradientViewRenderer>(Make(new GradientView { StartColor = Color.Transparent, EndColor = Color.White }));
 
