@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using MineVik.Data.Ocean;
 using MineVik.DataModel.CareCalls;
 using MineVik.DataModel.Core;
@@ -104,7 +105,7 @@ namespace MineVik.Tests
         }
 
         [Fact]
-        public void The_checks_on_input_an_empty_day_a_bad_date_range_nothing_found_and_a_save_without_changes()
+        public void The_checks_on_input_an_empty_day_a_bad_date_range_nothing_found_a_save_without_changes_and_a_failed_save_tried_again()
         {
             // A day with neither appointments nor notes does not open; one with notes only opens empty lists.
             SchedulePage schedule = OpenSchedule();
@@ -140,6 +141,39 @@ namespace MineVik.Tests
             UI.Click(call, Strings.btn_save);
             UI.WaitForPage<CareCallsPage>();
             Assert.Null(_app.Store.Rows("CareCalls").Single(r => (string)r["ID"] == "{4A000000-0000-0000-0000-000000000003}")["DateUpdated"]);
+
+            // A save the server cannot take (its call is gone for the while) keeps the note unsaved: tried again, it is saved.
+            UI.Run(() => { vm.CustomStartDate = DateTime.Today; vm.CustomEndDate = DateTime.Today; });
+            UI.Execute(search);
+            call = OpenCall(page, "Berg, Ben");
+            var calls = _app.Store.Rows("CareCalls");
+            JsonObject ben, kept;
+            int at;
+            lock (_app.Store.Sync)
+            {
+                ben = calls.Single(r => (string)r["ID"] == "{4A000000-0000-0000-0000-000000000002}");
+                kept = (JsonObject)ben.DeepClone();
+                at = calls.IndexOf(ben);
+                calls.RemoveAt(at);
+            }
+            try
+            {
+                UI.Run(() => UI.Find<Editor>(call).Text = "No answer, try again Monday.");
+                UI.Click(call, Strings.btn_save);
+                UI.WaitForToast(call, Strings.cc_save_error);
+                lock (_app.Store.Sync) calls.Insert(at, ben);
+                UI.Click(call, Strings.btn_save);
+                UI.WaitForPage<CareCallsPage>();
+                lock (_app.Store.Sync) Assert.Equal("No answer, try again Monday.", (string)ben["Notes"]);
+            }
+            finally
+            {
+                lock (_app.Store.Sync)
+                {
+                    calls.Remove(ben);
+                    calls.Insert(at, kept);
+                }
+            }
         }
 
         // --- the way in: the page the Schedule / Care calls card pushes, behind its licence ---

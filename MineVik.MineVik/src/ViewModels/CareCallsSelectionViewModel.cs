@@ -291,7 +291,6 @@ namespace MineVik.MineVik.ViewModels
 			{
 				PageIndicatorMessage = global::MineVik.MineVik.Resources.Strings.ai_saving_care_call;
 				IsPageBusy = true;
-				_LoadedCareCall.Notes = Notes;
 
 				if( _CareCall.CareCallStatus != _LoadedCareCall.CareCallStatus )
 				{
@@ -316,6 +315,9 @@ namespace MineVik.MineVik.ViewModels
 				IsPageBusy = false;
 				if( !ar.Cancel && ar.Result != null )
 				{
+					// Only a saved note goes onto the listed call, so a failed save leaves the
+					// baseline for a retry or cancel.
+					_LoadedCareCall.Notes = Notes;
 					// A status change asks the list to refresh, because the call may move between
 					// lists.
 					if( ar.Result.CareCallStatus != _LoadedCareCall.CareCallStatus )
