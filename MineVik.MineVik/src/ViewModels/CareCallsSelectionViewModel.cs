@@ -351,7 +351,16 @@ namespace MineVik.MineVik.ViewModels
 					_Layouts = ar.Result;
 				}
 
-				global::MineVik.Data.TreatmentCard.DataFactory.GetMostRecentTreatmentCardEntriesAsync(Program.GetOcean(), _LoadedCareCall.RecID, _Layouts[0].ID, LoadRecentEntriesCallback, "V");
+				// With no layout loaded there is no last visit to ask for: the entries callback is
+				// handed no result and goes on to the patient.
+				if (_Layouts != null)
+				{
+					global::MineVik.Data.TreatmentCard.DataFactory.GetMostRecentTreatmentCardEntriesAsync(Program.GetOcean(), _LoadedCareCall.RecID, _Layouts[0].ID, LoadRecentEntriesCallback, "V");
+				}
+				else
+				{
+					LoadRecentEntriesCallback(null);
+				}
 			}
 			catch (Exception ex)
 			{
@@ -370,7 +379,7 @@ namespace MineVik.MineVik.ViewModels
 					entries = ar.Result;
 				}
 
-				if (entries.Count > 0)
+				if (entries != null && entries.Count > 0)
 				{
 					this._LastVisits.AddRange(entries);
 				}
