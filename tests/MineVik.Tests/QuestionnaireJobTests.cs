@@ -124,9 +124,11 @@ namespace MineVik.Tests
         }
 
         [Fact]
-        public void The_checks_on_input_required_answers_missing_a_wrong_passcode_and_no_questionnaires()
+        public void The_checks_on_input_load_before_the_choices_required_answers_missing_a_wrong_passcode_and_no_questionnaires()
         {
             QuestionnairePage page = OpenPatient("Berg, Ben");
+            // Before a questionnaire, its language and timepoint are chosen, Load cannot be pressed.
+            Assert.False(UI.Run(() => UI.Find<Button>(page, b => b.Text == Strings.btn_load_questionnaire).IsEnabled));
             Choose(page, QuestionnaireType.NewQuestionnaires, "English", "<" + Strings.default_option_none + ">");
             SetRadio(page, Strings.patient);
             SetRadio(page, "3");

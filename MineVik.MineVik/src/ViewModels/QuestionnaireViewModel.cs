@@ -81,11 +81,11 @@ namespace MineVik.MineVik.ViewModels
 
             QuestionnaireEnabled = true;
             TimepointEnabled = true;
-            LoadEnabled = true;
+            LoadEnabled = false;
 
             QuestionnaireOpacity = 1f;
             TimepointOpacity = 1f;
-            LoadOpacity = 1f;
+            LoadOpacity = 0.5f;
             
             Persons = new List<IRelationship>();
             Employees = new List<IRelationship>();
