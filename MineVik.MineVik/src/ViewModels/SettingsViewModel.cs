@@ -99,10 +99,13 @@ namespace MineVik.MineVik.ViewModels
             
             // move data into cache index for permanent storage
             int new_index = 0;
-            // Copies each row's selection and position back into cached_items. This requires every
-            // shown type to be present exactly once in cached_items, or Single throws.
+            // Copies each row's selection and position back into cached_items. A shown type the
+            // cached list lacks (as when it read back empty) is added to it first, so each shown
+            // type is there once for Single.
             while (new_index < _HomeItems.Count)
             {
+                if (!cached_items.Any(x => x.Type == _HomeItems[new_index].Type))
+                    cached_items.Add(new CachedOption { Type = _HomeItems[new_index].Type });
                 old_index = cached_items.IndexOf(cached_items.Single(x=> x.Type == _HomeItems[new_index].Type));
                 cached_items[old_index].Selected = _HomeItems[new_index].Selected;
                 cached_items.Move(old_index, new_index);
