@@ -291,7 +291,6 @@ namespace MineVik.MineVik.ViewModels
 			{
 				PageIndicatorMessage = global::MineVik.MineVik.Resources.Strings.ai_saving_care_call;
 				IsPageBusy = true;
-				_LoadedCareCall.Notes = Notes;
 
 				if( _CareCall.CareCallStatus != _LoadedCareCall.CareCallStatus )
 				{
@@ -316,6 +315,9 @@ namespace MineVik.MineVik.ViewModels
 				IsPageBusy = false;
 				if( !ar.Cancel && ar.Result != null )
 				{
+					// Only a saved note goes onto the listed call, so a failed save leaves the
+					// baseline for a retry or cancel.
+					_LoadedCareCall.Notes = Notes;
 					// A status change asks the list to refresh, because the call may move between
 					// lists.
 					if( ar.Result.CareCallStatus != _LoadedCareCall.CareCallStatus )
@@ -349,7 +351,16 @@ namespace MineVik.MineVik.ViewModels
 					_Layouts = ar.Result;
 				}
 
-				global::MineVik.Data.TreatmentCard.DataFactory.GetMostRecentTreatmentCardEntriesAsync(Program.GetOcean(), _LoadedCareCall.RecID, _Layouts[0].ID, LoadRecentEntriesCallback, "V");
+				// With no layout loaded there is no last visit to ask for: the entries callback is
+				// handed no result and goes on to the patient.
+				if (_Layouts != null)
+				{
+					global::MineVik.Data.TreatmentCard.DataFactory.GetMostRecentTreatmentCardEntriesAsync(Program.GetOcean(), _LoadedCareCall.RecID, _Layouts[0].ID, LoadRecentEntriesCallback, "V");
+				}
+				else
+				{
+					LoadRecentEntriesCallback(null);
+				}
 			}
 			catch (Exception ex)
 			{
@@ -368,7 +379,7 @@ namespace MineVik.MineVik.ViewModels
 					entries = ar.Result;
 				}
 
-				if (entries.Count > 0)
+				if (entries != null && entries.Count > 0)
 				{
 					this._LastVisits.AddRange(entries);
 				}
