@@ -216,6 +216,46 @@ namespace MineVik.Tests
             Assert.Null(UI.Run(() => vm.ViewImage));
         }
 
+        [Fact]
+        public void A_first_layout_with_no_width_editable_column_loads_its_entries_and_its_settings_work()
+        {
+            // Hygiene listed first: none of its fields is shown in the grid.
+            JsonObject[] layouts;
+            lock (_app.Store.Sync)
+            {
+                layouts = _app.Store.Rows("TxCardLayouts").ToArray();
+                foreach (JsonObject layout in layouts)
+                    layout["ptclIndex"] = 3 - (int)layout["ptclIndex"];
+            }
+            try
+            {
+                TreatmentCardPage card = OpenCard();
+                Assert.Equal("Hygiene", UI.Run(() => UI.Find<DropDownButton>(card).Text));
+                Assert.Equal(new[] { At(-28, 9, 40) + " V Hygiene check PLQ=Light" }, Entries(card));
+
+                // The gear: the column editor opens and its slider moves, then the cache is cleared.
+                UI.Tap(UI.Run(() => (View)UI.Find<Image>(card, i => (i.Source as FileImageSource)?.File == "ic_settings_white.png").Parent));
+                var settings = UI.WaitForPage<TreatmentCardSettingsPage>();
+                UI.TapCell(settings, UI.Cell<SettingsCell>(settings, c => c.Title == Strings.btn_customize_columns));
+                var editor = UI.WaitForPage<EditColumnWidthPage>();
+                Assert.Empty(UI.Run(() => Vm(card).ColumnItemsSource));
+                UI.Run(() => UI.Find<Slider>(editor).Value = 160);
+                UI.Run(() => editor.Navigation.PopAsync());
+                UI.WaitForPage<TreatmentCardSettingsPage>();
+                UI.TapCell(settings, UI.Cell<SettingsCell>(settings, c => c.Title == Strings.btn_clear_cache));
+                UI.Click(UI.WaitFind<ConfirmPopup>(settings), global::MineVik.MobileShared.Resources.Strings.ok);
+                UI.WaitFor(() => UI.Find<ConfirmPopup>(settings) == null, "the confirmation closed");
+                UI.Run(() => settings.Navigation.PopAsync());
+                UI.WaitForPage<TreatmentCardPage>();
+            }
+            finally
+            {
+                lock (_app.Store.Sync)
+                    foreach (JsonObject layout in layouts)
+                        layout["ptclIndex"] = 3 - (int)layout["ptclIndex"];
+            }
+        }
+
         // --- the way in: the patient's profile, then its Treatment card row ---
 
         TreatmentCardPage OpenCard()

@@ -118,6 +118,11 @@ namespace MineVik.MineVik.ViewModels
 
          EditColumnChangeSliderCommand = new Command<int>((int width) =>
          {
+            // With no column selected there is no width to edit.
+            if(selected_column == null)
+            {
+               return;
+            }
             ColumnWidth = width;  
             edit_width_cache.SetTreatmentCardData<int>("TreatmentCardField" + selected_column.ID, (int) ColumnWidth);
 
@@ -167,7 +172,10 @@ namespace MineVik.MineVik.ViewModels
          // layouts, since every cached width is cleared below.
          LayoutDirty = true;  
 
-         ColumnWidth = selected_column.Width;
+         if(selected_column != null)
+         {
+            ColumnWidth = selected_column.Width;
+         }
          edit_width_cache.ClearTreatmentCardCache();
       }
 
@@ -345,11 +353,14 @@ namespace MineVik.MineVik.ViewModels
             SelectedColumnText = selected_column.Description;
          }
 
-         // If no field qualified, selected_column still holds whatever column was picked before,
-         // and it is null on the first call, so this lookup depends on at least one editable
-         // column.
-         cache_width = edit_width_cache.GetTreatmentCardData<int>("TreatmentCardField" + selected_column.ID);
-         ColumnWidth = cache_width != 0 ? cache_width : selected_column.Width;  
+         // If no field qualified, selected_column still holds whatever column was picked before;
+         // it is null until some layout has had an editable column, and then there is no width to
+         // show.
+         if(selected_column != null)
+         {
+            cache_width = edit_width_cache.GetTreatmentCardData<int>("TreatmentCardField" + selected_column.ID);
+            ColumnWidth = cache_width != 0 ? cache_width : selected_column.Width;  
+         }
       }
 
 

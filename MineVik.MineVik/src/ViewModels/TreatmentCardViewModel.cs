@@ -107,6 +107,10 @@ namespace MineVik.MineVik.ViewModels
             });
 
             EditColumnChangeSliderCommand = new Command<int>((width) => {
+                // With no column selected there is no width to edit.
+                if (selected_column == null) {
+                    return;
+                }
                 ColumnWidth = width;
                 // The slider value is written to the cache on every change, so widths persist
                 // without a separate save step.
@@ -158,7 +162,9 @@ namespace MineVik.MineVik.ViewModels
             // After the cache is cleared, the slider falls back to the selected field's stored
             // width. Setting LayoutDirty makes the next RefreshLayout redraw with the default
             // widths.
-            ColumnWidth = selected_column.Width;
+            if (selected_column != null) {
+                ColumnWidth = selected_column.Width;
+            }
             edit_width_cache.ClearTreatmentCardCache();
         }
 
@@ -364,7 +370,11 @@ namespace MineVik.MineVik.ViewModels
                 SelectedColumnText = selected_column.Description;
             }
 
-            ColumnWidth = CachedColumnWidth(edit_width_cache, selected_column);
+            // Until some layout has had an editable column, no column is selected and there is no
+            // width to show.
+            if (selected_column != null) {
+                ColumnWidth = CachedColumnWidth(edit_width_cache, selected_column);
+            }
         }
 
         /// <summary>
