@@ -256,6 +256,44 @@ namespace MineVik.Tests
             }
         }
 
+        [Fact]
+        public void Lookup_fields_after_a_text_field_get_their_drop_down_and_their_value_is_saved()
+        {
+            // The layout's Notes field (text) moved ahead of its three lookup fields.
+            JsonObject note;
+            int at;
+            lock (_app.Store.Sync)
+            {
+                List<JsonObject> fields = _app.Store.Rows("TxCardFields");
+                note = fields.Single(f => (string)f["ID"] == "{3F000000-0000-0000-0000-000000000004}");
+                at = fields.IndexOf(note);
+                fields.Remove(note);
+                fields.Insert(0, note);
+            }
+            try
+            {
+                TreatmentCardPage card = OpenCard();
+                CommentTreatmentCardPage page = AddComment(card);
+                UI.Tap(UI.Run(() => UI.Find<DropDownButton>((Element)UI.Find<Label>(page, l => l.Text == "Elastics:").Parent)));
+                UI.Select<global::MineVik.MobileShared.RadioButtonItem>(UI.WaitFind<TemplateRadioButtonListPopup>(page), i => i.Title == "Class II");
+                UI.Run(() => UI.Find<BorderedEditor>(page).Text = "Elastics started");
+                UI.Click(page, Strings.btn_save);
+
+                UI.WaitForPage<TreatmentCardPage>();
+                UI.WaitFor(() => Entries(card).Any(e => e.Contains("Elastics started")), "the comment on the card");
+                Assert.Equal(" C Elastics started APP= WIRE= ELAS=Class II", Entries(card).First(e => e.Contains("Elastics started")).Substring(At(0, 0, 0).Length));
+            }
+            finally
+            {
+                lock (_app.Store.Sync)
+                {
+                    List<JsonObject> fields = _app.Store.Rows("TxCardFields");
+                    fields.Remove(note);
+                    fields.Insert(at, note);
+                }
+            }
+        }
+
         // --- the way in: the patient's profile, then its Treatment card row ---
 
         TreatmentCardPage OpenCard()

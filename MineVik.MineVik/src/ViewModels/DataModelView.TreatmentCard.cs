@@ -286,11 +286,10 @@ namespace MineVik.MineVik.ViewModels
 				for (int i = 0; i < TreatmentCardLayout.Fields.Count(); i++)
 				{
 					var field = TreatmentCardLayout.Fields[i];
-					// The loop stops at the first field whose type is not A, O or E. Only the
-					// leading run of such fields becomes a lookup, so a later A field after any
-					// other type is never included.
+					// A field whose type is not A, O or E is skipped. Every field of those types
+					// becomes a lookup, so an A field after any other type is still included.
 					if (field.Type != "A" && field.Type != "O" && field.Type != "E")
-						break;
+						continue;
 
 					// Every lookup field starts with an empty value, so a saved comment sends a
 					// value for each one even when nothing was picked.

@@ -305,9 +305,8 @@ namespace MineVik.MineVik.ViewModels
                 for (int i = 0; i < TreatmentCardLayout.Fields.Count(); i++)
                 {
                     ITreatmentCardField field = TreatmentCardLayout.Fields[i];
-                    // Only the leading run of lookup-type fields ("A", "O", "E") is collected. The
-                    // loop stops at the first field of any other type, so lookup fields placed
-                    // after it are ignored.
+                    // Only lookup-type fields ("A", "O", "E") are collected. A field of any other
+                    // type is skipped, so lookup fields placed after it are still collected.
                     if (field.Type == "A" || field.Type == "O" || field.Type == "E")
                     {
                         // Each lookup field starts with an empty value, so a comment saved without
@@ -322,7 +321,7 @@ namespace MineVik.MineVik.ViewModels
                             LookUpItems.Add(field);
                         }
                     } else {
-                        break;
+                        continue;
                     }
                 }
             }
