@@ -294,6 +294,18 @@ namespace MineVik.Tests
             }
         }
 
+        [Fact]
+        public void Switching_the_width_editors_layout_announces_its_new_column_list()
+        {
+            TreatmentCardPage card = OpenCard();
+            TreatmentCardViewModel vm = Vm(card);
+            var changed = new List<string>();
+            UI.Run(() => vm.PropertyChanged += (s, e) => changed.Add(e.PropertyName));
+            UI.Execute(vm.EditColumnChangeLayoutCommand, UI.Run(() => vm.ItemsSource.Single(l => l.Description == "Hygiene")));
+            Assert.Contains("ColumnItemsSource", changed);
+            Assert.DoesNotContain("ItemsSource", changed);
+        }
+
         // --- the way in: the patient's profile, then its Treatment card row ---
 
         TreatmentCardPage OpenCard()

@@ -670,7 +670,7 @@ namespace MineVik.MineVik.ViewModels
                 if (column_items_source != value)
                 {
                     column_items_source = value;
-                    OnPropertyChanged("ItemsSource");
+                    OnPropertyChanged("ColumnItemsSource");
                 }
             }
         }
