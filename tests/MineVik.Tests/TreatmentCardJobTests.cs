@@ -216,6 +216,96 @@ namespace MineVik.Tests
             Assert.Null(UI.Run(() => vm.ViewImage));
         }
 
+        [Fact]
+        public void A_first_layout_with_no_width_editable_column_loads_its_entries_and_its_settings_work()
+        {
+            // Hygiene listed first: none of its fields is shown in the grid.
+            JsonObject[] layouts;
+            lock (_app.Store.Sync)
+            {
+                layouts = _app.Store.Rows("TxCardLayouts").ToArray();
+                foreach (JsonObject layout in layouts)
+                    layout["ptclIndex"] = 3 - (int)layout["ptclIndex"];
+            }
+            try
+            {
+                TreatmentCardPage card = OpenCard();
+                Assert.Equal("Hygiene", UI.Run(() => UI.Find<DropDownButton>(card).Text));
+                Assert.Equal(new[] { At(-28, 9, 40) + " V Hygiene check PLQ=Light" }, Entries(card));
+
+                // The gear: the column editor opens and its slider moves, then the cache is cleared.
+                UI.Tap(UI.Run(() => (View)UI.Find<Image>(card, i => (i.Source as FileImageSource)?.File == "ic_settings_white.png").Parent));
+                var settings = UI.WaitForPage<TreatmentCardSettingsPage>();
+                UI.TapCell(settings, UI.Cell<SettingsCell>(settings, c => c.Title == Strings.btn_customize_columns));
+                var editor = UI.WaitForPage<EditColumnWidthPage>();
+                Assert.Empty(UI.Run(() => Vm(card).ColumnItemsSource));
+                UI.Run(() => UI.Find<Slider>(editor).Value = 160);
+                UI.Run(() => editor.Navigation.PopAsync());
+                UI.WaitForPage<TreatmentCardSettingsPage>();
+                UI.TapCell(settings, UI.Cell<SettingsCell>(settings, c => c.Title == Strings.btn_clear_cache));
+                UI.Click(UI.WaitFind<ConfirmPopup>(settings), global::MineVik.MobileShared.Resources.Strings.ok);
+                UI.WaitFor(() => UI.Find<ConfirmPopup>(settings) == null, "the confirmation closed");
+                UI.Run(() => settings.Navigation.PopAsync());
+                UI.WaitForPage<TreatmentCardPage>();
+            }
+            finally
+            {
+                lock (_app.Store.Sync)
+                    foreach (JsonObject layout in layouts)
+                        layout["ptclIndex"] = 3 - (int)layout["ptclIndex"];
+            }
+        }
+
+        [Fact]
+        public void Lookup_fields_after_a_text_field_get_their_drop_down_and_their_value_is_saved()
+        {
+            // The layout's Notes field (text) moved ahead of its three lookup fields.
+            JsonObject note;
+            int at;
+            lock (_app.Store.Sync)
+            {
+                List<JsonObject> fields = _app.Store.Rows("TxCardFields");
+                note = fields.Single(f => (string)f["ID"] == "{3F000000-0000-0000-0000-000000000004}");
+                at = fields.IndexOf(note);
+                fields.Remove(note);
+                fields.Insert(0, note);
+            }
+            try
+            {
+                TreatmentCardPage card = OpenCard();
+                CommentTreatmentCardPage page = AddComment(card);
+                UI.Tap(UI.Run(() => UI.Find<DropDownButton>((Element)UI.Find<Label>(page, l => l.Text == "Elastics:").Parent)));
+                UI.Select<global::MineVik.MobileShared.RadioButtonItem>(UI.WaitFind<TemplateRadioButtonListPopup>(page), i => i.Title == "Class II");
+                UI.Run(() => UI.Find<BorderedEditor>(page).Text = "Elastics started");
+                UI.Click(page, Strings.btn_save);
+
+                UI.WaitForPage<TreatmentCardPage>();
+                UI.WaitFor(() => Entries(card).Any(e => e.Contains("Elastics started")), "the comment on the card");
+                Assert.Equal(" C Elastics started APP= WIRE= ELAS=Class II", Entries(card).First(e => e.Contains("Elastics started")).Substring(At(0, 0, 0).Length));
+            }
+            finally
+            {
+                lock (_app.Store.Sync)
+                {
+                    List<JsonObject> fields = _app.Store.Rows("TxCardFields");
+                    fields.Remove(note);
+                    fields.Insert(at, note);
+                }
+            }
+        }
+
+        [Fact]
+        public void Switching_the_width_editors_layout_announces_its_new_column_list()
+        {
+            TreatmentCardPage card = OpenCard();
+            TreatmentCardViewModel vm = Vm(card);
+            var changed = new List<string>();
+            UI.Run(() => vm.PropertyChanged += (s, e) => changed.Add(e.PropertyName));
+            UI.Execute(vm.EditColumnChangeLayoutCommand, UI.Run(() => vm.ItemsSource.Single(l => l.Description == "Hygiene")));
+            Assert.Contains("ColumnItemsSource", changed);
+            Assert.DoesNotContain("ItemsSource", changed);
+        }
+
         // --- the way in: the patient's profile, then its Treatment card row ---
 
         TreatmentCardPage OpenCard()

@@ -118,6 +118,11 @@ namespace MineVik.MineVik.ViewModels
 
          EditColumnChangeSliderCommand = new Command<int>((int width) =>
          {
+            // With no column selected there is no width to edit.
+            if(selected_column == null)
+            {
+               return;
+            }
             ColumnWidth = width;  
             edit_width_cache.SetTreatmentCardData<int>("TreatmentCardField" + selected_column.ID, (int) ColumnWidth);
 
@@ -167,7 +172,10 @@ namespace MineVik.MineVik.ViewModels
          // layouts, since every cached width is cleared below.
          LayoutDirty = true;  
 
-         ColumnWidth = selected_column.Width;
+         if(selected_column != null)
+         {
+            ColumnWidth = selected_column.Width;
+         }
          edit_width_cache.ClearTreatmentCardCache();
       }
 
@@ -278,11 +286,10 @@ namespace MineVik.MineVik.ViewModels
 				for (int i = 0; i < TreatmentCardLayout.Fields.Count(); i++)
 				{
 					var field = TreatmentCardLayout.Fields[i];
-					// The loop stops at the first field whose type is not A, O or E. Only the
-					// leading run of such fields becomes a lookup, so a later A field after any
-					// other type is never included.
+					// A field whose type is not A, O or E is skipped. Every field of those types
+					// becomes a lookup, so an A field after any other type is still included.
 					if (field.Type != "A" && field.Type != "O" && field.Type != "E")
-						break;
+						continue;
 
 					// Every lookup field starts with an empty value, so a saved comment sends a
 					// value for each one even when nothing was picked.
@@ -345,11 +352,14 @@ namespace MineVik.MineVik.ViewModels
             SelectedColumnText = selected_column.Description;
          }
 
-         // If no field qualified, selected_column still holds whatever column was picked before,
-         // and it is null on the first call, so this lookup depends on at least one editable
-         // column.
-         cache_width = edit_width_cache.GetTreatmentCardData<int>("TreatmentCardField" + selected_column.ID);
-         ColumnWidth = cache_width != 0 ? cache_width : selected_column.Width;  
+         // If no field qualified, selected_column still holds whatever column was picked before;
+         // it is null until some layout has had an editable column, and then there is no width to
+         // show.
+         if(selected_column != null)
+         {
+            cache_width = edit_width_cache.GetTreatmentCardData<int>("TreatmentCardField" + selected_column.ID);
+            ColumnWidth = cache_width != 0 ? cache_width : selected_column.Width;  
+         }
       }
 
 

@@ -107,6 +107,10 @@ namespace MineVik.MineVik.ViewModels
             });
 
             EditColumnChangeSliderCommand = new Command<int>((width) => {
+                // With no column selected there is no width to edit.
+                if (selected_column == null) {
+                    return;
+                }
                 ColumnWidth = width;
                 // The slider value is written to the cache on every change, so widths persist
                 // without a separate save step.
@@ -158,7 +162,9 @@ namespace MineVik.MineVik.ViewModels
             // After the cache is cleared, the slider falls back to the selected field's stored
             // width. Setting LayoutDirty makes the next RefreshLayout redraw with the default
             // widths.
-            ColumnWidth = selected_column.Width;
+            if (selected_column != null) {
+                ColumnWidth = selected_column.Width;
+            }
             edit_width_cache.ClearTreatmentCardCache();
         }
 
@@ -299,9 +305,8 @@ namespace MineVik.MineVik.ViewModels
                 for (int i = 0; i < TreatmentCardLayout.Fields.Count(); i++)
                 {
                     ITreatmentCardField field = TreatmentCardLayout.Fields[i];
-                    // Only the leading run of lookup-type fields ("A", "O", "E") is collected. The
-                    // loop stops at the first field of any other type, so lookup fields placed
-                    // after it are ignored.
+                    // Only lookup-type fields ("A", "O", "E") are collected. A field of any other
+                    // type is skipped, so lookup fields placed after it are still collected.
                     if (field.Type == "A" || field.Type == "O" || field.Type == "E")
                     {
                         // Each lookup field starts with an empty value, so a comment saved without
@@ -316,7 +321,7 @@ namespace MineVik.MineVik.ViewModels
                             LookUpItems.Add(field);
                         }
                     } else {
-                        break;
+                        continue;
                     }
                 }
             }
@@ -364,7 +369,11 @@ namespace MineVik.MineVik.ViewModels
                 SelectedColumnText = selected_column.Description;
             }
 
-            ColumnWidth = CachedColumnWidth(edit_width_cache, selected_column);
+            // Until some layout has had an editable column, no column is selected and there is no
+            // width to show.
+            if (selected_column != null) {
+                ColumnWidth = CachedColumnWidth(edit_width_cache, selected_column);
+            }
         }
 
         /// <summary>
@@ -661,7 +670,7 @@ namespace MineVik.MineVik.ViewModels
                 if (column_items_source != value)
                 {
                     column_items_source = value;
-                    OnPropertyChanged("ItemsSource");
+                    OnPropertyChanged("ColumnItemsSource");
                 }
             }
         }
