@@ -66,35 +66,29 @@ namespace MineVik.Tests
         public async Task An_exception_is_sent_with_its_stack_trace_beside_the_app_properties()
         {
             // The telemetry service is reached through a local HTTP proxy that keeps the exception item posted.
-            var proxy = new TcpListener(IPAddress.Loopback, 0);
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var proxy = new HttpListener();
+            proxy.Prefixes.Add($"http://*:{port}/");
             proxy.Start();
             var posted = new TaskCompletionSource<string>();
-            _ = Task.Run(() =>
+            _ = Task.Run(async () =>
             {
                 while (true)
                 {
-                    TcpClient client;
-                    try { client = proxy.AcceptTcpClient(); } catch { return; }
-                    using (client)
-                    {
-                        var reader = new StreamReader(client.GetStream(), Encoding.UTF8);
-                        int length = 0;
-                        for (string line = reader.ReadLine(); !string.IsNullOrEmpty(line); line = reader.ReadLine())
-                            if (line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
-                                length = int.Parse(line.Substring(15).Trim());
-                        var body = new char[length];
-                        for (int read = 0; read < length; )
-                            read += reader.Read(body, read, length - read);
-                        byte[] ok = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
-                        client.GetStream().Write(ok, 0, ok.Length);
-                        if (new string(body).Contains("\"ExceptionData\""))
-                            posted.TrySetResult(new string(body));
-                    }
+                    HttpListenerContext context;
+                    try { context = await proxy.GetContextAsync(); } catch { return; }
+                    string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
+                    context.Response.Close();
+                    if (body.Contains("\"ExceptionData\""))
+                        posted.TrySetResult(body);
                 }
             });
             IWebProxy defaultProxy = HttpClient.DefaultProxy;
             string rootUri = TelemetryConfig.ApplicationInsightsRootUri, appName = TelemetryConfig.PubAppName;
-            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port, true);
+            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + port, true);
             TelemetryConfig.ApplicationInsightsRootUri = "http://telemetry.invalid/v2/track";
             try
             {
