@@ -25,6 +25,7 @@ namespace MineVik.MineVik
 
             BindingContext = view_model;
 
+            SetupToast();
             SetupLayout();
         }
 

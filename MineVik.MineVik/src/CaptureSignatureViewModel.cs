@@ -48,8 +48,12 @@ namespace MineVik.MineVik
 
         private void SignatureImageCallback(IOceanAsyncResult<bool> result)
         {
-            // Clears the busy state whatever the upload result was.
+            // Clears the busy state whatever the upload result was; a failed upload is told.
             IsContentBusy = false;
+            if (!result.Result)
+            {
+                Device.BeginInvokeOnMainThread(() => OnToastMessage(Resources.Strings.label_upload_failed));
+            }
         }
     }
 }

@@ -180,7 +180,7 @@ namespace MineVik.Tests
         }
 
         [Fact]
-        public void A_signature_drawn_on_the_pad_is_uploaded_on_a_white_600_by_250_canvas()
+        public void A_signature_drawn_on_the_pad_is_uploaded_on_a_white_600_by_250_canvas_and_a_failed_upload_is_told()
         {
             HomePage home = _app.ReachHome();
             UI.Run(() => BaseContentPage.NavigateToPage(home.Navigation, typeof(CaptureSignaturePage)));
@@ -195,6 +195,23 @@ namespace MineVik.Tests
             using SKBitmap signature = SKBitmap.Decode(stored["Bytes"].GetValue<byte[]>());
             Assert.Equal((600, 250), (signature.Width, signature.Height));
             Assert.Equal(new[] { true, true, false, false }, new[] { (150, 40), (100, 70), (150, 70), (500, 200) }.Select(p => signature.GetPixel(p.Item1, p.Item2).Red < 100));
+
+            // An upload the server cannot store (its table is gone for the while) is told.
+            List<JsonObject> signatures;
+            lock (_app.Store.Sync)
+            {
+                signatures = _app.Store.Rows("Signatures");
+                _app.Store.Tables["Signatures"] = null;
+            }
+            try
+            {
+                UI.Click(page, Strings.btn_submit);
+                UI.WaitForToast(page, Strings.label_upload_failed);
+            }
+            finally
+            {
+                lock (_app.Store.Sync) _app.Store.Tables["Signatures"] = signatures;
+            }
         }
 
         [Fact]
