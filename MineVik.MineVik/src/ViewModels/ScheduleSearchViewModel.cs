@@ -208,7 +208,7 @@ namespace MineVik.MineVik.ViewModels
         {
             if (ar != null)
             {
-                patients_specialties = ar.Result;
+                patients_specialties = ar.Result ?? new List<DapiPatientSpecialty>();
                 // The specialty picker is shown only when the patient has more than one specialty.
                 SpecialtyVis = patients_specialties.Count > 1;
             }
@@ -234,7 +234,7 @@ namespace MineVik.MineVik.ViewModels
         {
             if (ar != null)
             {
-                patients_specialties = ar.Result;
+                patients_specialties = ar.Result ?? new List<DapiPatientSpecialty>();
                 SpecialtyVis = patients_specialties.Count > 1;
             }
             string empid = Data.Security.DataFactory.AuthenticatedEmpID;
@@ -739,7 +739,7 @@ namespace MineVik.MineVik.ViewModels
         {
             if (ar != null)
             {
-                patients_specialties = ar.Result;
+                patients_specialties = ar.Result ?? new List<DapiPatientSpecialty>();
                 SpecialtyVis = patients_specialties.Count > 1;
             }
 
