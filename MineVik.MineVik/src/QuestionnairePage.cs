@@ -84,6 +84,7 @@ namespace MineVik.MineVik
 			};
 
 			BindingContext = vm;
+			SetupToast( );
 			SetupLayout( );
 		}
 

@@ -124,7 +124,7 @@ namespace MineVik.Tests
         }
 
         [Fact]
-        public void The_checks_on_input_load_before_the_choices_required_answers_missing_a_wrong_passcode_and_no_questionnaires()
+        public void The_checks_on_input_load_before_the_choices_a_failed_load_required_answers_missing_a_wrong_passcode_and_no_questionnaires()
         {
             QuestionnairePage page = OpenPatient("Berg, Ben");
             // Before a questionnaire, its language and timepoint are chosen, Load cannot be pressed.
@@ -132,6 +132,26 @@ namespace MineVik.Tests
             Choose(page, QuestionnaireType.NewQuestionnaires, "English", "<" + Strings.default_option_none + ">");
             SetRadio(page, Strings.patient);
             SetRadio(page, "3");
+
+            // A layout the server no longer has: Load says so and can be pressed again.
+            List<JsonObject> layouts;
+            JsonObject[] saved;
+            lock (_app.Store.Sync)
+            {
+                layouts = _app.Store.Rows("Questionnaires");
+                saved = layouts.ToArray();
+                layouts.Clear();
+            }
+            try
+            {
+                UI.Click(page, Strings.btn_load_questionnaire);
+                UI.WaitForToast(page, Strings.error_occurred);
+                Assert.False(UI.Run(() => ((QuestionnaireViewModel)page.BindingContext).IsContentBusy));
+            }
+            finally
+            {
+                lock (_app.Store.Sync) layouts.AddRange(saved);
+            }
             QuestionPage questions = Load(page, 3);
             var vm = (QuestionViewModel)questions.BindingContext;
 
@@ -157,11 +177,8 @@ namespace MineVik.Tests
             UI.WaitFor(() => UI.Current == questions && vm.ModeSelection == Strings.staff_mode, "staff mode");
 
             // Without questionnaire layouts on the server the search says so and goes home.
-            List<JsonObject> layouts;
-            JsonObject[] saved;
             lock (_app.Store.Sync)
             {
-                layouts = _app.Store.Rows("Questionnaires");
                 saved = layouts.ToArray();
                 layouts.Clear();
             }

@@ -362,7 +362,8 @@ namespace MineVik.MineVik.ViewModels
 
         private void LoadQuestionnaireCallBack(IOceanAsyncResult<Questionnaire> ar)
         {
-            if (ar != null && ar.Result != null)
+            // A failed fetch comes back as an empty questionnaire, which has no ID.
+            if (ar != null && ar.Result != null && ar.Result.ID != null)
             {
                 this.Questionnaire = ar.Result;
                 // New questionnaires are saved to the server first, and only when two-way
@@ -381,6 +382,10 @@ namespace MineVik.MineVik.ViewModels
                     LoadedAllQuestionnaireData();
                 }
             }
+            else
+            {
+                LoadFailed();
+            }
         }
 
         private void LoadTwoQuestionnaireDataCallback(IOceanAsyncResult<PatientQuestionnaire> ar)
@@ -398,11 +403,28 @@ namespace MineVik.MineVik.ViewModels
                     }
                     LoadedAllQuestionnaireData();
                 }
+                else
+                {
+                    LoadFailed();
+                }
             }
             catch (Exception ex)
             {
                 Utility.ExceptionHandler.HandleException(ex, true);
             }
+        }
+
+        /// <summary>
+        /// No questionnaire came back after Load: the busy indicator is cleared and the user told,
+        /// so Load can be pressed again.
+        /// </summary>
+        private void LoadFailed()
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                IsContentBusy = false;
+                OnToastMessage(Resources.Strings.error_occurred);
+            });
         }
 
         private void LoadedAllQuestionnaireData()
